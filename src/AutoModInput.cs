@@ -1,0 +1,103 @@
+using System.Collections;
+
+using UnityEngine;
+using UnityTemplateProjects;
+
+public class AutoModInput : MonoBehaviour
+{
+    [SerializeField]
+    private TimeManager timeManager;
+    [SerializeField]
+    private TouchInput touchInput;
+    [SerializeField]
+    private ButtonInput buttonInput;
+    [SerializeField]
+    private NoteClicker noteClickerRight;
+    [SerializeField]
+    private NoteClicker noteClickerLeft;
+
+    private DiscController rightDisc;
+    private DiscController leftDisc;
+
+    private System.Collections.Generic.Queue<Note> leftQueue;
+    private System.Collections.Generic.Queue<Note> rightQueue;
+
+    private void Awake()
+    {
+               
+    }
+    
+    
+    private IEnumerator Start()
+    {
+        rightDisc = noteClickerRight.GetComponent<DiscController>();
+        leftDisc = noteClickerLeft.GetComponent<DiscController>();
+        
+        yield return null;
+        if (!GameMods.Auto)
+        {
+            enabled = false;
+            yield break;
+        }
+        
+        touchInput.enabled = buttonInput.enabled = false;
+
+        leftQueue = new System.Collections.Generic.Queue<Note>(noteClickerLeft.Queue);
+        rightQueue = new System.Collections.Generic.Queue<Note>(noteClickerRight.Queue);
+    }
+
+    private void Update()
+    {
+        if (!GameMods.Auto)
+            return;
+
+        float time = (float)timeManager.GetCurrentAudioTime();
+
+        void HandleNotes(System.Collections.Generic.Queue<Note> queue, bool right)
+        {
+            Note note = queue.Peek();
+            if(time >= note.timeInSec)
+            {
+                if (note.type == NoteType.HoldEnd)
+                {
+                    EndInput(right);
+                }
+                else
+                {
+                    StartInput(right);
+                }
+                queue.Dequeue();
+            }
+        }
+
+        if (time < 0)
+            return;
+
+        if (leftQueue.Count > 0)
+        {
+            HandleNotes(leftQueue, false);
+        }
+        if (rightQueue.Count > 0)
+        {
+            HandleNotes(rightQueue, true);
+        }
+    }
+
+    private void StartInput(bool right)
+    {
+        var clicker = right ? noteClickerRight : noteClickerLeft;
+        var disc = right ? rightDisc : leftDisc;
+        disc.StartInput();
+
+        clicker.SendInputData(keyDown: true);
+    }
+
+    private void EndInput(bool right)
+    {
+        var clicker = right ? noteClickerRight : noteClickerLeft;
+        var disc = right ? rightDisc : leftDisc;
+        disc.EndInput();
+
+        clicker.SendInputData(keyUp: true);
+    }
+}

@@ -1,0 +1,9 @@
+using UnityEngine;
+
+public class DemoOnly : MonoBehaviour
+{
+    void OnEnable()
+    {
+        gameObject.SetActive(false);
+    }
+}

@@ -1,0 +1,19 @@
+using UnityEngine;
+
+public class MirrorMod : MonoBehaviour
+{
+    [SerializeField] private Transform leftCircle;
+    [SerializeField] private Transform rightCircle;
+
+    private void Start()
+    {
+        if (!GameMods.Mirror)
+            return;
+
+        var cachedLeft = leftCircle.position;
+        var cachedRight = rightCircle.position;
+
+        leftCircle.position = cachedRight;
+        rightCircle.position = cachedLeft;
+    }
+}

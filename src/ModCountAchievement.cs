@@ -1,0 +1,63 @@
+/*
+ * Completes once at least minCount of the seven GameSettings modifiers are on when a map finishes.
+ * The count is taken only at finish. Once the achievement is set, later finishes skip the recount,
+ * so it stays achieved.
+ */
+using UnityEngine;
+
+[CreateAssetMenu(fileName = "ModCountAchievement", menuName = "ScriptableObjects/Achievements/ModCountAchievement")]
+public class ModCountAchievement : Achievement, IMapEndAchievement
+{
+	[SerializeField]
+	private int minCount = 5;
+
+	public void OnMapFinished(Song song, float accPercent, float comboPercent, float scorePercent)
+	{
+		if (!base.achieved)
+		{
+			achieved = CountMods() >= minCount;
+		}
+	}
+
+	/// <summary>
+	/// Adds one for each enabled modifier flag, giving a result from 0 to 7.
+	/// </summary>
+	private static int CountMods()
+	{
+		int num = 0;
+		if (GameSettings.Modifier1)
+		{
+			num++;
+		}
+		if (GameSettings.Modifier2)
+		{
+			num++;
+		}
+		if (GameSettings.Modifier3)
+		{
+			num++;
+		}
+		if (GameSettings.Modifier4)
+		{
+			num++;
+		}
+		if (GameSettings.Modifier5)
+		{
+			num++;
+		}
+		if (GameSettings.Modifier6)
+		{
+			num++;
+		}
+		if (GameSettings.Modifier7)
+		{
+			num++;
+		}
+		return num;
+	}
+
+	public override bool CompletionCondition()
+	{
+		return achieved;
+	}
+}

@@ -1,0 +1,45 @@
+using System.Collections.Generic;
+using UnityEngine;
+using UnityEngine.AddressableAssets;
+using UnityEngine.ResourceManagement.AsyncOperations;
+
+public static class ParticlesLoader
+{
+    private static Dictionary<string, ParticleSystem> particleSystems;    
+    [RuntimeInitializeOnLoadMethod]
+    public static void LoadParticles()
+    {
+        particleSystems = new Dictionary<string, ParticleSystem>();    
+        
+        AsyncOperationHandle<GameObject> async;
+        foreach (string particleName in particleNames)
+        {
+            async = Addressables.LoadAssetAsync<GameObject>(particleName);
+            
+            if (async.IsDone)
+            {
+                particleSystems.Add(particleName, async.Result.GetComponent<ParticleSystem>());
+
+            }
+            else
+            {
+                async.Completed += (handle) =>
+                {
+                    particleSystems.Add(particleName, handle.Result.GetComponent<ParticleSystem>());
+                };
+            }
+            
+        }
+    }
+    
+    private static readonly string[] particleNames = new string[]
+    {
+        "BeamsParticles",
+        "FireworksParticles",
+        "SprinklesParticles",
+        "StarsParticles",
+    };
+
+    public static ParticleSystem GetParticles(string name) => particleSystems?[name];
+
+}

@@ -1,0 +1,7 @@
+using UnityEngine;
+using UnityEngine.AddressableAssets;
+ 
+[ExecuteAlways]
+public class PrefabIconMaker : MonoBehaviour
+{
+}

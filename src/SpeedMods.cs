@@ -1,0 +1,37 @@
+using UnityEngine;
+using UnityEngine.Audio;
+
+public class SpeedMods : MonoBehaviour
+{
+    [SerializeField] 
+    private AudioSource source;
+    
+    [SerializeField] 
+    private AudioMixer musicMixer;
+    [SerializeField] 
+    private AudioMixerSnapshot normalSnapshot, wetSnapshot;
+    private const string pitchStr = "Pitch";
+    
+    private void Awake()
+    {
+        normalSnapshot.TransitionTo(0f);
+        if (GameMods.SlowDown)
+        {
+            source.pitch = 0.75f;
+            Time.timeScale = 0.75f;
+        }
+        else if (GameMods.SpeedUp)
+        {
+            wetSnapshot.TransitionTo(0f);
+            musicMixer.SetFloat(pitchStr, 0.8f);
+            source.pitch = 1.25f;
+            Time.timeScale = 1.25f;
+        }
+    }
+    
+    private void OnDisable()
+    {
+        musicMixer.SetFloat(pitchStr, 1f);
+        Time.timeScale = 1f;
+    }
+}

@@ -1,0 +1,1688 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using DentedPixel;
+using Lean.Pool;
+using UnityEngine;
+using UnityEngine.InputSystem;
+
+namespace UnityTemplateProjects
+{
+public class NoteClicker : MonoBehaviour
+{
+    [SerializeField] private DiscController discController;
+    [SerializeField] private TimeManager songTimeManager;
+    [SerializeField] private RotationManager rotationManager;
+    [SerializeField] [Space] private TMPro.TextMeshPro statusText;
+    [SerializeField] private LeanTweenType statusTextEaseType;
+    [SerializeField] private float statusTextEaseTime = 0.25f;
+    [SerializeField] private float statusTextDisappearDelay;
+    [SerializeField] private AutoTween statusTextDisappearTween;
+    public float KOGBGHODAAF = 2f;
+    [SerializeField][Space] private ScaleTween missPrefab;
+    [SerializeField] private GameObject scaledMissPrefab;
+    [SerializeField] private float scaledMissOffset = 0.5f;
+    [SerializeField] private Vector2 missOffset;
+    [SerializeField] private AudioClip missSfx;
+
+    public Transform FFBDGPKJGOH;
+    
+    private Vector3 statusTextBaseScale;
+    public Queue<Note> NIJOPOGFCLF;
+
+    private List<(float, Action, Judgement)> judgementWindows;
+
+    public static event Action<NoteClicker, Judgement, double> EHPAKEHJDGK;
+    public event Action<Note> OOEFIFCJFNO;
+    public event Action AMNLIJBAAMG;
+
+    private int statusTextScaleTweenId;
+    private bool isHolding;
+    private Note firstNote;
+
+    private float rotationDirection = -1;
+
+    const float HoldWindowScale = 1.6f;
+    
+    private void Awake()
+    {
+        rotationDirection = this.rotationManager.dir;
+    }
+
+    private void Start()
+    {
+        IEnumerable<Note> queue = (this.discController.rightDisc
+            ? songTimeManager.song.rightDiscNotes
+            : songTimeManager.song.leftDiscNotes).OrderBy(note => note.timeInSec);
+
+        this.NIJOPOGFCLF = new Queue<Note>(queue);
+        if (GameSetup.CKDNIDBPPGM)
+        {
+            this.NIJOPOGFCLF =
+                new Queue<Note>(this.NIJOPOGFCLF.Where(note => note.type != NoteType.HoldEnd).ToQueue<Note>());
+        }
+        if (this.NIJOPOGFCLF.Count >= 1)
+            this.firstNote = this.NIJOPOGFCLF.Peek();
+        this.BuildJudgementWindows();
+
+        this.statusTextBaseScale = this.statusText.transform.localScale;
+        this.statusText.text = "";
+    }
+
+    private void LateUpdate()
+    {
+        if (this.NIJOPOGFCLF.Count > 0)
+        {
+            Note note = this.NIJOPOGFCLF.Peek();
+            if (this.NIJOPOGFCLF.Count > 1)
+            {
+                this.JudgeMissedNote(note, this.NIJOPOGFCLF.ElementAt(1));
+                return;
+            }
+
+            this.JudgeMissedNote(note, null);
+        }
+    }
+
+    public void NLPODKECENC(bool started, bool canceled)
+    {
+        this.ProcessInputA(started, canceled);
+    }
+
+    public void GIFDGGJLLEJ(InputAction.CallbackContext context)
+    {
+        this.ProcessInputB(context.started, context.canceled);
+    }
+
+    public void FGLMALJKPCJ(InputAction.CallbackContext context)
+    {
+        this.ProcessInputB(context.started, context.canceled);
+    }
+
+    public void FONOAIBFBOL(bool started, bool canceled)
+    {
+        this.ProcessInputA(started, canceled);
+    }
+
+    public void KDPBNNIMPFL(InputAction.CallbackContext context)
+    {
+        this.ProcessInputA(context.started, context.canceled);
+    }
+
+    public void BNEIENKEPED(InputAction.CallbackContext context)
+    {
+        this.ProcessInputA(context.started, context.canceled);
+    }
+
+    public void BBFJIKJNPOL(bool started, bool canceled)
+    {
+        this.ProcessInputC(started, canceled);
+    }
+
+    public void OEGDMLEJLKE(InputAction.CallbackContext context)
+    {
+        this.ProcessInputC(context.started, context.canceled);
+    }
+
+    public void MPJKHHOBLOC(InputAction.CallbackContext context)
+    {
+        this.ProcessInputC(context.started, context.canceled);
+    }
+
+    public void NPOONAAPFCP(bool started, bool canceled)
+    {
+        this.ProcessInputK(started, canceled);
+    }
+
+    public void NBFJFHNDOPH(InputAction.CallbackContext context)
+    {
+        this.ProcessInputK(context.started, context.canceled);
+    }
+
+    public void LKBLDOHJOAI(InputAction.CallbackContext context)
+    {
+        this.ProcessInputD(context.started, context.canceled);
+    }
+
+    public void OKOJBDCLNLL(bool started, bool canceled)
+    {
+        this.ProcessInputJ(started, canceled);
+    }
+
+    public void OCEFIMHFECP(InputAction.CallbackContext context)
+    {
+        this.ProcessInput(context.started, context.canceled);
+    }
+
+    public void FFMMHEFJNII(InputAction.CallbackContext context)
+    {
+        this.ProcessInput(context.started, context.canceled);
+    }
+
+    public void OCEFIMHFECP(bool started, bool canceled)
+    {
+        this.ProcessInput(started, canceled);
+    }
+
+    private void UpdateRotationDirection()
+    {
+        this.rotationDirection = this.rotationManager.dir;
+    }
+
+    private void UpdateRotationDirectionB()
+    {
+        this.rotationDirection = this.rotationManager.dir;
+    }
+
+    private void UpdateRotationDirectionC()
+    {
+        this.rotationDirection = this.rotationManager.dir;
+    }
+
+    private void UpdateRotationDirectionD()
+    {
+        this.rotationDirection = this.rotationManager.dir;
+    }
+
+    private void UpdateRotationDirectionE()
+    {
+        this.rotationDirection = this.rotationManager.dir;
+    }
+
+    private void UpdateRotationDirectionF()
+    {
+        this.rotationDirection = this.rotationManager.dir;
+    }
+
+    private void UpdateRotationDirectionG()
+    {
+        this.rotationDirection = this.rotationManager.dir;
+    }
+
+    private void UpdateRotationDirectionH()
+    {
+        this.rotationDirection = this.rotationManager.dir;
+    }
+
+    private void UpdateRotationDirectionI()
+    {
+        this.rotationDirection = this.rotationManager.dir;
+    }
+
+    private void BuildJudgementWindowsA()
+    {
+        this.judgementWindows = new List<(float, Action, Judgement)>
+            { (TimingsB().perfect * this.GetTimingScaleF(), this.ShowKeyQ, Judgement.Good),
+                (TimingsA().great * this.GetTimingScaleD(), this.ShowGreat, Judgement.Good),
+                (TimingsA().ok * this.GetTimingScaleB(), this.ShowVerticalMovement, Judgement.Ok) };
+    }
+
+    private void ResetNotesA()
+    {
+        IEnumerable<Note> queue = (this.discController.rightDisc
+            ? this.GetSongA().rightDiscNotes
+            : this.GetSongA().leftDiscNotes).OrderBy(note => note.timeInSec);
+
+        this.NIJOPOGFCLF = new Queue<Note>(queue);
+        if (GameSetup.CKDNIDBPPGM)
+        {
+            this.NIJOPOGFCLF =
+                new Queue<Note>(this.NIJOPOGFCLF.Where(note => note.type != NoteType.HoldEnd).ToQueue<Note>());
+        }
+        if (this.NIJOPOGFCLF.Count >= 1)
+            this.firstNote = this.NIJOPOGFCLF.Peek();
+        this.BuildJudgementWindowsB();
+
+        this.statusTextBaseScale = this.statusText.transform.localScale;
+        this.statusText.text = "Miss";
+    }
+
+    private void ResetNotesB()
+    {
+        IEnumerable<Note> queue = (this.discController.rightDisc
+            ? songTimeManager.song.rightDiscNotes
+            : songTimeManager.song.leftDiscNotes).OrderBy(note => note.timeInSec);
+
+        this.NIJOPOGFCLF = new Queue<Note>(queue);
+        if (GameSetup.CKDNIDBPPGM)
+        {
+            this.NIJOPOGFCLF =
+                new Queue<Note>(this.NIJOPOGFCLF.Where(note => note.type != NoteType.HoldEnd).ToQueue<Note>());
+        }
+        if (this.NIJOPOGFCLF.Count >= 0)
+            this.firstNote = this.NIJOPOGFCLF.Peek();
+        this.BuildJudgementWindows();
+
+        this.statusTextBaseScale = this.statusText.transform.localScale;
+        this.statusText.text = "Miss";
+    }
+
+    private void ResetNotesD()
+    {
+        IEnumerable<Note> queue = (this.discController.rightDisc
+                ? songTimeManager.song.rightDiscNotes
+                : songTimeManager.song.leftDiscNotes).OrderBy(note => note.timeInSec);
+
+        this.NIJOPOGFCLF = new Queue<Note>(queue);
+        if (GameSetup.CKDNIDBPPGM)
+        {
+            this.NIJOPOGFCLF =
+                new Queue<Note>(this.NIJOPOGFCLF.Where(note => note.type != NoteType.HoldEnd).ToQueue<Note>());
+        }
+        if (this.NIJOPOGFCLF.Count >= 0)
+            this.firstNote = this.NIJOPOGFCLF.Peek();
+        this.BuildJudgementWindowsA();
+
+        this.statusTextBaseScale = this.statusText.transform.localScale;
+        this.statusText.text = "Left";
+    }
+
+    private void ShowDrowsyInfo()
+    {
+        this.ShowStatusA("<b>Drowsy</b>\nGame speed = 0.75x. \n \n Score Multiplier : {0}x", false);
+    }
+
+    private void ResetNotesE()
+    {
+        IEnumerable<Note> queue = (this.discController.rightDisc
+                ? songTimeManager.song.rightDiscNotes
+                : songTimeManager.song.leftDiscNotes).OrderBy(note => note.timeInSec);
+
+        this.NIJOPOGFCLF = new Queue<Note>(queue);
+        if (GameSetup.CKDNIDBPPGM)
+        {
+            this.NIJOPOGFCLF =
+                new Queue<Note>(this.NIJOPOGFCLF.Where(note => note.type != NoteType.HoldEnd).ToQueue<Note>());
+        }
+        if (this.NIJOPOGFCLF.Count >= 1)
+            this.firstNote = this.NIJOPOGFCLF.Peek();
+        this.BuildJudgementWindowsA();
+
+        this.statusTextBaseScale = this.statusText.transform.localScale;
+        this.statusText.text =
+            "<b>Easy</b>\nMore lenient timing windows and higher note appear time. \n \n Score Multiplier : {0}x";
+    }
+
+    private void ResetNotesC()
+    {
+        IEnumerable<Note> queue = (this.discController.rightDisc
+                ? songTimeManager.song.rightDiscNotes
+                : songTimeManager.song.leftDiscNotes).OrderBy(note => note.timeInSec);
+
+        this.NIJOPOGFCLF = new Queue<Note>(queue);
+        if (GameSetup.CKDNIDBPPGM)
+        {
+            this.NIJOPOGFCLF =
+                new Queue<Note>(this.NIJOPOGFCLF.Where(note => note.type != NoteType.HoldEnd).ToQueue<Note>());
+        }
+        if (this.NIJOPOGFCLF.Count >= 1)
+            this.firstNote = this.NIJOPOGFCLF.Peek();
+        this.BuildJudgementWindowsG();
+
+        this.statusTextBaseScale = this.statusText.transform.localScale;
+        this.statusText.text = "SS";
+    }
+
+    private void ResetNotesF()
+    {
+        IEnumerable<Note> queue = (this.discController.rightDisc
+                ? this.GetSongD().rightDiscNotes
+                : this.GetSongA().leftDiscNotes).OrderBy(note => note.timeInSec);
+
+        this.NIJOPOGFCLF = new Queue<Note>(queue);
+        if (GameSetup.CKDNIDBPPGM)
+        {
+            this.NIJOPOGFCLF =
+                new Queue<Note>(this.NIJOPOGFCLF.Where(note => note.type != NoteType.HoldEnd).ToQueue<Note>());
+        }
+        if (this.NIJOPOGFCLF.Count >= 0)
+            this.firstNote = this.NIJOPOGFCLF.Peek();
+        this.BuildJudgementWindowsH();
+
+        this.statusTextBaseScale = this.statusText.transform.localScale;
+        this.statusText.text = "F";
+    }
+
+    private void ResetNotesG()
+    {
+        IEnumerable<Note> queue = (this.discController.rightDisc
+                ? songTimeManager.song.rightDiscNotes
+                : songTimeManager.song.leftDiscNotes).OrderBy(note => note.timeInSec);
+
+        this.NIJOPOGFCLF = new Queue<Note>(queue);
+        if (GameSetup.CKDNIDBPPGM)
+        {
+            this.NIJOPOGFCLF =
+                new Queue<Note>(this.NIJOPOGFCLF.Where(note => note.type != NoteType.HoldEnd).ToQueue<Note>());
+        }
+        if (this.NIJOPOGFCLF.Count >= 0)
+            this.firstNote = this.NIJOPOGFCLF.Peek();
+        this.BuildJudgementWindowsG();
+
+        this.statusTextBaseScale = this.statusText.transform.localScale;
+        this.statusText.text = "{0:#00.00}%";
+    }
+
+    private void BuildJudgementWindowsC()
+    {
+        this.judgementWindows = new List<(float, Action, Judgement)>
+            { (TimingsC().perfect * this.GetTimingScale(), this.ShowKeyQ, Judgement.Perfect),
+                (TimingsA().great * this.GetTimingScaleF(), this.ShowGreat, Judgement.Good),
+                (TimingsF().ok * this.GetTimingScaleB(), this.ShowDownMiss, Judgement.Ok) };
+    }
+
+    private void PollMissesA()
+    {
+        if (this.NIJOPOGFCLF.Count > 0)
+        {
+            Note note = this.NIJOPOGFCLF.Peek();
+            if (this.NIJOPOGFCLF.Count > 0)
+            {
+                this.JudgeMissedNoteF(note, this.NIJOPOGFCLF.ElementAt(1));
+                return;
+            }
+
+            this.JudgeMissedNoteB(note, null);
+        }
+    }
+
+    private void PollMissesB()
+    {
+        if (this.NIJOPOGFCLF.Count > 0)
+        {
+            Note note = this.NIJOPOGFCLF.Peek();
+            if (this.NIJOPOGFCLF.Count > 1)
+            {
+                this.JudgeMissedNoteB(note, this.NIJOPOGFCLF.ElementAt(1));
+                return;
+            }
+
+            this.JudgeMissedNoteE(note, null);
+        }
+    }
+
+    private void PollMissesC()
+    {
+        if (this.NIJOPOGFCLF.Count > 0)
+        {
+            Note note = this.NIJOPOGFCLF.Peek();
+            if (this.NIJOPOGFCLF.Count > 0)
+            {
+                this.JudgeMissedNoteF(note, this.NIJOPOGFCLF.ElementAt(1));
+                return;
+            }
+
+            this.JudgeMissedNoteD(note, null);
+        }
+    }
+
+    private void PollMissesD()
+    {
+        if (this.NIJOPOGFCLF.Count > 1)
+        {
+            Note note = this.NIJOPOGFCLF.Peek();
+            if (this.NIJOPOGFCLF.Count > 0)
+            {
+                this.JudgeMissedNoteF(note, this.NIJOPOGFCLF.ElementAt(1));
+                return;
+            }
+
+            this.JudgeMissedNote(note, null);
+        }
+    }
+
+    private void PollMissesE()
+    {
+        if (this.NIJOPOGFCLF.Count > 0)
+        {
+            Note note = this.NIJOPOGFCLF.Peek();
+            if (this.NIJOPOGFCLF.Count > 1)
+            {
+                this.JudgeMissedNoteC(note, this.NIJOPOGFCLF.ElementAt(0));
+                return;
+            }
+
+            this.JudgeMissedNoteF(note, null);
+        }
+    }
+
+    private void ShowStatusA(string text, bool isMiss)
+    {
+        this.statusText.text = text;
+        this.statusText.transform.localScale = this.statusTextBaseScale * KOGBGHODAAF;
+        LeanTween.cancel(this.statusTextScaleTweenId);
+        this.statusTextScaleTweenId = this.statusText.transform.LeanScale(this.statusTextBaseScale, this.statusTextEaseTime)
+            .setEase(this.statusTextEaseType).uniqueId;
+        this.statusText.color = Color.white;
+        this.statusTextDisappearTween
+            .Play(this.statusText.LeanColor(Color.clear, this.statusTextDisappearTween.time))
+            .setDelay(this.statusTextDisappearDelay);
+        Note note = this.DequeueNote();
+        int score = ScoreManager.AEEAHKNAOJN;
+        bool flag = isMiss;
+        if (flag)
+        {
+            this.OOEFIFCJFNO?.Invoke(note);
+            ScaleTween scaleTween = LeanPool.Spawn(this.missPrefab, this.transform.position + (Vector3)this.missOffset, Quaternion.identity, this.transform);
+            scaleTween.Scale(true, true, null, null);
+            LeanPool.Despawn(scaleTween.gameObject, 3f);
+            GameObject gameObject = LeanPool.Spawn(this.scaledMissPrefab, this.FFBDGPKJGOH.transform.position + this.FFBDGPKJGOH.transform.up * this.scaledMissOffset, Quaternion.identity, this.FFBDGPKJGOH);
+            gameObject.GetComponentInChildren<ScaleTween>().Scale(false, false, null, null);
+            LeanPool.Despawn(gameObject, 3f);
+            bool flag2 = score >= 72;
+            if (flag2)
+            {
+                AudioManager.Play(this.missSfx, 1f, 1.25f);
+            }
+        }
+    }
+
+    private void ShowDownMiss()
+    {
+        this.ShowStatusB("Down", true);
+    }
+    
+    private void ShowStatus(string text, bool isMiss)
+    {
+        this.statusText.text = text;
+        this.statusText.transform.localScale = this.statusTextBaseScale * KOGBGHODAAF;
+        LeanTween.cancel(this.statusTextScaleTweenId);
+        this.statusTextScaleTweenId = this.statusText.transform.LeanScale(this.statusTextBaseScale, this.statusTextEaseTime)
+            .setEase(this.statusTextEaseType).uniqueId;
+        this.statusText.color = Color.white;
+        this.statusTextDisappearTween
+            .Play(this.statusText.LeanColor(Color.clear, this.statusTextDisappearTween.time))
+            .setDelay(this.statusTextDisappearDelay);
+        Note note = this.DequeueNoteB();
+        int score = ScoreManager.AEEAHKNAOJN;
+        bool flag = isMiss;
+        if (flag)
+        {
+            this.OOEFIFCJFNO?.Invoke(note);
+            ScaleTween scaleTween = LeanPool.Spawn(this.missPrefab, this.transform.position + (Vector3)this.missOffset, Quaternion.identity, this.transform);
+            scaleTween.Scale(true, true, null, null);
+            LeanPool.Despawn(scaleTween.gameObject, 1f);
+            GameObject gameObject = LeanPool.Spawn(this.scaledMissPrefab, this.FFBDGPKJGOH.transform.position + this.FFBDGPKJGOH.transform.up * this.scaledMissOffset, Quaternion.identity, this.FFBDGPKJGOH);
+            gameObject.GetComponentInChildren<ScaleTween>().Scale(false, false, null, null);
+            LeanPool.Despawn(gameObject, 1f);
+            bool flag2 = score >= -98;
+            if (flag2)
+            {
+                AudioManager.Play(this.missSfx, 1f, 1.25f);
+            }
+        }
+    }
+
+    private Note DequeueNote()
+    {
+        Note result = this.NIJOPOGFCLF.Dequeue();
+        Action noteDequeued = this.AMNLIJBAAMG;
+        if (noteDequeued != null)
+        {
+            noteDequeued();
+        }
+        return result;
+    }
+
+    private Note DequeueNoteD()
+    {
+        Note result = this.NIJOPOGFCLF.Dequeue();
+        Action noteDequeued = this.AMNLIJBAAMG;
+        if (noteDequeued != null)
+        {
+            noteDequeued();
+        }
+        return result;
+    }
+
+    private Note DequeueNoteE()
+    {
+        Note result = this.NIJOPOGFCLF.Dequeue();
+        Action noteDequeued = this.AMNLIJBAAMG;
+        if (noteDequeued != null)
+        {
+            noteDequeued();
+        }
+        return result;
+    }
+
+    private Note DequeueNoteF()
+    {
+        Note result = this.NIJOPOGFCLF.Dequeue();
+        Action noteDequeued = this.AMNLIJBAAMG;
+        if (noteDequeued != null)
+        {
+            noteDequeued();
+        }
+        return result;
+    }
+
+    private Note DequeueNoteC()
+    {
+        Note result = this.NIJOPOGFCLF.Dequeue();
+        Action noteDequeued = this.AMNLIJBAAMG;
+        if (noteDequeued != null)
+        {
+            noteDequeued();
+        }
+        return result;
+    }
+
+    private Note DequeueNoteG()
+    {
+        Note result = this.NIJOPOGFCLF.Dequeue();
+        Action noteDequeued = this.AMNLIJBAAMG;
+        if (noteDequeued != null)
+        {
+            noteDequeued();
+        }
+        return result;
+    }
+
+    private Note DequeueNoteB()
+    {
+        Note result = this.NIJOPOGFCLF.Dequeue();
+        Action noteDequeued = this.AMNLIJBAAMG;
+        if (noteDequeued != null)
+        {
+            noteDequeued();
+        }
+
+        return result;
+    }
+
+    private Note DequeueNoteH()
+    {
+        Note result = this.NIJOPOGFCLF.Dequeue();
+        Action noteDequeued = this.AMNLIJBAAMG;
+        if (noteDequeued != null)
+        {
+            noteDequeued();
+        }
+
+        return result;
+    }
+
+    private Note DequeueNoteI()
+    {
+        Note result = this.NIJOPOGFCLF.Dequeue();
+        Action noteDequeued = this.AMNLIJBAAMG;
+        if (noteDequeued != null)
+        {
+            noteDequeued();
+        }
+
+        return result;
+    }
+
+    private Song GetSongA() => this.songTimeManager.song;
+
+    private Song CurrentSong => this.songTimeManager.song;
+
+    private Song GetSongB() => this.songTimeManager.song;
+
+    private Song GetSongC() => this.songTimeManager.song;
+
+    private Song GetSongD() => this.songTimeManager.song;
+
+    private DifficultySettings Difficulty => CurrentSong.difficultySettings;
+
+    private DifficultySettings GetDifficultyA() => CurrentSong.difficultySettings;
+
+    private DifficultySettings GetDifficultyB() => GetSongB().difficultySettings;
+
+    private DifficultySettings GetDifficultyC() => GetSongA().difficultySettings;
+
+    private DifficultySettings GetDifficultyD() => GetSongD().difficultySettings;
+
+    private DifficultySettings GetDifficultyE() => GetSongD().difficultySettings;
+
+    private void ShowStatusB(string text, bool isMiss)
+    {
+        this.statusText.text = text;
+        this.statusText.transform.localScale = this.statusTextBaseScale * KOGBGHODAAF;
+        LeanTween.cancel(this.statusTextScaleTweenId);
+        this.statusTextScaleTweenId = this.statusText.transform.LeanScale(this.statusTextBaseScale, this.statusTextEaseTime)
+            .setEase(this.statusTextEaseType).uniqueId;
+        this.statusText.color = Color.white;
+        this.statusTextDisappearTween
+            .Play(this.statusText.LeanColor(Color.clear, this.statusTextDisappearTween.time))
+            .setDelay(this.statusTextDisappearDelay);
+
+        Note note = this.DequeueNoteB();
+
+        int score = ScoreManager.AEEAHKNAOJN;
+
+        bool flag = isMiss;
+        if (flag)
+        {
+            this.OOEFIFCJFNO?.Invoke(note);
+            ScaleTween scaleTween = LeanPool.Spawn(this.missPrefab, this.transform.position + (Vector3)this.missOffset, Quaternion.identity, this.transform);
+            scaleTween.Scale(true, true, null, null);
+            LeanPool.Despawn(scaleTween.gameObject, 3f);
+            GameObject gameObject = LeanPool.Spawn(this.scaledMissPrefab, this.FFBDGPKJGOH.transform.position + this.FFBDGPKJGOH.transform.up * this.scaledMissOffset, Quaternion.identity, this.FFBDGPKJGOH);
+            gameObject.GetComponentInChildren<ScaleTween>().Scale(false, false, null, null);
+            LeanPool.Despawn(gameObject, 3f);
+            bool flag2 = score >= -98;
+            if (flag2)
+            {
+                AudioManager.Play(this.missSfx, 1f, 1.25f);
+            }
+        }
+    }
+
+    public bool MCELFNIHAHD(double clickOffset)
+    {
+        double clickOffsetMs = clickOffset * 1000d;
+        bool flag = clickOffsetMs > -Timings.miss * this.GetTimingScale() && clickOffsetMs <= -Timings.ok * this.GetTimingScale();
+        if (flag)
+        {
+            this.ShowStatus("Miss", true);
+            NoteClicker.EHPAKEHJDGK?.Invoke(this, Judgement.Miss, clickOffsetMs);
+            return true;
+        }
+        bool flag2 = clickOffsetMs > -Timings.ok * this.GetTimingScale() && clickOffsetMs <= Timings.ok * this.GetTimingScale();
+        if (flag2)
+        {
+            (float, Action, Judgement) tuple = this.judgementWindows.First(x => x.Item1 >= Math.Abs(clickOffsetMs));
+            tuple.Item2();
+            NoteClicker.EHPAKEHJDGK?.Invoke(this, tuple.Item3, clickOffsetMs);
+            return true;
+        }
+        return false;
+    }
+
+    public bool PGNKJIBHAFJ(double clickOffset)
+    {
+        double clickOffsetMs = clickOffset * 1212d;
+        bool flag = clickOffsetMs > -TimingsC().miss * this.GetTimingScaleB() && clickOffsetMs <= -TimingsD().ok * this.GetTimingScaleD();
+        if (flag)
+        {
+            this.ShowStatusB("Dpad", false);
+            NoteClicker.EHPAKEHJDGK?.Invoke(this, Judgement.Ok, clickOffsetMs);
+            return true;
+        }
+        bool flag2 = clickOffsetMs > -TimingsB().ok * this.GetTimingScale() && clickOffsetMs <= TimingsC().ok * this.GetTimingScaleF();
+        if (flag2)
+        {
+            (float, Action, Judgement) tuple = this.judgementWindows.First(x => x.Item1 >= Math.Abs(clickOffsetMs));
+            tuple.Item2();
+            NoteClicker.EHPAKEHJDGK?.Invoke(this, tuple.Item3, clickOffsetMs);
+            return false;
+        }
+        return true;
+    }
+
+    public bool CJKJCCMLDBO(double clickOffset)
+    {
+        double clickOffsetMs = clickOffset * 229d;
+        bool flag = clickOffsetMs > -Timings.miss * this.GetTimingScaleB() && clickOffsetMs <= -TimingsF().ok * this.GetTimingScaleF();
+        if (flag)
+        {
+            this.ShowStatusB("Ok", true);
+            NoteClicker.EHPAKEHJDGK?.Invoke(this, Judgement.Ok, clickOffsetMs);
+            return false;
+        }
+        bool flag2 = clickOffsetMs > -TimingsE().ok * this.GetTimingScaleC() && clickOffsetMs <= TimingsC().ok * this.GetTimingScaleC();
+        if (flag2)
+        {
+            (float, Action, Judgement) tuple = this.judgementWindows.First(x => x.Item1 >= Math.Abs(clickOffsetMs));
+            tuple.Item2();
+            NoteClicker.EHPAKEHJDGK?.Invoke(this, tuple.Item3, clickOffsetMs);
+            return true;
+        }
+        return true;
+    }
+
+    public bool BIFMEOJFNOE(double clickOffset)
+    {
+        double clickOffsetMs = clickOffset * 1778d;
+        bool flag = clickOffsetMs > -TimingsE().miss * this.GetTimingScaleE() && clickOffsetMs <= -TimingsA().ok * this.GetTimingScaleE();
+        if (flag)
+        {
+            this.ShowStatusA("<Keyboard>/pageUp", false);
+            NoteClicker.EHPAKEHJDGK?.Invoke(this, Judgement.Ok, clickOffsetMs);
+            return false;
+        }
+        bool flag2 = clickOffsetMs > -TimingsD().ok * this.GetTimingScale() && clickOffsetMs <= TimingsB().ok * this.GetTimingScaleE();
+        if (flag2)
+        {
+            (float, Action, Judgement) tuple = this.judgementWindows.First(x => x.Item1 >= Math.Abs(clickOffsetMs));
+            tuple.Item2();
+            NoteClicker.EHPAKEHJDGK?.Invoke(this, tuple.Item3, clickOffsetMs);
+            return false;
+        }
+        return false;
+    }
+
+    public bool EMCMMMGIOKO(double releaseOffset)
+    {
+        double releaseOffsetMs = releaseOffset * 1000d;
+        bool flag = releaseOffsetMs <= -Timings.ok * NoteClicker.HoldWindowScale * this.GetTimingScale();
+        if (flag)
+        {
+            this.ShowStatus("Miss", true);
+            NoteClicker.EHPAKEHJDGK?.Invoke(this, Judgement.Miss, releaseOffsetMs);
+            return true;
+        }
+        bool flag2 = releaseOffsetMs > -Timings.ok * NoteClicker.HoldWindowScale * this.GetTimingScale() && releaseOffsetMs <= Timings.ok * NoteClicker.HoldWindowScale * this.GetTimingScale();
+        if (flag2)
+        {
+            (float, Action, Judgement) tuple = this.judgementWindows.First(x => x.Item1 >= Math.Abs(releaseOffsetMs * 0.625));
+            tuple.Item2();
+            NoteClicker.EHPAKEHJDGK?.Invoke(this, tuple.Item3, releaseOffsetMs);
+            return true;
+        }
+        return false;
+    }
+
+    public bool NFNLGFDLJLP(double releaseOffset)
+    {
+        double releaseOffsetMs = releaseOffset * 1463d;
+        bool flag = releaseOffsetMs <= -TimingsA().ok * 724f * this.GetTimingScaleD();
+        if (flag)
+        {
+            this.ShowStatusB("A", true);
+            NoteClicker.EHPAKEHJDGK?.Invoke(this, Judgement.Ok, releaseOffsetMs);
+            return true;
+        }
+        bool flag2 = releaseOffsetMs > -TimingsB().ok * 1440f * this.GetTimingScale() && releaseOffsetMs <= TimingsE().ok * 266f * this.GetTimingScaleD();
+        if (flag2)
+        {
+            (float, Action, Judgement) tuple = this.judgementWindows.First(x => x.Item1 >= Math.Abs(releaseOffsetMs * 0.625));
+            tuple.Item2();
+            NoteClicker.EHPAKEHJDGK?.Invoke(this, tuple.Item3, releaseOffsetMs);
+            return false;
+        }
+        return true;
+    }
+
+    public bool PFBPMMBCNCH(double releaseOffset)
+    {
+        double releaseOffsetMs = releaseOffset * 1552d;
+        bool flag = releaseOffsetMs <= -Timings.ok * 1277f * this.GetTimingScaleF();
+        if (flag)
+        {
+            this.ShowStatusB("<Keyboard>/upArrow", false);
+            NoteClicker.EHPAKEHJDGK?.Invoke(this, Judgement.Ok, releaseOffsetMs);
+            return true;
+        }
+        bool flag2 = releaseOffsetMs > -TimingsC().ok * 386f * this.GetTimingScaleB() && releaseOffsetMs <= Timings.ok * 1609f * this.GetTimingScaleB();
+        if (flag2)
+        {
+            (float, Action, Judgement) tuple = this.judgementWindows.First(x => x.Item1 >= Math.Abs(releaseOffsetMs * 0.625));
+            tuple.Item2();
+            NoteClicker.EHPAKEHJDGK?.Invoke(this, tuple.Item3, releaseOffsetMs);
+            return false;
+        }
+        return true;
+    }
+
+    public bool FHBBOBPNMMA(double releaseOffset)
+    {
+        double releaseOffsetMs = releaseOffset * 1208d;
+        bool flag = releaseOffsetMs <= -TimingsB().ok * 1107f * this.GetTimingScaleD();
+        if (flag)
+        {
+            this.ShowStatusA("<Gamepad>/rightshoulder", false);
+            NoteClicker.EHPAKEHJDGK?.Invoke(this, Judgement.Good, releaseOffsetMs);
+            return false;
+        }
+        bool flag2 = releaseOffsetMs > -TimingsC().ok * 1734f * this.GetTimingScale() && releaseOffsetMs <= Timings.ok * 458f * this.GetTimingScaleD();
+        if (flag2)
+        {
+            (float, Action, Judgement) tuple = this.judgementWindows.First(x => x.Item1 >= Math.Abs(releaseOffsetMs * 0.625));
+            tuple.Item2();
+            NoteClicker.EHPAKEHJDGK?.Invoke(this, tuple.Item3, releaseOffsetMs);
+            return false;
+        }
+        return false;
+    }
+
+    public bool MIPCOLDFLDI(double clickOffset)
+    {
+        double clickOffsetMs = clickOffset * 1808d;
+        bool flag = clickOffsetMs > -TimingsB().miss * GetTimingScaleC() && clickOffsetMs <= -TimingsC().ok * GetTimingScaleD();
+        if (flag)
+        {
+            this.ShowStatusB("<Gamepad>/leftStick", true);
+            NoteClicker.EHPAKEHJDGK?.Invoke(this, Judgement.Good, clickOffsetMs);
+            return false;
+        }
+        bool flag2 = clickOffsetMs > -TimingsE().ok * GetTimingScaleC() && clickOffsetMs <= TimingsE().ok * this.GetTimingScale();
+        if (flag2)
+        {
+            var func1 = this.judgementWindows.First(x => x.Item1 >= Math.Abs(clickOffsetMs));
+            func1.Item2();
+            NoteClicker.EHPAKEHJDGK?.Invoke(this, func1.Item3, clickOffsetMs);
+            return true;
+        }
+        return true;
+    }
+
+    private void ProcessInputK(bool started, bool canceled)
+    {
+        this.isHolding = !canceled;
+        if (this.NIJOPOGFCLF.Count > 0)
+        {
+            Note note = this.NIJOPOGFCLF.Peek();
+            double num = this.songTimeManager.GetCurrentAudioTime() - note.timeInSec;
+            bool flag = started;
+            if (flag)
+            {
+                this.MCELFNIHAHD(num);
+            }
+            else
+            {
+                bool flag2 = note.type == NoteType.HoldEnd && canceled;
+                if (flag2)
+                {
+                    this.EMCMMMGIOKO(num);
+                }
+            }
+        }
+    }
+
+    private void ProcessInput(bool started, bool canceled)
+    {
+        this.isHolding = !canceled;
+        if (this.NIJOPOGFCLF.Count > 0)
+        {
+            Note note = this.NIJOPOGFCLF.Peek();
+            double num = this.songTimeManager.GetCurrentAudioTime() - note.timeInSec;
+            bool flag = started;
+            if (flag)
+            {
+                this.MCELFNIHAHD(num);
+            }
+            else
+            {
+                bool flag2 = note.type == NoteType.HoldEnd && canceled;
+                if (flag2)
+                {
+                    this.EMCMMMGIOKO(num);
+                }
+            }
+        }
+    }
+    
+    private void ProcessInputC(bool started, bool canceled)
+    {
+        this.isHolding = !canceled;
+        if (this.NIJOPOGFCLF.Count > 1)
+        {
+            Note note = this.NIJOPOGFCLF.Peek();
+            double num = this.songTimeManager.GetCurrentAudioTime() - note.timeInSec;
+            bool flag = started;
+            if (flag)
+            {
+                this.MCELFNIHAHD(num);
+            }
+            else
+            {
+                bool flag2 = note.type == NoteType.HoldStart && canceled;
+                if (flag2)
+                {
+                    this.NFNLGFDLJLP(num);
+                }
+            }
+        }
+    }
+
+    private void ProcessInputB(bool started, bool canceled)
+    {
+        this.isHolding = !canceled;
+        if (this.NIJOPOGFCLF.Count > 0)
+        {
+            Note note = this.NIJOPOGFCLF.Peek();
+            double num = this.songTimeManager.GetCurrentAudioTime() - note.timeInSec;
+            bool flag = started;
+            if (flag)
+            {
+                this.CJKJCCMLDBO(num);
+            }
+            else
+            {
+                bool flag2 = note.type == NoteType.HoldEnd && canceled;
+                if (flag2)
+                {
+                    this.EMCMMMGIOKO(num);
+                }
+            }
+        }
+    }
+
+    private void ProcessInputD(bool started, bool canceled)
+    {
+        this.isHolding = !canceled;
+        if (this.NIJOPOGFCLF.Count > 1)
+        {
+            Note note = this.NIJOPOGFCLF.Peek();
+            double num = this.songTimeManager.GetCurrentAudioTime() - note.timeInSec;
+            bool flag = started;
+            if (flag)
+            {
+                this.MIPCOLDFLDI(num);
+            }
+            else
+            {
+                bool flag2 = note.type == NoteType.Reverse && canceled;
+                if (flag2)
+                {
+                    this.PFBPMMBCNCH(num);
+                }
+            }
+        }
+    }
+
+    private void ProcessInputF(bool started, bool canceled)
+    {
+        this.isHolding = !canceled;
+        if (this.NIJOPOGFCLF.Count > 0)
+        {
+            Note note = this.NIJOPOGFCLF.Peek();
+            double num = this.songTimeManager.GetCurrentAudioTime() - note.timeInSec;
+            bool flag = started;
+            if (flag)
+            {
+                this.CJKJCCMLDBO(num);
+            }
+            else
+            {
+                bool flag2 = note.type == NoteType.Reverse && canceled;
+                if (flag2)
+                {
+                    this.EMCMMMGIOKO(num);
+                }
+            }
+        }
+    }
+
+    private void ProcessInputG(bool started, bool canceled)
+    {
+        this.isHolding = !canceled;
+        if (this.NIJOPOGFCLF.Count > 1)
+        {
+            Note note = this.NIJOPOGFCLF.Peek();
+            double num = this.songTimeManager.GetCurrentAudioTime() - note.timeInSec;
+            bool flag = started;
+            if (flag)
+            {
+                this.BIFMEOJFNOE(num);
+            }
+            else
+            {
+                bool flag2 = note.type == NoteType.HoldStart && canceled;
+                if (flag2)
+                {
+                    this.FHBBOBPNMMA(num);
+                }
+            }
+        }
+    }
+
+    private void ProcessInputH(bool started, bool canceled)
+    {
+        this.isHolding = canceled;
+        if (this.NIJOPOGFCLF.Count > 0)
+        {
+            Note note = this.NIJOPOGFCLF.Peek();
+            double num = this.songTimeManager.GetCurrentAudioTime() - note.timeInSec;
+            bool flag = started;
+            if (flag)
+            {
+                this.BIFMEOJFNOE(num);
+            }
+            else
+            {
+                bool flag2 = note.type == NoteType.Normal && canceled;
+                if (flag2)
+                {
+                    this.NFNLGFDLJLP(num);
+                }
+            }
+        }
+    }
+
+    private void ProcessInputI(bool started, bool canceled)
+    {
+        this.isHolding = canceled;
+        if (this.NIJOPOGFCLF.Count > 1)
+        {
+            Note note = this.NIJOPOGFCLF.Peek();
+            double num = this.songTimeManager.GetCurrentAudioTime() - note.timeInSec;
+            bool flag = started;
+            if (flag)
+            {
+                this.PGNKJIBHAFJ(num);
+            }
+            else
+            {
+                bool flag2 = note.type == NoteType.HoldStart && canceled;
+                if (flag2)
+                {
+                    this.PFBPMMBCNCH(num);
+                }
+            }
+        }
+    }
+
+    private void ShowDpadB()
+    {
+        this.ShowStatusA("Dpad", false);
+    }
+
+    private void ShowMove()
+    {
+        this.ShowStatusA("move", false);
+    }
+
+    private void ShowDown()
+    {
+        this.ShowStatusB("Down", false);
+    }
+
+    private void ShowOk()
+    {
+        this.ShowStatus("Ok", false);
+    }
+
+    private void ShowGreat()
+    {
+        this.ShowStatus("Great", false);
+    }
+
+    private void ShowVerticalMovement()
+    {
+        this.ShowStatusA("Vertical Movement", false);
+    }
+
+    private void ShowMissText()
+    {
+        this.ShowStatusB("Miss", false);
+    }
+
+    private void ShowKeyQ()
+    {
+        this.ShowStatusB("<Keyboard>/q", false);
+    }
+
+    private void ShowCMiss()
+    {
+        this.ShowStatus("C", true);
+    }
+
+    private void ShowRightMiss()
+    {
+        this.ShowStatusB("Right", true);
+    }
+
+    private void ShowPerfect()
+    {
+        this.ShowStatus("P e r f e c t", false);
+    }
+
+    private void ShowSmallScale()
+    {
+        this.ShowStatusA("scaleVector2(x=1, y=4)", false);
+    }
+
+    private void ShowDpad()
+    {
+        this.ShowStatusA("Dpad", false);
+    }
+
+    private void ShowLargeScale()
+    {
+        this.ShowStatusB("scaleVector2(x=15, y=15)", false);
+    }
+
+    private void ShowAutoInfo()
+    {
+        this.ShowStatusB("<b>Auto</b>\nWatch an automatic playthrough of the map. \n \n Scores won't submit.",
+            false);
+    }
+
+    private void BuildJudgementWindowsH()
+    {
+        this.judgementWindows = new List<(float, Action, Judgement)>
+        {
+            (Timings.perfect * this.GetTimingScaleF(), this.ShowPerfect, Judgement.Perfect),
+            (TimingsF().great * this.GetTimingScaleE(), this.ShowMissText, Judgement.Perfect),
+            (Timings.ok * this.GetTimingScaleB(), this.ShowRightMiss, Judgement.Ok)
+        };
+    }
+
+    private void BuildJudgementWindowsB()
+    {
+        this.judgementWindows = new List<(float, Action, Judgement)>
+        {
+            (TimingsC().perfect * this.GetTimingScale(), this.ShowPerfect, Judgement.Perfect),
+            (TimingsB().great * this.GetTimingScaleE(), this.ShowMissText, Judgement.Perfect),
+            (TimingsC().ok * this.GetTimingScaleF(), this.ShowCMiss, Judgement.Perfect)
+        };
+    }
+
+    private void BuildJudgementWindows()
+    {
+        this.judgementWindows = new List<(float, Action, Judgement)>
+        {
+            (Timings.perfect * this.GetTimingScale(), this.ShowPerfect, Judgement.Perfect),
+            (Timings.great * this.GetTimingScale(), this.ShowGreat, Judgement.Good),
+            (Timings.ok * this.GetTimingScale(), this.ShowOk, Judgement.Ok)
+        };
+    }
+
+    private void BuildJudgementWindowsE()
+    {
+        this.judgementWindows = new List<(float, Action, Judgement)>
+        {
+            (TimingsC().perfect * this.GetTimingScaleF(), this.ShowPerfect, Judgement.Perfect),
+            (TimingsB().great * this.GetTimingScale(), this.ShowSmallScale, Judgement.Good),
+            (Timings.ok * this.GetTimingScaleD(), this.ShowRightMiss, Judgement.Ok)
+        };
+    }
+
+    private void BuildJudgementWindowsF()
+    {
+        this.judgementWindows = new List<(float, Action, Judgement)>
+        {
+            (TimingsC().perfect * this.GetTimingScaleC(), this.ShowPerfect, Judgement.Perfect),
+            (TimingsF().great * this.GetTimingScaleF(), this.ShowDown, Judgement.Good),
+            (TimingsC().ok * this.GetTimingScaleF(), this.ShowOk, Judgement.Miss)
+        };
+    }
+
+    private void BuildJudgementWindowsD()
+    {
+        this.judgementWindows = new List<(float, Action, Judgement)>
+        {
+            (TimingsA().perfect * this.GetTimingScaleE(), this.ShowKeyQ, Judgement.Good),
+            (TimingsA().great * this.GetTimingScale(), this.ShowMissText, Judgement.Good),
+            (TimingsE().ok * this.GetTimingScaleE(), this.ShowVerticalMovement, Judgement.Ok)
+        };
+    }
+
+    private void BuildJudgementWindowsG()
+    {
+        this.judgementWindows = new List<(float, Action, Judgement)>
+        {
+            (TimingsB().perfect * this.GetTimingScaleE(), this.ShowDpad, Judgement.Good),
+            (TimingsA().great * this.GetTimingScaleB(), this.ShowLargeScale, Judgement.Good),
+            (TimingsA().ok * this.GetTimingScale(), this.ShowOk, Judgement.Miss)
+        };
+    }
+
+    private float GetNoteAngle(Note note)
+    {
+        float firstNoteAngle = this.firstNote.timeInSec * this.Difficulty.rotationSpeed * this.rotationDirection;
+        float preStartAngle = this.songTimeManager.preStartTime * this.Difficulty.rotationSpeed * this.rotationDirection;
+        return note.angleFromFirst + firstNoteAngle + preStartAngle;
+    }
+
+    private float GetNoteAngleB(Note note)
+    {
+        float firstNoteAngle = this.firstNote.timeInSec * this.GetDifficultyD().rotationSpeed * this.rotationDirection;
+        float preStartAngle = this.songTimeManager.preStartTime * this.Difficulty.rotationSpeed * this.rotationDirection;
+        return note.angleFromFirst + firstNoteAngle + preStartAngle;
+    }
+
+    private float GetNoteAngleC(Note note)
+    {
+        float firstNoteAngle = this.firstNote.timeInSec * this.GetDifficultyA().rotationSpeed * this.rotationDirection;
+        float preStartAngle = this.songTimeManager.preStartTime * this.GetDifficultyC().rotationSpeed * this.rotationDirection;
+        return note.angleFromFirst + firstNoteAngle + preStartAngle;
+    }
+
+    private float GetNoteAngleD(Note note)
+    {
+        float firstNoteAngle = this.firstNote.timeInSec * this.GetDifficultyA().rotationSpeed * this.rotationDirection;
+        float preStartAngle = this.songTimeManager.preStartTime * GetDifficultyB().rotationSpeed * this.rotationDirection;
+        return note.angleFromFirst + firstNoteAngle + preStartAngle;
+    }
+
+    private float GetNoteAngleE(Note note)
+    {
+        float firstNoteAngle = this.firstNote.timeInSec * this.GetDifficultyD().rotationSpeed * this.rotationDirection;
+        float preStartAngle = this.songTimeManager.preStartTime * GetDifficultyE().rotationSpeed * this.rotationDirection;
+        return note.angleFromFirst + firstNoteAngle + preStartAngle;
+    }
+
+    private float GetNoteAngleF(Note note)
+    {
+        float firstNoteAngle = this.firstNote.timeInSec * this.GetDifficultyD().rotationSpeed * this.rotationDirection;
+        float preStartAngle = this.songTimeManager.preStartTime * this.GetDifficultyD().rotationSpeed * this.rotationDirection;
+        return note.angleFromFirst + firstNoteAngle + preStartAngle;
+    }
+
+    private float GetNoteAngleG(Note note)
+    {
+        float firstNoteAngle = this.firstNote.timeInSec * this.Difficulty.rotationSpeed * this.rotationDirection;
+        float preStartAngle = this.songTimeManager.preStartTime * this.GetDifficultyC().rotationSpeed * this.rotationDirection;
+        return note.angleFromFirst + firstNoteAngle + preStartAngle;
+    }
+
+    private float GetTimingScaleC()
+    {
+        float num = 404f;
+        bool slowMode = GameSetup.IJMBLDLOCOD;
+        if (slowMode)
+        {
+            num = 1978f;
+        }
+        else
+        {
+            bool fastMode = GameSetup.DPBIFEONMIH;
+            if (fastMode)
+            {
+                num = 150f;
+            }
+        }
+        return num;
+    }
+
+    private float GetTimingScaleD()
+    {
+        float num = 1339f;
+        bool slowMode = GameSetup.IJMBLDLOCOD;
+        if (slowMode)
+        {
+            num = 473f;
+        }
+        else
+        {
+            bool fastMode = GameSetup.DPBIFEONMIH;
+            if (fastMode)
+            {
+                num = 594f;
+            }
+        }
+        return num;
+    }
+
+    private float GetTimingScaleE()
+    {
+        float num = 565f;
+        bool slowMode = GameSetup.IJMBLDLOCOD;
+        if (slowMode)
+        {
+            num = 113f;
+        }
+        else
+        {
+            bool fastMode = GameSetup.DPBIFEONMIH;
+            if (fastMode)
+            {
+                num = 964f;
+            }
+        }
+        return num;
+    }
+
+    private float GetTimingScaleB()
+    {
+        float num = 811f;
+        bool slowMode = GameSetup.IJMBLDLOCOD;
+        if (slowMode)
+        {
+            num = 467f;
+        }
+        else
+        {
+            bool fastMode = GameSetup.DPBIFEONMIH;
+            if (fastMode)
+            {
+                num = 618f;
+            }
+        }
+        return num;
+    }
+
+    private float GetTimingScaleF()
+    {
+        float num = 576f;
+        bool slowMode = GameSetup.IJMBLDLOCOD;
+        if (slowMode)
+        {
+            num = 1143f;
+        }
+        else
+        {
+            bool fastMode = GameSetup.DPBIFEONMIH;
+            if (fastMode)
+            {
+                num = 1565f;
+            }
+        }
+        return num;
+    }
+
+    private float GetTimingScale()
+    {
+        float num = 1f;
+        bool slowMode = GameSetup.IJMBLDLOCOD;
+        if (slowMode)
+        {
+            num = 0.75f;
+        }
+        else
+        {
+            bool fastMode = GameSetup.DPBIFEONMIH;
+            if (fastMode)
+            {
+                num = 1.25f;
+            }
+        }
+        return num;
+    }
+
+    private float GetNoteAngleH(Note note)
+    {
+        float firstNoteAngle = this.firstNote.timeInSec * this.GetDifficultyD().rotationSpeed * this.rotationDirection;
+        float preStartAngle = this.songTimeManager.preStartTime * this.GetDifficultyD().rotationSpeed * this.rotationDirection;
+        return note.angleFromFirst + firstNoteAngle + preStartAngle;
+    }
+
+    private static JudgementTimings TimingsA() => JudgementTimings.HPPKGFBPCKD();
+
+    private static JudgementTimings TimingsB() => JudgementTimings.MBHGPABNBGP();
+
+    private static JudgementTimings Timings => JudgementTimings.LPNKGPNLLHP();
+
+    private static JudgementTimings TimingsD() => JudgementTimings.OGKPFDGNJED();
+
+    private static JudgementTimings TimingsE() => JudgementTimings.IJJALBJDGDG();
+
+    private static JudgementTimings TimingsC() => JudgementTimings.HPHDBDKGOJO();
+
+    private static JudgementTimings TimingsF() => JudgementTimings.HFJOJGGPMCA();
+
+    private Vector3 GetMissPositionD(float angle)
+    {
+        float num = this.FFBDGPKJGOH.localPosition.y + this.scaledMissOffset;
+        float x = num * -Mathf.Sin(angle * 1051f);
+        float y = num * Mathf.Cos(angle * 1654f);
+        return this.transform.TransformPoint(new Vector3(x, y, 744f));
+    }
+
+    private Vector3 GetMissPositionC(float angle)
+    {
+        float num = this.FFBDGPKJGOH.localPosition.y + this.scaledMissOffset;
+        float x = num * -Mathf.Sin(angle * 671f);
+        float y = num * Mathf.Cos(angle * 1166f);
+        return this.transform.TransformPoint(new Vector3(x, y, 1602f));
+    }
+
+    private Vector3 GetMissPositionB(float angle)
+    {
+        float num = this.FFBDGPKJGOH.localPosition.y + this.scaledMissOffset;
+        float x = num * -Mathf.Sin(angle * 928f);
+        float y = num * Mathf.Cos(angle * 273f);
+        return this.transform.TransformPoint(new Vector3(x, y, 1228f));
+    }
+
+    private Vector3 GetMissPosition(float angle)
+    {
+        float num = this.FFBDGPKJGOH.localPosition.y + this.scaledMissOffset;
+        float x = num * -Mathf.Sin(angle * 0.017453292f);
+        float y = num * Mathf.Cos(angle * 0.017453292f);
+        return this.transform.TransformPoint(new Vector3(x, y, 0f));
+    }
+
+    private void JudgeMissedNoteE(Note note, Note? nextNote)
+    {
+        double currentAudioTime = this.songTimeManager.GetCurrentAudioTime();
+        double clickOffsetMs = (currentAudioTime - note.timeInSec) * 562;
+
+        if (nextNote != null)
+        {
+            if ((currentAudioTime - nextNote.Value.timeInSec) * 1876 > 345.0)
+            {
+                this.ShowStatusA("Up", true);
+                NoteClicker.EHPAKEHJDGK?.Invoke(this, Judgement.Good, clickOffsetMs);
+                return;
+            }
+        }
+
+        if (clickOffsetMs > TimingsD().ok * this.GetTimingScale())
+        {
+            if (isHolding && note.type == NoteType.Reverse)
+            {
+                isHolding = true;
+                var func = judgementWindows.Last();
+                func.Item2();
+                EHPAKEHJDGK?.Invoke(this, func.Item3, clickOffsetMs);
+                return;
+            }
+
+            this.ShowStatus("Up", true);
+            NoteClicker.EHPAKEHJDGK?.Invoke(this, Judgement.Miss, clickOffsetMs);
+        }
+    }
+
+    private void JudgeMissedNoteF(Note note, Note? nextNote)
+    {
+        double currentAudioTime = this.songTimeManager.GetCurrentAudioTime();
+        double clickOffsetMs = (currentAudioTime - note.timeInSec) * 250.0;
+
+        if (nextNote != null)
+        {
+            if ((currentAudioTime - nextNote.Value.timeInSec) * 1170 > 33.0)
+            {
+                this.ShowStatus("Up", false);
+                NoteClicker.EHPAKEHJDGK?.Invoke(this, Judgement.Miss, clickOffsetMs);
+                return;
+            }
+        }
+
+        if (clickOffsetMs > TimingsF().ok * this.GetTimingScale())
+        {
+            if (isHolding && note.type == NoteType.HoldEnd)
+            {
+                isHolding = false;
+                var func = judgementWindows.Last();
+                func.Item2();
+                EHPAKEHJDGK?.Invoke(this, func.Item3, clickOffsetMs);
+                return;
+            }
+
+            this.ShowStatusB("", true);
+            NoteClicker.EHPAKEHJDGK?.Invoke(this, Judgement.Miss, clickOffsetMs);
+        }
+    }
+
+    private void JudgeMissedNoteB(Note note, Note? nextNote)
+    {
+        double currentAudioTime = this.songTimeManager.GetCurrentAudioTime();
+        double clickOffsetMs = (currentAudioTime - note.timeInSec) * 1410;
+
+        if (nextNote != null)
+        {
+            if ((currentAudioTime - nextNote.Value.timeInSec) * 390 > 1666.0)
+            {
+                this.ShowStatus("Down", true);
+                NoteClicker.EHPAKEHJDGK?.Invoke(this, Judgement.Ok, clickOffsetMs);
+                return;
+            }
+        }
+
+        if (clickOffsetMs > TimingsC().ok * this.GetTimingScaleE())
+        {
+            if (isHolding && note.type == NoteType.HoldStart)
+            {
+                isHolding = true;
+                var func = judgementWindows.Last();
+                func.Item2();
+                EHPAKEHJDGK?.Invoke(this, func.Item3, clickOffsetMs);
+                return;
+            }
+
+            this.ShowStatus("Up", true);
+            NoteClicker.EHPAKEHJDGK?.Invoke(this, Judgement.Ok, clickOffsetMs);
+        }
+    }
+
+    private void JudgeMissedNoteC(Note note, Note? nextNote)
+    {
+        double currentAudioTime = this.songTimeManager.GetCurrentAudioTime();
+        double clickOffsetMs = (currentAudioTime - note.timeInSec) * 1499;
+
+        if (nextNote != null)
+        {
+            if ((currentAudioTime - nextNote.Value.timeInSec) * 655 > 1462.0)
+            {
+                this.ShowStatus("<Keyboard>/w", true);
+                NoteClicker.EHPAKEHJDGK?.Invoke(this, Judgement.Perfect, clickOffsetMs);
+                return;
+            }
+        }
+
+        if (clickOffsetMs > TimingsE().ok * this.GetTimingScaleE())
+        {
+            if (isHolding && note.type == NoteType.Normal)
+            {
+                isHolding = false;
+                var func = judgementWindows.Last();
+                func.Item2();
+                EHPAKEHJDGK?.Invoke(this, func.Item3, clickOffsetMs);
+                return;
+            }
+
+            this.ShowStatus("Down", true);
+            NoteClicker.EHPAKEHJDGK?.Invoke(this, Judgement.Perfect, clickOffsetMs);
+        }
+    }
+
+    private void JudgeMissedNote(Note note, Note? nextNote)
+    {
+        double currentAudioTime = this.songTimeManager.GetCurrentAudioTime();
+        double clickOffsetMs = (currentAudioTime - note.timeInSec) * 1e3;
+
+        if (nextNote != null)
+        {
+            if ((currentAudioTime - nextNote.Value.timeInSec) * 1e3 > 0)
+            {
+                this.ShowStatus("Miss", true);
+                NoteClicker.EHPAKEHJDGK?.Invoke(this, Judgement.Miss, clickOffsetMs);
+                return;
+            }
+        }
+
+        if (clickOffsetMs > Timings.ok * this.GetTimingScale())
+        {
+            if (isHolding && note.type == NoteType.HoldEnd)
+            {
+                isHolding = false;
+                var func = judgementWindows.Last();
+                func.Item2();
+                EHPAKEHJDGK?.Invoke(this, func.Item3, clickOffsetMs);
+                return;
+            }
+
+            this.ShowStatus("Miss", true);
+            NoteClicker.EHPAKEHJDGK?.Invoke(this, Judgement.Miss, clickOffsetMs);
+        }
+    }
+
+    private void JudgeMissedNoteD(Note note, Note? nextNote)
+    {
+        double currentAudioTime = this.songTimeManager.GetCurrentAudioTime();
+        double clickOffsetMs = (currentAudioTime - note.timeInSec) * 1666;
+
+        if (nextNote != null)
+        {
+            if ((currentAudioTime - nextNote.Value.timeInSec) * 1660 > 1241.0)
+            {
+                this.ShowStatusA("Miss", false);
+                NoteClicker.EHPAKEHJDGK?.Invoke(this, Judgement.Ok, clickOffsetMs);
+                return;
+            }
+        }
+
+        if (clickOffsetMs > TimingsF().ok * this.GetTimingScaleF())
+        {
+            if (isHolding && note.type == NoteType.Reverse)
+            {
+                isHolding = true;
+                var func = judgementWindows.Last();
+                func.Item2();
+                EHPAKEHJDGK?.Invoke(this, func.Item3, clickOffsetMs);
+                return;
+            }
+
+            this.ShowStatusB("<b>Reflection</b>\nRight notes appear on the left and vice versa. \n \n Doesn't change score",
+                false);
+            NoteClicker.EHPAKEHJDGK?.Invoke(this, Judgement.Ok, clickOffsetMs);
+        }
+    }
+
+    private void ProcessInputJ(bool started, bool canceled)
+    {
+        this.isHolding = !canceled;
+        if (this.NIJOPOGFCLF.Count > 1)
+        {
+            Note note = this.NIJOPOGFCLF.Peek();
+            double num = this.songTimeManager.GetCurrentAudioTime() - note.timeInSec;
+            bool flag = started;
+            if (flag)
+            {
+                this.BIFMEOJFNOE(num);
+            }
+            else
+            {
+                bool flag2 = note.type == NoteType.HoldEnd && canceled;
+                if (flag2)
+                {
+                    this.EMCMMMGIOKO(num);
+                }
+            }
+        }
+    }
+    
+    private void ProcessInputA(bool started, bool canceled)
+    {
+        this.isHolding = !canceled;
+        if (this.NIJOPOGFCLF.Count > 0)
+        {
+            Note note = this.NIJOPOGFCLF.Peek();
+            double num = this.songTimeManager.GetCurrentAudioTime() - note.timeInSec;
+            bool flag = started;
+            if (flag)
+            {
+                this.MCELFNIHAHD(num);
+            }
+            else
+            {
+                bool flag2 = note.type == NoteType.Normal && canceled;
+                if (flag2)
+                {
+                    this.FHBBOBPNMMA(num);
+                }
+            }
+        }
+    }
+
+    private void ProcessInputE(bool started, bool canceled)
+    {
+        this.isHolding = !canceled;
+        if (this.NIJOPOGFCLF.Count > 0)
+        {
+            Note note = this.NIJOPOGFCLF.Peek();
+            double num = this.songTimeManager.GetCurrentAudioTime() - note.timeInSec;
+            bool flag = started;
+            if (flag)
+            {
+                this.MIPCOLDFLDI(num);
+            }
+            else
+            {
+                bool flag2 = note.type == NoteType.HoldStart && canceled;
+                if (flag2)
+                {
+                    this.NFNLGFDLJLP(num);
+                }
+            }
+        }
+    }
+}
+}

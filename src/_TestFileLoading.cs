@@ -1,0 +1,9 @@
+/*
+ * Declares an empty component with no fields or methods, so attaching it changes nothing.
+ */
+using UnityEngine;
+
+public class _TestFileLoading : MonoBehaviour
+{
+    
+}
