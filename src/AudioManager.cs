@@ -112,7 +112,7 @@ public static class AudioManager
 		playingAudioSources.Add(src);
 		// The release time is the clip length divided by pitch: a 2 s clip at pitch 0.5 returns
 		// its source after 4 s. The wait follows the time scale.
-		WaitUtils.Wait(clip.length / pitch, ignoreTimeScale: false, delegate
+		WaitUtils.Wait(clip.length / pitch, scaled: true, delegate
 		{
 			playingAudioSources.Remove(src);
 			freeAudioSources.Enqueue(src);

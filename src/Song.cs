@@ -85,7 +85,7 @@ public class Song : ScriptableObject
         float currentBpm = bpm;
         foreach (TimingPoint timingPoint in timingPoints)
         {
-            if (time >= timingPoint.time)
+            if (time >= timingPoint.timeInSec)
             {
                 currentBpm = timingPoint.bpm;
             }

@@ -16,7 +16,7 @@ namespace DentedPixel
 
     public static JudgementTimings GetForCurrentDifficulty()
     {
-      return DifficultySettings.IsHard ? JudgementTimings.Hard : (DifficultySettings.IsEasy ? JudgementTimings.Easy : JudgementTimings.Normal);
+      return GameModifiers.Rough ? JudgementTimings.Hard : (GameModifiers.Easy ? JudgementTimings.Easy : JudgementTimings.Normal);
     }
 
     public static JudgementTimings Normal

@@ -1,0 +1,5 @@
+public enum NoteSide
+{
+    Right = 0,
+    Left = 1
+}

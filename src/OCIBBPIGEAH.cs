@@ -1,0 +1,5 @@
+public static class OCIBBPIGEAH
+{
+    public static bool FIGPDDJABNH;
+    public static bool OACPHOCEHLH;
+}

@@ -1,0 +1,10 @@
+namespace UnityTemplateProjects
+{
+    public enum Judgement
+    {
+        Perfect,
+        Good,
+        Ok,
+        Miss
+    }
+}

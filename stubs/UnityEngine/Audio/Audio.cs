@@ -1,0 +1,168 @@
+// Stand-in for Unity's audio: AudioClip holds real samples; AudioSource plays nothing aloud but keeps
+// real time (time, isPlaying, pitch, pause) from the player loop; AudioSettings.dspTime advances with
+// it; GetSpectrumData analyses the clip's samples at the current time. Mixer parameters are kept.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+
+namespace UnityEngine
+{
+    public enum AudioDataLoadState { Unloaded, Loading, Loaded, Failed }
+    public enum AudioType { UNKNOWN, WAV, MPEG, OGGVORBIS }
+    public enum FFTWindow { Rectangular, Triangle, Hamming, Hanning, Blackman, BlackmanHarris }
+
+    public sealed class AudioClip : Object
+    {
+        float[] data = new float[0];
+        public int channels { get; private set; } = 1;
+        public int frequency { get; private set; } = 44100;
+        public int samples => data.Length / Math.Max(1, channels);
+        public float length => samples / (float)frequency;
+        public AudioDataLoadState loadState => AudioDataLoadState.Loaded;
+        public bool preloadAudioData => true;
+        public bool LoadAudioData() => true;
+        public bool UnloadAudioData() => true;
+
+        public static AudioClip Create(string name, int lengthSamples, int channels, int frequency, bool stream)
+            => new AudioClip { name = name, channels = channels, frequency = frequency, data = new float[lengthSamples * channels] };
+
+        /// <summary>Copies interleaved samples from the given sample frame into the array.</summary>
+        public bool GetData(float[] buffer, int offsetSamples)
+        {
+            int start = offsetSamples * channels;
+            for (int i = 0; i < buffer.Length; i++) buffer[i] = data.Length == 0 ? 0 : data[(start + i) % data.Length];
+            return true;
+        }
+
+        public bool SetData(float[] buffer, int offsetSamples)
+        {
+            int start = offsetSamples * channels;
+            for (int i = 0; i < buffer.Length && start + i < data.Length; i++) data[start + i] = buffer[i];
+            return true;
+        }
+    }
+
+    public class AudioBehaviour : Behaviour { }
+
+    public class AudioSource : AudioBehaviour
+    {
+        AudioClip clipValue;
+        double position;
+        bool playing, paused;
+        double startAt = -1;
+
+        public AudioClip clip { get => clipValue; set { clipValue = value; position = 0; } }
+        public float volume { get; set; } = 1;
+        public float pitch { get; set; } = 1;
+        public bool loop { get; set; }
+        public bool mute { get; set; }
+        public bool playOnAwake { get; set; } = true;
+        public float panStereo { get; set; }
+        public float spatialBlend { get; set; }
+        public int priority { get; set; } = 128;
+        public bool ignoreListenerPause { get; set; }
+        public Audio.AudioMixerGroup outputAudioMixerGroup { get; set; }
+        public bool isPlaying => playing && !paused;
+        public float time
+        {
+            get => (float)position;
+            set => position = clipValue == null ? 0 : Math.Max(0, Math.Min(value, clipValue.length));
+        }
+        public int timeSamples { get => clipValue == null ? 0 : (int)(position * clipValue.frequency); set => time = clipValue == null ? 0 : value / (float)clipValue.frequency; }
+
+        void Awake() => EngineLoop.PreUpdate += Tick;
+        void OnEnable() { if (playOnAwake && clipValue != null && !playing) Play(); }
+        void OnDestroy() => EngineLoop.PreUpdate -= Tick;
+
+        public void Play() { if (clipValue == null) return; playing = true; paused = false; startAt = -1; }
+        public void Play(ulong delay) => Play();
+        public void PlayDelayed(float delay) { Play(); startAt = AudioSettings.dspTime + delay; }
+        public void PlayScheduled(double dspTime) { Play(); startAt = dspTime; }
+        public void Pause() { if (playing) paused = true; }
+        public void UnPause() => paused = false;
+        public void Stop() { playing = false; paused = false; position = 0; }
+        public void PlayOneShot(AudioClip c, float volumeScale = 1) { }
+        public static void PlayClipAtPoint(AudioClip c, Vector3 position, float volume = 1) { }
+
+        void Tick()
+        {
+            if (!playing || paused || clipValue == null || destroyed) return;
+            if (AudioListener.pause && !ignoreListenerPause) return;
+            if (startAt >= 0) { if (AudioSettings.dspTime < startAt) return; startAt = -1; }
+            position += Time.unscaledDeltaTime * pitch;
+            if (position >= clipValue.length)
+            {
+                if (loop && clipValue.length > 0) position %= clipValue.length;
+                else { playing = false; position = 0; }
+            }
+        }
+
+        /// <summary>The magnitude spectrum (a plain DFT over a Hann window) of the clip around the current time.</summary>
+        public void GetSpectrumData(float[] samples, int channel, FFTWindow window)
+        {
+            int n = samples.Length * 2;
+            var buffer = new float[n * (clipValue?.channels ?? 1)];
+            Array.Clear(samples, 0, samples.Length);
+            if (clipValue == null || !isPlaying) return;
+            clipValue.GetData(buffer, Math.Max(0, timeSamples - n / 2));
+            int ch = clipValue.channels;
+            for (int k = 0; k < samples.Length; k++)
+            {
+                double re = 0, im = 0;
+                for (int i = 0; i < n; i++)
+                {
+                    double w = 0.5 - 0.5 * Math.Cos(2 * Math.PI * i / (n - 1));
+                    double v = buffer[i * ch + Math.Min(channel, ch - 1)] * w;
+                    re += v * Math.Cos(2 * Math.PI * k * i / n);
+                    im -= v * Math.Sin(2 * Math.PI * k * i / n);
+                }
+                samples[k] = (float)(Math.Sqrt(re * re + im * im) / n * volume);
+            }
+        }
+
+        public void GetOutputData(float[] samples, int channel)
+        {
+            Array.Clear(samples, 0, samples.Length);
+            if (clipValue == null || !isPlaying) return;
+            var buffer = new float[samples.Length * clipValue.channels];
+            clipValue.GetData(buffer, timeSamples);
+            for (int i = 0; i < samples.Length; i++) samples[i] = buffer[i * clipValue.channels] * volume;
+        }
+    }
+
+    public class AudioListener : AudioBehaviour
+    {
+        public static bool pause { get; set; }
+        public static float volume { get; set; } = 1;
+    }
+
+    public static class AudioSettings
+    {
+        public static double dspTime => Time.unscaledTimeAsDouble;
+        public static int outputSampleRate => 48000;
+        public static void GetDSPBufferSize(out int bufferLength, out int numBuffers) { bufferLength = 1024; numBuffers = 4; }
+    }
+}
+
+namespace UnityEngine.Audio
+{
+    public class AudioMixerGroup : Object
+    {
+        public AudioMixer audioMixer { get; internal set; }
+    }
+
+    public class AudioMixer : Object
+    {
+        readonly Dictionary<string, float> parameters = new Dictionary<string, float>();
+        readonly List<AudioMixerGroup> groups = new List<AudioMixerGroup>();
+        public AudioMixer(params string[] groupNames)
+        {
+            name = "MasterMixer";
+            foreach (string g in groupNames.Prepend("Master")) groups.Add(new AudioMixerGroup { name = g, audioMixer = this });
+        }
+        public bool SetFloat(string name, float value) { parameters[name] = value; return true; }
+        public bool GetFloat(string name, out float value) => parameters.TryGetValue(name, out value);
+        public bool ClearFloat(string name) => parameters.Remove(name);
+        public AudioMixerGroup[] FindMatchingGroups(string subPath) => groups.Where(g => g.name.Contains(subPath)).ToArray();
+    }
+}
