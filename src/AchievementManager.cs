@@ -97,7 +97,7 @@ public class AchievementManager : MonoBehaviour
 		currentScene = SceneManager.GetActiveScene().buildIndex;
 		// When achievements are disabled in scene 2 or 4, nothing is loaded or hooked. OnDestroy
 		// repeats this same test to skip its unhooking.
-		if ((currentScene == 2 && GameSettings.AchievementsDisabled) || (currentScene == 4 && GameSettings.AchievementsDisabled))
+		if ((currentScene == 2 && GameModifiers.Auto) || (currentScene == 4 && GameModifiers.Auto))
 		{
 			return;
 		}
@@ -137,7 +137,7 @@ public class AchievementManager : MonoBehaviour
 
 	private void OnDestroy()
 	{
-		if ((currentScene == 2 && GameSettings.AchievementsDisabled) || (currentScene == 4 && GameSettings.AchievementsDisabled))
+		if ((currentScene == 2 && GameModifiers.Auto) || (currentScene == 4 && GameModifiers.Auto))
 		{
 			return;
 		}

@@ -34,7 +34,7 @@ public class AutoModInput : MonoBehaviour
         leftDisc = noteClickerLeft.GetComponent<DiscController>();
         
         yield return null;
-        if (!GameMods.Auto)
+        if (!GameModifiers.Auto)
         {
             enabled = false;
             yield break;
@@ -42,13 +42,13 @@ public class AutoModInput : MonoBehaviour
         
         touchInput.enabled = buttonInput.enabled = false;
 
-        leftQueue = new System.Collections.Generic.Queue<Note>(noteClickerLeft.Queue);
-        rightQueue = new System.Collections.Generic.Queue<Note>(noteClickerRight.Queue);
+        leftQueue = new System.Collections.Generic.Queue<Note>(noteClickerLeft.NIJOPOGFCLF);
+        rightQueue = new System.Collections.Generic.Queue<Note>(noteClickerRight.NIJOPOGFCLF);
     }
 
     private void Update()
     {
-        if (!GameMods.Auto)
+        if (!GameModifiers.Auto)
             return;
 
         float time = (float)timeManager.GetCurrentAudioTime();
@@ -89,7 +89,7 @@ public class AutoModInput : MonoBehaviour
         var disc = right ? rightDisc : leftDisc;
         disc.StartInput();
 
-        clicker.SendInputData(keyDown: true);
+        clicker.OCEFIMHFECP(true, false);
     }
 
     private void EndInput(bool right)
@@ -98,6 +98,6 @@ public class AutoModInput : MonoBehaviour
         var disc = right ? rightDisc : leftDisc;
         disc.EndInput();
 
-        clicker.SendInputData(keyUp: true);
+        clicker.OCEFIMHFECP(false, true);
     }
 }

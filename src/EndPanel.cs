@@ -59,14 +59,14 @@ public class EndPanel : MonoBehaviour
 
         pbGameObject.SetActive(pb);
         
-        button_AUTO.SetActive(GameplayData.Auto);
-        button_NOFAIL.SetActive(GameplayData.NoFail);
-        button_SLOWDOWN.SetActive(GameplayData.Slowdown);
-        button_EASY.SetActive(GameplayData.Easy);
-        button_MIRROR.SetActive(GameplayData.Mirror);
-        button_NOHOLD.SetActive(GameplayData.NoHold);
-        button_SPEEDUP.SetActive(GameplayData.SpeedUp);
-        button_HARD.SetActive(GameplayData.Hard);
-        mods.SetActive(GameplayData.ActiveModCount() > 0);
+        button_AUTO.SetActive(GameModifiers.Auto);
+        button_NOFAIL.SetActive(GameModifiers.NoFail);
+        button_SLOWDOWN.SetActive(GameModifiers.Drowsy);
+        button_EASY.SetActive(GameModifiers.Easy);
+        button_MIRROR.SetActive(GameModifiers.Reflection);
+        button_NOHOLD.SetActive(GameModifiers.NoHold);
+        button_SPEEDUP.SetActive(GameModifiers.Rapid);
+        button_HARD.SetActive(GameModifiers.Rough);
+        mods.SetActive(GameModifiers.CountActive() > 0);
     }
 }

@@ -98,7 +98,7 @@ public class GameEnd : MonoBehaviour
 
         if (isPlaytest)
         {
-            GameplayData.NoFail = false;
+            GameModifiers.NoFail = false;
 
             //Restart
             CustomSong song = (CustomSong) timeManager.song;

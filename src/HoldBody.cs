@@ -87,7 +87,7 @@ public class HoldBody : MonoBehaviour
 
         CalculateAngles();
         ChangeAlpha(1);
-        noteClicker.OnNoteMiss += GreyOutOnMiss;
+        noteClicker.OOEFIFCJFNO += GreyOutOnMiss;
     }
 
     public void Init(HoldBody parentHoldBody)
@@ -114,7 +114,7 @@ public class HoldBody : MonoBehaviour
     {
         if (noteClicker != null)
         {
-            noteClicker.OnNoteMiss -= GreyOutOnMiss;
+            noteClicker.OOEFIFCJFNO -= GreyOutOnMiss;
         }
     }
 

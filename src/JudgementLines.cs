@@ -18,8 +18,8 @@ public class JudgementLines : MonoBehaviour
     private float TimingMultiplier()
     {
         float timingMultiplier = 1f;
-        if (GameMods.SlowDown) timingMultiplier = 0.75f;
-        else if (GameMods.SpeedUp) timingMultiplier = 1.25f;
+        if (GameModifiers.Drowsy) timingMultiplier = 0.75f;
+        else if (GameModifiers.Rapid) timingMultiplier = 1.25f;
         return timingMultiplier;
     }
 
@@ -55,12 +55,12 @@ public class JudgementLines : MonoBehaviour
         }
         spawnedJudgementLines.Clear();
 
-        NoteClicker.HittedNote += SpawnJudgementLine;
+        NoteClicker.EHPAKEHJDGK += SpawnJudgementLine;
     }
 
     private void OnDisable()
     {
-        NoteClicker.HittedNote -= SpawnJudgementLine;
+        NoteClicker.EHPAKEHJDGK -= SpawnJudgementLine;
     }
 
     private void SpawnJudgementLine(NoteClicker _, Judgement judgement, double offset)

@@ -105,55 +105,55 @@ public class MapCompletionAchievement : Achievement, IMapEndAchievement
         if (map.requireMods)
         {
             if (map.needsAuto)
-                if (ModifierSystem.Auto == false) return;
+                if (GameModifiers.Auto == false) return;
 
             if (map.needsNoFail)
-                if (ModifierSystem.NoFail == false) return;
+                if (GameModifiers.NoFail == false) return;
 
             if (map.needsSlowdown)
-                if (ModifierSystem.Slowdown == false) return;
+                if (GameModifiers.Drowsy == false) return;
 
             if (map.needsSpeedup)
-                if (ModifierSystem.Speedup == false) return;
+                if (GameModifiers.Rapid == false) return;
 
             if (map.needsNoHold)
-                if (ModifierSystem.NoHold == false) return;
+                if (GameModifiers.NoHold == false) return;
 
             if (map.needsEasy)
-                if (ModifierSystem.Easy == false) return;
+                if (GameModifiers.Easy == false) return;
 
             if (map.needsHard)
-                if (ModifierSystem.Hard == false) return;
+                if (GameModifiers.Rough == false) return;
 
             if (map.needsMirror)
-                if (ModifierSystem.Mirror == false) return;
+                if (GameModifiers.Reflection == false) return;
         }
 
         if (map.disallowMods)
         {
             if (map.disallowAuto)
-                if (ModifierSystem.Auto == true) return;
+                if (GameModifiers.Auto == true) return;
 
             if (map.disallowNoFail)
-                if (ModifierSystem.NoFail == true) return;
+                if (GameModifiers.NoFail == true) return;
 
             if (map.disallowSlowdown)
-                if (ModifierSystem.Slowdown == true) return;
+                if (GameModifiers.Drowsy == true) return;
 
             if (map.disallowSpeedup)
-                if (ModifierSystem.Speedup == true) return;
+                if (GameModifiers.Rapid == true) return;
 
             if (map.disallowNoHold)
-                if (ModifierSystem.NoHold == true) return;
+                if (GameModifiers.NoHold == true) return;
 
             if (map.disallowEasy)
-                if (ModifierSystem.Easy == true) return;
+                if (GameModifiers.Easy == true) return;
 
             if (map.disallowHard)
-                if (ModifierSystem.Hard == true) return;
+                if (GameModifiers.Rough == true) return;
 
             if (map.disallowMirror)
-                if (ModifierSystem.Mirror == true) return;
+                if (GameModifiers.Reflection == true) return;
         }
 
         map.completed = true;

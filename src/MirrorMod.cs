@@ -7,7 +7,7 @@ public class MirrorMod : MonoBehaviour
 
     private void Start()
     {
-        if (!GameMods.Mirror)
+        if (!GameModifiers.Reflection)
             return;
 
         var cachedLeft = leftCircle.position;

@@ -50,8 +50,8 @@ public class MobileTutorial : MonoBehaviour
     private void Start()
     {
         startAlpha = leftTap.alpha;
-        leftClicker.KeyDown += () => ScaleIcon(false);
-        rightClicker.KeyDown += () => ScaleIcon(true);
+        leftClicker.AMNLIJBAAMG += () => ScaleIcon(false);
+        rightClicker.AMNLIJBAAMG += () => ScaleIcon(true);
 
         leftStartScale = leftTap.transform.localScale;
         rightStartScale = rightTap.transform.localScale;
@@ -69,14 +69,14 @@ public class MobileTutorial : MonoBehaviour
     private void Update()
     {
         float currentTime = (float)timeManager.GetCurrentAudioTime();
-        FadeIcons(rightClicker.Queue, currentTime);
-        FadeIcons(leftClicker.Queue, currentTime);
+        FadeIcons(rightClicker.NIJOPOGFCLF, currentTime);
+        FadeIcons(leftClicker.NIJOPOGFCLF, currentTime);
     }
 
     private void FadeIcons(System.Collections.Generic.Queue<Note> queue, float currentTime) 
     {
         bool appear = false;
-        bool right = queue == rightClicker.Queue;
+        bool right = queue == rightClicker.NIJOPOGFCLF;
         if (queue.Count > 0)
         {
             var note = queue.Peek();

@@ -25,31 +25,31 @@ public class ModCountAchievement : Achievement, IMapEndAchievement
 	private static int CountMods()
 	{
 		int num = 0;
-		if (GameSettings.Modifier1)
+		if (GameModifiers.NoFail)
 		{
 			num++;
 		}
-		if (GameSettings.Modifier2)
+		if (GameModifiers.Drowsy)
 		{
 			num++;
 		}
-		if (GameSettings.Modifier3)
+		if (GameModifiers.Rapid)
 		{
 			num++;
 		}
-		if (GameSettings.Modifier4)
+		if (GameModifiers.NoHold)
 		{
 			num++;
 		}
-		if (GameSettings.Modifier5)
+		if (GameModifiers.Easy)
 		{
 			num++;
 		}
-		if (GameSettings.Modifier6)
+		if (GameModifiers.Rough)
 		{
 			num++;
 		}
-		if (GameSettings.Modifier7)
+		if (GameModifiers.Reflection)
 		{
 			num++;
 		}

@@ -30,14 +30,14 @@ public class ModToggle : MonoBehaviour
         var toggle = GetComponent<Toggle>();
         toggle.isOn = modName switch
         {
-            ModName.Auto => GameMods.Auto,
-            ModName.NoFail => GameMods.NoFail,
-            ModName.SlowDown => GameMods.SlowDown,
-            ModName.SpeedUp => GameMods.SpeedUp,
-            ModName.NoHold => GameMods.NoHold,
-            ModName.Easy => GameMods.Easy,
-            ModName.Hard => GameMods.Hard,
-            ModName.Mirror => GameMods.Mirror,
+            ModName.Auto => GameModifiers.Auto,
+            ModName.NoFail => GameModifiers.NoFail,
+            ModName.SlowDown => GameModifiers.Drowsy,
+            ModName.SpeedUp => GameModifiers.Rapid,
+            ModName.NoHold => GameModifiers.NoHold,
+            ModName.Easy => GameModifiers.Easy,
+            ModName.Hard => GameModifiers.Rough,
+            ModName.Mirror => GameModifiers.Reflection,
             _ => false
         };
     }
@@ -46,14 +46,14 @@ public class ModToggle : MonoBehaviour
     {
         switch (modName)
         {
-            case ModName.Auto: GameMods.Auto = state; break;
-            case ModName.NoFail:  GameMods.NoFail = state; break;
-            case ModName.SlowDown: GameMods.SlowDown = state; break;
-            case ModName.SpeedUp: GameMods.SpeedUp = state; break;
-            case ModName.NoHold: GameMods.NoHold = state; break;
-            case ModName.Easy: GameMods.Easy = state; break;
-            case ModName.Hard: GameMods.Hard = state; break;
-            case ModName.Mirror: GameMods.Mirror = state; break;
+            case ModName.Auto: GameModifiers.Auto = state; break;
+            case ModName.NoFail:  GameModifiers.NoFail = state; break;
+            case ModName.SlowDown: GameModifiers.Drowsy = state; break;
+            case ModName.SpeedUp: GameModifiers.Rapid = state; break;
+            case ModName.NoHold: GameModifiers.NoHold = state; break;
+            case ModName.Easy: GameModifiers.Easy = state; break;
+            case ModName.Hard: GameModifiers.Rough = state; break;
+            case ModName.Mirror: GameModifiers.Reflection = state; break;
             default: throw new ArgumentOutOfRangeException();
         }
 
@@ -70,14 +70,14 @@ public class ModToggle : MonoBehaviour
     {
         string desc = modName switch
         {
-            ModName.Auto => GameMods.AutoDescription,
-            ModName.NoFail => GameMods.NoFailDescription,
-            ModName.SlowDown => GameMods.SlowDownDescription,
-            ModName.SpeedUp => GameMods.SpeedUpDescription,
-            ModName.NoHold => GameMods.NoHoldDescription,
-            ModName.Easy => GameMods.EasyDescription,
-            ModName.Hard => GameMods.HardDescription,
-            ModName.Mirror => GameMods.MirrorDescription,
+            ModName.Auto => GameModifiers.AutoDescription,
+            ModName.NoFail => GameModifiers.NoFailDescription,
+            ModName.SlowDown => GameModifiers.DrowsyDescription,
+            ModName.SpeedUp => GameModifiers.RapidDescription,
+            ModName.NoHold => GameModifiers.NoHoldDescription,
+            ModName.Easy => GameModifiers.EasyDescription,
+            ModName.Hard => GameModifiers.RoughDescription,
+            ModName.Mirror => GameModifiers.ReflectionDescription,
             _ => ""
         };
         modsPanel.ShowDescription(desc);

@@ -19,6 +19,6 @@ public class ModsCounter : MonoBehaviour
 
     private void UpdateUI()
     {
-        modCountText.text = GameMods.ActiveModCount().ToString();
+        modCountText.text = GameModifiers.CountActive().ToString();
     }
 }

@@ -50,8 +50,8 @@ public class NoteSpawner : MonoBehaviour
     /// Nothing gives 3 and Speed Boost gives 1.5; Double or Nothing wins if both are active.
     /// </summary>
     private float noteAppearTime =>
-        GameModifiers.IsDoubleOrNothingActive ? difficultySettings.noteAppearTime * 1.5f :
-        GameModifiers.IsSpeedBoostActive ? difficultySettings.noteAppearTime * 0.75f : difficultySettings.noteAppearTime;
+        GameModifiers.Easy ? difficultySettings.noteAppearTime * 1.5f :
+        GameModifiers.Rough ? difficultySettings.noteAppearTime * 0.75f : difficultySettings.noteAppearTime;
 
     //The starting angle of the first note
     private float startingAngle;
@@ -89,7 +89,7 @@ public class NoteSpawner : MonoBehaviour
         spawnedNotes = new Queue<Note>();
 
         // A click only raises a counter; the despawn itself happens in Update, one note per frame.
-        noteClicker.OnNoteClicked += () => notesToDiscard++;
+        noteClicker.AMNLIJBAAMG += () => notesToDiscard++;
         isFirstNote = true;
 
         cursorRotator = cursorRotation.GetComponentInChildren<CursorRotator>();
@@ -141,7 +141,7 @@ public class NoteSpawner : MonoBehaviour
 
     private void OnDisable()
     {
-        noteClicker.OnNoteClicked -= TryDiscardFrontNote;
+        noteClicker.AMNLIJBAAMG -= TryDiscardFrontNote;
     }
 
     private void Update()
@@ -251,7 +251,7 @@ public class NoteSpawner : MonoBehaviour
             {
                 // Under Double Time, the chart note itself is changed to Normal and spawned as
                 // one, and the HoldEnd case drops the matching end.
-                if (GameModifiers.IsDoubleTimeActive)
+                if (GameModifiers.NoHold)
                 {
                     note.type = NoteType.Normal;
                     return CreateNote(note, angle, dir);
@@ -281,7 +281,7 @@ public class NoteSpawner : MonoBehaviour
 
             case NoteType.HoldEnd:
             {
-                if (GameModifiers.IsDoubleTimeActive)
+                if (GameModifiers.NoHold)
                 {
                     return null;
                 }

@@ -15,12 +15,12 @@ public class SpeedMods : MonoBehaviour
     private void Awake()
     {
         normalSnapshot.TransitionTo(0f);
-        if (GameMods.SlowDown)
+        if (GameModifiers.Drowsy)
         {
             source.pitch = 0.75f;
             Time.timeScale = 0.75f;
         }
-        else if (GameMods.SpeedUp)
+        else if (GameModifiers.Rapid)
         {
             wetSnapshot.TransitionTo(0f);
             musicMixer.SetFloat(pitchStr, 0.8f);

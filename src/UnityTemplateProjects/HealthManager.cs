@@ -31,14 +31,14 @@ namespace UnityTemplateProjects {
 
         private void Start() {
             health = maxHealth;
-            NoteClicker.OnNoteClick += AddHealthOnGood_OrRemoveOnBad;
+            NoteClicker.EHPAKEHJDGK += AddHealthOnGood_OrRemoveOnBad;
             PauseDownCountIsRunning = false;
             Note lastNote = timeManager.song.leftDiscNotes.Concat(timeManager.song.rightDiscNotes).OrderBy(note => note.time).First();
             _countDownStartTime = lastNote.timeInSec;
         }
         
         private void OnDisable() {
-            NoteClicker.OnNoteClick -= AddHealthOnGood_OrRemoveOnBad;
+            NoteClicker.EHPAKEHJDGK -= AddHealthOnGood_OrRemoveOnBad;
         }
 
         private void AddHealthOnGood_OrRemoveOnBad(NoteClicker clicker, Judgement judgement, double diff) {
@@ -74,7 +74,7 @@ namespace UnityTemplateProjects {
             
             health = Mathf.Max(health, 0);
 
-            if (health <= 0f && !GameplayModifiers.NoFail && !GameplayModifiers.GodMode) {
+            if (health <= 0f && !GameModifiers.NoFail && !GameModifiers.Auto) {
                 PauseDownCountIsRunning = true;
                 OnLose?.Invoke();
             }

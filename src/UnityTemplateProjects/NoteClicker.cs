@@ -56,7 +56,7 @@ public class NoteClicker : MonoBehaviour
             : songTimeManager.song.leftDiscNotes).OrderBy(note => note.timeInSec);
 
         this.NIJOPOGFCLF = new Queue<Note>(queue);
-        if (GameSetup.CKDNIDBPPGM)
+        if (GameModifiers.NoHold)
         {
             this.NIJOPOGFCLF =
                 new Queue<Note>(this.NIJOPOGFCLF.Where(note => note.type != NoteType.HoldEnd).ToQueue<Note>());
@@ -224,7 +224,7 @@ public class NoteClicker : MonoBehaviour
             : this.GetSongA().leftDiscNotes).OrderBy(note => note.timeInSec);
 
         this.NIJOPOGFCLF = new Queue<Note>(queue);
-        if (GameSetup.CKDNIDBPPGM)
+        if (GameModifiers.NoHold)
         {
             this.NIJOPOGFCLF =
                 new Queue<Note>(this.NIJOPOGFCLF.Where(note => note.type != NoteType.HoldEnd).ToQueue<Note>());
@@ -244,7 +244,7 @@ public class NoteClicker : MonoBehaviour
             : songTimeManager.song.leftDiscNotes).OrderBy(note => note.timeInSec);
 
         this.NIJOPOGFCLF = new Queue<Note>(queue);
-        if (GameSetup.CKDNIDBPPGM)
+        if (GameModifiers.NoHold)
         {
             this.NIJOPOGFCLF =
                 new Queue<Note>(this.NIJOPOGFCLF.Where(note => note.type != NoteType.HoldEnd).ToQueue<Note>());
@@ -264,7 +264,7 @@ public class NoteClicker : MonoBehaviour
                 : songTimeManager.song.leftDiscNotes).OrderBy(note => note.timeInSec);
 
         this.NIJOPOGFCLF = new Queue<Note>(queue);
-        if (GameSetup.CKDNIDBPPGM)
+        if (GameModifiers.NoHold)
         {
             this.NIJOPOGFCLF =
                 new Queue<Note>(this.NIJOPOGFCLF.Where(note => note.type != NoteType.HoldEnd).ToQueue<Note>());
@@ -289,7 +289,7 @@ public class NoteClicker : MonoBehaviour
                 : songTimeManager.song.leftDiscNotes).OrderBy(note => note.timeInSec);
 
         this.NIJOPOGFCLF = new Queue<Note>(queue);
-        if (GameSetup.CKDNIDBPPGM)
+        if (GameModifiers.NoHold)
         {
             this.NIJOPOGFCLF =
                 new Queue<Note>(this.NIJOPOGFCLF.Where(note => note.type != NoteType.HoldEnd).ToQueue<Note>());
@@ -310,7 +310,7 @@ public class NoteClicker : MonoBehaviour
                 : songTimeManager.song.leftDiscNotes).OrderBy(note => note.timeInSec);
 
         this.NIJOPOGFCLF = new Queue<Note>(queue);
-        if (GameSetup.CKDNIDBPPGM)
+        if (GameModifiers.NoHold)
         {
             this.NIJOPOGFCLF =
                 new Queue<Note>(this.NIJOPOGFCLF.Where(note => note.type != NoteType.HoldEnd).ToQueue<Note>());
@@ -330,7 +330,7 @@ public class NoteClicker : MonoBehaviour
                 : this.GetSongA().leftDiscNotes).OrderBy(note => note.timeInSec);
 
         this.NIJOPOGFCLF = new Queue<Note>(queue);
-        if (GameSetup.CKDNIDBPPGM)
+        if (GameModifiers.NoHold)
         {
             this.NIJOPOGFCLF =
                 new Queue<Note>(this.NIJOPOGFCLF.Where(note => note.type != NoteType.HoldEnd).ToQueue<Note>());
@@ -350,7 +350,7 @@ public class NoteClicker : MonoBehaviour
                 : songTimeManager.song.leftDiscNotes).OrderBy(note => note.timeInSec);
 
         this.NIJOPOGFCLF = new Queue<Note>(queue);
-        if (GameSetup.CKDNIDBPPGM)
+        if (GameModifiers.NoHold)
         {
             this.NIJOPOGFCLF =
                 new Queue<Note>(this.NIJOPOGFCLF.Where(note => note.type != NoteType.HoldEnd).ToQueue<Note>());
@@ -458,7 +458,7 @@ public class NoteClicker : MonoBehaviour
             .Play(this.statusText.LeanColor(Color.clear, this.statusTextDisappearTween.time))
             .setDelay(this.statusTextDisappearDelay);
         Note note = this.DequeueNote();
-        int score = ScoreManager.AEEAHKNAOJN;
+        int score = ScoreManager.combo;
         bool flag = isMiss;
         if (flag)
         {
@@ -494,7 +494,7 @@ public class NoteClicker : MonoBehaviour
             .Play(this.statusText.LeanColor(Color.clear, this.statusTextDisappearTween.time))
             .setDelay(this.statusTextDisappearDelay);
         Note note = this.DequeueNoteB();
-        int score = ScoreManager.AEEAHKNAOJN;
+        int score = ScoreManager.combo;
         bool flag = isMiss;
         if (flag)
         {
@@ -651,7 +651,7 @@ public class NoteClicker : MonoBehaviour
 
         Note note = this.DequeueNoteB();
 
-        int score = ScoreManager.AEEAHKNAOJN;
+        int score = ScoreManager.combo;
 
         bool flag = isMiss;
         if (flag)
@@ -1265,14 +1265,14 @@ public class NoteClicker : MonoBehaviour
     private float GetTimingScaleC()
     {
         float num = 404f;
-        bool slowMode = GameSetup.IJMBLDLOCOD;
+        bool slowMode = GameModifiers.Drowsy;
         if (slowMode)
         {
             num = 1978f;
         }
         else
         {
-            bool fastMode = GameSetup.DPBIFEONMIH;
+            bool fastMode = GameModifiers.Rapid;
             if (fastMode)
             {
                 num = 150f;
@@ -1284,14 +1284,14 @@ public class NoteClicker : MonoBehaviour
     private float GetTimingScaleD()
     {
         float num = 1339f;
-        bool slowMode = GameSetup.IJMBLDLOCOD;
+        bool slowMode = GameModifiers.Drowsy;
         if (slowMode)
         {
             num = 473f;
         }
         else
         {
-            bool fastMode = GameSetup.DPBIFEONMIH;
+            bool fastMode = GameModifiers.Rapid;
             if (fastMode)
             {
                 num = 594f;
@@ -1303,14 +1303,14 @@ public class NoteClicker : MonoBehaviour
     private float GetTimingScaleE()
     {
         float num = 565f;
-        bool slowMode = GameSetup.IJMBLDLOCOD;
+        bool slowMode = GameModifiers.Drowsy;
         if (slowMode)
         {
             num = 113f;
         }
         else
         {
-            bool fastMode = GameSetup.DPBIFEONMIH;
+            bool fastMode = GameModifiers.Rapid;
             if (fastMode)
             {
                 num = 964f;
@@ -1322,14 +1322,14 @@ public class NoteClicker : MonoBehaviour
     private float GetTimingScaleB()
     {
         float num = 811f;
-        bool slowMode = GameSetup.IJMBLDLOCOD;
+        bool slowMode = GameModifiers.Drowsy;
         if (slowMode)
         {
             num = 467f;
         }
         else
         {
-            bool fastMode = GameSetup.DPBIFEONMIH;
+            bool fastMode = GameModifiers.Rapid;
             if (fastMode)
             {
                 num = 618f;
@@ -1341,14 +1341,14 @@ public class NoteClicker : MonoBehaviour
     private float GetTimingScaleF()
     {
         float num = 576f;
-        bool slowMode = GameSetup.IJMBLDLOCOD;
+        bool slowMode = GameModifiers.Drowsy;
         if (slowMode)
         {
             num = 1143f;
         }
         else
         {
-            bool fastMode = GameSetup.DPBIFEONMIH;
+            bool fastMode = GameModifiers.Rapid;
             if (fastMode)
             {
                 num = 1565f;
@@ -1360,14 +1360,14 @@ public class NoteClicker : MonoBehaviour
     private float GetTimingScale()
     {
         float num = 1f;
-        bool slowMode = GameSetup.IJMBLDLOCOD;
+        bool slowMode = GameModifiers.Drowsy;
         if (slowMode)
         {
             num = 0.75f;
         }
         else
         {
-            bool fastMode = GameSetup.DPBIFEONMIH;
+            bool fastMode = GameModifiers.Rapid;
             if (fastMode)
             {
                 num = 1.25f;
@@ -1383,19 +1383,19 @@ public class NoteClicker : MonoBehaviour
         return note.angleFromFirst + firstNoteAngle + preStartAngle;
     }
 
-    private static JudgementTimings TimingsA() => JudgementTimings.HPPKGFBPCKD();
+    private static JudgementTimings TimingsA() => JudgementTimings.GetForCurrentDifficulty();
 
-    private static JudgementTimings TimingsB() => JudgementTimings.MBHGPABNBGP();
+    private static JudgementTimings TimingsB() => JudgementTimings.GetForCurrentDifficulty();
 
-    private static JudgementTimings Timings => JudgementTimings.LPNKGPNLLHP();
+    private static JudgementTimings Timings => JudgementTimings.GetForCurrentDifficulty();
 
-    private static JudgementTimings TimingsD() => JudgementTimings.OGKPFDGNJED();
+    private static JudgementTimings TimingsD() => JudgementTimings.GetForCurrentDifficulty();
 
-    private static JudgementTimings TimingsE() => JudgementTimings.IJJALBJDGDG();
+    private static JudgementTimings TimingsE() => JudgementTimings.GetForCurrentDifficulty();
 
-    private static JudgementTimings TimingsC() => JudgementTimings.HPHDBDKGOJO();
+    private static JudgementTimings TimingsC() => JudgementTimings.GetForCurrentDifficulty();
 
-    private static JudgementTimings TimingsF() => JudgementTimings.HFJOJGGPMCA();
+    private static JudgementTimings TimingsF() => JudgementTimings.GetForCurrentDifficulty();
 
     private Vector3 GetMissPositionD(float angle)
     {

@@ -52,7 +52,7 @@ namespace UnityTemplateProjects
             score = 0;
             accuracy = 1;
             judgedNotes = 0;
-            if (Modifiers.NoHold)
+            if (GameModifiers.NoHold)
             {
                 holdEnds = CurrentSong.rightDiscNotes.Concat(CurrentSong.leftDiscNotes).Where(note => note.type == NoteType.HoldEnd).ToArray();
                 totalHoldEnds = holdEnds.Length;
@@ -60,7 +60,7 @@ namespace UnityTemplateProjects
 
             maxScore *= ScoreMultiplier();
             ShowNewAccuracyCombo();
-            NoteClicker.OnNoteCut += UpdateScoreBasedOnJudgement;
+            NoteClicker.EHPAKEHJDGK += UpdateScoreBasedOnJudgement;
 
             totalNotes = (CurrentSong.leftDiscNotes.Length + CurrentSong.rightDiscNotes.Length);
             hitScoreMax = maxScore * (1f - comboScoreContribution);
@@ -99,7 +99,7 @@ namespace UnityTemplateProjects
             }
 
             score = rawScore + comboScore;
-            if (Modifiers.NoHold)
+            if (GameModifiers.NoHold)
             { // Hold ends that already passed count as notes without accuracy
                 float time = (float)timeManager.GetCurrentAudioTime();
                 int passedHoldEnds = holdEnds.Count(holdEnd => holdEnd.timeInSec < time);
@@ -154,7 +154,7 @@ namespace UnityTemplateProjects
 
         private void OnDisable()
         {
-            NoteClicker.OnNoteCut -= UpdateScoreBasedOnJudgement;
+            NoteClicker.EHPAKEHJDGK -= UpdateScoreBasedOnJudgement;
         }
 
         private void LocalStrings_OnSwapAccuracyComboChanged(bool _)
@@ -194,17 +194,17 @@ namespace UnityTemplateProjects
         public string GetModifiersString()
         {
             string returnText = "";
-            if (Modifiers.NoFail)
+            if (GameModifiers.NoFail)
                 returnText += "No-Fail, ";
-            if (Modifiers.Drowsy)
+            if (GameModifiers.Drowsy)
                 returnText += "Drowsy, ";
-            if (Modifiers.Rapid)
+            if (GameModifiers.Rapid)
                 returnText += "Rapid, ";
-            if (Modifiers.NoHold)
+            if (GameModifiers.NoHold)
                 returnText += "No-Hold, ";
-            if (Modifiers.Easy)
+            if (GameModifiers.Easy)
                 returnText += "Easy, ";
-            if (Modifiers.Rough)
+            if (GameModifiers.Rough)
                 returnText += "Rough, ";
 
             if (returnText.Length > 1)
@@ -218,19 +218,19 @@ namespace UnityTemplateProjects
         public static float ScoreMultiplier()
         {
             float multiplier = 1f;
-            if (Modifiers.Auto)
+            if (GameModifiers.Auto)
                 multiplier *= 1f;
-            if (Modifiers.NoFail)
+            if (GameModifiers.NoFail)
                 multiplier *= 0.65f;
-            if (Modifiers.Drowsy)
+            if (GameModifiers.Drowsy)
                 multiplier *= 0.85f;
-            if (Modifiers.Rapid)
+            if (GameModifiers.Rapid)
                 multiplier *= 1.1f;
-            if (Modifiers.NoHold)
+            if (GameModifiers.NoHold)
                 multiplier *= 1f;
-            if (Modifiers.Easy)
+            if (GameModifiers.Easy)
                 multiplier *= 0.8f;
-            if (Modifiers.Rough)
+            if (GameModifiers.Rough)
                 multiplier *= 1.1f;
             return multiplier;
         }
@@ -239,7 +239,7 @@ namespace UnityTemplateProjects
         {
             float scoreBefore = score;
             totalNotes = totalPerfect + totalGood + totalOk + totalMiss;
-            if (Modifiers.NoHold)
+            if (GameModifiers.NoHold)
             {
                 totalNotes += totalHoldEnds;
             }
@@ -275,7 +275,7 @@ namespace UnityTemplateProjects
 
             bool isCustomSong = CurrentSong is CustomSong;
             // Auto plays don't submit scores.
-            if (!Modifiers.Auto)
+            if (!GameModifiers.Auto)
             {
                 float accuracyPercent = accuracy * 100;
                 string accuracyText = string.Format(CultureInfo.InvariantCulture, "{0:#00.00}%", accuracyPercent);

@@ -1,0 +1,4 @@
+public static class DiscMergeState
+{
+    public static bool merged;
+}

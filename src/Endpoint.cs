@@ -1,0 +1,4 @@
+public static class Endpoint
+{
+    public static bool IsEndpoint;
+}

@@ -1,0 +1,5 @@
+public static class ExtensionMethods
+{
+    public static bool TrailerFlag;
+    public static bool TutorialFlag;
+}

@@ -1,0 +1,4 @@
+public interface IFailAchievement
+{
+    void OnMapFail(Song song, float completionPercent);
+}

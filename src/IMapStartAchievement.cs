@@ -1,0 +1,4 @@
+public interface IMapStartAchievement
+{
+    void OnMapStart(Song song);
+}
