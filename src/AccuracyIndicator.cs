@@ -24,8 +24,8 @@ public class AccuracyIndicator : MonoBehaviour
 
     private void OnEnable()
     {
-        scoreManager.OnAccuracyChanged += () => UpdateAcc(ScoreManager.Accuracy);
-        PlayerPreferences.OnSwapAccuracyComboChanged += (state) => UpdateAcc(ScoreManager.Accuracy);
+        scoreManager.OnBaseValueUpdate += () => UpdateAcc(ScoreManager.accuracy);
+        PlayerPreferences.OnSwapAccuracyComboChanged += (state) => UpdateAcc(ScoreManager.accuracy);
     }
 
     private void Update()
@@ -49,7 +49,7 @@ public class AccuracyIndicator : MonoBehaviour
         if (PlayerPreferences.SwapAccuracyCombo)
         {
             // Update combo instead
-            text.text = $"{ScoreManager.Combo}x";
+            text.text = $"{ScoreManager.combo}x";
             
             return;
         }

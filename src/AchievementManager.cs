@@ -127,8 +127,8 @@ public class AchievementManager : MonoBehaviour
 		}
 		if (currentScene == 2)
 		{
-			scoreManager.OnMapEnd += MapEndAchievements;
-			UnityTemplateProjects.HealthManager.OnFail += FailAchievements;
+			scoreManager.OnSubmitScore += MapEndAchievements;
+			UnityTemplateProjects.HealthManager.OnLose += FailAchievements;
 			// Map-start checks run directly from Awake, while the end and fail checks wait for
 			// their events.
 			MapStartAchievements();
@@ -147,8 +147,8 @@ public class AchievementManager : MonoBehaviour
 		}
 		if (currentScene == 2)
 		{
-			scoreManager.OnMapEnd -= MapEndAchievements;
-			UnityTemplateProjects.HealthManager.OnFail -= FailAchievements;
+			scoreManager.OnSubmitScore -= MapEndAchievements;
+			UnityTemplateProjects.HealthManager.OnLose -= FailAchievements;
 		}
 	}
 
@@ -224,7 +224,7 @@ public class AchievementManager : MonoBehaviour
 		// Delayed popups are staggered by the fade time. With a 1.75 s delay and a 0.5 s fade, the
 		// popup at index 2 appears after 1.75 + 2 × 0.5 = 2.75 s. The wait follows the time scale,
 		// but the fade tween ignores it.
-		WaitUtils.Wait(useDelay ? (achievementAppearDelay + (float)currentAchievementIndex * alphaFadeoutTween.time) : 0f, ignoreTimeScale: false, delegate
+		WaitUtils.Wait(useDelay ? (achievementAppearDelay + (float)currentAchievementIndex * alphaFadeoutTween.time) : 0f, scaled: true, delegate
 		{
 			((Component)achievementPanel).gameObject.SetActive(true);
 			((TMP_Text)achievementText).text = achievement.displayName;

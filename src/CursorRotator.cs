@@ -73,8 +73,8 @@ public class CursorRotator : MonoBehaviour
         rotationManager.OnRotationSpeedChanged += RotationSpeedChange;
 
         failed = false;
-        HealthManager.OnFailStart += Fail;
-        HealthManager.OnFailEnd += Respawn;
+        HealthManager.OnLose += Fail;
+        HealthManager.OnContinue += Respawn;
     }
 
     private void OnDisable()
@@ -82,8 +82,8 @@ public class CursorRotator : MonoBehaviour
         rotationManager.OnDirChanged -= DirChange;
         rotationManager.OnRotationSpeedChanged -= RotationSpeedChange;
         
-        HealthManager.OnFailStart -= Fail;
-        HealthManager.OnFailEnd -= Respawn;
+        HealthManager.OnLose -= Fail;
+        HealthManager.OnContinue -= Respawn;
     }
 
     private void Fail()

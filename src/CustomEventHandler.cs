@@ -4,7 +4,6 @@
  * event's Start, and Update and LateUpdate forward the frame's delta time. Execution order −98
  * runs these callbacks ahead of scripts with higher order values.
  */
-using RoadLike;
 using UnityEngine;
 
 [DefaultExecutionOrder(-98)]

@@ -5,12 +5,10 @@
  * cancelling the previous tween. A release also plays a sound when the next note waiting in the
  * NoteClicker is a hold end and that preference is on.
  */
-using ShapesRuntime.Runtime.Extensions;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
 using UnityTemplateProjects;
-using static SongDataToText;
 
 public class DiscController : MonoBehaviour
 {

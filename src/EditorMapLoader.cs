@@ -2,7 +2,6 @@ using System;
 using System.Collections;
 using UnityEngine;
 using Debug = UnityEngine.Debug;
-using Utils.Extensions;
 
 public class EditorMapLoader : MonoBehaviour
 {

@@ -2,7 +2,6 @@ using Shapes;
 using System.Linq;
 using System.Collections.Generic;
 using UnityEngine;
-using UnityEngine.Assertions.Must;
 
 public class EditorPreviewDisc : ImmediateModeShapeDrawer
 {

@@ -33,26 +33,26 @@ public class EndPanel : MonoBehaviour
     public void Init(TimeManager timeManager, ScoreManager scoreManager, bool pb, double avgOffset)
     {
         nameText.text = timeManager.song.Artist + " - " + timeManager.song.DisplayName;
-        var accS = ScoreManager.Accuracy * 100f;
+        var accS = ScoreManager.accuracy * 100f;
         accuracyText.text = "<b>Accuracy</b>:" + string.Format(CultureInfo.InvariantCulture, "{0:#00.00}%", accS);
 
-        scoreText.text = $"{ScoreManager.Score.Ceil():#0 000 000}";
-        comboText.text = $"<font-weight=500>Max Combo</font-weight>: {scoreManager.MaxCombo}/{scoreManager.TotalNotes}";
-        if (!scoreManager.IsFullCombo())
+        scoreText.text = $"{ScoreManager.score.Ceil():#0 000 000}";
+        comboText.text = $"<font-weight=500>Max Combo</font-weight>: {scoreManager.maxCombo}/{scoreManager.MaxCombo}";
+        if (!scoreManager.IsFC())
         {
             fullCombo.SetActive(false);
             comboText.rectTransform.LeanSetPosY(0);
         }
 
-        string result = scoreManager.GetGrade();
+        string result = scoreManager.GetGradeCharacter();
         if (result == "SS") result = "<color=#FFEEA5>SS</color>"; //Just a little lol
         gradeText.text = result;
 
 
-        perfectCount.text = scoreManager.PerfectCount + "\n<font-weight=500>Perfect</font-weight>";
-        goodCount.text = scoreManager.GreatCount + "\n<font-weight=500>Great</font-weight>";
-        okCount.text = scoreManager.OkCount + "\n<font-weight=500>Ok</font-weight>";
-        missCount.text = scoreManager.MissCount + "\n<font-weight=500>Miss</font-weight>";
+        perfectCount.text = scoreManager.totalPerfect + "\n<font-weight=500>Perfect</font-weight>";
+        goodCount.text = scoreManager.totalGood + "\n<font-weight=500>Great</font-weight>";
+        okCount.text = scoreManager.totalOk + "\n<font-weight=500>Ok</font-weight>";
+        missCount.text = scoreManager.totalMiss + "\n<font-weight=500>Miss</font-weight>";
 
         offsetText.text = FormattableString.Invariant($"Avg. Offset: {avgOffset:F0}ms");
 

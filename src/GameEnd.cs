@@ -59,7 +59,7 @@ public class GameEnd : MonoBehaviour
     {
         yield return new WaitForSeconds(1);
         
-        if (!isPlaytest) scoreManager.SaveScore();
+        if (!isPlaytest) scoreManager.EndPlay();
 
         disc1.LeanScaleX(0, scaleDownTime).setEase(scaleDownType).setOnComplete(() =>
         {

@@ -19,6 +19,6 @@ public class HealthSlider : MonoBehaviour
 
     private void Update()
     {
-        healthSlider.Value = healthManager.health / healthManager.MaxHealth;
+        healthSlider.Value = healthManager.health / healthManager.maxHealth;
     }
 }

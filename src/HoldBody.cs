@@ -63,8 +63,8 @@ public class HoldBody : MonoBehaviour
 
         // These are removed only in OnDestroy, not in OnDisable, because DisableOnFail deactivates
         // this object and it must still receive Respawned.
-        HealthManager.Failed += DisableOnFail;
-        HealthManager.Respawned += EnableOnRespawn;
+        HealthManager.OnLose += DisableOnFail;
+        HealthManager.OnContinue += EnableOnRespawn;
     }
 
     public void Init(CursorRotator _cursorRotator, TimeManager _timeManager, NoteClicker _clicker, Note _endNote,
@@ -120,8 +120,8 @@ public class HoldBody : MonoBehaviour
 
     private void OnDestroy()
     {
-        HealthManager.Failed -= DisableOnFail;
-        HealthManager.Respawned -= EnableOnRespawn;
+        HealthManager.OnLose -= DisableOnFail;
+        HealthManager.OnContinue -= EnableOnRespawn;
     }
 
     private void DisableOnFail()

@@ -65,7 +65,7 @@ public class JudgementLines : MonoBehaviour
 
     private void SpawnJudgementLine(NoteClicker _, Judgement judgement, double offset)
     {
-        var timings = DentedPixel.JudgementTimings.GetCurrent();
+        var timings = DentedPixel.JudgementTimings.GetForCurrentDifficulty();
         var cachedSpawnedJudgementLines = new List<CanvasGroup>(spawnedJudgementLines);
 
         foreach (var spawnedJudgementLine in spawnedJudgementLines)

@@ -13,7 +13,7 @@ public class LeaderboardSendEntry : MonoBehaviour
     }
     public void SendScore()
     {
-        leaderboard.SendUserValue(username.ToLowerInvariant(), ScoreManager.Score, () =>
+        leaderboard.SendUserValue(username.ToLowerInvariant(), ScoreManager.score, () =>
         {
             Debug.Log("Sent scoreValue!");
         }, () => 

@@ -60,6 +60,7 @@ public class MainMenu : MonoBehaviour
 		Normal,
 		PlayedMap,
 		PlayedCustomMap,
+		PlayedTutorial,
 	}
 
 	public static PlayState playedState = PlayState.Normal;

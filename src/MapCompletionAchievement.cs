@@ -176,7 +176,7 @@ public class MapCompletionAchievement : Achievement, IMapEndAchievement
         claimed = save.claimed;
 
         // On a little-endian platform, bit i of this array is the 2^i bit written by SaveProgress.
-        BitArray bitArray = new BitArray(BitConverter.GetBytes(save.completedBits));
+        BitArray bitArray = new BitArray(BitConverter.GetBytes(save.achievementProgress));
 
         for (int i = 0; i < mapsToAchieve.Length; i++)
         {

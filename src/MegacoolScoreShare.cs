@@ -16,7 +16,7 @@ public class MegacoolScoreShare : MonoBehaviour
     {
         Megacool.Instance.Start();
         
-        scoreManager.FinalScore += (int score) =>
+        scoreManager.ScoreUpdate += (int score) =>
         {
             endingScore = score;
             shareButton.SetActive(score > 1);

@@ -181,9 +181,8 @@ public class MenuCustomSongsPanel : MonoBehaviour
         SongLoader.songToLoad = selectedSong;
         selectedSong.LoadSpecialEvents();
 
-        AudioClip loadedClip = selectedSong.CreateAudioClip(null, false, false);
-
-        TransitionManager.instance.LoadScene(2, loadedClip);
+        CustomSong song = selectedSong;
+        StartCoroutine(song.CreateAudioClip(() => TransitionManager.instance.LoadScene(2, song.clip), false, false));
     }
 
     

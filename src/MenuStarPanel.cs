@@ -17,7 +17,7 @@ public class MenuStarPanel : MonoBehaviour
 
     private void OnEnable()
     {
-        WaitUtils.Wait(Time.deltaTime, realTime: false, () =>
+        WaitUtils.Wait(Time.deltaTime, scaled: true, () =>
         {
             songSelection.OnSelectedSongChanged += UpdateUI;
             UpdateUI(songSelection.selectedSong);

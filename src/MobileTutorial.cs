@@ -80,7 +80,7 @@ public class MobileTutorial : MonoBehaviour
         if (queue.Count > 0)
         {
             var note = queue.Peek();
-            appear = Mathf.Abs(currentTime * 1000 - note.time) <= DentedPixel.JudgementTimings.GetCurrent().ok;
+            appear = Mathf.Abs(currentTime * 1000 - note.time) <= DentedPixel.JudgementTimings.GetForCurrentDifficulty().ok;
             SetText(right ? rightText : leftText, note);
         }
 

@@ -118,7 +118,7 @@ public class ModsPanel : MonoBehaviour
 
     private void UpdateUI()
     {
-        float mult = ScoreManager.GetScoreMultiplier();
+        float mult = ScoreManager.ScoreMultiplier();
         scoreMultText.text = $"Score: {mult:0.00}x";
     }
 

@@ -655,7 +655,7 @@ public class NoteTimeline : ImmediateModeShapeDrawer
 
     public void SelectNotes(InputAction.CallbackContext ctx)
     {
-        if (modeManager.currentEditorMode != SongEditorModeManager.EditorMode.Modification) return;
+        if (modeManager.currentEditorMode != SongEditorModeManager.EditorMode.Main) return;
         var mousePos = Mouse.current.position.ReadValue();
         
         var mouseWorldPos = mainCam.ScreenToWorldPoint(mousePos).WithZ(0f);
@@ -925,7 +925,7 @@ public class NoteTimeline : ImmediateModeShapeDrawer
 
     public void ChangeNoteSide(InputAction.CallbackContext ctx)
     {
-        if (modeManager.currentEditorMode != SongEditorModeManager.EditorMode.Modification) return;
+        if (modeManager.currentEditorMode != SongEditorModeManager.EditorMode.Main) return;
         if (!ctx.started) return;
 
         var closest = GetNoteNearMouse();
@@ -978,7 +978,7 @@ public class NoteTimeline : ImmediateModeShapeDrawer
 
     public void AddNoteRightClick(InputAction.CallbackContext ctx)
     {
-        if (modeManager.currentEditorMode != SongEditorModeManager.EditorMode.Modification) return;
+        if (modeManager.currentEditorMode != SongEditorModeManager.EditorMode.Main) return;
         if (!ctx.started) return;
 
         CreateUndoState();
@@ -1044,7 +1044,7 @@ public class NoteTimeline : ImmediateModeShapeDrawer
 
     public void PressDelete(InputAction.CallbackContext ctx)
     {
-        if (modeManager.currentEditorMode != SongEditorModeManager.EditorMode.Modification) return;
+        if (modeManager.currentEditorMode != SongEditorModeManager.EditorMode.Main) return;
         if (!ctx.started) return;
         ContextAwareRemove();
     }
@@ -1104,7 +1104,7 @@ public class NoteTimeline : ImmediateModeShapeDrawer
 
     public void PressCopy(InputAction.CallbackContext ctx)
     {
-        if (modeManager.currentEditorMode != SongEditorModeManager.EditorMode.Modification) return;
+        if (modeManager.currentEditorMode != SongEditorModeManager.EditorMode.Main) return;
         if (!ctx.started) return;
 
         if (EditorFunctionButtons.CtrlPressed)
@@ -1174,7 +1174,7 @@ public class NoteTimeline : ImmediateModeShapeDrawer
 
     public void PressPaste(InputAction.CallbackContext ctx)
     {
-        if (modeManager.currentEditorMode != SongEditorModeManager.EditorMode.Modification) return;
+        if (modeManager.currentEditorMode != SongEditorModeManager.EditorMode.Main) return;
         if (!ctx.started) return;
 
         if (EditorFunctionButtons.CtrlPressed)
@@ -1457,7 +1457,7 @@ public class NoteTimeline : ImmediateModeShapeDrawer
 
     public void PressUndo(InputAction.CallbackContext ctx)
     {
-        if (modeManager.currentEditorMode != SongEditorModeManager.EditorMode.Modification) return;
+        if (modeManager.currentEditorMode != SongEditorModeManager.EditorMode.Main) return;
         if (!ctx.started) return;
 
         if (EditorFunctionButtons.CtrlPressed)
@@ -1466,7 +1466,7 @@ public class NoteTimeline : ImmediateModeShapeDrawer
 
     public void PressRedo(InputAction.CallbackContext ctx)
     {
-        if (modeManager.currentEditorMode != SongEditorModeManager.EditorMode.Modification) return;
+        if (modeManager.currentEditorMode != SongEditorModeManager.EditorMode.Main) return;
         if (!ctx.started) return;
 
         if (EditorFunctionButtons.CtrlPressed)

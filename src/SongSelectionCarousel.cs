@@ -126,7 +126,7 @@ public class SongSelectionCarousel : MonoBehaviour
         }
 
         // Function to play the preview of the song.
-        musicPlayer.PlaySong(selectedSong, loop: true, selectedSong.PreviewTimeSeconds);
+        musicPlayer.PlaySong(selectedSong, changeColor: true, selectedSong.PreviewTimeSeconds);
 
         // Sets the music Queue
         musicPlayer.ResetQueue(selectedSong);

@@ -56,7 +56,7 @@ public class TutorialEvent : CustomSongEvent
 
 	public override void Start()
 	{
-		combo = mainCanvas.GetComponent<ScoreManager>().GameplayComboText.transform.parent.GetComponent<RectTransform>();
+		combo = mainCanvas.GetComponent<ScoreManager>().comboText.transform.parent.GetComponent<RectTransform>();
 		mobileInput = rightClicker.GetComponentInParent<TouchInput>();
 
 		hasPlayedCutscene = false;

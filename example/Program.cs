@@ -1,0 +1,126 @@
+// The host: does what the Unity player does for the game. It registers a builder per scene, starts
+// scene 0, and reads commands (from --script FILE or standard input) that run the player loop,
+// call what a scene's buttons and fields call, fire input actions and print the screen.
+using System;
+using System.Globalization;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+
+namespace Example
+{
+    public static class Program
+    {
+        public static int Main(string[] args)
+        {
+            string data = Path.Combine(Path.GetTempPath(), "game-data"), script = null;
+            for (int i = 0; i < args.Length; i++)
+            {
+                if (args[i] == "--data" && i + 1 < args.Length) data = args[++i];
+                else if (args[i] == "--script" && i + 1 < args.Length) script = args[++i];
+                else if (args[i] == "--no-steam") Scenes.SteamRunning = false;
+                else if (args[i] == "--file" && i + 1 < args.Length) Scenes.BrowserPaths.Add(args[++i]);
+            }
+
+            Scenes.RegisterAll();
+            Scenes.RegisterAssets();
+            EngineLoop.Init(Path.GetFullPath(data), typeof(Song).Assembly);
+            SceneManager.LoadScene(0);
+            EngineLoop.Step(EngineLoop.FrameTime);
+
+            TextReader input = script != null ? new StreamReader(script) : Console.In;
+            string line;
+            while (!Application.hasQuit && (line = input.ReadLine()) != null)
+            {
+                line = line.Trim();
+                if (line.Length == 0 || line.StartsWith("#")) continue;
+                try { Run(line); }
+                catch (Exception e) { Console.WriteLine($"error: {(e is TargetInvocationException t ? t.InnerException : e).Message}"); }
+            }
+            Application.Quit();
+            return 0;
+        }
+
+        static void Run(string line)
+        {
+            string[] parts = line.Split(' ', StringSplitOptions.RemoveEmptyEntries);
+            string arg = parts.Length > 1 ? string.Join(" ", parts.Skip(1)) : "";
+            switch (parts[0])
+            {
+                case "wait": EngineLoop.Run(float.Parse(parts[1], CultureInfo.InvariantCulture)); break;
+                case "call": Call(parts[1], parts.Skip(2).ToArray()); break;
+                case "press": Scenes.Action(arg).Press(); break;
+                case "release": Scenes.Action(arg).Release(); break;
+                case "show": Show(); break;
+                case "scene": SceneManager.LoadScene(int.Parse(parts[1])); EngineLoop.Step(EngineLoop.FrameTime); break;
+                case "quit": Application.Quit(); break;
+                default: Console.WriteLine($"unknown command: {parts[0]}"); break;
+            }
+        }
+
+        /// <summary>Prints each active text of the scene with its object's path.</summary>
+        static void Show()
+        {
+            Console.WriteLine($"-- scene {SceneManager.GetActiveScene().buildIndex} ({SceneManager.GetActiveScene().name}), time {Time.time:0.00}s");
+            foreach (TMPro.TMP_Text text in UnityEngine.Object.FindObjectsOfType<TMPro.TMP_Text>())
+                if (text.enabled && !string.IsNullOrEmpty(text.text))
+                    Console.WriteLine($"{Scenes.PathOf(text.transform)}: {text.text.Replace("\n", " | ")}");
+        }
+
+        /// <summary>Calls a public method of the active component of that type, or sets a static field or property.</summary>
+        static void Call(string target, string[] args)
+        {
+            int dot = target.LastIndexOf('.');
+            string typeName = target.Substring(0, dot), member = target.Substring(dot + 1);
+            Type type = typeof(Song).Assembly.GetTypes().FirstOrDefault(t => t.FullName == typeName || t.Name == typeName)
+                ?? throw new ArgumentException($"no type {typeName}");
+            object instance = null;
+            MemberInfo[] members = type.GetMember(member, BindingFlags.Public | BindingFlags.Static | BindingFlags.Instance);
+            if (members.Length == 0) throw new ArgumentException($"no member {member} on {typeName}");
+            if (members.Any(m => !IsStatic(m)))
+                instance = UnityEngine.Object.FindObjectsOfType(type).FirstOrDefault()
+                    ?? throw new ArgumentException($"no active {typeName}");
+
+            MethodInfo method = members.OfType<MethodInfo>().FirstOrDefault(m => m.GetParameters().Count(p => !p.IsOptional) <= args.Length && m.GetParameters().Length >= args.Length);
+            object result;
+            if (method != null)
+            {
+                ParameterInfo[] ps = method.GetParameters();
+                object[] values = ps.Select((p, i) => i < args.Length ? Convert(args[i], p.ParameterType) : p.DefaultValue).ToArray();
+                result = method.Invoke(instance, values);
+                if (result is System.Collections.IEnumerator routine && instance is MonoBehaviour mb) mb.StartCoroutine(routine);
+            }
+            else if (members[0] is PropertyInfo prop)
+            {
+                if (args.Length > 0) prop.SetValue(instance, Convert(args[0], prop.PropertyType));
+                result = prop.GetValue(instance);
+            }
+            else if (members[0] is FieldInfo field)
+            {
+                if (args.Length > 0) field.SetValue(instance, Convert(args[0], field.FieldType));
+                result = field.GetValue(instance);
+            }
+            else throw new ArgumentException($"cannot call {member}");
+            if (method == null || method.ReturnType != typeof(void)) Console.WriteLine($"{target} = {result}");
+        }
+
+        static bool IsStatic(MemberInfo m) => m switch
+        {
+            MethodInfo mi => mi.IsStatic,
+            FieldInfo fi => fi.IsStatic,
+            PropertyInfo pi => (pi.GetMethod ?? pi.SetMethod).IsStatic,
+            EventInfo ei => ei.AddMethod.IsStatic,
+            _ => true
+        };
+
+        static object Convert(string value, Type type)
+        {
+            if (type == typeof(string)) return value;
+            if (type.IsEnum) return Enum.Parse(type, value, true);
+            if (type == typeof(bool)) return value == "1" || value.Equals("true", StringComparison.OrdinalIgnoreCase) || value == "on";
+            return System.Convert.ChangeType(value, type, CultureInfo.InvariantCulture);
+        }
+    }
+}

@@ -1,0 +1,325 @@
+// Stand-in for Steamworks.NET's handle types, enums, result structs, CallResult<T> and Callback<T>; results arrive on the player loop a frame later.
+using System;
+using System.Collections.Generic;
+using UnityEngine;
+
+namespace Steamworks
+{
+    public struct PublishedFileId_t : IEquatable<PublishedFileId_t>
+    {
+        public static readonly PublishedFileId_t Invalid = new PublishedFileId_t(0xFFFFFFFFFFFFFFFF);
+        public ulong m_PublishedFileId;
+        public PublishedFileId_t(ulong value) { m_PublishedFileId = value; }
+        public override string ToString() => m_PublishedFileId.ToString();
+        public override bool Equals(object other) => other is PublishedFileId_t o && Equals(o);
+        public bool Equals(PublishedFileId_t other) => m_PublishedFileId == other.m_PublishedFileId;
+        public override int GetHashCode() => m_PublishedFileId.GetHashCode();
+        public static bool operator ==(PublishedFileId_t a, PublishedFileId_t b) => a.m_PublishedFileId == b.m_PublishedFileId;
+        public static bool operator !=(PublishedFileId_t a, PublishedFileId_t b) => !(a == b);
+        public static explicit operator PublishedFileId_t(ulong value) => new PublishedFileId_t(value);
+        public static explicit operator ulong(PublishedFileId_t that) => that.m_PublishedFileId;
+    }
+
+    public struct UGCUpdateHandle_t : IEquatable<UGCUpdateHandle_t>
+    {
+        public static readonly UGCUpdateHandle_t Invalid = new UGCUpdateHandle_t(0xFFFFFFFFFFFFFFFF);
+        public ulong m_UGCUpdateHandle;
+        public UGCUpdateHandle_t(ulong value) { m_UGCUpdateHandle = value; }
+        public override string ToString() => m_UGCUpdateHandle.ToString();
+        public override bool Equals(object other) => other is UGCUpdateHandle_t o && Equals(o);
+        public bool Equals(UGCUpdateHandle_t other) => m_UGCUpdateHandle == other.m_UGCUpdateHandle;
+        public override int GetHashCode() => m_UGCUpdateHandle.GetHashCode();
+        public static bool operator ==(UGCUpdateHandle_t a, UGCUpdateHandle_t b) => a.m_UGCUpdateHandle == b.m_UGCUpdateHandle;
+        public static bool operator !=(UGCUpdateHandle_t a, UGCUpdateHandle_t b) => !(a == b);
+    }
+
+    public struct UGCQueryHandle_t : IEquatable<UGCQueryHandle_t>
+    {
+        public static readonly UGCQueryHandle_t Invalid = new UGCQueryHandle_t(0xFFFFFFFFFFFFFFFF);
+        public ulong m_UGCQueryHandle;
+        public UGCQueryHandle_t(ulong value) { m_UGCQueryHandle = value; }
+        public override string ToString() => m_UGCQueryHandle.ToString();
+        public override bool Equals(object other) => other is UGCQueryHandle_t o && Equals(o);
+        public bool Equals(UGCQueryHandle_t other) => m_UGCQueryHandle == other.m_UGCQueryHandle;
+        public override int GetHashCode() => m_UGCQueryHandle.GetHashCode();
+        public static bool operator ==(UGCQueryHandle_t a, UGCQueryHandle_t b) => a.m_UGCQueryHandle == b.m_UGCQueryHandle;
+        public static bool operator !=(UGCQueryHandle_t a, UGCQueryHandle_t b) => !(a == b);
+    }
+
+    public struct UGCHandle_t : IEquatable<UGCHandle_t>
+    {
+        public static readonly UGCHandle_t Invalid = new UGCHandle_t(0xFFFFFFFFFFFFFFFF);
+        public ulong m_UGCHandle;
+        public UGCHandle_t(ulong value) { m_UGCHandle = value; }
+        public override string ToString() => m_UGCHandle.ToString();
+        public override bool Equals(object other) => other is UGCHandle_t o && Equals(o);
+        public bool Equals(UGCHandle_t other) => m_UGCHandle == other.m_UGCHandle;
+        public override int GetHashCode() => m_UGCHandle.GetHashCode();
+        public static bool operator ==(UGCHandle_t a, UGCHandle_t b) => a.m_UGCHandle == b.m_UGCHandle;
+        public static bool operator !=(UGCHandle_t a, UGCHandle_t b) => !(a == b);
+    }
+
+    public struct SteamAPICall_t : IEquatable<SteamAPICall_t>
+    {
+        public static readonly SteamAPICall_t Invalid = new SteamAPICall_t(0x0);
+        public ulong m_SteamAPICall;
+        public SteamAPICall_t(ulong value) { m_SteamAPICall = value; }
+        public override string ToString() => m_SteamAPICall.ToString();
+        public override bool Equals(object other) => other is SteamAPICall_t o && Equals(o);
+        public bool Equals(SteamAPICall_t other) => m_SteamAPICall == other.m_SteamAPICall;
+        public override int GetHashCode() => m_SteamAPICall.GetHashCode();
+        public static bool operator ==(SteamAPICall_t a, SteamAPICall_t b) => a.m_SteamAPICall == b.m_SteamAPICall;
+        public static bool operator !=(SteamAPICall_t a, SteamAPICall_t b) => !(a == b);
+    }
+
+    public struct AppId_t : IEquatable<AppId_t>
+    {
+        public static readonly AppId_t Invalid = new AppId_t(0x0);
+        public uint m_AppId;
+        public AppId_t(uint value) { m_AppId = value; }
+        public override string ToString() => m_AppId.ToString();
+        public override bool Equals(object other) => other is AppId_t o && Equals(o);
+        public bool Equals(AppId_t other) => m_AppId == other.m_AppId;
+        public override int GetHashCode() => m_AppId.GetHashCode();
+        public static bool operator ==(AppId_t a, AppId_t b) => a.m_AppId == b.m_AppId;
+        public static bool operator !=(AppId_t a, AppId_t b) => !(a == b);
+    }
+
+    public struct CSteamID : IEquatable<CSteamID>
+    {
+        public static readonly CSteamID Nil = new CSteamID();
+        public ulong m_SteamID;
+        public CSteamID(ulong id) { m_SteamID = id; }
+        public bool IsValid() => m_SteamID != 0;
+        public override string ToString() => m_SteamID.ToString();
+        public override bool Equals(object other) => other is CSteamID o && Equals(o);
+        public bool Equals(CSteamID other) => m_SteamID == other.m_SteamID;
+        public override int GetHashCode() => m_SteamID.GetHashCode();
+        public static bool operator ==(CSteamID a, CSteamID b) => a.m_SteamID == b.m_SteamID;
+        public static bool operator !=(CSteamID a, CSteamID b) => !(a == b);
+    }
+
+    public enum EResult
+    {
+        k_EResultNone = 0, k_EResultOK = 1, k_EResultFail = 2, k_EResultNoConnection = 3, k_EResultInvalidParam = 8,
+        k_EResultFileNotFound = 9, k_EResultAccessDenied = 15, k_EResultTimeout = 16, k_EResultLimitExceeded = 25,
+    }
+
+    public enum EWorkshopFileType
+    {
+        k_EWorkshopFileTypeFirst = 0, k_EWorkshopFileTypeCommunity = 0, k_EWorkshopFileTypeMicrotransaction = 1,
+        k_EWorkshopFileTypeCollection = 2, k_EWorkshopFileTypeArt = 3, k_EWorkshopFileTypeVideo = 4,
+        k_EWorkshopFileTypeScreenshot = 5, k_EWorkshopFileTypeGame = 6, k_EWorkshopFileTypeSoftware = 7,
+    }
+
+    public enum ERemoteStoragePublishedFileVisibility
+    {
+        k_ERemoteStoragePublishedFileVisibilityPublic = 0, k_ERemoteStoragePublishedFileVisibilityFriendsOnly = 1,
+        k_ERemoteStoragePublishedFileVisibilityPrivate = 2, k_ERemoteStoragePublishedFileVisibilityUnlisted = 3,
+    }
+
+    [Flags]
+    public enum EItemState
+    {
+        k_EItemStateNone = 0, k_EItemStateSubscribed = 1, k_EItemStateLegacyItem = 2, k_EItemStateInstalled = 4,
+        k_EItemStateNeedsUpdate = 8, k_EItemStateDownloading = 16, k_EItemStateDownloadPending = 32,
+    }
+
+    public enum EItemUpdateStatus
+    {
+        k_EItemUpdateStatusInvalid = 0, k_EItemUpdateStatusPreparingConfig = 1, k_EItemUpdateStatusPreparingContent = 2,
+        k_EItemUpdateStatusUploadingContent = 3, k_EItemUpdateStatusUploadingPreviewFile = 4, k_EItemUpdateStatusCommittingChanges = 5,
+    }
+
+    [Flags]
+    public enum EFriendFlags
+    {
+        k_EFriendFlagNone = 0x00, k_EFriendFlagBlocked = 0x01, k_EFriendFlagFriendshipRequested = 0x02,
+        k_EFriendFlagImmediate = 0x04, k_EFriendFlagClanMember = 0x08, k_EFriendFlagAll = 0xFFFF,
+    }
+
+    public enum EUGCReadAction { k_EUGCRead_ContinueReadingUntilFinished = 0, k_EUGCRead_ContinueReading = 1, k_EUGCRead_Close = 2 }
+
+    public enum EActivateGameOverlayToWebPageMode { k_EActivateGameOverlayToWebPageMode_Default = 0, k_EActivateGameOverlayToWebPageMode_Modal = 1 }
+
+    public struct CreateItemResult_t
+    {
+        public EResult m_eResult;
+        public PublishedFileId_t m_nPublishedFileId;
+        public bool m_bUserNeedsToAcceptWorkshopLegalAgreement;
+    }
+
+    public struct SubmitItemUpdateResult_t
+    {
+        public EResult m_eResult;
+        public bool m_bUserNeedsToAcceptWorkshopLegalAgreement;
+        public PublishedFileId_t m_nPublishedFileId;
+    }
+
+    public struct DeleteItemResult_t
+    {
+        public EResult m_eResult;
+        public PublishedFileId_t m_nPublishedFileId;
+    }
+
+    public struct SteamUGCQueryCompleted_t
+    {
+        public UGCQueryHandle_t m_handle;
+        public EResult m_eResult;
+        public uint m_unNumResultsReturned;
+        public uint m_unTotalMatchingResults;
+        public bool m_bCachedData;
+    }
+
+    public struct RemoteStorageSubscribePublishedFileResult_t
+    {
+        public EResult m_eResult;
+        public PublishedFileId_t m_nPublishedFileId;
+    }
+
+    public struct RemoteStorageUnsubscribePublishedFileResult_t
+    {
+        public EResult m_eResult;
+        public PublishedFileId_t m_nPublishedFileId;
+    }
+
+    public struct RemoteStorageDownloadUGCResult_t
+    {
+        public EResult m_eResult;
+        public UGCHandle_t m_hFile;
+        public AppId_t m_nAppID;
+        public int m_nSizeInBytes;
+        public string m_pchFileName;
+        public ulong m_ulSteamIDOwner;
+    }
+
+    /// <summary>Sent (to Callback&lt;T&gt;) when the user subscribes to an item.</summary>
+    public struct RemoteStoragePublishedFileSubscribed_t
+    {
+        public PublishedFileId_t m_nPublishedFileId;
+        public AppId_t m_nAppID;
+    }
+
+    public struct RemoteStoragePublishedFileUnsubscribed_t
+    {
+        public PublishedFileId_t m_nPublishedFileId;
+        public AppId_t m_nAppID;
+    }
+
+    public struct SteamUGCDetails_t
+    {
+        public PublishedFileId_t m_nPublishedFileId;
+        public EResult m_eResult;
+        public EWorkshopFileType m_eFileType;
+        public AppId_t m_nCreatorAppID;
+        public AppId_t m_nConsumerAppID;
+        public string m_rgchTitle;
+        public string m_rgchDescription;
+        public ulong m_ulSteamIDOwner;
+        public uint m_rtimeCreated;
+        public uint m_rtimeUpdated;
+        public uint m_rtimeAddedToUserList;
+        public ERemoteStoragePublishedFileVisibility m_eVisibility;
+        public bool m_bBanned;
+        public bool m_bAcceptedForUse;
+        public bool m_bTagsTruncated;
+        public string m_rgchTags;
+        public UGCHandle_t m_hFile;
+        public UGCHandle_t m_hPreviewFile;
+        public string m_pchFileName;
+        public int m_nFileSize;
+        public int m_nPreviewFileSize;
+        public string m_rgchURL;
+        public uint m_unVotesUp;
+        public uint m_unVotesDown;
+        public float m_flScore;
+        public uint m_unNumChildren;
+    }
+
+    /// <summary>Pending call results: each completes at the start of the frame after the call.</summary>
+    internal static class SteamCalls
+    {
+        sealed class Pending { public object result; public bool ioFailure, ready; public readonly List<Action<object, bool>> waiters = new List<Action<object, bool>>(); }
+        static readonly Dictionary<ulong, Pending> pending = new Dictionary<ulong, Pending>();
+        static ulong next = 1;
+
+        internal static SteamAPICall_t Start(object result, bool ioFailure = false)
+        {
+            ulong id = next++;
+            pending[id] = new Pending { result = result, ioFailure = ioFailure };
+            NextFrame.Post(() => { if (pending.TryGetValue(id, out Pending p)) { p.ready = true; Fire(id); } });
+            return new SteamAPICall_t(id);
+        }
+
+        internal static void Wait(SteamAPICall_t call, Action<object, bool> deliver)
+        {
+            if (!pending.TryGetValue(call.m_SteamAPICall, out Pending p)) { NextFrame.Post(() => deliver(null, true)); return; }
+            p.waiters.Add(deliver);
+            if (p.ready) NextFrame.Post(() => Fire(call.m_SteamAPICall));
+        }
+
+        internal static void Cancel(SteamAPICall_t call, Action<object, bool> deliver)
+        {
+            if (pending.TryGetValue(call.m_SteamAPICall, out Pending p)) p.waiters.Remove(deliver);
+        }
+
+        internal static bool IsPending(SteamAPICall_t call) => pending.TryGetValue(call.m_SteamAPICall, out Pending p) && !p.ready;
+
+        static void Fire(ulong id)
+        {
+            if (!pending.TryGetValue(id, out Pending p) || p.waiters.Count == 0) return;
+            pending.Remove(id);
+            foreach (Action<object, bool> w in p.waiters.ToArray()) w(p.result, p.ioFailure);
+        }
+    }
+
+    public sealed class CallResult<T> : IDisposable
+    {
+        public delegate void APIDispatchDelegate(T param, bool bIOFailure);
+        APIDispatchDelegate func;
+        SteamAPICall_t call = SteamAPICall_t.Invalid;
+        readonly Action<object, bool> deliver;
+
+        public CallResult(APIDispatchDelegate func = null)
+        {
+            this.func = func;
+            deliver = (result, ioFailure) =>
+            {
+                call = SteamAPICall_t.Invalid;
+                this.func?.Invoke(result is T t ? t : default, ioFailure);
+            };
+        }
+
+        public static CallResult<T> Create(APIDispatchDelegate func = null) => new CallResult<T>(func);
+
+        public SteamAPICall_t Handle => call;
+
+        public void Set(SteamAPICall_t hAPICall, APIDispatchDelegate func = null)
+        {
+            if (func != null) this.func = func;
+            Cancel();
+            call = hAPICall;
+            SteamCalls.Wait(hAPICall, deliver);
+        }
+
+        public bool IsActive() => call != SteamAPICall_t.Invalid;
+        public void Cancel() { if (IsActive()) SteamCalls.Cancel(call, deliver); call = SteamAPICall_t.Invalid; }
+        public void Dispose() => Cancel();
+    }
+
+    public sealed class Callback<T> : IDisposable
+    {
+        public delegate void DispatchDelegate(T param);
+        static readonly List<Callback<T>> registered = new List<Callback<T>>();
+        DispatchDelegate func;
+
+        public Callback(DispatchDelegate func) { Register(func); }
+        public static Callback<T> Create(DispatchDelegate func) => new Callback<T>(func);
+        public void Register(DispatchDelegate func) { this.func = func; if (!registered.Contains(this)) registered.Add(this); }
+        public void Unregister() => registered.Remove(this);
+        public void Dispose() => Unregister();
+
+        /// <summary>Sends the value to every registered callback of this type on the next frame.</summary>
+        internal static void Raise(T value) => NextFrame.Post(() => { foreach (Callback<T> c in registered.ToArray()) c.func?.Invoke(value); });
+    }
+}
