@@ -164,8 +164,8 @@ namespace TMPro
         /// <summary>Host: clicking elsewhere — ends the edit (onEndEdit) and deselects the field (onDeselect).</summary>
         public void EndEdit()
         {
-            if (!isFocused) ActivateInputField();
             EventSystem es = EventSystem.current;
+            if (!isFocused && (es == null || es.currentSelectedGameObject != gameObject)) ActivateInputField();
             if (es != null && es.currentSelectedGameObject == gameObject) es.SetSelectedGameObject(null);
             else DeactivateInputField();
         }

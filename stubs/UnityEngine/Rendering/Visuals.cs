@@ -80,6 +80,7 @@ namespace UnityEngine
     {
         public Texture2D texture { get; private set; }
         public Rect rect { get; private set; }
+        public Rect textureRect => rect;
         public Vector2 pivot { get; private set; }
         public float pixelsPerUnit { get; private set; } = 100;
         public Bounds bounds => new Bounds(Vector3.zero, new Vector3(rect.width / pixelsPerUnit, rect.height / pixelsPerUnit, 0));
@@ -102,6 +103,8 @@ namespace UnityEngine
         public Color color { get => GetColor("_Color"); set => SetColor("_Color", value); }
         public Texture mainTexture { get => GetTexture("_MainTex"); set => SetTexture("_MainTex", value); }
         public void SetFloat(string n, float v) => props[n] = v;
+        public void SetFloat(int id, float v) => props["#" + id] = v;
+        public float GetFloat(int id) => props.TryGetValue("#" + id, out object v) && v is float f ? f : 0;
         public float GetFloat(string n) => props.TryGetValue(n, out object v) && v is float f ? f : 0;
         public void SetInt(string n, int v) => props[n] = (float)v;
         public int GetInt(string n) => (int)GetFloat(n);
