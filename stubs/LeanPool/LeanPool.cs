@@ -93,8 +93,10 @@ namespace Lean.Pool
             }
             else
             {
-                clone = Instantiate(Prefab, position, rotation, parent);
+                clone = Instantiate(Prefab, parent, false);
+                clone.transform.SetPositionAndRotation(position, rotation);
                 clone.name = Prefab.name + " " + (Spawned + despawned.Count + 1);
+                clone.SetActive(true);
             }
             Spawned++;
             return clone;

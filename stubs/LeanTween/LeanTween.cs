@@ -1,4 +1,4 @@
-// Stand-in for LeanTween (DentedPixel): a small tween runner on the player loop (EngineLoop.PreUpdate).
+// Stand-in for LeanTween: a small tween runner on the player loop (EngineLoop.PreUpdate).
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -1,4 +1,4 @@
-// Stand-in for Shapes (Freya Holmér): shape components that keep their values and draw nothing, and the immediate-mode drawer base.
+// Stand-in for Shapes: shape components that keep their values and draw nothing, and the immediate-mode drawer base.
 using System;
 using UnityEngine;
 

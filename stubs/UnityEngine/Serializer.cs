@@ -128,8 +128,8 @@ namespace UnityEngine
                 root.name = source.name + "(Clone)";
                 foreach (var pair in map.ToArray())
                     if (pair.Key is Component c && !(c is Transform)) Serializer.CopyFields(c, pair.Value, map);
-                if (at.HasValue) { root.transform.position = at.Value.pos; root.transform.rotation = at.Value.rot; }
                 if (parent != null) root.transform.SetParent(parent, worldPositionStays);
+                if (at.HasValue) { root.transform.position = at.Value.pos; root.transform.rotation = at.Value.rot; }
                 foreach (var pair in map)
                     if (pair.Value is Component c && !(c is Transform)) EngineLoop.ComponentAdded(c);
                 return (Object)map[original];
