@@ -1,5 +1,4 @@
-// Stand-in for the Input System's devices and controls (Mouse.current, Keyboard.current, ButtonControl, Vector2Control):
-// their state is what the host sets (WarpCursorPosition, ButtonControl.Press/Release, InputControl<T>.Set).
+// Stand-in for the Input System's devices and controls (Mouse.current, Keyboard.current, ButtonControl, Vector2Control), whose state the host sets.
 using System;
 using System.Collections.Generic;
 using UnityEngine.InputSystem.Controls;

@@ -1,5 +1,4 @@
-// Stand-in for the Input System's EnhancedTouch API (EnhancedTouchSupport, Touch, Finger): the host puts fingers down,
-// moves and lifts them (Touch.FingerDown/FingerMove/FingerUp); the events fire while support is enabled.
+// Stand-in for the Input System's EnhancedTouch API (EnhancedTouchSupport, Touch, Finger); the host puts fingers down, moves and lifts them.
 using System;
 using System.Collections.Generic;
 using System.Linq;

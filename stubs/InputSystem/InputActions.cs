@@ -1,5 +1,4 @@
-// Stand-in for the Input System's actions (InputAction, its CallbackContext, InputActionMap, InputActionAsset,
-// InputActionReference, InputBinding): no devices drive them; the host fires actions by name (InputSystem.PressAction ...).
+// Stand-in for the Input System's actions (InputAction and its CallbackContext, maps, assets, references, bindings); the host fires them by name.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -180,7 +179,7 @@ namespace UnityEngine.InputSystem
         }
 
         /// <summary>Host: fires exactly this phase with the value (a float, bool, Vector2 ...); nothing happens while disabled.</summary>
-        public bool Fire(InputActionPhase phase, object value)
+        public bool Fire(InputActionPhase phase, object value = null)
         {
             if (!enabled || phase == InputActionPhase.Disabled || phase == InputActionPhase.Waiting) return false;
             int inputFrame = Time.frameCount + 1;

@@ -1,5 +1,4 @@
-// Stand-in for the Input System's PlayerInput component: enables its actions while enabled and passes every started /
-// performed / canceled callback to onActionTriggered and to the matching entry of actionEvents (Invoke Unity Events).
+// Stand-in for the Input System's PlayerInput: enables its actions while enabled and passes their callbacks to onActionTriggered and actionEvents.
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -1,6 +1,4 @@
-// Stand-in for UnityEngine.Networking (UnityWebRequest and its handlers) and WWWForm: real HTTP through HttpClient, file://
-// URIs and plain paths read from disk; the request completes on the player loop; audio (WAV via NAudio, MP3 via NLayer)
-// and images (PNG/JPG) are decoded for real.
+// Stand-in for UnityEngine.Networking (UnityWebRequest, handlers) and WWWForm: real HTTP, files read from disk, WAV/MP3/PNG/JPG decoded, done on the loop.
 using System;
 using System.Collections.Generic;
 using System.IO;

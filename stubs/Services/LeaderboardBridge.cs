@@ -1,5 +1,4 @@
-// Stand-in for the leaderboard package's server bridge (CoroutineLeaderboardServerBridge, LeaderboardEntry):
-// the "server" is kept in memory for the process (each user's best value), answers on the next frame.
+// Stand-in for the leaderboard package's CoroutineLeaderboardServerBridge and LeaderboardEntry: an in-memory server answering on the next frame.
 using System;
 using System.Collections.Generic;
 using System.Globalization;

@@ -1,6 +1,4 @@
-// Stand-in for Steamworks.NET's client API and its SteamManager sample script: a client that is running unless the host
-// says otherwise; persona and friends set by the host; achievements and stats kept in memory (and written to the data
-// folder on StoreStats, as Steam keeps them for the account).
+// Stand-in for Steamworks.NET's client API (SteamAPI, SteamFriends, SteamUser, SteamUtils, SteamUserStats) and its SteamManager sample script.
 using System;
 using System.Collections.Generic;
 using System.IO;

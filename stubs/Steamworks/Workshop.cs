@@ -1,5 +1,4 @@
-// Stand-in for Steamworks.NET's SteamUGC and SteamRemoteStorage (Workshop): items kept in a local folder,
-// <data folder>/Workshop (items.json, one content folder per item ID, the preview files); call results on the loop.
+// Stand-in for Steamworks.NET's SteamUGC and SteamRemoteStorage: Workshop items kept in <data folder>/Workshop, call results on the loop.
 using System;
 using System.Collections.Generic;
 using System.IO;

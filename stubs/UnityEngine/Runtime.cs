@@ -196,6 +196,7 @@ namespace UnityEngine.Events
         internal UnityEventBase CloneFor(Dictionary<object, object> map)
         {
             var copy = (UnityEventBase)Activator.CreateInstance(GetType());
+            Serializer.CopyFields(this, copy, map);
             foreach (Delegate d in listeners)
                 if (d.Target is Object o)
                     copy.listeners.Add(map.TryGetValue(o, out object c) ? Delegate.CreateDelegate(d.GetType(), c, d.Method) : d);

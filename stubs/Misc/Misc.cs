@@ -1,0 +1,40 @@
+// Stand-ins for Tymski's SceneReference, Unity.VisualScripting's StringUtility.TrimEnd and UnityEngine.Audio's AudioMixerSnapshot.
+using System;
+using UnityEngine;
+
+namespace Tymski
+{
+    [Serializable]
+    public class SceneReference
+    {
+        [SerializeField] string scenePath = "";
+        public SceneReference() { }
+        public SceneReference(string scenePath) { this.scenePath = scenePath ?? ""; }
+        /// <summary>The scene's asset path, e.g. "Assets/Scenes/Game.unity" (the host sets it).</summary>
+        public string ScenePath { get => scenePath; set => scenePath = value ?? ""; }
+        public static implicit operator string(SceneReference reference) => reference?.ScenePath;
+        public override string ToString() => ScenePath;
+    }
+}
+
+namespace Unity.VisualScripting
+{
+    public static class StringUtility
+    {
+        /// <summary>Removes one trailing occurrence of value, if the string ends with it.</summary>
+        public static string TrimEnd(this string source, string value)
+            => source != null && !string.IsNullOrEmpty(value) && source.EndsWith(value, StringComparison.Ordinal) ? source.Substring(0, source.Length - value.Length) : source;
+    }
+}
+
+namespace UnityEngine.Audio
+{
+    public class AudioMixerSnapshot : Object
+    {
+        public AudioMixer audioMixer { get; set; }
+        /// <summary>For the host and tests: the snapshot last transitioned to, and over how many seconds.</summary>
+        public static AudioMixerSnapshot Current { get; private set; }
+        public static float LastTransitionTime { get; private set; }
+        public void TransitionTo(float timeToReach) { Current = this; LastTransitionTime = timeToReach; }
+    }
+}
