@@ -6,6 +6,7 @@ using System.Linq;
 using System.Text;
 using TMPro;
 using UnityEngine;
+using UnityEngine.Rendering;
 using UnityEngine.UI;
 
 public static class ClassExtensions
@@ -31,7 +32,7 @@ public static class ClassExtensions
         {
             GameObject host = new GameObject("CoroutineRunner");
             host.hideFlags = HideFlags.HideAndDontSave;
-            Object.DontDestroyOnLoad(host);
+            UnityEngine.Object.DontDestroyOnLoad(host);
             runner = host.AddComponent<CoroutineRunner>();
         }
         return runner.StartCoroutine(routine);
@@ -151,5 +152,25 @@ public static class ClassExtensions
             times.Take(8).Select(time => new GradientColorKey(Color.Lerp(from.Evaluate(time), to.Evaluate(time), t), time)).ToArray(),
             alphaTimes.Take(8).Select(time => new GradientAlphaKey(Mathf.Lerp(from.Evaluate(time).a, to.Evaluate(time).a, t), time)).ToArray());
         return gradient;
+    }
+
+    public static LTDescr LeanWeight(this Volume volume, float from, float to, float time)
+        => LeanTween.value(volume.gameObject, w => volume.weight = w, from, to, time);
+
+    public static void SetBottom(this RectTransform rect, float bottom)
+        => rect.offsetMin = new Vector2(rect.offsetMin.x, bottom);
+
+    /// <summary>A new list of count items of the list in random order.</summary>
+    public static List<T> Shuffle<T>(this List<T> list, int count)
+    {
+        List<T> pool = new List<T>(list);
+        List<T> shuffled = new List<T>();
+        while (shuffled.Count < count && pool.Count > 0)
+        {
+            int index = new Squirrel3(0).Range(0, pool.Count);
+            shuffled.Add(pool[index]);
+            pool.RemoveAt(index);
+        }
+        return shuffled;
     }
 }

@@ -65,7 +65,7 @@ public class LineVisualizer : ImmediateModeShapeDrawer
         float tweenTime = fadeOutTime;
         LeanTweenType easeType = fadeOutType;
 
-        if (screen == MainMenu.MenuScreen.Main)
+        if (screen == MainMenu.MenuScreen.Title)
         {
             currentGradient = colorGradient;
 

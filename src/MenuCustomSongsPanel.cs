@@ -190,7 +190,7 @@ public class MenuCustomSongsPanel : MonoBehaviour
     {
         if (selectedSong == null) return;
         
-        MenutGlobalSettingsTab.SetOpen(false);
+        Settings.SetOpen(false);
         selectedSong.ResetLastSavePath();
         
         MainMenu.playedState = MainMenu.PlayState.PlayedCustomMap;
@@ -235,7 +235,7 @@ public class MenuCustomSongsPanel : MonoBehaviour
 
     private void CreateMapCallback(string[] fileStrings)
     {
-        MenutGlobalSettingsTab.SetOpen(false);
+        Settings.SetOpen(false);
         Cursor.visible = false;
         if (fileStrings.Length == 0) return;
 
