@@ -344,9 +344,9 @@ namespace UnityEngine.Networking
     }
 
     /// <summary>Decodes WAV (NAudio) and MP3 (NLayer) bytes into an AudioClip with real samples.</summary>
-    internal static class AudioDecoder
+    public static class AudioDecoder
     {
-        internal static AudioClip Decode(byte[] bytes, AudioType type, string name)
+        public static AudioClip Decode(byte[] bytes, AudioType type, string name)
         {
             bool riff = bytes.Length >= 12 && Encoding.ASCII.GetString(bytes, 0, 4) == "RIFF" && Encoding.ASCII.GetString(bytes, 8, 4) == "WAVE";
             try

@@ -81,7 +81,13 @@ namespace UnityEngine
 
         static IEnumerable<Component> Live()
             => objects.ToArray().SelectMany(g => g.components).Where(c => c.live).OrderBy(Order).ThenBy(c => c.id);
-        static int Order(Component c) => c.GetType().GetCustomAttribute<DefaultExecutionOrder>(true)?.order ?? 0;
+        static readonly Dictionary<Type, int> orders = new Dictionary<Type, int>();
+        static int Order(Component c)
+        {
+            Type t = c.GetType();
+            if (!orders.TryGetValue(t, out int order)) orders[t] = order = t.GetCustomAttribute<DefaultExecutionOrder>(true)?.order ?? 0;
+            return order;
+        }
 
         // ---- lifecycle ----
         internal static void ComponentAdded(Component c)

@@ -97,26 +97,45 @@ namespace UnityEngine
             }
         }
 
-        /// <summary>The magnitude spectrum (a plain DFT over a Hann window) of the clip around the current time.</summary>
+        /// <summary>The magnitude spectrum (FFT over a Hann window) of the clip around the current time.</summary>
         public void GetSpectrumData(float[] samples, int channel, FFTWindow window)
         {
             int n = samples.Length * 2;
-            var buffer = new float[n * (clipValue?.channels ?? 1)];
             Array.Clear(samples, 0, samples.Length);
-            if (clipValue == null || !isPlaying) return;
-            clipValue.GetData(buffer, Math.Max(0, timeSamples - n / 2));
+            if (clipValue == null || !isPlaying || (n & (n - 1)) != 0) return;
             int ch = clipValue.channels;
-            for (int k = 0; k < samples.Length; k++)
+            var buffer = new float[n * ch];
+            clipValue.GetData(buffer, Math.Max(0, timeSamples - n / 2));
+            var re = new double[n];
+            var im = new double[n];
+            for (int i = 0; i < n; i++)
+                re[i] = buffer[i * ch + Math.Min(channel, ch - 1)] * (0.5 - 0.5 * Math.Cos(2 * Math.PI * i / (n - 1)));
+            Fft(re, im);
+            for (int k = 0; k < samples.Length; k++) samples[k] = (float)(Math.Sqrt(re[k] * re[k] + im[k] * im[k]) / n * volume);
+        }
+
+        static void Fft(double[] re, double[] im)
+        {
+            int n = re.Length;
+            for (int i = 1, j = 0; i < n; i++)
             {
-                double re = 0, im = 0;
-                for (int i = 0; i < n; i++)
-                {
-                    double w = 0.5 - 0.5 * Math.Cos(2 * Math.PI * i / (n - 1));
-                    double v = buffer[i * ch + Math.Min(channel, ch - 1)] * w;
-                    re += v * Math.Cos(2 * Math.PI * k * i / n);
-                    im -= v * Math.Sin(2 * Math.PI * k * i / n);
-                }
-                samples[k] = (float)(Math.Sqrt(re * re + im * im) / n * volume);
+                int bit = n >> 1;
+                for (; (j & bit) != 0; bit >>= 1) j ^= bit;
+                j ^= bit;
+                if (i < j) { (re[i], re[j]) = (re[j], re[i]); (im[i], im[j]) = (im[j], im[i]); }
+            }
+            for (int len = 2; len <= n; len <<= 1)
+            {
+                double angle = -2 * Math.PI / len;
+                for (int i = 0; i < n; i += len)
+                    for (int k = 0; k < len / 2; k++)
+                    {
+                        double wr = Math.Cos(angle * k), wi = Math.Sin(angle * k);
+                        int a = i + k, b = i + k + len / 2;
+                        double xr = re[b] * wr - im[b] * wi, xi = re[b] * wi + im[b] * wr;
+                        re[b] = re[a] - xr; im[b] = im[a] - xi;
+                        re[a] += xr; im[a] += xi;
+                    }
             }
         }
 

@@ -1,0 +1,193 @@
+// The play scene (build index 2, and 4 for the editor's play-test): the song clock, two discs with
+// their note clickers and spawners, score, health, the end of map and the results panel, input.
+using System;
+using System.IO;
+using Lean.Pool;
+using Shapes;
+using TMPro;
+using UnityEngine;
+using UnityEngine.InputSystem;
+using UnityEngine.Networking;
+using UnityTemplateProjects;
+
+namespace Example
+{
+    public static partial class Scenes
+    {
+        static CustomSong sample;
+
+        /// <summary>The sample map shipped with the host, loaded once with its audio and cover.</summary>
+        public static CustomSong SampleSong()
+        {
+            if (sample != null) return sample;
+            string folder = Path.Combine(AppContext.BaseDirectory, "SampleMap");
+            sample = ScriptableObject.CreateInstance<CustomSong>();
+            sample.Load(Path.Combine(folder, "Sample.song"));
+            sample.clip = AudioDecoder.Decode(File.ReadAllBytes(Path.Combine(folder, sample.audioFileName)), AudioType.WAV, sample.DisplayName);
+            var cover = new Texture2D(1, 1);
+            cover.LoadImage(File.ReadAllBytes(Path.Combine(folder, sample.thumbnailFileName)));
+            sample.Thumbnail = Sprite.Create(cover, new Rect(0, 0, cover.width, cover.height), new Vector2(0.5f, 0.5f));
+            sample.PreviewColor = new Color(0.2f, 0.1f, 0.4f);
+            sample.CalculateNoteAngles();
+            return sample;
+        }
+
+        static Song packSong;
+
+        /// <summary>The sample map as a song of the game's own pack (not a custom map).</summary>
+        public static Song PackSong()
+        {
+            if (packSong != null) return packSong;
+            CustomSong map = SampleSong();
+            packSong = ScriptableObject.CreateInstance<Song>();
+            packSong.name = map.DisplayName;
+            foreach (var field in typeof(Song).GetFields())
+                if (!field.IsStatic && !field.IsLiteral) field.SetValue(packSong, field.GetValue(map));
+            packSong.leaderboardID = 1;
+            return packSong;
+        }
+
+        /// <summary>What scene 2 holds once built, for tests and other builders.</summary>
+        public class PlayScene
+        {
+            public TimeManager time;
+            public ScoreManager score;
+            public HealthManager health;
+            public GameEnd end;
+            public EndPanel endPanel;
+            public DiscController leftDisc, rightDisc;
+            public NoteClicker leftClicker, rightClicker;
+            public Transform canvas;
+        }
+
+        public static PlayScene Play;
+
+        static void PlayScene2() => Play = BuildPlay(false);
+
+        static PlayScene BuildPlay(bool playtest)
+        {
+            var s = new PlayScene();
+            Add<Camera>("Main Camera").tag = "MainCamera";
+            Add<UnityEngine.EventSystems.EventSystem>("EventSystem");
+
+            GameObject clock = Obj("TimeManager");
+            s.time = clock.AddComponent<TimeManager>();
+            var source = clock.GetComponent<AudioSource>();
+            s.time.Set("source", source);
+            clock.AddComponent<SongLoader>();
+            if (SongLoader.songToLoad == null) s.time.song = PackSong();
+            var peer = clock.AddComponent<AudioPeer>().Set("musicSource", source);
+
+            s.canvas = Obj("Canvas", null, typeof(RectTransform), typeof(Canvas)).transform;
+            Transform top = Obj("TopUI", s.canvas).transform, bottom = Obj("BottomUI", s.canvas).transform;
+            Transform accUI = Obj("AccUI", s.canvas).transform;
+
+            // the player: two discs
+            GameObject player = Obj("Player");
+            player.tag = "Player";
+            player.AddComponent<PlayfieldScaler>();
+            var (leftDisc, leftClicker) = BuildDisc(s, player.transform, false);
+            var (rightDisc, rightClicker) = BuildDisc(s, player.transform, true);
+            s.leftDisc = leftDisc; s.rightDisc = rightDisc; s.leftClicker = leftClicker; s.rightClicker = rightClicker;
+            var buttons = player.AddComponent<ButtonInput>()
+                .Set("leftAction", InputActionReference.Create(Action("left"))).Set("rightAction", InputActionReference.Create(Action("right")))
+                .Set("leftDisc", leftDisc).Set("rightDisc", rightDisc).Set("leftClicker", leftClicker).Set("rightClicker", rightClicker);
+            var touch = player.AddComponent<TouchInput>()
+                .Set("leftDisc", leftDisc).Set("rightDisc", rightDisc).Set("leftClicker", leftClicker).Set("rightClicker", rightClicker);
+
+            // score, health and the end of the map
+            GameObject managers = Obj("Managers");
+            s.endPanel = Add<EndPanel>("EndPanel", s.canvas).Views();
+            s.endPanel.gameObject.SetActive(false);
+            s.score = managers.AddComponent<ScoreManager>().Set("timeManager", s.time).Set("endPanel", s.endPanel);
+            s.score.scoreText = Add<TextMeshProUGUI>("Score", top);
+            s.score.comboText = Add<TextMeshProUGUI>("Combo", top);
+            s.health = managers.AddComponent<HealthManager>().Set("timeManager", s.time);
+            s.end = managers.AddComponent<GameEnd>().Set("timeManager", s.time).Set("scoreManager", s.score)
+                .Set("disc1", leftDisc.transform).Set("disc2", rightDisc.transform).Set("bottomUI", bottom).Set("topUI", top)
+                .Set("accUI", accUI).Set("endPanel", s.endPanel).Set("isPlaytest", playtest).Views();
+            managers.AddComponent<AutoModInput>().Set("timeManager", s.time).Set("touchInput", touch).Set("buttonInput", buttons)
+                .Set("noteClickerRight", rightClicker).Set("noteClickerLeft", leftClicker);
+            managers.AddComponent<MirrorMod>().Set("leftCircle", leftDisc.transform).Set("rightCircle", rightDisc.transform);
+            var mixer = (UnityEngine.Audio.AudioMixer)Resources.Load("MasterMixer");
+            managers.AddComponent<SpeedMods>().Set("source", source).Set("musicMixer", mixer)
+                .Set("normalSnapshot", new UnityEngine.Audio.AudioMixerSnapshot()).Set("wetSnapshot", new UnityEngine.Audio.AudioMixerSnapshot());
+            managers.AddComponent<PauseAndRestart>().Set("timeManager", s.time);
+            var stars = Add<StarSpawner>("StarSpawner", s.canvas);
+            Transform star = Prefab("Star").transform;
+            Prefab("Core").transform.SetParent(star);
+            stars.Set("starPrefab", star).Set("starPanel", Obj("StarPanel", s.canvas, typeof(CanvasGroup)).transform).Views();
+            managers.AddComponent<GameEndSpawnStars>().Set("timeManager", s.time).Set("starSpawner", stars).Views();
+            managers.AddComponent<CustomEventHandler>().Set("timeManager", s.time).Set("audioPeer", peer)
+                .Set("leftDisc", leftDisc).Set("rightDisc", rightDisc).Set("mainCanvas", s.canvas.GetComponent<Canvas>());
+
+            // the HUD
+            Add<AccuracyIndicator>("Accuracy", accUI).Set("scoreManager", s.score).Views();
+            GameObject healthBar = Obj("Health", top);
+            healthBar.AddComponent<ScaleToMiddleSlider>().Views();
+            healthBar.AddComponent<HealthSlider>().Set("healthManager", s.health);
+            Add<ProgressCircle>("Progress", top).Set("timeManager", s.time);
+            var lines = Add<JudgementLines>("JudgementLines", bottom);
+            Transform sections = Obj("Sections", lines.transform).transform;
+            foreach (string section in new[] { "MissEarly", "OkEarly", "GoodEarly", "Perfect", "GoodLate", "OkLate", "MissLate" })
+                ((RectTransform)Obj(section, sections, typeof(RectTransform)).transform).sizeDelta = new Vector2(40, 10);
+            lines.Set("judgementLineTemplate", Obj("Line", lines.transform, typeof(RectTransform), typeof(CanvasGroup)).transform)
+                .Set("judgementSectionsParent", sections).Views();
+            Add<JudgementBar>("JudgementBar", bottom);
+            return s;
+        }
+
+        static (DiscController, NoteClicker) BuildDisc(PlayScene s, Transform player, bool right)
+        {
+            GameObject disc = Obj(right ? "RightDisc" : "LeftDisc", player);
+            disc.transform.localPosition = new Vector3(right ? 3 : -3, 0, 0);
+            var controller = disc.AddComponent<DiscController>();
+            var clicker = disc.AddComponent<NoteClicker>();
+            var spawner = disc.AddComponent<NoteSpawner>();
+            var rotation = disc.AddComponent<RotationManager>();
+
+            GameObject cursorRotation = Obj("CursorRotation", disc.transform);
+            cursorRotation.AddComponent<CursorRotator>().Set("timeManager", s.time).Set("rotationManager", rotation);
+            Transform cursor = Obj("Cursor", cursorRotation.transform).transform;
+            cursor.localPosition = new Vector3(0, 2, 0);
+
+            controller.cursor = cursor;
+            controller.rightDisc = right;
+            controller.Set("clicker", clicker).Views();
+            rotation.Set("timeManager", s.time).Set("discController", controller);
+
+            GameObject miss = Prefab("Miss", typeof(ScaleTween));
+            GameObject scaledMiss = Prefab("ScaledMiss");
+            scaledMiss.PrefabChild("Text", typeof(ScaleTween));
+            clicker.FFBDGPKJGOH = cursor;
+            clicker.Set("discController", controller).Set("songTimeManager", s.time).Set("rotationManager", rotation)
+                .Set("missPrefab", miss.GetComponent<ScaleTween>()).Set("scaledMissPrefab", scaledMiss).Views();
+
+            Transform NotePrefab(string name, Type marker = null, bool approach = true)
+            {
+                GameObject note = Prefab(name);
+                GameObject body = note.PrefabChild("Body");
+                body.transform.localPosition = new Vector3(0, 2, 0);
+                if (approach) note.PrefabChild("ApproachCircle", typeof(ApproachCircle)).transform.SetParent(body.transform, false);
+                if (marker != null) note.PrefabChild("Marker", marker).transform.SetParent(body.transform, false);
+                return note.transform;
+            }
+
+            GameObject hold = Prefab("HoldBody");
+            GameObject endLine = hold.PrefabChild("EndLine");
+            endLine.PrefabChild("Line", typeof(Line));
+            hold.AddComponent<HoldBody>().Set("arcs", new[] { hold.PrefabChild("Arc", typeof(Disc)).GetComponent<Disc>() })
+                .Set("endLineTransform", endLine.transform);
+            GameObject particles = Prefab("ClickParticles", typeof(ParticleSystem));
+
+            spawner.Set("discController", controller).Set("songTimeManager", s.time).Set("rotationManager", rotation)
+                .Set("noteClicker", clicker).Set("cursorRotation", cursorRotation.transform)
+                .Set("noteSpawnParent", Obj("Notes", disc.transform).transform)
+                .Set("notePrefab", NotePrefab("Note")).Set("reverseNotePrefab", NotePrefab("ReverseNote", typeof(RegularPolygon)))
+                .Set("holdStartPrefab", NotePrefab("HoldStart")).Set("holdBodyPrefab", hold.transform)
+                .Set("holdEndPrefab", NotePrefab("HoldEnd", approach: false)).Set("chordNoteIndicator", Prefab("ChordIndicator").transform)
+                .Set("noteClickParticles", particles.GetComponent<ParticleSystem>());
+            return (controller, clicker);
+        }
+    }
+}
