@@ -16,7 +16,6 @@ namespace Game.Tests
             player.PlayMap();
             player.Frames(8);
 
-            System.Console.WriteLine(string.Join("\n", player.Judgements.Select(j => $"{j.clicker.name} {j.judgement} {j.offset:0.0}")));
             Assert.Equal(26, player.Judgements.Count);
             Assert.All(player.Judgements, j => Assert.Equal(Judgement.Perfect, j.judgement));
             Assert.Equal(26, player.Scene.score.maxCombo);
