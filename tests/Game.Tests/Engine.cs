@@ -23,6 +23,9 @@ namespace Game.Tests
                     started = true;
                 }
                 EngineLoop.Reset();
+                LeanTween.reset();
+                GameModifiers.SetAll(false);
+                UnityEngine.SceneManagement.SceneManager.LoadNow(0);
                 Application.persistentDataPath = data;
                 return data;
             }

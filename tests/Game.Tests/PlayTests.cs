@@ -1,7 +1,8 @@
 using System.IO;
 using System.Linq;
-using Xunit;
+using UnityEngine;
 using UnityTemplateProjects;
+using Xunit;
 
 namespace Game.Tests
 {
@@ -19,9 +20,146 @@ namespace Game.Tests
             Assert.Equal(26, player.Judgements.Count);
             Assert.All(player.Judgements, j => Assert.Equal(Judgement.Perfect, j.judgement));
             Assert.Equal(26, player.Scene.score.maxCombo);
+            Assert.Equal("SS", player.Scene.score.GetGradeCharacter());
             Assert.True(player.Scene.endPanel.gameObject.activeInHierarchy);
-            Assert.True(File.Exists(Path.Combine(data, "LocalLeaderboard.savedata")));
+            Assert.Contains("Sample", File.ReadAllText(Path.Combine(data, "LocalLeaderboard.savedata")));
+            Assert.True(StarSystem.TotalStars > 0);
             Assert.True(File.Exists(Path.Combine(data, "Stars.savedata")));
+        }
+
+        [Fact]
+        public void LateAndSkippedNotesGiveOkAndMissResetComboAndLowerHealth()
+        {
+            Engine.Start();
+            using var player = new Player();
+            int skipped = 0;
+            player.PlayMap(lateMs: 100, skip: n => n.type == NoteType.Normal && ++skipped % 4 == 0);
+            player.Frames(8);
+
+            Assert.Contains(player.Judgements, j => j.judgement == Judgement.Ok);
+            Assert.Contains(player.Judgements, j => j.judgement == Judgement.Miss);
+            Assert.True(player.Scene.score.maxCombo < 26);
+            Assert.True(player.Scene.health.health < player.Scene.health.maxHealth);
+            Assert.NotEqual("SS", player.Scene.score.GetGradeCharacter());
+        }
+
+        [Fact]
+        public void NoInputFailsTheMapAndRespawnContinuesIt()
+        {
+            Engine.Start();
+            using var player = new Player();
+            int lost = 0;
+            System.Action onLose = () => lost++;
+            HealthManager.OnLose += onLose;
+            try
+            {
+                player.RunUntil(10);
+                Assert.Equal(1, lost);
+                Assert.Equal(0, player.Scene.health.health);
+
+                player.Scene.health.Respawn();
+                Assert.Equal(player.Scene.health.maxHealth, player.Scene.health.health);
+                int judged = player.Judgements.Count;
+                player.RunUntil(12);
+                Assert.True(player.Judgements.Count > judged);
+            }
+            finally { HealthManager.OnLose -= onLose; }
+        }
+
+        [Fact]
+        public void AutoPlaysEveryNotePerfectAndSubmitsNothing()
+        {
+            string data = Engine.Start();
+            GameModifiers.Auto = true;
+            using var player = new Player();
+            player.RunUntil(15);
+            player.Frames(8);
+
+            Assert.Equal(26, player.Judgements.Count);
+            Assert.All(player.Judgements, j => Assert.Equal(Judgement.Perfect, j.judgement));
+            Assert.False(File.Exists(Path.Combine(data, "LocalLeaderboard.savedata")));
+        }
+
+        [Fact]
+        public void NoFailKeepsTheMapGoingAtZeroHealth()
+        {
+            Engine.Start();
+            GameModifiers.NoFail = true;
+            using var player = new Player();
+            bool lost = false;
+            System.Action onLose = () => lost = true;
+            HealthManager.OnLose += onLose;
+            player.RunUntil(15);
+            player.Frames(8);
+            HealthManager.OnLose -= onLose;
+
+            Assert.False(lost);
+            Assert.Equal(26, player.Judgements.Count(j => j.judgement == Judgement.Miss));
+            Assert.True(player.Scene.endPanel.gameObject.activeInHierarchy);
+        }
+
+        [Fact]
+        public void DrowsyAndRapidChangeTheSongSpeed()
+        {
+            foreach (var (drowsy, speed) in new[] { (true, 0.75f), (false, 1.25f) })
+            {
+                Engine.Start();
+                GameModifiers.Drowsy = drowsy;
+                GameModifiers.Rapid = !drowsy;
+                using var player = new Player();
+                player.RunUntil(1);
+                double before = player.SongTime;
+                player.Frames(1);
+                Assert.Equal(speed, player.Scene.time.SongPitch);
+                Assert.Equal(speed, player.SongTime - before, 1);
+            }
+            Time.timeScale = 1;
+        }
+
+        [Fact]
+        public void NoHoldDropsHoldEnds()
+        {
+            Engine.Start();
+            GameModifiers.NoHold = true;
+            using var player = new Player();
+            player.PlayMap();
+            player.Frames(8);
+
+            Assert.Equal(23, player.Judgements.Count);
+            Assert.All(player.Judgements, j => Assert.Equal(Judgement.Perfect, j.judgement));
+        }
+
+        [Fact]
+        public void EasyAndRoughChangeJudgementWindowsAndAppearTime()
+        {
+            foreach (var (easy, rough, lateMs, expected, spawnedAt05) in new[]
+            {
+                (false, false, 45f, Judgement.Good, false), (true, false, 45f, Judgement.Perfect, true),
+                (false, false, 30f, Judgement.Perfect, false), (false, true, 30f, Judgement.Good, false),
+            })
+            {
+                Engine.Start();
+                GameModifiers.Easy = easy;
+                GameModifiers.Rough = rough;
+                using var player = new Player();
+                int spawned = 0;
+                player.Scene.rightDisc.GetComponent<NoteSpawner>().OnNoteSpawned += (go, type) => spawned++;
+                player.RunUntil(0.5);
+                Assert.Equal(spawnedAt05, spawned > 0);
+                player.PlayMap(lateMs, n => n.time > 2000);
+                Assert.Equal(expected, player.Judgements.First().judgement);
+            }
+        }
+
+        [Fact]
+        public void ReflectionSwapsTheDiscs()
+        {
+            Engine.Start();
+            GameModifiers.Reflection = true;
+            using var player = new Player();
+            player.Frames(0.1f);
+            Assert.True(player.Scene.leftDisc.transform.position.x > 0);
+            Assert.True(player.Scene.rightDisc.transform.position.x < 0);
         }
     }
 }
