@@ -153,7 +153,10 @@ namespace Example
 
             controller.cursor = cursor;
             controller.rightDisc = right;
-            controller.Set("clicker", clicker).Views();
+            var ring = Add<Disc>("Disc", disc.transform);
+            ring.gameObject.AddComponent<DiscOffsetOverTime>();
+            Add<Disc>("Reflection", disc.transform).gameObject.AddComponent<DiscReflector>().targetDisc = ring;
+            controller.Set("clicker", clicker).Set("disc", ring).Views();
             rotation.Set("timeManager", s.time).Set("discController", controller);
 
             GameObject miss = Prefab("Miss", typeof(ScaleTween));

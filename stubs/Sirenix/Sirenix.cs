@@ -1,5 +1,4 @@
-// Stand-in for Sirenix Odin Inspector: its attributes (drawing only, no effect at run time) and the
-// Sirenix.Utilities extension methods the game calls.
+// Stand-in for Sirenix.Utilities: the extension methods the game calls (the Odin attributes are in stubs/Misc).
 using System;
 using System.Collections.Generic;
 

@@ -1,5 +1,5 @@
-// Stand-in for Unity's drawing types: ParticleSystem, Sprite, Texture, Material, Renderer and Camera keep
-// the values set on them and draw nothing.
+// Stand-in for Unity's drawing types: ParticleSystem, Sprite, Texture, Shader and Material keep the values
+// set on them and draw nothing.
 using System;
 using System.Collections.Generic;
 
