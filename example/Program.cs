@@ -20,8 +20,7 @@ namespace Example
             {
                 if (args[i] == "--data" && i + 1 < args.Length) data = args[++i];
                 else if (args[i] == "--script" && i + 1 < args.Length) script = args[++i];
-                else if (args[i] == "--no-steam") Scenes.SteamRunning = false;
-                else if (args[i] == "--file" && i + 1 < args.Length) Scenes.BrowserPaths.Add(args[++i]);
+                else if (args[i] == "--no-steam") Steamworks.SteamAPI.ClientRunning = false;
             }
 
             Scenes.RegisterAll();
@@ -55,6 +54,7 @@ namespace Example
                 case "release": Scenes.Action(arg).Release(); break;
                 case "show": Show(); break;
                 case "scene": SceneManager.LoadScene(int.Parse(parts[1])); EngineLoop.Step(EngineLoop.FrameTime); break;
+                case "file": SFB.StandaloneFileBrowser.NextPaths = parts.Skip(1).ToList(); break;
                 case "quit": Application.Quit(); break;
                 default: Console.WriteLine($"unknown command: {parts[0]}"); break;
             }
