@@ -64,6 +64,10 @@ namespace Example
 
         static void PlayScene2() => Play = BuildPlay(false);
 
+        // parts of the play scene that other files add
+        static partial void BuildPlayAchievements(PlayScene play);
+        static partial void BuildPlaySkins(PlayScene play);
+
         static PlayScene BuildPlay(bool playtest)
         {
             var s = new PlayScene();
@@ -134,6 +138,8 @@ namespace Example
             lines.Set("judgementLineTemplate", Obj("Line", lines.transform, typeof(RectTransform), typeof(CanvasGroup)).transform)
                 .Set("judgementSectionsParent", sections).Views();
             Add<JudgementBar>("JudgementBar", bottom);
+            BuildPlayAchievements(s);
+            BuildPlaySkins(s);
             return s;
         }
 

@@ -255,6 +255,14 @@ namespace UnityEngine.InputSystem
             return action;
         }
 
+        /// <summary>Host: puts an existing action (one the host presses by name) into this map.</summary>
+        public InputAction AddAction(InputAction action)
+        {
+            action.actionMap = this;
+            if (!actionList.Contains(action)) actionList.Add(action);
+            return action;
+        }
+
         public InputAction FindAction(string nameOrId, bool throwIfNotFound = false)
         {
             InputAction a = actionList.FirstOrDefault(x => string.Equals(x.name, nameOrId, StringComparison.OrdinalIgnoreCase) || x.id.ToString() == nameOrId?.Trim('{', '}'));
