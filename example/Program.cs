@@ -66,7 +66,7 @@ namespace Example
             Console.WriteLine($"-- scene {SceneManager.GetActiveScene().buildIndex} ({SceneManager.GetActiveScene().name}), time {Time.time:0.00}s");
             foreach (TMPro.TMP_Text text in UnityEngine.Object.FindObjectsOfType<TMPro.TMP_Text>())
                 if (text.enabled && !string.IsNullOrEmpty(text.text))
-                    Console.WriteLine($"{Scenes.PathOf(text.transform)}: {text.text.Replace("\n", " | ")}");
+                    Console.WriteLine($"{Scenes.PathOf(text.transform)}: {text.GetParsedText().Replace("\n", " | ")}");
         }
 
         /// <summary>Calls a public method of the active component of that type, or sets a static field or property.</summary>
