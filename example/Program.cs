@@ -55,6 +55,7 @@ namespace Example
                 case "show": Show(); break;
                 case "scene": SceneManager.LoadScene(int.Parse(parts[1])); EngineLoop.Step(EngineLoop.FrameTime); break;
                 case "file": SFB.StandaloneFileBrowser.NextPaths = parts.Skip(1).ToList(); break;
+                case "click": Click(parts.Skip(1).ToArray()); break;
                 case "quit": Application.Quit(); break;
                 default: Console.WriteLine($"unknown command: {parts[0]}"); break;
             }
@@ -66,7 +67,26 @@ namespace Example
             Console.WriteLine($"-- scene {SceneManager.GetActiveScene().buildIndex} ({SceneManager.GetActiveScene().name}), time {Time.time:0.00}s");
             foreach (TMPro.TMP_Text text in UnityEngine.Object.FindObjectsOfType<TMPro.TMP_Text>())
                 if (text.enabled && !string.IsNullOrEmpty(text.text))
-                    Console.WriteLine($"{Scenes.PathOf(text.transform)}: {text.GetParsedText().Replace("\n", " | ")}");
+                    Console.WriteLine($"{Scenes.PathOf(text.transform)}: {text.GetParsedText().Replace("\n", " | ")}{(Off(text.transform) ? " (off)" : "")}");
+        }
+
+        /// <summary>Clicks (through the EventSystem, as the pointer does) the Nth active object whose path ends with PATH, as `show` prints it.</summary>
+        static void Click(string[] args)
+        {
+            bool counted = args.Length > 1 && int.TryParse(args[^1], out _);
+            string path = string.Join(" ", counted ? args[..^1] : args);
+            int n = counted ? int.Parse(args[^1]) : 1;
+            GameObject target = UnityEngine.Object.FindObjectsOfType<Transform>().Select(t => t.gameObject)
+                .Where(g => g.activeInHierarchy && ("/" + Scenes.PathOf(g.transform)).EndsWith("/" + path)).Skip(n - 1).FirstOrDefault()
+                ?? throw new ArgumentException($"no active object {path}" + (n > 1 ? $" #{n}" : ""));
+            (UnityEngine.EventSystems.EventSystem.current ?? throw new ArgumentException("no EventSystem")).Click(target);
+        }
+
+        /// <summary>True when the text is a label of a control that cannot be used (not interactable).</summary>
+        static bool Off(Transform t)
+        {
+            UnityEngine.UI.Selectable control = t.GetComponentInParent<UnityEngine.UI.Selectable>();
+            return control != null && !control.IsInteractable();
         }
 
         /// <summary>Calls a public method of the active component of that type, or sets a static field or property.</summary>

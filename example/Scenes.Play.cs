@@ -58,6 +58,12 @@ namespace Example
             public DiscController leftDisc, rightDisc;
             public NoteClicker leftClicker, rightClicker;
             public Transform canvas;
+            public Camera camera;
+            public CustomEventHandler events;
+            public BackgroundEffectsManager background;
+            public BreakManager breaks;
+            public GameObject breakUI;
+            public SpecialSectionManager sections;
         }
 
         public static PlayScene Play;
@@ -103,7 +109,7 @@ namespace Example
             GameObject managers = Obj("Managers");
             s.endPanel = Add<EndPanel>("EndPanel", s.canvas).Views();
             s.endPanel.gameObject.SetActive(false);
-            s.score = managers.AddComponent<ScoreManager>().Set("timeManager", s.time).Set("endPanel", s.endPanel);
+            s.score = s.canvas.gameObject.AddComponent<ScoreManager>().Set("timeManager", s.time).Set("endPanel", s.endPanel);
             s.score.scoreText = Add<TextMeshProUGUI>("Score", top);
             s.score.comboText = Add<TextMeshProUGUI>("Combo", top);
             s.health = managers.AddComponent<HealthManager>().Set("timeManager", s.time);
@@ -140,6 +146,8 @@ namespace Example
             Add<JudgementBar>("JudgementBar", bottom);
             BuildPlayAchievements(s);
             BuildPlaySkins(s);
+            AddSettingsAppliers();
+            BuildPlayEvents(s);
             return s;
         }
 

@@ -15,12 +15,16 @@ public static class ClassExtensions
 
     private static CoroutineRunner runner;
 
-    /// <summary>Parses a float written by the project's own writers (current culture), or an invariant one.</summary>
+    /// <summary>
+    /// Parses a float written by the project's own writers (current culture), or an invariant one;
+    /// 0 for text that is no number (the note angle field shows "Default").
+    /// </summary>
     public static float ParseAsFloat(this string value)
     {
         if (float.TryParse(value, NumberStyles.Float, CultureInfo.CurrentCulture, out float result))
             return result;
-        return float.Parse(value.Replace(',', '.'), NumberStyles.Float, CultureInfo.InvariantCulture);
+        float.TryParse(value?.Replace(',', '.'), NumberStyles.Float, CultureInfo.InvariantCulture, out result);
+        return result;
     }
 
     public static Queue<T> ToQueue<T>(this IEnumerable<T> source) => new Queue<T>(source);

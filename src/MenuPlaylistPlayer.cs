@@ -79,7 +79,7 @@ public class MenuPlaylistPlayer : MonoBehaviour
     {
         firstSong = _firstSong;
         CreateQueue();
-        positionInQueue = 0;
+        positionInQueue = queuePosition;
     }
 
     public void PlayNext()

@@ -112,6 +112,7 @@ public class SkinShopTab : MonoBehaviour
 
     void BuySkin(SkinSet.Skin boughtSkin, ShopItem shopItem)
     {
+        if (!StarSystem.CanAfford(skinSet.GetPrice(boughtSkin.rarity))) return;
         OnBuySkin?.Invoke(boughtSkin);
         
         buySfx.Play();

@@ -505,11 +505,11 @@ public class SongEditor : MonoBehaviour
             
             if (note.side == NoteSide.Left)
             {
-                rightNotes.Add(newNote);
+                leftNotes.Add(newNote);
                 continue;
             }
 
-            leftNotes.Add(newNote);
+            rightNotes.Add(newNote);
         }
 
         saveSong.rightDiscNotes = rightNotes.ToArray();

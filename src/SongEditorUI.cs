@@ -196,11 +196,11 @@ public class SongEditorUI : MonoBehaviour
     public void ShowNoteSettings(TimelineNote note)
     {
         selectedNote = note;
-        UpdateNoteUI();
 
         noteInsertPanel.SetActive(false);
         noteSettingsPanel.SetActive(true);
         multipleNoteSettingsPanel.SetActive(false);
+        UpdateNoteUI();
 
         removeButton.interactable = true;
         copyButton.interactable = true;

@@ -48,11 +48,11 @@ public class TimeManager : MonoBehaviour
 
     private void Start()
     {
-        if (!playOnAwake || source.clip == null && song == null)
+        if (source.clip == null && song != null)
+            SetClip();
+        if (!playOnAwake || source.clip == null)
             return;
 
-        if (source.clip == null)
-            SetClip();
         InitTime(0);
         Play();
     }
@@ -71,6 +71,7 @@ public class TimeManager : MonoBehaviour
         IsPaused = false;
         sourceStartTime = startTime / SongPitch;
         leadIn = preStartTime;
+        offsetInMs = GlobalOffset.OffsetMs;
         lastAudioTime = GetCurrentAudioTime();
         timestampDelta = 0;
     }
@@ -90,9 +91,12 @@ public class TimeManager : MonoBehaviour
         OnStopPlaying?.Invoke();
     }
 
+    /// <summary>Pauses the clock and keeps its place, so Unpause goes on from there.</summary>
     public void Pause()
     {
         IsPaused = true;
+        if (HasStarted && source.isPlaying)
+            sourceStartTime = source.time / SongPitch;
         source.Pause();
         OnStopPlaying?.Invoke();
     }
@@ -131,7 +135,8 @@ public class TimeManager : MonoBehaviour
         else
             time = stoppedAt;
 
-        return time - offsetInMs * 0.001;
+        // The calibration stores beat minus press: a late player's negative offset sets the clock back.
+        return time + offsetInMs * 0.001;
     }
 
     private void Update()

@@ -31,11 +31,11 @@ public class TimingPointManager : MonoBehaviour
     public float CurrentBpm => currentTimingPoint?.bpm ?? songEditor.bpm;
 
     /// <summary>
-    /// With a marker, this is the marker's seconds minus songEditor.ManagerTime. With no marker, it
-    /// is ManagerTime itself.
+    /// With a marker, this is the audio time since the marker (markers are audio times, as
+    /// GetCurrentTimingPoint compares them). With no marker, it is ManagerTime itself.
     /// </summary>
     public float TimingPointTime => currentTimingPoint != null
-        ? currentTimingPoint.timeInSec - songEditor.ManagerTime
+        ? (float)timeManager.GetCurrentAudioTime() - currentTimingPoint.timeInSec
         : songEditor.ManagerTime;
 
     /// <summary>

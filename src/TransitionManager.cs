@@ -37,6 +37,8 @@ public class TransitionManager : Singleton<TransitionManager>
             yield return Fade(0, 1);
         }
 
+        SkinLoader.LoadSkins();
+        yield return new WaitUntil(SkinLoader.IsDoneLoading);
         yield return SceneManager.LoadSceneAsync(buildIndex);
         loading = false;
 

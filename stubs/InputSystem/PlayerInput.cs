@@ -107,7 +107,7 @@ namespace UnityEngine.InputSystem
 
         void Hook()
         {
-            if (m_Actions == null) return;
+            if (m_Actions == null || hooked.Count > 0) return;
             foreach (InputActionMap map in m_Actions.actionMaps) { map.actionTriggered += Dispatch; hooked.Add(map); }
         }
 

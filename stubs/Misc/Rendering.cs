@@ -71,14 +71,17 @@ namespace UnityEngine.Rendering
         }
     }
 
+    [Serializable]
     public abstract class VolumeParameter
     {
-        public bool overrideState { get; set; }
+        [SerializeField] protected bool m_OverrideState;
+        public bool overrideState { get => m_OverrideState; set => m_OverrideState = value; }
     }
 
+    [Serializable]
     public class VolumeParameter<T> : VolumeParameter
     {
-        protected T m_Value;
+        [SerializeField] protected T m_Value;
         public VolumeParameter(T value = default, bool overrideState = false) { m_Value = value; this.overrideState = overrideState; }
         public virtual T value { get => m_Value; set => m_Value = value; }
         public void Override(T x) { overrideState = true; value = x; }
@@ -86,11 +89,13 @@ namespace UnityEngine.Rendering
         public override string ToString() => $"{value} ({overrideState})";
     }
 
+    [Serializable]
     public class FloatParameter : VolumeParameter<float>
     {
         public FloatParameter(float value, bool overrideState = false) : base(value, overrideState) { }
     }
 
+    [Serializable]
     public class MinFloatParameter : FloatParameter
     {
         public float min;
@@ -98,6 +103,7 @@ namespace UnityEngine.Rendering
         public override float value { get => m_Value; set => m_Value = Mathf.Max(value, min); }
     }
 
+    [Serializable]
     public class ClampedFloatParameter : FloatParameter
     {
         public float min, max;

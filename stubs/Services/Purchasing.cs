@@ -38,8 +38,9 @@ namespace UnityEngine.Purchasing
         public ProductDefinition definition { get; }
         public ProductMetadata metadata { get; } = new ProductMetadata();
         public bool availableToPurchase => true;
-        public bool hasReceipt => false;
-        public string receipt => null;
+        public bool hasReceipt => receipt != null;
+        /// <summary>Never set by the stand-in (no purchase completes); only a test may give one, by reflection.</summary>
+        public string receipt { get; private set; }
         public string transactionID => null;
     }
 

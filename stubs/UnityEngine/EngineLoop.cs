@@ -61,7 +61,7 @@ namespace UnityEngine
             Time.Advance(dt);
             PreUpdate?.Invoke();
             foreach (MonoBehaviour mb in Live().OfType<MonoBehaviour>().Where(m => !m.started).ToArray())
-                if (mb.live && !mb.started) { mb.started = true; Messages.Send(mb, "Start", null); }
+                if (mb.live && !mb.started && !destroyQueue.Contains(mb) && !destroyQueue.Contains(mb.gameObject)) { mb.started = true; Messages.Send(mb, "Start", null); } // destroyed before its first frame: never started, as in Unity
             for (fixedAccumulator += Time.deltaTime; fixedAccumulator >= Time.fixedDeltaTime && Time.fixedDeltaTime > 0; fixedAccumulator -= Time.fixedDeltaTime)
                 Call("FixedUpdate");
             Call("Update");
@@ -197,10 +197,10 @@ namespace UnityEngine
                 DestroyNow(go);
         }
 
-        /// <summary>Destroys everything and resets the clock (for tests that start over).</summary>
+        /// <summary>Destroys everything but prefab assets (registered once per process) and resets the clock (for tests that start over).</summary>
         public static void Reset()
         {
-            foreach (GameObject go in objects.Where(g => g.transform.parent == null).ToArray()) DestroyNow(go);
+            foreach (GameObject go in objects.Where(g => g.transform.parent == null && !g.isAsset).ToArray()) DestroyNow(go);
             foreach (ScriptableObject so in assets.ToArray()) DestroyNow(so);
             destroyQueue.Clear(); delays.Clear(); pending.Clear();
             Coroutines.Clear();

@@ -186,10 +186,14 @@ namespace UnityEngine.Events
     public abstract class UnityEventBase
     {
         internal readonly List<Delegate> listeners = new List<Delegate>();
+        readonly List<Delegate> persistent = new List<Delegate>();
         protected void Add(Delegate d) => listeners.Add(d);
         protected void Remove(Delegate d) => listeners.Remove(d);
         protected void Call(params object[] args) { foreach (Delegate d in listeners.ToArray()) d.DynamicInvoke(args); }
-        public void RemoveAllListeners() => listeners.Clear();
+        /// <summary>Removes the runtime listeners; as in Unity, those set in the scene (persistent) stay.</summary>
+        public void RemoveAllListeners() => listeners.RemoveAll(d => !persistent.Contains(d));
+        /// <summary>Host: a listener set in the scene file (a persistent one), e.g. a method of a component.</summary>
+        public void AddPersistentListener(Delegate d) { Add(d); persistent.Add(d); }
         public int GetPersistentEventCount() => listeners.Count;
 
         /// <summary>A clone keeps listeners on objects (remapped into the clone), not runtime lambdas.</summary>
@@ -199,7 +203,11 @@ namespace UnityEngine.Events
             Serializer.CopyFields(this, copy, map);
             foreach (Delegate d in listeners)
                 if (d.Target is Object o)
-                    copy.listeners.Add(map.TryGetValue(o, out object c) ? Delegate.CreateDelegate(d.GetType(), c, d.Method) : d);
+                {
+                    Delegate cloned = map.TryGetValue(o, out object c) ? Delegate.CreateDelegate(d.GetType(), c, d.Method) : d;
+                    copy.listeners.Add(cloned);
+                    if (persistent.Contains(d)) copy.persistent.Add(cloned);
+                }
             return copy;
         }
     }

@@ -1,0 +1,261 @@
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using Example;
+using TMPro;
+using UnityEngine;
+using UnityEngine.InputSystem;
+using UnityEngine.SceneManagement;
+using UnityEngine.UI;
+using Xunit;
+
+namespace Game.Tests
+{
+    [Collection("engine")]
+    public class EditorTests
+    {
+        static Scenes.EditorScene E => Scenes.Editor;
+
+        /// <summary>Opens the editor on the starter map, as the custom maps panel's Edit does.</summary>
+        static Scenes.EditorScene Open()
+        {
+            Engine.Start();
+            EditorMapLoader.customMapToLoad = Scenes.StarterMap();
+            EditorMapLoader.customMapToLoad.ResetLastSavePath();
+            SceneManager.LoadScene(3);
+            for (int i = 0; i < 120 && !(E?.root != null && E.root.activeInHierarchy); i++) EngineLoop.Step(EngineLoop.FrameTime);
+            EngineLoop.Run(0.1f);
+            return E;
+        }
+
+        static void Key(params string[] keys)
+        {
+            foreach (string k in keys) Scenes.Action(k).Press();
+            foreach (string k in keys.Reverse()) Scenes.Action(k).Release();
+            EngineLoop.Step(EngineLoop.FrameTime);
+        }
+
+        static T Ui<T>(string path) => E.canvas.Find(path).GetComponent<T>();
+        static void Click(string path) { Ui<Button>(path).Press(); EngineLoop.Step(EngineLoop.FrameTime); }
+        static void Enter(string path, string text) { var f = Ui<TMP_InputField>(path); f.text = ""; f.Type(text); f.Submit(); }
+        static List<TimelineNote> Side(NoteSide side) => E.timeline.notes.Where(n => n.side == side).OrderBy(n => n.time).ToList();
+        static TimelineNote At(NoteSide side, float ms) => E.timeline.notes.SingleOrDefault(n => n.side == side && n.time == ms);
+
+        static void Seek(float seconds) { E.editor.SnapToTime(seconds); EngineLoop.Step(EngineLoop.FrameTime); }
+
+        static void MouseAt(NoteSide side, float ms)
+        {
+            Vector3 local = E.timeline.TimeToPos(ms * 0.001f - E.timeline.songOffset) + Vector3.up * (side == NoteSide.Right ? 0.5f : 1.5f);
+            Mouse.current.WarpCursorPosition(E.camera.WorldToScreenPoint(E.timeline.transform.TransformPoint(local)));
+        }
+
+        /// <summary>The saved map, read back from its file.</summary>
+        static CustomSong Reload()
+        {
+            var song = ScriptableObject.CreateInstance<CustomSong>();
+            song.Load(Directory.GetDirectories(CustomSongsLoader.mainFolderPath).SelectMany(d => Directory.GetFiles(d, "*.song")).Single());
+            return song;
+        }
+
+        [Fact]
+        public void OpensTheMapAndPlaysPausesSeeksAndChangesSpeed()
+        {
+            Open();
+            Assert.Equal(13, Side(NoteSide.Right).Count);
+            Assert.Equal(2500, Side(NoteSide.Left)[0].time);
+            Assert.Equal(120, E.editor.bpm);
+
+            Key("space");
+            EngineLoop.Run(1);
+            Key("space");
+            Assert.InRange(E.editor.ManagerTime, 1, 1.05f);
+            EngineLoop.Run(1);
+            Assert.InRange(E.editor.ManagerTime, 1, 1.05f);
+            Key("space");
+            EngineLoop.Run(0.5f);
+            Assert.InRange(E.editor.ManagerTime, 1.5f, 1.55f);
+            Key("space");
+
+            Key("scrolldown");
+            Assert.Equal(2f, E.editor.TimelineTime, 3);
+            Key("alt", "scrollup");
+            Key("scrolldown");
+            Assert.Equal(2.25f, E.editor.TimelineTime, 3);
+            float zoom = E.timeline.barWidth;
+            Key("ctrl", "scrollup");
+            Assert.Equal(zoom + 1, E.timeline.barWidth);
+
+            E.speed.Choose(2);
+            EngineLoop.Run(2);
+            Assert.Equal(0.5f, E.time.SongPitch);
+            Assert.InRange(E.editor.ManagerTime, 3.2f, 3.25f);
+
+            Click("TopBar/Stop");
+            Assert.Equal(0, E.editor.TimelineTime);
+            Assert.Equal(0, E.time.GetCurrentAudioTime(), 3);
+        }
+
+        [Fact]
+        public void PlacesEditsMovesCopiesAndDeletesNotesOnBothDiscsWithUndoAndRedo()
+        {
+            Open();
+            Seek(1);
+            Click("Notes/NoteInsert/AddLeft");
+            Click("Notes/NoteInsert/AddRight");
+            Ui<TMP_Dropdown>("Notes/NoteSettings/Type").Choose(1);
+            Assert.Equal(NoteType.Reverse, At(NoteSide.Right, 1000).type);
+
+            Seek(0.5f);
+            Click("Notes/NoteInsert/AddLeft");
+            Ui<TMP_Dropdown>("Notes/NoteSettings/Type").Choose(2);
+            Assert.Equal(NoteType.HoldStart, At(NoteSide.Left, 500).type);
+            Assert.Equal(NoteType.HoldEnd, At(NoteSide.Left, 1000).type);
+
+            Ui<Toggle>("Notes/NoteSettings/Color(Clone)").Press();
+            EngineLoop.Step(EngineLoop.FrameTime);
+            Ui<TMP_InputField>("Notes/NoteSettings/Time(Clone)").Type("45");
+            Assert.True(At(NoteSide.Left, 500).overrideAngle);
+            Assert.Equal(45, At(NoteSide.Left, 500).newAngle);
+
+            // drag the right note from 1 s to 1.5 s
+            MouseAt(NoteSide.Right, 1000);
+            Scenes.Action("select").Press();
+            EngineLoop.Run(0.3f);
+            MouseAt(NoteSide.Right, 1500);
+            EngineLoop.Step(EngineLoop.FrameTime);
+            Scenes.Action("select").Release();
+            EngineLoop.Step(EngineLoop.FrameTime);
+            Assert.NotNull(At(NoteSide.Right, 1500));
+
+            // copy it to 2.5 s, then delete the copy, undo and redo
+            Key("ctrl", "copy");
+            Seek(2.5f);
+            Key("ctrl", "paste");
+            Assert.Equal(NoteType.Reverse, At(NoteSide.Right, 2500).type);
+            Key("delete");
+            Assert.Null(At(NoteSide.Right, 2500));
+            Key("ctrl", "undo");
+            Assert.NotNull(At(NoteSide.Right, 2500));
+            Key("ctrl", "redo");
+            Assert.Null(At(NoteSide.Right, 2500));
+            Assert.Equal(14, Side(NoteSide.Right).Count);
+            Assert.Equal(15, Side(NoteSide.Left).Count);
+        }
+
+        [Fact]
+        public void SavedNotesEventsAndSettingsReloadAsPlacedOnTheSameDiscs()
+        {
+            Open();
+            Seek(1);
+            Click("Notes/NoteInsert/AddLeft");
+            Seek(1.5f);
+            Click("Notes/NoteInsert/AddRight");
+            Click("Notes/EventInsert/InsertEvent");
+            Ui<Toggle>("Notes/EventSettings/Special").Press();
+            Enter("Notes/EventSettings/ColorGroup/R", "200");
+            Ui<Toggle>("Notes/EventSettings/Particles").Press();
+            Ui<TMP_Dropdown>("Notes/EventSettings/ParticlesGroup/ParticleType").Choose(1);
+            Click("Tabs/SetupTab");
+            Enter("Setup/Title", "Edited");
+            Enter("Setup/RotationSpeed", "90");
+            Click("TopBar/Save");
+
+            CustomSong saved = Reload();
+            Assert.Equal("Edited", saved.DisplayName);
+            Assert.Equal(90, saved.difficultySettings.rotationSpeed);
+            Assert.Contains(saved.leftDiscNotes, n => n.time == 1000);
+            Assert.Contains(saved.rightDiscNotes, n => n.time == 1500);
+            Assert.Contains(saved.rightDiscNotes, n => n.time == 2000);
+            Assert.Equal(14 + 14, saved.leftDiscNotes.Length + saved.rightDiscNotes.Length);
+            SongEvent e = saved.songEvents.Single(x => x.time == 1500);
+            Assert.True(e.specialSection && e.particles && e.colorChange);
+            Assert.Equal(200 / 255f, e.colorChangeEvent.color.r, 3);
+            Assert.Equal("FireworksParticles", e.particlesEvent.particles.name);
+        }
+
+        [Fact]
+        public void TimingPointSetsTheBeatsTheMetronomeTicksOn()
+        {
+            Open();
+            Click("Tabs/TimingTab");
+            Seek(1.25f);
+            Click("Timing/Add");
+            Enter("Timing/Bpm", "100");
+            Assert.Equal(new[] { 0f, 1250f }, E.editor.song.timingPoints.Select(p => p.time));
+            Assert.Equal(100, E.editor.song.timingPoints[1].bpm);
+
+            var ticks = new List<float>();
+            Seek(0.8f);
+            Key("space");
+            for (int i = 0; i < 200; i++)
+            {
+                EngineLoop.Step(EngineLoop.FrameTime);
+                if (Object.FindObjectsOfType<AudioSource>().Any(s => s.isPlaying && s.time == 0 && s.clip.name.StartsWith("Metronome")))
+                    ticks.Add((float)E.time.GetCurrentAudioTime());
+            }
+            // 120 bpm from 0 s, then 100 bpm (0.6 s beats) from the marker at 1.25 s
+            float[] beats = { 1.0f, 1.25f, 1.85f, 2.45f, 3.05f, 3.65f, 4.25f };
+            Assert.Equal(beats.Length, ticks.Count);
+            for (int i = 0; i < beats.Length; i++) Assert.InRange(ticks[i] - beats[i], 0, 0.02f);
+        }
+
+        [Fact]
+        public void NewAndClonedDifficultiesAreSavedAndSelectable()
+        {
+            Open();
+            Click("Tabs/SetupTab");
+            Click("Setup/NewDifficulty");
+            Assert.Empty(E.timeline.notes);
+            Seek(1);
+            Click("Notes/NoteInsert/AddLeft");
+            Click("TopBar/Save");
+            Click("Setup/CloneDifficulty");
+
+            CustomSong saved = Reload();
+            Assert.Equal(new[] { "Normal", "Normal clone" }, saved.additionalDifficulties.Select(d => d.DifficultyName));
+            Assert.All(saved.additionalDifficulties, d => Assert.Equal(1000, d.LeftDiscNotes.Single().time));
+            Assert.Equal(26, saved.leftDiscNotes.Length + saved.rightDiscNotes.Length);
+
+            E.setupPanel.Find("Difficulties").GetChild(1).GetComponent<Button>().Press();
+            Assert.Equal(26, E.timeline.notes.Count);
+        }
+
+        [Fact]
+        public void SaveWithoutTitleOrNotesIsRefusedWithItsMessage()
+        {
+            Open();
+            Click("Tabs/SetupTab");
+            Enter("Setup/Title", "");
+            Click("TopBar/Save");
+            Assert.Contains("can't be empty", E.canvas.Find("SavePrompt").GetComponent<TMP_Text>().text);
+            Enter("Setup/Title", "Emptied");
+            Click("Tabs/NotesTab");
+            Click("Notes/NoteInsert/ClearAll");
+            Click("TopBar/Save");
+            Assert.Contains("Map has no notes!", E.canvas.Find("SavePrompt").GetComponent<TMP_Text>().text);
+            Assert.Equal("Sample", Reload().DisplayName);
+        }
+
+        [Fact]
+        public void PlaytestPlaysTheEditedMapInScene4AndReturnsToTheEditor()
+        {
+            Open();
+            Seek(1);
+            Click("Notes/NoteInsert/AddRight");
+            GameModifiers.Auto = true;
+            try
+            {
+                Click("TopBar/Playtest");
+                EngineLoop.Run(1);
+                Assert.Equal(4, SceneManager.GetActiveScene().buildIndex);
+                Assert.Contains(Scenes.Play.time.song.rightDiscNotes, n => n.time == 1000);
+                for (int i = 0; i < 60 * 30 && SceneManager.GetActiveScene().buildIndex == 4; i++) EngineLoop.Step(EngineLoop.FrameTime);
+                EngineLoop.Run(1);
+                Assert.Equal(3, SceneManager.GetActiveScene().buildIndex);
+                Assert.True(E.root.activeInHierarchy);
+                Assert.NotNull(At(NoteSide.Right, 1000));
+            }
+            finally { SongLoader.songToLoad = null; }
+        }
+    }
+}
