@@ -56,6 +56,7 @@ namespace Example
                 case "scene": SceneManager.LoadScene(int.Parse(parts[1])); EngineLoop.Step(EngineLoop.FrameTime); break;
                 case "file": SFB.StandaloneFileBrowser.NextPaths = parts.Skip(1).ToList(); break;
                 case "click": Click(parts.Skip(1).ToArray()); break;
+                case "type": Type(parts[1], string.Join(" ", parts.Skip(2))); break;
                 case "quit": Application.Quit(); break;
                 default: Console.WriteLine($"unknown command: {parts[0]}"); break;
             }
@@ -82,6 +83,14 @@ namespace Example
             (UnityEngine.EventSystems.EventSystem.current ?? throw new ArgumentException("no EventSystem")).Click(target);
         }
 
+        /// <summary>Replaces the text of the active input field whose path ends with PATH, as a user typing it (change events fire).</summary>
+        static void Type(string path, string text)
+        {
+            TMPro.TMP_InputField field = UnityEngine.Object.FindObjectsOfType<TMPro.TMP_InputField>()
+                .FirstOrDefault(f => ("/" + Scenes.PathOf(f.transform)).EndsWith("/" + path)) ?? throw new ArgumentException($"no active input field {path}");
+            field.text = text;
+        }
+
         /// <summary>True when the text is a label of a control that cannot be used (not interactable).</summary>
         static bool Off(Transform t)
         {
@@ -94,7 +103,7 @@ namespace Example
         {
             int dot = target.LastIndexOf('.');
             string typeName = target.Substring(0, dot), member = target.Substring(dot + 1);
-            Type type = typeof(Song).Assembly.GetTypes().FirstOrDefault(t => t.FullName == typeName || t.Name == typeName)
+            Type type = typeof(Song).Assembly.GetTypes().Concat(typeof(GameObject).Assembly.GetTypes()).FirstOrDefault(t => t.FullName == typeName || t.Name == typeName)
                 ?? throw new ArgumentException($"no type {typeName}");
             object instance = null;
             MemberInfo[] members = type.GetMember(member, BindingFlags.Public | BindingFlags.Static | BindingFlags.Instance);
@@ -103,7 +112,9 @@ namespace Example
                 instance = UnityEngine.Object.FindObjectsOfType(type).FirstOrDefault()
                     ?? throw new ArgumentException($"no active {typeName}");
 
-            MethodInfo method = members.OfType<MethodInfo>().FirstOrDefault(m => m.GetParameters().Count(p => !p.IsOptional) <= args.Length && m.GetParameters().Length >= args.Length);
+            // of overloads, the one taking the arguments as text first: what a typed field passes
+            MethodInfo method = members.OfType<MethodInfo>().OrderByDescending(m => m.GetParameters().Take(args.Length).All(p => p.ParameterType == typeof(string)))
+                .FirstOrDefault(m => m.GetParameters().Count(p => !p.IsOptional) <= args.Length && m.GetParameters().Length >= args.Length);
             object result;
             if (method != null)
             {

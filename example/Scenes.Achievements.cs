@@ -69,7 +69,7 @@ namespace Example
             MenuScene.AddText(popup.transform, "Title", "Achievement unlocked");
             var sfx = new AudioSfx().Set("clip", AudioClip.Create("AchievementSfx", 4410, 1, 44100, false));
             manager.allAchievements = Achievements();
-            manager.Set("achievementPanel", popup.GetComponent<CanvasGroup>())
+            manager.Set("tutorial", TutorialSong()).Set("achievementPanel", popup.GetComponent<CanvasGroup>())
                 .Set("achievementText", MenuScene.AddText(popup.transform, "Name", ""))
                 .Set("achievementIcon", Obj("Icon", popup.transform, typeof(RectTransform)).AddComponent<Image>())
                 .Set("achievementParticles", Add<ParticleSystem>("AchievementParticles"))

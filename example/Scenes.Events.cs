@@ -116,7 +116,8 @@ namespace Example
             tutorialSong.leftDiscNotes = pack.leftDiscNotes.Where(n => n.timeInSec > cutscene).ToArray();
 
             GameObject cutsceneGroup = Prefab("TutorialCutscene", typeof(RectTransform), typeof(Canvas), typeof(CanvasGroup));
-            cutsceneGroup.PrefabChild("Text", typeof(RectTransform), typeof(TextMeshProUGUI)).GetComponent<TextMeshProUGUI>().text = "Now both discs!";
+            cutsceneGroup.GetComponent<CanvasGroup>().alpha = 0;
+            cutsceneGroup.PrefabChild("Flash", typeof(RectTransform), typeof(Image));
             GameObject keyHint = Prefab("KeyHint", typeof(TextMeshPro));
 
             GameObject mobile = Prefab("MobileTutorial");

@@ -240,6 +240,7 @@ namespace Example
             GameObject logo = Obj("Logo", titleCanvas.transform, typeof(RectTransform), typeof(CanvasGroup));
             logo.AddComponent<CanvasGroupFadeTween>();
             MenuScene.AddText(logo.transform, "Text", "Two Discs");
+            titleCanvas.SetActive(false);
             m.title.gameObject.AddComponent<MenuTitleCanvasToggler>().Set("titleCanvas", titleCanvas);
         }
 

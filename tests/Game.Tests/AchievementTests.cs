@@ -20,6 +20,7 @@ namespace Game.Tests
             Engine.Start();
             Reload();
             SteamAPI.ClientRunning = true;
+            MainMenu.playedState = MainMenu.PlayState.Normal;
         }
 
         public void Dispose()

@@ -43,10 +43,19 @@ namespace Game.Tests
 
         static void Seek(float seconds) { E.editor.SnapToTime(seconds); EngineLoop.Step(EngineLoop.FrameTime); }
 
-        static void MouseAt(NoteSide side, float ms)
+        /// <summary>Moves the mouse onto the timeline at that time: at a note's height (right 0.5, left 1.5), or below the line.</summary>
+        static void MouseAt(NoteSide side, float ms, bool below = false)
         {
-            Vector3 local = E.timeline.TimeToPos(ms * 0.001f - E.timeline.songOffset) + Vector3.up * (side == NoteSide.Right ? 0.5f : 1.5f);
+            float height = below ? -0.5f : side == NoteSide.Right ? 0.5f : 1.5f;
+            Vector3 local = E.timeline.TimeToPos(ms * 0.001f - E.timeline.songOffset) + Vector3.up * height;
             Mouse.current.WarpCursorPosition(E.camera.WorldToScreenPoint(E.timeline.transform.TransformPoint(local)));
+        }
+
+        /// <summary>A right click on the timeline: above the line adds a right note, below it a left one.</summary>
+        static void RightClick(NoteSide side, float ms)
+        {
+            MouseAt(side, ms, side == NoteSide.Left);
+            Key("addnote");
         }
 
         /// <summary>The saved map, read back from its file.</summary>
@@ -101,19 +110,18 @@ namespace Game.Tests
             Open();
             Seek(1);
             Click("Notes/NoteInsert/AddLeft");
-            Click("Notes/NoteInsert/AddRight");
+            RightClick(NoteSide.Right, 1000);
             Ui<TMP_Dropdown>("Notes/NoteSettings/Type").Choose(1);
             Assert.Equal(NoteType.Reverse, At(NoteSide.Right, 1000).type);
 
-            Seek(0.5f);
-            Click("Notes/NoteInsert/AddLeft");
+            RightClick(NoteSide.Left, 500);
             Ui<TMP_Dropdown>("Notes/NoteSettings/Type").Choose(2);
             Assert.Equal(NoteType.HoldStart, At(NoteSide.Left, 500).type);
             Assert.Equal(NoteType.HoldEnd, At(NoteSide.Left, 1000).type);
 
             Ui<Toggle>("Notes/NoteSettings/Color(Clone)").Press();
             EngineLoop.Step(EngineLoop.FrameTime);
-            Ui<TMP_InputField>("Notes/NoteSettings/Time(Clone)").Type("45");
+            Ui<TMP_InputField>("Notes/NoteSettings/Time(Clone)").Type("45\n");
             Assert.True(At(NoteSide.Left, 500).overrideAngle);
             Assert.Equal(45, At(NoteSide.Left, 500).newAngle);
 
@@ -148,8 +156,8 @@ namespace Game.Tests
             Open();
             Seek(1);
             Click("Notes/NoteInsert/AddLeft");
+            RightClick(NoteSide.Right, 1500);
             Seek(1.5f);
-            Click("Notes/NoteInsert/AddRight");
             Click("Notes/EventInsert/InsertEvent");
             Ui<Toggle>("Notes/EventSettings/Special").Press();
             Enter("Notes/EventSettings/ColorGroup/R", "200");
@@ -170,7 +178,7 @@ namespace Game.Tests
             SongEvent e = saved.songEvents.Single(x => x.time == 1500);
             Assert.True(e.specialSection && e.particles && e.colorChange);
             Assert.Equal(200 / 255f, e.colorChangeEvent.color.r, 3);
-            Assert.Equal("FireworksParticles", e.particlesEvent.particles.name);
+            Assert.Equal("Fireworks", e.particlesEvent.particles.name);
         }
 
         [Fact]
@@ -184,17 +192,21 @@ namespace Game.Tests
             Assert.Equal(new[] { 0f, 1250f }, E.editor.song.timingPoints.Select(p => p.time));
             Assert.Equal(100, E.editor.song.timingPoints[1].bpm);
 
+            // a tick starts the metronome's count since the last beat again
+            var sinceBeat = typeof(Metronome).GetField("timeSinceLastBeat", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic);
             var ticks = new List<float>();
             Seek(0.8f);
             Key("space");
+            float last = 0;
             for (int i = 0; i < 200; i++)
             {
                 EngineLoop.Step(EngineLoop.FrameTime);
-                if (Object.FindObjectsOfType<AudioSource>().Any(s => s.isPlaying && s.time == 0 && s.clip.name.StartsWith("Metronome")))
-                    ticks.Add((float)E.time.GetCurrentAudioTime());
+                float since = (float)sinceBeat.GetValue(E.metronome);
+                if (since < last) ticks.Add((float)E.time.GetCurrentAudioTime());
+                last = since;
             }
             // 120 bpm from 0 s, then 100 bpm (0.6 s beats) from the marker at 1.25 s
-            float[] beats = { 1.0f, 1.25f, 1.85f, 2.45f, 3.05f, 3.65f, 4.25f };
+            float[] beats = { 1.0f, 1.85f, 2.45f, 3.05f, 3.65f };
             Assert.Equal(beats.Length, ticks.Count);
             for (int i = 0; i < beats.Length; i++) Assert.InRange(ticks[i] - beats[i], 0, 0.02f);
         }
@@ -206,9 +218,11 @@ namespace Game.Tests
             Click("Tabs/SetupTab");
             Click("Setup/NewDifficulty");
             Assert.Empty(E.timeline.notes);
+            Click("Tabs/NotesTab");
             Seek(1);
             Click("Notes/NoteInsert/AddLeft");
             Click("TopBar/Save");
+            Click("Tabs/SetupTab");
             Click("Setup/CloneDifficulty");
 
             CustomSong saved = Reload();

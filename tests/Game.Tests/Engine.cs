@@ -18,11 +18,11 @@ namespace Game.Tests
                 if (!started)
                 {
                     Example.Scenes.RegisterAll();
+                    Example.Scenes.RegisterAssets(); // before Init: [RuntimeInitializeOnLoadMethod] loaders (particles) read them
                     EngineLoop.Init(data, typeof(Song).Assembly);
                     started = true;
                 }
                 EngineLoop.Reset();
-                Example.Scenes.RegisterAssets(); // Reset destroyed the assets too
                 LeanTween.reset();
                 GameModifiers.SetAll(false);
                 UnityEngine.SceneManagement.SceneManager.LoadNow(0);

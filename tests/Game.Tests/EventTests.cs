@@ -32,7 +32,7 @@ namespace Game.Tests
         }
 
         /// <summary>
-        /// The sample map with a gap of 6 s (5.5 s to 11.5 s), a one-shot and a plain colour, particles, a special
+        /// The sample map with a gap of 6.5 s (5 s to 11.5 s), a one-shot and a plain colour, particles, a special
         /// section (12 s to 14 s) and one special event of each type; saved with CustomSong.Save into the data folder.
         /// </summary>
         public static CustomSong SaveEventsMap(bool withStars = true)
@@ -88,32 +88,136 @@ namespace Game.Tests
             return map;
         }
 
+        static Transform Root(Component c) => c.GetComponentInParent<TouchInput>().transform;
+
         [Fact]
-        public void Probe()
+        public void SpecialEventsRoundTripThroughTheMapFile()
         {
             Engine.Start();
-            var ps = ParticlesLoader.GetParticles("StarsParticles");
-            var pf = UnityEngine.AddressableAssets.Addressables.LoadAssetAsync<GameObject>("StarsParticles").Result;
-            Console.WriteLine($"PF: {pf.name} {pf == null} {pf.GetComponent<ParticleSystem>() == null} {Environment.StackTrace.Length}");
-            Console.WriteLine($"PS: {(object)ps == null} {ps == null} {((object)ps)?.GetType()} {Newtonsoft.Json.JsonConvert.SerializeObject(Particles(2000, "Stars"), Song.SongSerializerSettings())}");
-            CustomSong map = LoadBack(SaveEventsMap(false));
-            foreach (var s in map.SpecialEvents) Console.WriteLine(s);
-            SongLoader.songToLoad = map;
+            CustomSong saved = SaveEventsMap();
+            CustomSong loaded = LoadBack(saved);
+
+            Assert.Equal(13, loaded.customEvents.Length);
+            for (int i = 0; i < saved.SpecialEvents.Length; i++)
+                Assert.Equal(saved.SpecialEvents[i], loaded.customEvents[i].ToJson());
+            var zoom = loaded.customEvents.OfType<ZoomOutCirclesEvent>().Single();
+            Assert.Equal((4f, 5f), (zoom.zoomSections[0].startTime, zoom.zoomSections[0].endTime));
+            Assert.Equal(2.5f, loaded.customEvents.OfType<ScaleCirclesEvent>().Single().scaleTimes[1].time);
+            Assert.Equal(7, loaded.customEvents.OfType<PreviewModeEvent>().Single().refSong.rightDiscNotes.Length);
+        }
+
+        [Fact]
+        public void CustomEventHandlerDrivesEachEventAtItsTime()
+        {
+            Engine.Start();
+            GameModifiers.Auto = true;
+            SongLoader.songToLoad = LoadBack(SaveEventsMap(withStars: false));
             try
             {
                 using var player = new Player();
                 var s = player.Scene;
-                for (float t = 0.5f; t < 20; t += 0.25f)
+                CanvasGroup Overlay(string name) => UnityEngine.Object.FindObjectsOfType<CanvasGroup>().Single(g => g.name == name + "(Clone)");
+                Transform leftScale = s.leftDisc.transform.parent;
+
+                player.RunUntil(1.95);
+                Assert.Equal(0, Overlay("Template_FlashCanvas").alpha);
+                Assert.Equal(Vector3.one, leftScale.localScale);
+                player.RunUntil(2.05);
+                Assert.True(Overlay("Template_FlashCanvas").alpha > 0.4f);
+                Assert.True(leftScale.localScale.x > 1.2f);
+                player.RunUntil(3.95);
+                Assert.True(Overlay("Template_FadeoutCanvas").alpha > 0.7f);
+                player.RunUntil(4.95);
+                Assert.True(Root(s.leftDisc).parent.localScale.x < 0.85f);
+                player.RunUntil(6.9);
+                Assert.True(UnityEngine.Object.FindObjectsOfType<Shapes.Rectangle>().All(r => r.Color.a > 0.4f));
+                player.RunUntil(7.5);
+                Assert.NotEqual(Blue, s.camera.backgroundColor);
+                player.RunUntil(10.9);
+                Assert.False(Blit.disableBlit);
+                Assert.True(Blit.overrideBlitMaterial.GetFloat(Shader.PropertyToID("_Strength")) > 0);
+                player.RunUntil(12.6);
+                Assert.Equal(1.3f, s.sections.maxSizeMultiplier);
+                player.RunUntil(13.2);
+                Assert.Contains(UnityEngine.Object.FindObjectsOfType<HiddenNoteBehaviour>(), h => h.GetComponentInChildren<Shapes.Disc>().Color.a < 0.5f);
+                player.Frames(6);
+                Assert.True(s.endPanel.gameObject.activeInHierarchy);
+            }
+            finally { SongLoader.songToLoad = null; }
+        }
+
+        [Fact]
+        public void OneShotColourReturnsToTheStartingColour()
+        {
+            Engine.Start();
+            using var player = new Player(); // the sample map: a one-shot colour at 2 s, held 0.5 s, back in 1 s
+            player.RunUntil(0);
+            Color start = player.Scene.camera.backgroundColor;
+            float Off(Color c) { Color now = player.Scene.camera.backgroundColor; return Mathf.Abs(now.r - c.r) + Mathf.Abs(now.g - c.g) + Mathf.Abs(now.b - c.b) + Mathf.Abs(now.a - c.a); }
+            player.RunUntil(2.4);
+            Assert.True(Off(new Color(0.2f, 0.1f, 0.4f)) < 0.01f);
+            player.RunUntil(3.7);
+            Assert.True(Off(start) < 0.01f);
+        }
+
+        [Fact]
+        public void BreaksAndSpecialSectionsStartAndEndAtTheirTimes()
+        {
+            Engine.Start();
+            GameModifiers.Auto = true;
+            SongLoader.songToLoad = LoadBack(SaveEventsMap(withStars: false));
+            try
+            {
+                using var player = new Player();
+                var s = player.Scene;
+                Assert.Equal((6000f, 9500f), (s.time.song.breaks.Single().startTime, s.time.song.breaks.Single().endTime));
+                Assert.Equal((12000f, 14000f), (s.time.song.specialSections.Single().startTime, s.time.song.specialSections.Single().endTime));
+                var ambient = (ParticleSystem)typeof(SpecialSectionManager).GetField("ambientParticles", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(s.sections);
+
+                player.RunUntil(5.95);
+                Assert.False(s.breakUI.activeSelf);
+                player.RunUntil(6.05);
+                Assert.True(s.breakUI.activeSelf && BreakManager.isInBreak);
+                player.RunUntil(9.55);
+                Assert.False(BreakManager.isInBreak);
+                player.RunUntil(11.95);
+                Assert.False(s.breakUI.activeSelf);
+                Assert.False(ambient.isPlaying);
+                float most = 0;
+                for (player.RunUntil(12.05); player.SongTime < 13.95; player.Frames(0.05f))
                 {
-                    player.RunUntil(t);
-                    var overlays = UnityEngine.Object.FindObjectsOfType<CanvasGroup>().Where(g => g.name.StartsWith("Template_")).Select(g => $"{g.name}={g.alpha:0.00}");
-                    Transform pl = s.leftClicker.GetComponentInParent<TouchInput>().transform;
-                    var mat = (Material)UnityEngine.AddressableAssets.Addressables.LoadAssetAsync<object>("Template_AnaglyphMaterial").Result;
-                    var band = UnityEngine.Object.FindObjectsOfType<Shapes.Rectangle>().FirstOrDefault();
-                    var hidden = UnityEngine.Object.FindObjectsOfType<HiddenNoteBehaviour>().Select(h => h.GetComponentInChildren<Shapes.Disc>().Color.a.ToString("0.0"));
-                    Console.WriteLine($"pl={pl.localScale} str={mat.GetFloat(Shader.PropertyToID("_Strength")):0.000} band={band?.Color.a:0.00} hidden={string.Join(",", hidden)} merge={s.leftDisc.transform.localScale}");
-                    Console.WriteLine($"t={player.SongTime:0.00} cam={s.camera.backgroundColor} L={s.leftDisc.transform.parent.localScale} R={s.rightDisc.transform.parent.localScale} player={s.leftDisc.transform.root.localScale} {string.Join(" ", overlays)} break={s.breakUI.activeSelf} size={s.sections.maxSizeMultiplier} blit={Blit.disableBlit} end={s.endPanel.gameObject.activeInHierarchy}");
+                    Assert.True(ambient.isPlaying);
+                    Assert.Equal(2.5f, s.leftClicker.KOGBGHODAAF);
+                    most = Mathf.Max(most, Root(s.leftDisc).localScale.x);
                 }
+                Assert.True(most > 1.02f);
+                player.RunUntil(14.05);
+                Assert.False(ambient.isPlaying);
+                Assert.Equal(2f, s.leftClicker.KOGBGHODAAF);
+            }
+            finally { SongLoader.songToLoad = null; }
+        }
+
+        [Fact]
+        public void TutorialShowsKeyHintsAndBothParts()
+        {
+            Engine.Start();
+            SongLoader.songToLoad = Example.Scenes.TutorialSong();
+            try
+            {
+                using var player = new Player();
+                var s = player.Scene;
+                string Hint(DiscController disc) => disc.transform.Find("KeyHint(Clone)").GetComponent<TMPro.TextMeshPro>().text;
+                GameObject Tap(string name) => UnityEngine.Object.FindObjectsOfType<MobileTutorial>(true).Single().transform.Find("Canvas/" + name).gameObject;
+
+                player.RunUntil(1);
+                Assert.Equal(("Left Arrow", "Right Arrow"), (Hint(s.leftDisc), Hint(s.rightDisc)));
+                Assert.Equal(Vector3.zero, s.rightDisc.transform.position);
+                Assert.False(Tap("LeftTap").activeSelf);
+                Assert.True(Tap("RightTap").activeSelf);
+                player.RunUntil(8.1);
+                Assert.True(Tap("LeftTap").activeSelf && Tap("Line").activeSelf);
+                Assert.Equal(new Vector3(3, 0, 0), s.rightDisc.transform.position);
             }
             finally { SongLoader.songToLoad = null; }
         }
