@@ -106,13 +106,7 @@ namespace Example
             MenuScene.AddButton(panel.transform, "Back", "Back", () => panel.SetActive(false));
             panel.SetActive(false);
             menu.AddEscClosable(panel);
-            menu.AddTitleButton("Achievements", "Achievements", () =>
-            {
-                panel.SetActive(true);
-                // each row named after its achievement, so a script can name it (call AchievementMenuPanel#FullCombo.ClaimStars)
-                foreach (AchievementMenuPanel r in list.GetComponentsInChildren<AchievementMenuPanel>())
-                    if (r != rowPanel) r.gameObject.name = r.achievement.name;
-            });
+            menu.AddTitleButton("Achievements", "Achievements", () => panel.SetActive(true));
 
             // the credits: opened from the title, scrolling by itself
             GameObject credits = MenuScene.AddRect(menu.canvas, "Credits").gameObject;

@@ -109,6 +109,7 @@ namespace Example
             GameObject managers = Obj("Managers");
             s.endPanel = Add<EndPanel>("EndPanel", s.canvas).Views();
             s.endPanel.gameObject.SetActive(false);
+            MenuScene.AddButton(s.endPanel.transform, "Menu", "Menu", () => TransitionManager.instance.LoadScene(1));
             s.score = s.canvas.gameObject.AddComponent<ScoreManager>().Set("timeManager", s.time).Set("endPanel", s.endPanel);
             s.score.scoreText = Add<TextMeshProUGUI>("Score", top);
             s.score.comboText = Add<TextMeshProUGUI>("Combo", top);

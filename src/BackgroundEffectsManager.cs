@@ -29,6 +29,7 @@ public class BackgroundEffectsManager : MonoBehaviour
     private void Start()
     {
         mainCam = Camera.main!;
+        startColor = mainCam.backgroundColor;
 
         // Sorting first makes list indices follow time order, which InsertOneShots relies on when
         // inserting after each one-shot.
@@ -49,8 +50,6 @@ public class BackgroundEffectsManager : MonoBehaviour
         {
             mainCam.backgroundColor = firstEvent.colorChangeEvent.color;
         }
-
-        startColor = mainCam.backgroundColor;
     }
 
     private void InsertOneShots(ref List<SongEvent> songEvents)

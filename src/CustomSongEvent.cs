@@ -46,7 +46,7 @@ public abstract class CustomSongEvent : ScriptableObject
 
     public string ToJson()
     {
-        return JsonConvert.SerializeObject(this, Formatting.None, SerializerSettings());
+        return JsonConvert.SerializeObject(this, typeof(CustomSongEvent), Formatting.None, SerializerSettings());
     }
 
     public static CustomSongEvent FromJson(string json)

@@ -131,8 +131,9 @@ namespace Game.Tests
             Assert.Equal(new[] { "Credits", "NewLook" }, Completed());
             Assert.Equal(0, StarSystem.AvailableStars);
 
-            Button Claim() => canvas.Find("AchievementsPanel/List/Credits/Claim").GetComponent<Button>();
-            string ClaimLabel() => Claim().GetComponentInChildren<TMP_Text>().text;
+            AchievementMenuPanel Row(string name) => canvas.Find("AchievementsPanel/List").GetComponentsInChildren<AchievementMenuPanel>().First(r => r.achievement.name == name);
+            Button Claim() => Row("Credits").transform.Find("Claim").GetComponent<Button>();
+            string Label(string name) => Row(name).transform.Find("Claim/Label").GetComponent<TMP_Text>().text;
             AchievementMenuPanel OpenList()
             {
                 Reload();
@@ -142,19 +143,19 @@ namespace Game.Tests
                 Scenes.Menu.mainMenu.ClickTitleButton();
                 EngineLoop.Run(1);
                 canvas.Find("Title/Buttons/Achievements").GetComponent<Button>().Press();
-                return canvas.Find("AchievementsPanel/List/Credits").GetComponent<AchievementMenuPanel>();
+                return Row("Credits");
             }
 
             AchievementMenuPanel row = OpenList();
-            Assert.Equal("Claim (1)", ClaimLabel());
-            Assert.Equal("Incomplete", canvas.Find("AchievementsPanel/List/FullCombo/Claim/Label").GetComponent<TMP_Text>().text);
+            Assert.Equal("Claim (1)", Label("Credits"));
+            Assert.Equal("Incomplete", Label("FullCombo"));
             Claim().Press();
             Claim().Press();
             Assert.Equal(1, StarSystem.AvailableStars);
-            Assert.Equal("Completed", ClaimLabel());
+            Assert.Equal("Completed", Label("Credits"));
 
             row = OpenList();
-            Assert.Equal("Completed", ClaimLabel());
+            Assert.Equal("Completed", Label("Credits"));
             row.ClaimStars();
             Assert.Equal(1, StarSystem.AvailableStars);
         }

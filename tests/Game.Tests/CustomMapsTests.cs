@@ -17,7 +17,7 @@ namespace Game.Tests
 {
     /// <summary>The custom maps panel of the menu: maps on disk, search, details, play, delete, create, Workshop, osu! import.</summary>
     [Collection("engine")]
-    public class CustomMapsTests
+    public class CustomMapsTests : IDisposable
     {
         static readonly string SampleAudio = Path.Combine(AppContext.BaseDirectory, "SampleMap", "audio.wav");
 
@@ -25,8 +25,17 @@ namespace Game.Tests
         static string Start()
         {
             string data = Engine.Start();
-            typeof(CustomSong).GetField("lastSavePath", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+            ForgetLastSave();
             return data;
+        }
+
+        static void ForgetLastSave() => typeof(CustomSong).GetField("lastSavePath", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+
+        /// <summary>What a played or created custom map leaves in statics is not left to the next test.</summary>
+        public void Dispose()
+        {
+            MainMenu.playedState = MainMenu.PlayState.Normal;
+            ForgetLastSave();
         }
 
         static Note[] Notes(params float[] ms) => ms.Select(t => new Note { time = t, type = NoteType.Normal }).ToArray();

@@ -16,14 +16,30 @@ namespace Game.Tests
     {
         static Scenes.EditorScene E => Scenes.Editor;
 
-        /// <summary>Opens the editor on the starter map, as the custom maps panel's Edit does.</summary>
-        static Scenes.EditorScene Open()
+        /// <summary>Opens the editor on the starter map, as the custom maps panel's Edit does (or through that panel).</summary>
+        static Scenes.EditorScene Open(bool fromMenu = false)
         {
             Engine.Start();
-            EditorMapLoader.customMapToLoad = Scenes.StarterMap();
-            EditorMapLoader.customMapToLoad.ResetLastSavePath();
-            SceneManager.LoadScene(3);
-            for (int i = 0; i < 120 && !(E?.root != null && E.root.activeInHierarchy); i++) EngineLoop.Step(EngineLoop.FrameTime);
+            if (fromMenu)
+            {
+                SceneManager.LoadScene(1);
+                EngineLoop.Run(1);
+                Scenes.Menu.mainMenu.GoToPackSelection();
+                EngineLoop.Run(1);
+                Scenes.Menu.packModeSwitcher.GoToCustomSongs();
+                EngineLoop.Run(2);
+                Object.FindObjectsOfType<CustomMapButton>().Single().GetComponent<Button>().Press();
+                EngineLoop.Run(1);
+                Object.FindObjectsOfType<Button>().Single(b => b.name == "Edit").Press();
+            }
+            else
+            {
+                EditorMapLoader.customMapToLoad = Scenes.StarterMap();
+                EditorMapLoader.customMapToLoad.ResetLastSavePath();
+                SceneManager.LoadScene(3);
+            }
+            for (int i = 0; i < 300 && !(SceneManager.GetActiveScene().buildIndex == 3 && E.root.activeInHierarchy); i++)
+                EngineLoop.Step(EngineLoop.FrameTime);
             EngineLoop.Run(0.1f);
             return E;
         }
@@ -67,9 +83,10 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void OpensTheMapAndPlaysPausesSeeksAndChangesSpeed()
+        public void OpensTheMapFromTheCustomMapsPanelAndPlaysPausesSeeksAndChangesSpeed()
         {
-            Open();
+            Open(fromMenu: true);
+            Assert.Equal(3, SceneManager.GetActiveScene().buildIndex);
             Assert.Equal(13, Side(NoteSide.Right).Count);
             Assert.Equal(2500, Side(NoteSide.Left)[0].time);
             Assert.Equal(120, E.editor.bpm);

@@ -7,6 +7,14 @@ namespace Game.Tests
     /// <summary>Starts the engine stand-in once per test run, with the host's assets and a fresh data folder.</summary>
     public static class Engine
     {
+        /// <summary>The game keeps what it loaded from its save files for the process: a new data folder starts over.</summary>
+        static void ForgetSaves()
+        {
+            foreach (var (type, field) in new[] { (typeof(StarSystem), "_availableStars"), (typeof(StarSystem), "_totalStars"),
+                         (typeof(LocalLeaderboard), "_scoresDict"), (typeof(AchievementSaveSystem), "loaded"), (typeof(CosmeticsManager), "loaded") })
+                type.GetField(field, System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic).SetValue(null, null);
+        }
+
         static readonly object gate = new object();
         static bool started;
 
@@ -25,8 +33,9 @@ namespace Game.Tests
                 EngineLoop.Reset();
                 LeanTween.reset();
                 GameModifiers.SetAll(false);
-                UnityEngine.SceneManagement.SceneManager.LoadNow(0);
                 Application.persistentDataPath = data;
+                ForgetSaves();
+                UnityEngine.SceneManagement.SceneManager.LoadNow(0);
                 return data;
             }
         }

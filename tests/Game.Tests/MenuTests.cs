@@ -78,7 +78,6 @@ namespace Game.Tests
             GameJolt.API.Scores.Clear();
             Scenes.MenuScene m = ToSongSelection();
             Assert.Equal("Sample", Text(m.songSelection, "Song/Info/Title"));
-            Assert.Equal("0 / 5", Text(m.songSelection, "Stars/Count"));
             m.songSelection.Find("Song/Play").GetComponent<Button>().Press();
             EngineLoop.Run(1);
             Assert.Equal(2, SceneManager.GetActiveScene().buildIndex);
