@@ -35,6 +35,8 @@ namespace Game.Tests
                 GameModifiers.SetAll(false);
                 Application.persistentDataPath = data;
                 ForgetSaves();
+                MainMenu.playedState = MainMenu.PlayState.Normal;
+                SongLoader.songToLoad = null;
                 UnityEngine.SceneManagement.SceneManager.LoadNow(0);
                 return data;
             }
