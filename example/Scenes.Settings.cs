@@ -49,6 +49,7 @@ namespace Example
             s.settings = Add<Settings>("Settings", m.canvas);
             s.panel = Obj("SettingsPanel", m.canvas, typeof(RectTransform));
             s.settings.Set("settingsPanel", s.panel);
+            m.customMaps?.Set("settingsCanvas", s.panel);
             MenuScene.AddText(s.panel.transform, "Title", "Settings");
             Transform buttons = MenuScene.AddRect(s.panel.transform, "Tabs");
             Transform tabs = MenuScene.AddRect(s.panel.transform, "TabContent");

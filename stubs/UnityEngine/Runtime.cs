@@ -77,6 +77,7 @@ namespace UnityEngine
             if (hasQuit || (wantsToQuit != null && wantsToQuit.GetInvocationList().Any(f => !(bool)f.DynamicInvoke()))) return;
             foreach (Component c in EngineLoop.objects.ToArray().SelectMany(g => g.components).Where(c => c.live)) Messages.Send(c, "OnApplicationQuit", null);
             quitting?.Invoke();
+            foreach (GameObject go in EngineLoop.objects.Where(g => g.transform.parent == null).ToArray()) EngineLoop.DestroyNow(go);
             PlayerPrefs.Save();
             hasQuit = true;
         }

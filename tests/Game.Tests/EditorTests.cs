@@ -168,7 +168,7 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void SavedNotesEventsAndSettingsReloadAsPlacedOnTheSameDiscs()
+        public void SavedNotesEventsAndSettingsReloadAsPlacedOnTheSameDiscsAndAreListed()
         {
             Open();
             Seek(1);
@@ -196,6 +196,14 @@ namespace Game.Tests
             Assert.True(e.specialSection && e.particles && e.colorChange);
             Assert.Equal(200 / 255f, e.colorChangeEvent.color.r, 3);
             Assert.Equal("Fireworks", e.particlesEvent.particles.name);
+
+            Click("TopBar/Back");
+            EngineLoop.Run(1);
+            Scenes.Menu.mainMenu.GoToPackSelection();
+            EngineLoop.Run(1);
+            Scenes.Menu.packModeSwitcher.GoToCustomSongs();
+            EngineLoop.Run(2);
+            Assert.Equal("Edited", Object.FindObjectsOfType<CustomMapButton>().Single().assignedSong.DisplayName);
         }
 
         [Fact]

@@ -11,7 +11,7 @@ namespace Game.Tests
         static void ForgetSaves()
         {
             foreach (var (type, field) in new[] { (typeof(StarSystem), "_availableStars"), (typeof(StarSystem), "_totalStars"),
-                         (typeof(LocalLeaderboard), "_scoresDict"), (typeof(AchievementSaveSystem), "loaded"), (typeof(CosmeticsManager), "loaded") })
+                         (typeof(LocalLeaderboard), "_scoresDict"), (typeof(AchievementSaveSystem), "loaded"), (typeof(CosmeticsManager), "loaded"), (typeof(CustomSong), "lastSavePath") })
                 type.GetField(field, System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic).SetValue(null, null);
         }
 

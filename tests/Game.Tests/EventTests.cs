@@ -34,6 +34,8 @@ namespace Game.Tests
         /// <summary>
         /// The sample map with a gap of 6.5 s (5 s to 11.5 s), a one-shot and a plain colour, particles, a special
         /// section (12 s to 14 s) and one special event of each type; saved with CustomSong.Save into the data folder.
+        /// The stars background is left out of played maps: its prefab is a private serialized field that the map file
+        /// does not carry, so its SpawnPrefabs has nothing to instantiate.
         /// </summary>
         public static CustomSong SaveEventsMap(bool withStars = true)
         {
@@ -41,8 +43,8 @@ namespace Game.Tests
             map.Load(Path.Combine(AppContext.BaseDirectory, "SampleMap", "Sample.song"));
             map.DisplayName = "Events";
             map.songFileName = "Events.song";
-            map.rightDiscNotes = map.rightDiscNotes.Where(n => n.timeInSec <= 5.5f || n.timeInSec >= 11.5f).ToArray();
-            map.leftDiscNotes = map.leftDiscNotes.Where(n => n.timeInSec <= 5.5f || n.timeInSec >= 11.5f).ToArray();
+            map.rightDiscNotes = map.rightDiscNotes.Where(n => n.time <= 5000 || n.time >= 11500).ToArray();
+            map.leftDiscNotes = map.leftDiscNotes.Where(n => n.time <= 5000 || n.time >= 11500).ToArray();
             map.songEvents = new[] { Colour(1000, Red, true), Particles(2000, "Stars"), Colour(3000, Blue, false),
                 new SongEvent { time = 12000, specialSection = true }, Particles(14000, "Beams") };
             map.CalculateNoteAngles();
@@ -125,6 +127,7 @@ namespace Game.Tests
                 player.RunUntil(2.05);
                 Assert.True(Overlay("Template_FlashCanvas").alpha > 0.4f);
                 Assert.True(leftScale.localScale.x > 1.2f);
+                Assert.Contains(UnityEngine.Object.FindObjectsOfType<ParticleSystem>(), p => p.name == "Stars(Clone)" && p.isPlaying);
                 player.RunUntil(3.95);
                 Assert.True(Overlay("Template_FadeoutCanvas").alpha > 0.7f);
                 player.RunUntil(4.95);
