@@ -55,7 +55,7 @@ namespace Example
                 var spawner = disc.GetComponent<NoteSpawner>();
                 foreach (string prefab in new[] { "notePrefab", "reverseNotePrefab", "holdStartPrefab", "holdEndPrefab" })
                 {
-                    Transform body = ((Transform)Get(spawner, prefab)).Find("Body");
+                    Transform body = ((Transform)FieldOf(spawner, prefab)).Find("Body");
                     if (body.GetComponent<ShapeRenderer>() == null) body.gameObject.AddComponent<Disc>();
                 }
             }
@@ -64,7 +64,7 @@ namespace Example
                     .Set("skinSlot", PlayerSkin.SkinSlot.BackgroundPattern).Set("timeManager", s.time).Set("audioPeer", peer);
         }
 
-        static object Get(object component, string field)
+        static object FieldOf(object component, string field)
         {
             for (Type type = component.GetType(); type != null; type = type.BaseType)
             {

@@ -12,9 +12,17 @@ using Xunit;
 namespace Game.Tests
 {
     [Collection("engine")]
-    public class EditorTests
+    public class EditorTests : System.IDisposable
     {
         static Scenes.EditorScene E => Scenes.Editor;
+
+        /// <summary>What editing and play-testing leave in statics is not left to the next test.</summary>
+        public void Dispose()
+        {
+            EditorMapLoader.customMapToLoad = null;
+            SongLoader.songToLoad = null;
+            MainMenu.playedState = MainMenu.PlayState.Normal;
+        }
 
         /// <summary>Opens the editor on the starter map, as the custom maps panel's Edit does (or through that panel).</summary>
         static Scenes.EditorScene Open(bool fromMenu = false)
@@ -111,6 +119,7 @@ namespace Game.Tests
             Key("ctrl", "scrollup");
             Assert.Equal(zoom + 1, E.timeline.barWidth);
 
+            Assert.Equal(5, E.speed.options.Count);
             E.speed.Choose(2);
             EngineLoop.Run(2);
             Assert.Equal(0.5f, E.time.SongPitch);
@@ -282,19 +291,15 @@ namespace Game.Tests
             Seek(1);
             Click("Notes/NoteInsert/AddRight");
             GameModifiers.Auto = true;
-            try
-            {
-                Click("TopBar/Playtest");
-                EngineLoop.Run(1);
-                Assert.Equal(4, SceneManager.GetActiveScene().buildIndex);
-                Assert.Contains(Scenes.Play.time.song.rightDiscNotes, n => n.time == 1000);
-                for (int i = 0; i < 60 * 30 && SceneManager.GetActiveScene().buildIndex == 4; i++) EngineLoop.Step(EngineLoop.FrameTime);
-                EngineLoop.Run(1);
-                Assert.Equal(3, SceneManager.GetActiveScene().buildIndex);
-                Assert.True(E.root.activeInHierarchy);
-                Assert.NotNull(At(NoteSide.Right, 1000));
-            }
-            finally { SongLoader.songToLoad = null; }
+            Click("TopBar/Playtest");
+            EngineLoop.Run(1);
+            Assert.Equal(4, SceneManager.GetActiveScene().buildIndex);
+            Assert.Contains(Scenes.Play.time.song.rightDiscNotes, n => n.time == 1000);
+            for (int i = 0; i < 60 * 30 && SceneManager.GetActiveScene().buildIndex == 4; i++) EngineLoop.Step(EngineLoop.FrameTime);
+            EngineLoop.Run(1);
+            Assert.Equal(3, SceneManager.GetActiveScene().buildIndex);
+            Assert.True(E.root.activeInHierarchy);
+            Assert.NotNull(At(NoteSide.Right, 1000));
         }
     }
 }

@@ -10,7 +10,7 @@ namespace Game.Tests
         /// <summary>The game keeps what it loaded from its save files for the process: a new data folder starts over.</summary>
         static void ForgetSaves()
         {
-            foreach (var (type, field) in new[] { (typeof(StarSystem), "_availableStars"), (typeof(StarSystem), "_totalStars"),
+            foreach (var (type, field) in new[] { (typeof(StarSystem), "_availableStars"), (typeof(StarSystem), "_totalStars"), (typeof(StarSystem), "_mapStarsDict"),
                          (typeof(LocalLeaderboard), "_scoresDict"), (typeof(AchievementSaveSystem), "loaded"), (typeof(CosmeticsManager), "loaded"), (typeof(CustomSong), "lastSavePath") })
                 type.GetField(field, System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic).SetValue(null, null);
         }

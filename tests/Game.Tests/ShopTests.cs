@@ -1,4 +1,3 @@
-using System;
 using System.Linq;
 using System.Reflection;
 using Example;
@@ -13,24 +12,14 @@ using Slot = PlayerSkin.SkinSlot;
 namespace Game.Tests
 {
     [Collection("engine")]
-    public class ShopTests : IDisposable
+    public class ShopTests
     {
+        const BindingFlags Statics = BindingFlags.NonPublic | BindingFlags.Static;
+
         public ShopTests()
         {
             Engine.Start();
-            ForgetSaves();
-        }
-
-        public void Dispose() => ForgetSaves();
-
-        /// <summary>The stars, loadout and loaded skins the game keeps in statics are read again from the data folder.</summary>
-        static void ForgetSaves()
-        {
-            const BindingFlags flags = BindingFlags.NonPublic | BindingFlags.Static;
-            typeof(CosmeticsManager).GetField("loaded", flags).SetValue(null, false);
-            foreach (string field in new[] { "_availableStars", "_totalStars", "_mapStarsDict" })
-                typeof(StarSystem).GetField(field, flags).SetValue(null, null);
-            typeof(SkinLoader).GetField("loadedSkins", flags).SetValue(null, null);
+            typeof(SkinLoader).GetField("loadedSkins", Statics).SetValue(null, null); // only a load before play fills it
             PurchasesManager.removeAds = false;
         }
 
@@ -76,7 +65,7 @@ namespace Game.Tests
             Assert.Equal(1, CosmeticsManager.GetUnlocks(Slot.MainDisc));
             Assert.Equal("Buy (10)", UseLabel(sun));
 
-            ForgetSaves();
+            typeof(CosmeticsManager).GetField("loaded", Statics).SetValue(null, false); // a restart reads the save file again
             Assert.Equal(1, CosmeticsManager.GetUnlocks(Slot.MainDisc));
         }
 
