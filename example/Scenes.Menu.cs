@@ -124,7 +124,7 @@ namespace Example
             m.pack.name = m.pack.displayName = "Main Pack";
             m.pack.previewImage = song.Thumbnail;
             m.pack.backgroundColor = new Color(0.3f, 0.15f, 0.35f);
-            m.pack.songs = new[] { song };
+            m.pack.songs = new[] { song, TutorialSong() };
 
             // the music: the playlist of every pack's songs, starting with the first song
             GameObject musicObject = Obj("MenuMusic");
