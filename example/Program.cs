@@ -57,6 +57,8 @@ namespace Example
                 case "file": SFB.StandaloneFileBrowser.NextPaths = parts.Skip(1).ToList(); break;
                 case "click": Click(parts.Skip(1).ToArray()); break;
                 case "type": Type(parts[1], string.Join(" ", parts.Skip(2))); break;
+                case "choose": Find<TMPro.TMP_Dropdown>(parts[1]).Choose(int.Parse(parts[2])); break;
+                case "slide": Find<UnityEngine.UI.Slider>(parts[1]).value = float.Parse(parts[2], CultureInfo.InvariantCulture); break;
                 case "quit": Application.Quit(); break;
                 default: Console.WriteLine($"unknown command: {parts[0]}"); break;
             }
@@ -90,6 +92,11 @@ namespace Example
                 .FirstOrDefault(f => ("/" + Scenes.PathOf(f.transform)).EndsWith("/" + path)) ?? throw new ArgumentException($"no active input field {path}");
             field.text = text;
         }
+
+        /// <summary>The active component of that type whose object's path ends with PATH (`choose` a dropdown's option, `slide` a slider).</summary>
+        static T Find<T>(string path) where T : Component
+            => UnityEngine.Object.FindObjectsOfType<T>().FirstOrDefault(c => ("/" + Scenes.PathOf(c.transform)).EndsWith("/" + path))
+               ?? throw new ArgumentException($"no active {typeof(T).Name} {path}");
 
         /// <summary>True when the text is a label of a control that cannot be used (not interactable).</summary>
         static bool Off(Transform t)

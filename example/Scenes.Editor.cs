@@ -47,6 +47,9 @@ namespace Example
             public TMP_Dropdown speed;
             /// <summary>The editor's input ("Editor" map); add actions with input.actions.FindActionMap("Editor").AddAction(Action(name)) and input.Bind.</summary>
             public PlayerInput input;
+            /// <summary>The special events mode and the Workshop upload panel (Scenes.EditorEvents.cs).</summary>
+            public EditorCustomEvents customEvents;
+            public EditorWorkshopUploadPanel workshop;
         }
 
         public static EditorScene Editor;

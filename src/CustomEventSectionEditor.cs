@@ -84,12 +84,12 @@ public abstract class CustomEventSectionEditor<T> : CustomEventEditor<T> where T
 
     public override bool ValidateEvent(CustomSongEvent _target, out string errorMessage)
     {
-        if (target == null)
-        {
-            target = (T)_target;
-        }
+        T shown = target;
+        target = (T)_target;
+        int sectionCount = Sections.Count;
+        target = shown;
 
-        if (Sections.Count <= 0)
+        if (sectionCount <= 0)
         {
             string eventName = _target.name;
             if (eventName.StartsWith("Template_"))
