@@ -32,8 +32,8 @@ namespace UnityEngine
     [Serializable]
     public class Gradient : IEquatable<Gradient>
     {
-        private GradientColorKey[] m_ColorKeys;
-        private GradientAlphaKey[] m_AlphaKeys;
+        [SerializeField] private GradientColorKey[] m_ColorKeys;
+        [SerializeField] private GradientAlphaKey[] m_AlphaKeys;
 
         public GradientMode mode { get; set; }
 
