@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
 using System.Text;
-using TMPro;
 using UnityEngine;
 using UnityEngine.Rendering;
 using UnityEngine.UI;
@@ -82,14 +81,11 @@ public static class ClassExtensions
     public static Vector3 OverlayCanvasPosToWorldPos(this Vector3 canvasPos, Camera camera)
         => camera.ScreenToWorldPoint(canvasPos);
 
-    public static LTDescr LeanColor(this TextMeshPro text, Color to, float time)
-        => LeanTween.value(text.gameObject, c => text.color = c, text.color, to, time);
+    public static LTDescr LeanColor(this Graphic graphic, Color to, float time)
+        => LeanTween.value(graphic.gameObject, c => graphic.color = c, graphic.color, to, time);
 
     public static LTDescr LeanColor(this SpriteRenderer renderer, Color to, float time)
         => LeanTween.value(renderer.gameObject, c => renderer.color = c, renderer.color, to, time);
-
-    public static LTDescr LeanColor(this Image image, Color to, float time)
-        => LeanTween.value(image.gameObject, c => image.color = c, image.color, to, time);
 
     public static LTDescr LeanBackgroundColor(this Camera camera, Color to, float time)
         => LeanTween.value(camera.gameObject, c => camera.backgroundColor = c, camera.backgroundColor, to, time);
