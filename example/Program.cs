@@ -23,6 +23,7 @@ namespace Example
                 else if (args[i] == "--no-steam") Steamworks.SteamAPI.ClientRunning = false;
             }
 
+            ShellFirstOnPath();
             Scenes.RegisterAll();
             Scenes.RegisterAssets();
             EngineLoop.Init(Path.GetFullPath(data), typeof(Song).Assembly);
@@ -41,6 +42,10 @@ namespace Example
             Application.Quit();
             return 0;
         }
+
+        /// <summary>Puts the stand-in of the desktop's opener (stubs/Shell/xdg-open, copied next to the host) first on PATH.</summary>
+        public static void ShellFirstOnPath()
+            => Environment.SetEnvironmentVariable("PATH", Path.Combine(AppContext.BaseDirectory, "Shell") + Path.PathSeparator + Environment.GetEnvironmentVariable("PATH"));
 
         static void Run(string line)
         {

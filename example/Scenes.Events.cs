@@ -107,13 +107,10 @@ namespace Example
         {
             if (tutorialSong != null) return tutorialSong;
             Song pack = PackSong();
-            tutorialSong = ScriptableObject.CreateInstance<Song>();
-            foreach (var field in typeof(Song).GetFields())
-                if (!field.IsStatic && !field.IsLiteral) field.SetValue(tutorialSong, field.GetValue(pack));
-            tutorialSong.name = tutorialSong.DisplayName = "Tutorial";
-            tutorialSong.leaderboardID = 0;
+            tutorialSong = SongCopy(pack, "Tutorial", 0);
             const float cutscene = 8;
-            tutorialSong.leftDiscNotes = pack.leftDiscNotes.Where(n => n.timeInSec > cutscene).ToArray();
+            // the left notes after the cutscene, less the end of a hold that started before it
+            tutorialSong.leftDiscNotes = pack.leftDiscNotes.SkipWhile(n => n.timeInSec <= cutscene || n.type == NoteType.HoldEnd).ToArray();
 
             GameObject cutsceneGroup = Prefab("TutorialCutscene", typeof(RectTransform), typeof(Canvas), typeof(CanvasGroup));
             cutsceneGroup.GetComponent<CanvasGroup>().alpha = 0;
@@ -143,6 +140,19 @@ namespace Example
                 .Set("cutsceneTime", cutscene).Set("fadeOutTime", 1f).Set("fadeOutType", LeanTweenType.easeOutQuad);
             tutorialSong.customEvents = new CustomSongEvent[] { tutorial };
             return tutorialSong;
+        }
+
+        /// <summary>A copy of a song of the game's own under another name, with its own clip (a copy of the samples).</summary>
+        static Song SongCopy(Song song, string name, int leaderboardID)
+        {
+            Song copy = UnityEngine.Object.Instantiate(song);
+            copy.name = copy.DisplayName = name;
+            copy.leaderboardID = leaderboardID;
+            var samples = new float[song.clip.samples * song.clip.channels];
+            song.clip.GetData(samples, 0);
+            copy.clip = AudioClip.Create(name, song.clip.samples, song.clip.channels, song.clip.frequency, false);
+            copy.clip.SetData(samples, 0);
+            return copy;
         }
 
         /// <summary>The input action of that name, bound to a key when it has no binding yet (its display string is shown).</summary>

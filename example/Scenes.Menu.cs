@@ -263,10 +263,23 @@ namespace Example
             Button previous = MenuScene.AddButton(packsPanel, "PreviousPack", "<", m.packs.Previous);
             var packName = MenuScene.AddText(packsPanel, "PackName", "");
             packName.gameObject.AddComponent<ScaleTween>();
-            m.packs.Set("packs", new[] { m.pack }).Set("currentPack", current).Set("nextPack", next).Set("previousPack", previous)
+            m.packs.Set("packs", new[] { m.pack, SecondPack() }).Set("currentPack", current).Set("nextPack", next).Set("previousPack", previous)
                 .Set("currentPackCover", current.GetComponent<Image>()).Set("nextPackCover", next.GetComponent<Image>())
                 .Set("previousPackCover", previous.GetComponent<Image>()).Set("bottomText", packName)
                 .Set("scaleTweenParents", new[] { current.gameObject.AddComponent<ScaleTween>() });
+        }
+
+        static Song[] secondPackSongs;
+
+        /// <summary>A second pack: the sample map again under other names, each song with its own clip.</summary>
+        static MapPack SecondPack()
+        {
+            var pack = ScriptableObject.CreateInstance<MapPack>();
+            pack.name = pack.displayName = "Second Pack";
+            pack.previewImage = PackSong().Thumbnail;
+            pack.backgroundColor = new Color(0.1f, 0.3f, 0.3f);
+            pack.songs = secondPackSongs ??= new[] { SongCopy(PackSong(), "Reprise", 2), SongCopy(PackSong(), "Encore", 3) };
+            return pack;
         }
 
         static void BuildSongSelection(MenuScene m)

@@ -8,6 +8,7 @@ using TMPro;
 using UnityEngine;
 using UnityEngine.InputSystem;
 using UnityEngine.Networking;
+using UnityEngine.UI;
 using UnityTemplateProjects;
 
 namespace Example
@@ -109,8 +110,9 @@ namespace Example
             GameObject managers = Obj("Managers");
             s.endPanel = Add<EndPanel>("EndPanel", s.canvas).Views();
             s.endPanel.gameObject.SetActive(false);
-            MenuScene.AddButton(s.endPanel.transform, "Menu", "Menu", () => TransitionManager.instance.LoadScene(1));
+            Button menu = MenuScene.AddButton(s.endPanel.transform, "Menu", "Menu", () => TransitionManager.instance.LoadScene(1));
             s.score = s.canvas.gameObject.AddComponent<ScoreManager>().Set("timeManager", s.time).Set("endPanel", s.endPanel);
+            BuildResultsSharing(s, menu);
             s.score.scoreText = Add<TextMeshProUGUI>("Score", top);
             s.score.comboText = Add<TextMeshProUGUI>("Combo", top);
             s.health = managers.AddComponent<HealthManager>().Set("timeManager", s.time);
@@ -150,6 +152,25 @@ namespace Example
             AddSettingsAppliers();
             BuildPlayEvents(s);
             return s;
+        }
+
+        /// <summary>The results panel's share button (Megacool), name field and Send (the leaderboard bridge, then scene 0) and rankings (its top ten).</summary>
+        static void BuildResultsSharing(PlayScene s, Button menu)
+        {
+            Transform panel = s.endPanel.transform;
+            var share = Add<MegacoolScoreShare>("ScoreShare", s.canvas);
+            GameObject shareButton = MenuScene.AddButton(panel, "Share", "Share score", share.ShareScore).gameObject;
+            share.Set("scoreManager", s.score).Set("timeManager", s.time).Set("shareButton", shareButton)
+                .Set("disableForScreenshotsGameobjects", new[] { shareButton, menu.gameObject });
+
+            var bridge = panel.gameObject.AddComponent<CoroutineLeaderboardServerBridge>();
+            var send = Obj("SendScore", panel, typeof(RectTransform)).AddComponent<LeaderboardSendEntry>().Set("scoreManager", s.score).Set("leaderboard", bridge);
+            var name = Obj("Name", send.transform, typeof(RectTransform)).AddComponent<TMP_InputField>();
+            name.textComponent = MenuScene.AddText(name.transform, "Text", "");
+            name.onValueChanged.AddListener(send.SetUsername);
+            MenuScene.AddButton(send.transform, "Send", "Send", send.SendScore);
+            GameObject rankings = Obj("Rankings", panel, typeof(RectTransform));
+            rankings.AddComponent<LeaderBoardGetScores>().Set("rankingsText", MenuScene.AddText(rankings.transform, "Text", "")).Set("leaderboard", bridge);
         }
 
         static (DiscController, NoteClicker) BuildDisc(PlayScene s, Transform player, bool right)

@@ -11,7 +11,9 @@ using Shapes;
 using TMPro;
 using UnityEngine;
 using UnityEngine.AddressableAssets;
+using UnityEngine.Events;
 using UnityEngine.Purchasing;
+using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using UnityTemplateProjects;
 using Rarity = SkinSet.SkinRarity;
@@ -173,7 +175,14 @@ namespace Example
                 .Set("normalObjects", new[] { shop.removeAds }).Set("adsRemovedObjects", new[] { shop.adsRemoved });
             shop.purchases = Add<PurchasesManager>("Purchases").Set("dontDestroyOnLoad", false);
             shop.purchases.onPurchaseComplete.AddListener(shop.purchases.CompleteRemoveAdsPurchase);
-            shop.purchases.onPurchaseComplete.AddListener(product => { if (product.definition.id == removeAdsId) settings.ToggleRemovedAds(); });
+            // PurchasesManager decides what removes the ads; the objects follow it while this menu is loaded
+            PurchasesManager.OnAdsRemoved += settings.ToggleRemovedAds;
+            UnityAction<Scene> unloaded = null;
+            SceneManager.sceneUnloaded += unloaded = _ =>
+            {
+                PurchasesManager.OnAdsRemoved -= settings.ToggleRemovedAds;
+                SceneManager.sceneUnloaded -= unloaded;
+            };
         }
 
         /// <summary>The PlayerSkin components where the play scene's parts are: discs, cursors, hitsounds, note prefabs, background.</summary>

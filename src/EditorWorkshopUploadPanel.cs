@@ -218,6 +218,6 @@ public class EditorWorkshopUploadPanel : MonoBehaviour
 
     public void OpenLogs()
     {
-        Process.Start(Path.Combine(Application.persistentDataPath, "Player.log"));
+        Process.Start(new ProcessStartInfo(Path.Combine(Application.persistentDataPath, "Player.log")) { UseShellExecute = true });
     }
 }

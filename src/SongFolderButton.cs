@@ -14,6 +14,6 @@ public class SongFolderButton : MonoBehaviour
 
     public static void OpenFolder()
     {
-        System.Diagnostics.Process.Start(Path.Combine(Application.persistentDataPath, CustomSong.customSongsFolderName));
+        System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo(Path.Combine(Application.persistentDataPath, CustomSong.customSongsFolderName)) { UseShellExecute = true });
     }
 }

@@ -1,4 +1,4 @@
-// Stand-in for the Megacool SDK (GIF/screenshot sharing): starts, keeps the shares asked for and shares nothing.
+// Stand-in for the Megacool SDK (GIF/screenshot sharing): starts, prints and keeps the shares asked for and shares nothing.
 using System.Collections.Generic;
 
 public enum MegacoolSharingStrategy { CHANNEL, LINK }
@@ -26,5 +26,8 @@ public class Megacool
 
     public void Start() => Started = true;
     public void ShareScreenshot(MegacoolRecordingConfig recordingConfig = null, MegacoolShareConfig shareConfig = null)
-        => Shares.Add(shareConfig ?? new MegacoolShareConfig());
+    {
+        Shares.Add(shareConfig ?? new MegacoolShareConfig());
+        UnityEngine.Debug.Log($"Megacool share ({Shares[^1].ModalTitle}): {Shares[^1].Message}");
+    }
 }

@@ -327,5 +327,12 @@ namespace Game.Tests
             Assert.Equal(new[] { (1500f, NoteType.Normal), (2000f, NoteType.HoldStart), (3000f, NoteType.HoldEnd) },
                 song.leftDiscNotes.Select(n => (n.time, n.type)));
         }
+
+        [Fact]
+        public void OpenFolderRunsTheDesktopOpener()
+        {
+            Start();
+            Assert.Null(Record.Exception(SongFolderButton.OpenFolder));
+        }
     }
 }

@@ -25,6 +25,7 @@ namespace Game.Tests
                 string data = Path.Combine(Path.GetTempPath(), "game-tests-" + Guid.NewGuid().ToString("N"));
                 if (!started)
                 {
+                    Example.Program.ShellFirstOnPath();
                     Example.Scenes.RegisterAll();
                     Example.Scenes.RegisterAssets(); // before Init: [RuntimeInitializeOnLoadMethod] loaders (particles) read them
                     EngineLoop.Init(data, typeof(Song).Assembly);

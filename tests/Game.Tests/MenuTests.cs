@@ -131,6 +131,32 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void MenuMusicGoesOnToTheNextSongWhenOneEnds()
+        {
+            Scenes.MenuScene m = LoadMenu();
+            AudioClip first = m.musicSource.clip;
+            EngineLoop.Run(first.length + 1);
+            Assert.NotSame(first, m.musicSource.clip);
+            Assert.Same(m.playlist.currentSong.clip, m.musicSource.clip);
+            Assert.True(m.musicSource.isPlaying);
+        }
+
+        [Fact]
+        public void NextPackShowsTheSecondPackAndItsSongsAndPreviousGoesBack()
+        {
+            Scenes.MenuScene m = LoadMenu();
+            Click(m.title, "TitleButton");
+            Click(m.title, "Buttons/Play");
+            Click(m.packSelection, "Packs/NextPack");
+            Assert.Equal("Second Pack", Text(m.packSelection, "Packs/PackName"));
+            Click(m.packSelection, "Packs/PreviousPack");
+            Assert.Equal("Main Pack", Text(m.packSelection, "Packs/PackName"));
+            Click(m.packSelection, "Packs/NextPack");
+            Click(m.packSelection, "Packs/CurrentPack");
+            Assert.Equal("Reprise", Text(m.songSelection, "Song/Info/Title"));
+        }
+
+        [Fact]
         public void FeedbackIsPostedAsAForm()
         {
             var port = new TcpListener(IPAddress.Loopback, 0);

@@ -1,6 +1,8 @@
 using System.IO;
 using System.Linq;
+using TMPro;
 using UnityEngine;
+using UnityEngine.UI;
 using UnityTemplateProjects;
 using Xunit;
 
@@ -78,6 +80,33 @@ namespace Game.Tests
             Assert.Equal(26, player.Judgements.Count);
             Assert.All(player.Judgements, j => Assert.Equal(Judgement.Perfect, j.judgement));
             Assert.False(File.Exists(Path.Combine(data, "LocalLeaderboard.savedata")));
+        }
+
+        [Fact]
+        public void ResultsShareTheScoreSendItUnderANameAndRankTheSentScores()
+        {
+            Engine.Start();
+            CoroutineLeaderboardServerBridge.ClearServer();
+            new GameObject().AddComponent<CoroutineLeaderboardServerBridge>().SendUserValue("bob", 5, null, null);
+            GameModifiers.Auto = true;
+            using var player = new Player();
+            string Rankings(Transform results) => results.Find("Rankings/Text").GetComponent<TMP_Text>().text;
+            Transform Results()
+            {
+                player.RunUntil(15);
+                player.Frames(8);
+                return player.Scene.endPanel.transform;
+            }
+            Transform panel = Results();
+            Assert.Equal("bob - 0000005\n", Rankings(panel));
+            panel.Find("Share").GetComponent<Button>().Press();
+            Assert.Equal("Can you beat my score of 10 000 000 on Metronome - Sample in Twin Edge?", Megacool.Instance.Shares[^1].Message);
+            panel.Find("SendScore/Name").GetComponent<TMP_InputField>().Type("Alice");
+            panel.Find("SendScore/Send").GetComponent<Button>().Press();
+            player.Frames(1);
+            Assert.Equal(0, UnityEngine.SceneManagement.SceneManager.GetActiveScene().buildIndex);
+            player.Load(2);
+            Assert.Equal("alice - 10000002\nbob - 0000005\n", Rankings(Results()));
         }
 
         [Fact]
