@@ -7,6 +7,7 @@ using System.IO;
 using System.Linq;
 using System.Reflection;
 using UnityEngine;
+using UnityEngine.EventSystems;
 using UnityEngine.SceneManagement;
 
 namespace Example
@@ -42,7 +43,7 @@ namespace Example
             return 0;
         }
 
-        static void Run(string line)
+        public static void Run(string line)
         {
             string[] parts = line.Split(' ', StringSplitOptions.RemoveEmptyEntries);
             string arg = parts.Length > 1 ? string.Join(" ", parts.Skip(1)) : "";
@@ -58,7 +59,9 @@ namespace Example
                 case "click": Click(parts.Skip(1).ToArray()); break;
                 case "type": Type(parts[1], string.Join(" ", parts.Skip(2))); break;
                 case "choose": Find<TMPro.TMP_Dropdown>(parts[1]).Choose(int.Parse(parts[2])); break;
-                case "slide": Find<UnityEngine.UI.Slider>(parts[1]).value = float.Parse(parts[2], CultureInfo.InvariantCulture); break;
+                case "slide": Slide(parts[1], float.Parse(parts[2], CultureInfo.InvariantCulture)); break;
+                case "point": Point(parts.Skip(1).ToArray()); break;
+                case "touch": Touch(int.Parse(parts[1]), parts.Skip(2).ToArray()); break;
                 case "quit": Application.Quit(); break;
                 default: Console.WriteLine($"unknown command: {parts[0]}"); break;
             }
@@ -67,7 +70,7 @@ namespace Example
         /// <summary>Prints each active text of the scene with its object's path.</summary>
         static void Show()
         {
-            Console.WriteLine($"-- scene {SceneManager.GetActiveScene().buildIndex} ({SceneManager.GetActiveScene().name}), time {Time.time:0.00}s");
+            Console.WriteLine($"-- scene {SceneManager.GetActiveScene().buildIndex} ({SceneManager.GetActiveScene().name}), time {Time.time:0.00}s, screen {Screen.width}x{Screen.height}");
             foreach (TMPro.TMP_Text text in UnityEngine.Object.FindObjectsOfType<TMPro.TMP_Text>())
                 if (text.enabled && !string.IsNullOrEmpty(text.text))
                     Console.WriteLine($"{Scenes.PathOf(text.transform)}: {text.GetParsedText().Replace("\n", " | ")}{(Off(text.transform) ? " (off)" : "")}");
@@ -85,12 +88,49 @@ namespace Example
             (UnityEngine.EventSystems.EventSystem.current ?? throw new ArgumentException("no EventSystem")).Click(target);
         }
 
-        /// <summary>Replaces the text of the active input field whose path ends with PATH, as a user typing it (change events fire).</summary>
+        /// <summary>Selects the active input field whose path ends with PATH, replaces its text (change events fire) and ends the edit, as a user typing it does.</summary>
         static void Type(string path, string text)
         {
-            TMPro.TMP_InputField field = UnityEngine.Object.FindObjectsOfType<TMPro.TMP_InputField>()
-                .FirstOrDefault(f => ("/" + Scenes.PathOf(f.transform)).EndsWith("/" + path)) ?? throw new ArgumentException($"no active input field {path}");
+            TMPro.TMP_InputField field = Find<TMPro.TMP_InputField>(path);
+            field.ActivateInputField();
             field.text = text;
+            field.EndEdit();
+        }
+
+        /// <summary>Drags the active slider whose path ends with PATH to the value: pointer down on it, the value, pointer up.</summary>
+        static void Slide(string path, float value)
+        {
+            UnityEngine.UI.Slider slider = Find<UnityEngine.UI.Slider>(path);
+            EventSystem events = EventSystem.current ?? throw new ArgumentException("no EventSystem");
+            events.MovePointerTo(slider.gameObject);
+            var data = new PointerEventData(events) { button = PointerEventData.InputButton.Left, pointerPress = slider.gameObject };
+            ExecuteEvents.Execute(slider.gameObject, data, ExecuteEvents.pointerDownHandler);
+            slider.value = value;
+            ExecuteEvents.Execute(slider.gameObject, data, ExecuteEvents.pointerUpHandler);
+        }
+
+        /// <summary>
+        /// Moves the pointer to screen coordinates X Y (over no UI object), or onto the active object whose path ends with PATH,
+        /// at the point X Y (default 0 0) of its own space: a UI object (under a canvas) is then under the pointer.
+        /// </summary>
+        static void Point(string[] args)
+        {
+            float F(int i) => args.Length > i ? float.Parse(args[i], CultureInfo.InvariantCulture) : 0;
+            bool screen = args.Length == 2 && float.TryParse(args[0], NumberStyles.Float, CultureInfo.InvariantCulture, out _);
+            Transform target = screen ? null : Find<Transform>(args[0]);
+            bool ui = target != null && target.GetComponentInParent<Canvas>() != null;
+            Vector3 point = screen ? new Vector3(F(0), F(1)) : target.TransformPoint(new Vector3(F(1), F(2)));
+            UnityEngine.InputSystem.Mouse.current.WarpCursorPosition(ui || screen ? point : Camera.main.WorldToScreenPoint(point));
+            (EventSystem.current ?? throw new ArgumentException("no EventSystem")).MovePointerTo(ui ? target.gameObject : null);
+            Console.WriteLine($"pointer at {UnityEngine.InputSystem.Mouse.current.position.ReadValue()}");
+        }
+
+        /// <summary>Puts finger N down at screen coordinates X Y (as a touch screen does), or lifts it (`up`).</summary>
+        static void Touch(int finger, string[] args)
+        {
+            if (args.Length > 0 && args[0] == "up")
+                UnityEngine.InputSystem.EnhancedTouch.Touch.FingerUp(finger, UnityEngine.InputSystem.EnhancedTouch.Touch.fingers.ElementAtOrDefault(finger)?.screenPosition ?? default);
+            else UnityEngine.InputSystem.EnhancedTouch.Touch.FingerDown(finger, new Vector2(float.Parse(args[0], CultureInfo.InvariantCulture), float.Parse(args[1], CultureInfo.InvariantCulture)));
         }
 
         /// <summary>The active component of that type whose object's path ends with PATH (`choose` a dropdown's option, `slide` a slider).</summary>

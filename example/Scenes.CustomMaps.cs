@@ -42,9 +42,8 @@ namespace Example
             var view = Obj("Details", root, typeof(RectTransform)).AddComponent<CustomSongsViewPanel>();
             RectTransform unselected = MenuScene.AddRect(view.transform, "Unselected"), selected = MenuScene.AddRect(view.transform, "Selected");
             MenuScene.AddText(unselected, "Hint", "Select a map");
-            // the difficulty buttons stay out of Selected (the view writes their labels before it shows Selected)
-            // and out of the info tab (they pick the difficulty of the leaderboard tab too)
-            RectTransform difficulties = MenuScene.AddRect(view.transform, "Difficulties"), info = MenuScene.AddRect(selected, "Info");
+            // the difficulty buttons stay out of the info tab (they pick the difficulty of the leaderboard tab too)
+            RectTransform difficulties = MenuScene.AddRect(selected, "Difficulties"), info = MenuScene.AddRect(selected, "Info");
             var difficultyButtons = new Button[4];
             for (int i = 0; i < 4; i++) difficultyButtons[i] = MenuScene.AddButton(difficulties, "Difficulty" + (i + 1), "");
             difficulties.gameObject.SetActive(false);

@@ -2,7 +2,6 @@
 // (notes and events, timing, setup), the panels of each mode, playback and save; and the play-test
 // (build index 4): the play scene with GameEnd in play-test mode, which goes back to the editor.
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
 using Shapes;
 using TMPro;
@@ -65,34 +64,10 @@ namespace Example
 
         static void PlaytestScene4() => Play = BuildPlay(true);
 
-        /// <summary>
-        /// The map the editor opens when no panel chose one: the sample, saved to the custom maps folder
-        /// first (as the game's first run does) and loaded from there as the custom maps list does.
-        /// </summary>
-        public static CustomSong StarterMap()
-        {
-            CustomSong sample = SampleSong();
-            if (!File.Exists(sample.FilePath))
-            {
-                sample.ResetLastSavePath();
-                sample.Save();
-                File.WriteAllBytes(Path.Combine(sample.folderPath, sample.thumbnailFileName), sample.Thumbnail.texture.EncodeToPNG());
-                SavWav.Save(sample.folderPath, sample.audioFileName, sample.clip);
-            }
-            var song = ScriptableObject.CreateInstance<CustomSong>();
-            song.Load(sample.FilePath);
-            return song;
-        }
-
         static EditorScene BuildEditor()
         {
             var s = new EditorScene();
             TransitionManagerIfMissing();
-            if (EditorMapLoader.customMapToLoad == null)
-            {
-                EditorMapLoader.customMapToLoad = StarterMap();
-                EditorMapLoader.customMapToLoad.ResetLastSavePath();
-            }
 
             s.camera = Add<Camera>("Main Camera");
             s.camera.tag = "MainCamera";
@@ -220,6 +195,14 @@ namespace Example
             }
         }
 
+        /// <summary>What the song slider's EventTrigger does in the scene: pointer down and up call their handlers.</summary>
+        public class PointerTrigger : MonoBehaviour, IPointerDownHandler, IPointerUpHandler
+        {
+            public UnityEvent down = new UnityEvent(), up = new UnityEvent();
+            public void OnPointerDown(PointerEventData eventData) => down.Invoke();
+            public void OnPointerUp(PointerEventData eventData) => up.Invoke();
+        }
+
         static AudioSfx Sfx(string name) => new AudioSfx().Set("clip", AudioClip.Create(name, 441, 1, 44100, false));
 
         /// <summary>Playback, speed, save, play-test, back, undo and redo, and the mode tabs.</summary>
@@ -234,6 +217,9 @@ namespace Example
             s.speed.onValueChanged.AddListener(s.timeScale.UpdateSpeed);
 
             s.songSlider = Obj("SongSlider", bar, typeof(RectTransform)).AddComponent<Slider>();
+            var drag = s.songSlider.gameObject.AddComponent<PointerTrigger>();
+            drag.down.AddListener(s.editor.SliderClick);
+            drag.up.AddListener(s.editor.SliderLetGo);
             var timer = AddText(bar, "Time", "");
             Button pause = AddButton(bar, "Pause", "Pause", s.editor.Pause);
             Button play = AddButton(bar, "Play", "Play", s.editor.UnPause);

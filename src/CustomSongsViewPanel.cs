@@ -81,7 +81,7 @@ public class CustomSongsViewPanel : MonoBehaviour
                     SelectDifficulty(initIndex, song);
                 });
 
-                difficultyButtons[i].GetComponentInChildren<TextMeshProUGUI>().text = song.GetDifficulty(initIndex).DifficultyName;
+                difficultyButtons[i].GetComponentInChildren<TextMeshProUGUI>(true).text = song.GetDifficulty(initIndex).DifficultyName;
                 difficultyButtons[i].gameObject.SetActive(true);
             }
 

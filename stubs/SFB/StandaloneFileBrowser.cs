@@ -1,6 +1,8 @@
-// Stand-in for StandaloneFileBrowser (SFB): no dialog is shown; each panel answers with the path(s) the host queued in NextPaths.
+// Stand-in for StandaloneFileBrowser (SFB): no dialog is shown; each panel answers with the path(s) the host queued in NextPaths
+// (an open-file panel only with those of its types, as its dialog offers no others).
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 
 namespace SFB
@@ -23,18 +25,23 @@ namespace SFB
         /// <summary>The title of the last panel the game opened (null when none).</summary>
         public static string LastTitle { get; private set; }
 
-        static string[] Answer(string title, bool multiselect)
+        static string[] Answer(string title, bool multiselect, params string[] extensions)
         {
             LastTitle = title;
-            string[] paths = (NextPaths ?? new List<string>()).Where(p => !string.IsNullOrEmpty(p)).ToArray();
+            // no extension, "" or "*" offers every file
+            bool Offered(string path) => extensions.Length == 0 || extensions.Any(e => e == "" || e == "*"
+                || string.Equals(Path.GetExtension(path).TrimStart('.'), e, StringComparison.OrdinalIgnoreCase));
+            string[] paths = (NextPaths ?? new List<string>()).Where(p => !string.IsNullOrEmpty(p) && Offered(p)).ToArray();
             NextPaths = new List<string>();
             return multiselect ? paths : paths.Take(1).ToArray();
         }
 
-        public static string[] OpenFilePanel(string title, string directory, string extension, bool multiselect) => Answer(title, multiselect);
-        public static string[] OpenFilePanel(string title, string directory, ExtensionFilter[] extensions, bool multiselect) => Answer(title, multiselect);
-        public static void OpenFilePanelAsync(string title, string directory, string extension, bool multiselect, Action<string[]> cb) => cb?.Invoke(Answer(title, multiselect));
-        public static void OpenFilePanelAsync(string title, string directory, ExtensionFilter[] extensions, bool multiselect, Action<string[]> cb) => cb?.Invoke(Answer(title, multiselect));
+        static string[] Of(ExtensionFilter[] filters) => (filters ?? new ExtensionFilter[0]).SelectMany(f => f.Extensions ?? new string[0]).ToArray();
+
+        public static string[] OpenFilePanel(string title, string directory, string extension, bool multiselect) => Answer(title, multiselect, extension ?? "");
+        public static string[] OpenFilePanel(string title, string directory, ExtensionFilter[] extensions, bool multiselect) => Answer(title, multiselect, Of(extensions));
+        public static void OpenFilePanelAsync(string title, string directory, string extension, bool multiselect, Action<string[]> cb) => cb?.Invoke(OpenFilePanel(title, directory, extension, multiselect));
+        public static void OpenFilePanelAsync(string title, string directory, ExtensionFilter[] extensions, bool multiselect, Action<string[]> cb) => cb?.Invoke(OpenFilePanel(title, directory, extensions, multiselect));
         public static string[] OpenFolderPanel(string title, string directory, bool multiselect) => Answer(title, multiselect);
         public static void OpenFolderPanelAsync(string title, string directory, bool multiselect, Action<string[]> cb) => cb?.Invoke(Answer(title, multiselect));
         public static string SaveFilePanel(string title, string directory, string defaultName, string extension) => Answer(title, false).FirstOrDefault() ?? "";

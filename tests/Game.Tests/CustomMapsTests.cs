@@ -180,6 +180,8 @@ namespace Game.Tests
             Directory.CreateDirectory(CustomSongsLoader.mainFolderPath);
             WriteTwoMaps();
             WriteMap("Silence", "Quiet", "carol", Notes(), Notes());
+            WriteMap("Steps", "Quiet", "carol", Notes(2000), Notes(), ("Easy", Notes(1000, 2000), Notes()), ("Hard", Notes(1000, 1500, 2000), Notes()),
+                ("Expert", Notes(1000, 1200, 1400, 1600), Notes()));
             OpenCustomMaps();
 
             Select("Pulse");
@@ -190,6 +192,9 @@ namespace Game.Tests
             Assert.Equal("Hard", TextOf("DifficultyName"));
             Assert.Equal("Note Count: 12", TextOf("NoteCount"));
             Assert.Equal("Note Density: 1.6", TextOf("NoteDensity"));
+            Select("Steps");
+            Assert.Equal(new[] { "Normal", "Easy", "Hard", "Expert" }, Enumerable.Range(1, 4).Select(i => Find<Button>("Difficulty" + i).GetComponentInChildren<TextMeshProUGUI>().text));
+            Assert.Equal("Note Count: 1", TextOf("NoteCount"));
 
             Select("Silence");
             Assert.False(Find<Button>("Play").interactable);
@@ -237,7 +242,7 @@ namespace Game.Tests
             Directory.CreateDirectory(CustomSongsLoader.mainFolderPath);
             WriteTwoMaps();
             OpenCustomMaps();
-            Select("Drift");
+            Select("Pulse");
             string folder = Scenes.Menu.customMaps.selectedSong.folderPath;
 
             Click("Delete");
@@ -249,7 +254,8 @@ namespace Game.Tests
             Click("Confirm");
             EngineLoop.Run(2);
             Assert.False(Directory.Exists(folder));
-            Assert.Equal(new[] { "Pulse" }, Listed());
+            Assert.Equal(new[] { "Drift" }, Listed());
+            Assert.DoesNotContain(UnityEngine.Object.FindObjectsOfType<Button>(), b => b.name.StartsWith("Difficulty"));
         }
 
         [Fact]
@@ -257,7 +263,7 @@ namespace Game.Tests
         {
             string data = Start();
             OpenCustomMaps();
-            SFB.StandaloneFileBrowser.NextPaths = new List<string>();
+            SFB.StandaloneFileBrowser.NextPaths = new List<string> { Path.ChangeExtension(SampleAudio, "txt") };
             Click("Create");
             Assert.False(Directory.Exists(Path.Combine(data, "CustomSongs", "temp")));
             Assert.Equal(1, SceneManager.GetActiveScene().buildIndex);

@@ -6,7 +6,6 @@ using Newtonsoft.Json.Linq;
 using SFB;
 using TMPro;
 using UnityEngine;
-using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using Xunit;
 
@@ -19,16 +18,10 @@ namespace Game.Tests
 
         public void Dispose() => EditorMapLoader.customMapToLoad = null;
 
-        /// <summary>Opens the editor on that map (the starter map when null) in its special events mode.</summary>
-        static void Open(CustomSong map = null, bool fresh = true)
+        /// <summary>Opens the editor on that map (the starter map, in a fresh run, when null) in its special events mode.</summary>
+        static void Open(CustomSong map = null)
         {
-            if (fresh) Engine.Start();
-            EditorMapLoader.customMapToLoad = map ?? Scenes.StarterMap();
-            if (map == null) EditorMapLoader.customMapToLoad.ResetLastSavePath();
-            SceneManager.LoadScene(3);
-            for (int i = 0; i < 300 && !(SceneManager.GetActiveScene().buildIndex == 3 && E.root.activeInHierarchy); i++)
-                EngineLoop.Step(EngineLoop.FrameTime);
-            EngineLoop.Run(0.1f);
+            EditorTests.Open(map: map);
             E.customEventsTab.Press();
             EngineLoop.Run(0.1f);
         }
@@ -48,13 +41,6 @@ namespace Game.Tests
             return Editor(type.Replace(" ", ""));
         }
 
-        static CustomSong Reload()
-        {
-            var song = ScriptableObject.CreateInstance<CustomSong>();
-            song.Load(Directory.GetDirectories(CustomSongsLoader.mainFolderPath).SelectMany(d => Directory.GetFiles(d, "*.song")).Single());
-            return song;
-        }
-
         [Fact]
         public void AnEventEditedInItsPanelIsSavedAndLoadedBackWithItsValues()
         {
@@ -71,7 +57,7 @@ namespace Game.Tests
             E.editor.SaveSongButton();
             Assert.Equal("Saved", Prompt);
 
-            CustomSong saved = Reload();
+            CustomSong saved = EditorTests.Reload();
             var flashEvent = Assert.IsType<FlashEvent>(saved.customEvents[0]);
             Assert.Equal(new[] { 2f, 3f }, flashEvent.flashes.Select(f => f.time));
             Assert.Equal(0.3f, flashEvent.flashOpacity);
@@ -79,7 +65,7 @@ namespace Game.Tests
             Assert.Equal((3f, 3 + 16 * E.editor.TimePerBeat, 2f), (fade.startTime, fade.endTime, fade.flashDuration));
 
             // reopened, the list shows them and the panel their values
-            Open(saved, fresh: false);
+            Open(saved);
             Assert.Equal(new[] { "Flash", "Fadeout" }, E.customEvents.CustomEvents.Select(e => e.eventName.text));
             E.customEvents.CustomEvents[0].editButton.Press();
             EngineLoop.Step(EngineLoop.FrameTime);
@@ -114,7 +100,7 @@ namespace Game.Tests
             NewEvent("Rotation Changes");
             E.editor.SaveSongButton();
             Assert.Equal("There can be only one Rotation Speed Changes Event.", Prompt.Replace("<color=red>", "").Replace("</color>", ""));
-            Assert.Single(Reload().customEvents);
+            Assert.Single(EditorTests.Reload().customEvents);
         }
 
         static JArray Items() => JArray.Parse(File.ReadAllText(Path.Combine(Application.persistentDataPath, "Workshop", "items.json")));
@@ -145,7 +131,7 @@ namespace Game.Tests
             ulong id = (ulong)item["id"];
             Assert.Equal(("Metronome - Sample", "First", "Hard"), ((string)item["title"], (string)item["description"], (string)item["tags"]));
             Assert.True(File.Exists(Path.Combine(Application.persistentDataPath, "Workshop", id.ToString(), "Sample.song")));
-            Assert.Equal(id, Reload().steamFileID);
+            Assert.Equal(id, EditorTests.Reload().steamFileID);
 
             Publish("Second");
             item = (JObject)Items().Single();

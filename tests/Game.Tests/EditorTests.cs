@@ -4,7 +4,6 @@ using System.Linq;
 using Example;
 using TMPro;
 using UnityEngine;
-using UnityEngine.InputSystem;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using Xunit;
@@ -24,10 +23,13 @@ namespace Game.Tests
             MainMenu.playedState = MainMenu.PlayState.Normal;
         }
 
-        /// <summary>Opens the editor on the starter map, as the custom maps panel's Edit does (or through that panel).</summary>
-        static Scenes.EditorScene Open(bool fromMenu = false)
+        /// <summary>
+        /// Opens the editor on the starter map the menu's first run writes (or on map, in this run), as the custom maps
+        /// panel's Edit does (or through that panel).
+        /// </summary>
+        internal static Scenes.EditorScene Open(bool fromMenu = false, CustomSong map = null)
         {
-            Engine.Start();
+            if (map == null) Engine.Start();
             if (fromMenu)
             {
                 SceneManager.LoadScene(1);
@@ -42,8 +44,14 @@ namespace Game.Tests
             }
             else
             {
-                EditorMapLoader.customMapToLoad = Scenes.StarterMap();
-                EditorMapLoader.customMapToLoad.ResetLastSavePath();
+                if (map == null)
+                {
+                    SceneManager.LoadScene(1);
+                    EngineLoop.Step(EngineLoop.FrameTime);
+                    map = Reload();
+                    map.ResetLastSavePath();
+                }
+                EditorMapLoader.customMapToLoad = map;
                 SceneManager.LoadScene(3);
             }
             for (int i = 0; i < 300 && !(SceneManager.GetActiveScene().buildIndex == 3 && E.root.activeInHierarchy); i++)
@@ -67,12 +75,11 @@ namespace Game.Tests
 
         static void Seek(float seconds) { E.editor.SnapToTime(seconds); EngineLoop.Step(EngineLoop.FrameTime); }
 
-        /// <summary>Moves the mouse onto the timeline at that time: at a note's height (right 0.5, left 1.5), or below the line.</summary>
+        /// <summary>Points at the timeline at that time, with the host's command: at a note's height (right 0.5, left 1.5), or below the line.</summary>
         static void MouseAt(NoteSide side, float ms, bool below = false)
         {
             float height = below ? -0.5f : side == NoteSide.Right ? 0.5f : 1.5f;
-            Vector3 local = E.timeline.TimeToPos(ms * 0.001f - E.timeline.songOffset) + Vector3.up * height;
-            Mouse.current.WarpCursorPosition(E.camera.WorldToScreenPoint(E.timeline.transform.TransformPoint(local)));
+            Program.Run(System.FormattableString.Invariant($"point SongEditor/Timeline {E.timeline.TimeToPos(ms * 0.001f - E.timeline.songOffset).x} {height}"));
         }
 
         /// <summary>A right click on the timeline: above the line adds a right note, below it a left one.</summary>
@@ -83,7 +90,7 @@ namespace Game.Tests
         }
 
         /// <summary>The saved map, read back from its file.</summary>
-        static CustomSong Reload()
+        internal static CustomSong Reload()
         {
             var song = ScriptableObject.CreateInstance<CustomSong>();
             song.Load(Directory.GetDirectories(CustomSongsLoader.mainFolderPath).SelectMany(d => Directory.GetFiles(d, "*.song")).Single());
@@ -105,16 +112,17 @@ namespace Game.Tests
             Assert.InRange(E.editor.ManagerTime, 1, 1.05f);
             EngineLoop.Run(1);
             Assert.InRange(E.editor.ManagerTime, 1, 1.05f);
+            Program.Run("slide SongSlider 0.5");
             Key("space");
             EngineLoop.Run(0.5f);
-            Assert.InRange(E.editor.ManagerTime, 1.5f, 1.55f);
+            Assert.InRange(E.editor.ManagerTime, 9, 9.05f);
             Key("space");
 
             Key("scrolldown");
-            Assert.Equal(2f, E.editor.TimelineTime, 3);
+            Assert.Equal(9.5f, E.editor.TimelineTime, 3);
             Key("alt", "scrollup");
             Key("scrolldown");
-            Assert.Equal(2.25f, E.editor.TimelineTime, 3);
+            Assert.Equal(9.75f, E.editor.TimelineTime, 3);
             float zoom = E.timeline.barWidth;
             Key("ctrl", "scrollup");
             Assert.Equal(zoom + 1, E.timeline.barWidth);
@@ -123,7 +131,7 @@ namespace Game.Tests
             E.speed.Choose(2);
             EngineLoop.Run(2);
             Assert.Equal(0.5f, E.time.SongPitch);
-            Assert.InRange(E.editor.ManagerTime, 3.2f, 3.25f);
+            Assert.InRange(E.editor.ManagerTime, 10.7f, 10.75f);
 
             Click("TopBar/Stop");
             Assert.Equal(0, E.editor.TimelineTime);

@@ -28,6 +28,18 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void TouchesOnEachHalfOfTheScreenAreJudgedAsKeyPresses()
+        {
+            Engine.Start();
+            using var player = new Player();
+            player.PlayMap(touch: true);
+            player.Frames(8);
+
+            Assert.All(player.Judgements, j => Assert.Equal(Judgement.Perfect, j.judgement));
+            Assert.Equal((13, 13), (player.Judgements.Count(j => j.clicker == player.Scene.rightClicker), player.Judgements.Count(j => j.clicker == player.Scene.leftClicker)));
+        }
+
+        [Fact]
         public void LateAndSkippedNotesGiveOkAndMissResetComboAndLowerHealth()
         {
             Engine.Start();

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using Example;
 using UnityEngine;
+using Touch = UnityEngine.InputSystem.EnhancedTouch.Touch;
 using UnityTemplateProjects;
 
 namespace Game.Tests
@@ -38,8 +39,11 @@ namespace Game.Tests
 
         public void Frames(float seconds) => EngineLoop.Run(seconds);
 
-        /// <summary>Presses each note of the map at its time plus lateMs (releasing hold ends), skipping those skip picks.</summary>
-        public void PlayMap(float lateMs = 0, Func<Note, bool> skip = null)
+        /// <summary>
+        /// Presses each note of the map at its time plus lateMs (releasing hold ends), skipping those skip picks;
+        /// by touch: a finger on that disc's half of the screen.
+        /// </summary>
+        public void PlayMap(float lateMs = 0, Func<Note, bool> skip = null, bool touch = false)
         {
             Song song = Scene.time.song;
             var notes = song.rightDiscNotes.Select(n => (n, right: true)).Concat(song.leftDiscNotes.Select(n => (n, right: false)))
@@ -49,9 +53,13 @@ namespace Game.Tests
                 if (skip != null && skip(note)) continue;
                 RunUntil(note.timeInSec + lateMs / 1000.0);
                 string action = right ? "right" : "left";
-                if (note.type == NoteType.HoldEnd) { Scenes.Action(action).Release(); continue; }
-                Scenes.Action(action).Press();
-                if (note.type != NoteType.HoldStart) Scenes.Action(action).Release();
+                int finger = right ? 1 : 0;
+                var at = new Vector2(Screen.width * (right ? 0.75f : 0.25f), Screen.height / 2f);
+                Action press = touch ? () => Touch.FingerDown(finger, at) : () => Scenes.Action(action).Press();
+                Action release = touch ? () => Touch.FingerUp(finger, at) : () => Scenes.Action(action).Release();
+                if (note.type == NoteType.HoldEnd) { release(); continue; }
+                press();
+                if (note.type != NoteType.HoldStart) release();
             }
         }
 
