@@ -123,7 +123,20 @@ namespace Example
             var mixer = (UnityEngine.Audio.AudioMixer)Resources.Load("MasterMixer");
             managers.AddComponent<SpeedMods>().Set("source", source).Set("musicMixer", mixer)
                 .Set("normalSnapshot", new UnityEngine.Audio.AudioMixerSnapshot()).Set("wetSnapshot", new UnityEngine.Audio.AudioMixerSnapshot());
-            managers.AddComponent<PauseAndRestart>().Set("timeManager", s.time);
+            // the pause panel: a fail or esc shows it (the fail text only on a fail)
+            var pause = managers.AddComponent<PauseAndRestart>().Set("timeManager", s.time).Set("healthManager", s.health);
+            RectTransform pausePanel = MenuScene.AddRect(s.canvas, "PausePanel");
+            pause.Set("panel", pausePanel.gameObject).Set("failText", MenuScene.AddText(pausePanel, "Failed", "Failed").gameObject)
+                .Set("percentageText", MenuScene.AddText(pausePanel, "Percentage", ""));
+            MenuScene.AddButton(pausePanel, "Continue", "Continue", pause.Continue);
+            MenuScene.AddButton(pausePanel, "Restart", "Restart", pause.Restart);
+            MenuScene.AddButton(pausePanel, "Menu", "Menu", pause.Menu);
+            pausePanel.gameObject.SetActive(false);
+            var actions = ScriptableObject.CreateInstance<InputActionAsset>();
+            actions.AddActionMap("Play").AddAction(Action("esc"));
+            var input = managers.AddComponent<PlayerInput>();
+            input.actions = actions;
+            input.Bind("esc", pause.Esc);
             var stars = Add<StarSpawner>("StarSpawner", s.canvas);
             Transform star = Prefab("Star").transform;
             Prefab("Core").transform.SetParent(star);

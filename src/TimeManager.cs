@@ -145,7 +145,7 @@ public class TimeManager : MonoBehaviour
         {
             if (!HasStarted)
             {
-                leadIn -= Time.deltaTime * SongPitch;
+                leadIn -= Time.unscaledDeltaTime * SongPitch;
                 if (leadIn <= 0)
                 {
                     HasStarted = true;

@@ -44,26 +44,25 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void NoInputFailsTheMapAndRespawnContinuesIt()
+        public void NoInputFailsAndPausesTheMapAndContinueGoesOnToTheResults()
         {
-            Engine.Start();
+            string data = Engine.Start();
             using var player = new Player();
-            int lost = 0;
-            System.Action onLose = () => lost++;
-            HealthManager.OnLose += onLose;
-            try
-            {
-                player.RunUntil(10);
-                Assert.Equal(1, lost);
-                Assert.Equal(0, player.Scene.health.health);
+            player.Frames(12);
+            double failedAt = player.SongTime;
+            Assert.True(player.Scene.time.IsPaused && failedAt < 8);
+            Assert.Equal(0, player.Scene.health.health);
+            Assert.True(player.Scene.canvas.Find("PausePanel/Failed").gameObject.activeInHierarchy);
+            Assert.False(player.Scene.endPanel.gameObject.activeInHierarchy);
+            Assert.False(File.Exists(Path.Combine(data, "LocalLeaderboard.savedata")));
 
-                player.Scene.health.Respawn();
-                Assert.Equal(player.Scene.health.maxHealth, player.Scene.health.health);
-                int judged = player.Judgements.Count;
-                player.RunUntil(12);
-                Assert.True(player.Judgements.Count > judged);
-            }
-            finally { HealthManager.OnLose -= onLose; }
+            player.Scene.canvas.Find("PausePanel/Continue").GetComponent<UnityEngine.UI.Button>().Press();
+            Assert.Equal(player.Scene.health.maxHealth, player.Scene.health.health);
+            int judged = player.Judgements.Count;
+            player.PlayMap(skip: n => n.timeInSec < failedAt + 1);
+            player.Frames(8);
+            Assert.Contains(player.Judgements.Skip(judged), j => j.judgement == Judgement.Perfect);
+            Assert.True(player.Scene.endPanel.gameObject.activeInHierarchy);
         }
 
         [Fact]
@@ -107,11 +106,10 @@ namespace Game.Tests
                 GameModifiers.Drowsy = drowsy;
                 GameModifiers.Rapid = !drowsy;
                 using var player = new Player();
-                player.RunUntil(1);
                 double before = player.SongTime;
-                player.Frames(1);
+                player.Frames(4); // the lead-in and the song's start
                 Assert.Equal(speed, player.Scene.time.SongPitch);
-                Assert.Equal(speed, player.SongTime - before, 1);
+                Assert.Equal(4 * speed, player.SongTime - before, 1);
             }
             Time.timeScale = 1;
         }
