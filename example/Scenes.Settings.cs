@@ -1,6 +1,6 @@
 // The menu's settings (the Settings panel with its gameplay, graphics and sound tabs), the offset
 // calibration screen with the TimeManager it drives, and the appliers that react to each setting
-// (mixer volumes, bloom, blur, particles, canvas scale mode, mobile resolution).
+// (mixer volumes, bloom, blur, particles, canvas scale mode, mobile resolution, FPS limit and vsync).
 using System.Linq;
 using TMPro;
 using UnityEngine;

@@ -13,7 +13,8 @@ public class ResolutionDropdown : MonoBehaviour
 
     void Start()
     {
-        Resolution currentRes = Screen.currentResolution;
+        // the window's size: in a window, currentResolution is the desktop's
+        Resolution currentRes = Resolution(Screen.width, Screen.height, Screen.currentResolution.refreshRate);
         GetResolutions(Screen.currentResolution.refreshRate);
 
         for (int i = 0; i < resolutions.Length; i++)

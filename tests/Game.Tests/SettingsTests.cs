@@ -45,7 +45,9 @@ namespace Game.Tests
             Control<Toggle>(s.gameplay, "ShowFps").Press();
             Control<TMP_Dropdown>(s.gameplay, "FpsLimit").Choose(0);
             Assert.True(Object.FindObjectOfType<FpsCounter>().transform.GetChild(0).gameObject.activeSelf);
-            Assert.Equal((1, 0), (PlayerPreferences.VsyncCount, PlayerPreferences.FpsLimit));
+            Assert.Equal((1, 0), (QualitySettings.vSyncCount, Application.targetFrameRate));
+            Control<TMP_Dropdown>(s.gameplay, "FpsLimit").Choose(2);
+            Assert.Equal((0, 60), (QualitySettings.vSyncCount, Application.targetFrameRate));
 
             ShowTab(s, "Sound");
             Control<Slider>(s.sound, "Music").value = 40;
@@ -56,6 +58,7 @@ namespace Game.Tests
             Control<Slider>(s.graphics, "Bloom").value = 2.5f;
             Control<Toggle>(s.graphics, "Blur").Press();
             Control<Toggle>(s.graphics, "AmbientParticles").Press();
+            Control<TMP_Dropdown>(s.graphics, "FullscreenMode").Choose(0);
             Control<TMP_Dropdown>(s.graphics, "Resolution").Choose(10);
             s.postProcessing.profile.TryGet(out Bloom bloom);
             Assert.Equal(2.5f, bloom.intensity.value);
@@ -63,19 +66,23 @@ namespace Game.Tests
             Assert.False(s.ambientParticles.activeSelf);
             Assert.Equal((1280, 1024), (Screen.width, Screen.height));
             Assert.Equal(1, Scenes.Menu.canvas.GetComponent<CanvasScaler>().matchWidthOrHeight);
-            Screen.SetResolution(1920, 1080, FullScreenMode.FullScreenWindow);
 
             // a restart: the preferences are read back from the data folder and the menu is built anew
+            (Application.targetFrameRate, QualitySettings.vSyncCount) = (-1, 1);
             Application.persistentDataPath = data;
             s = OpenSettings();
+            Assert.Contains("1280", System.IO.File.ReadAllText(System.IO.Path.Combine(data, "PlayerPrefs.json"))); // the window, for the next launch
+            Assert.Equal((1280, FullScreenMode.Windowed), (Screen.width, Screen.fullScreenMode));
+            Assert.Equal((0, 60), (QualitySettings.vSyncCount, Application.targetFrameRate));
             Assert.Equal("-500", Control<TMP_InputField>(s.gameplay, "Offset").text);
             Assert.True(Control<Toggle>(s.gameplay, "ShowFps").isOn);
-            Assert.Equal("VSync", Control<TMP_Dropdown>(s.gameplay, "FpsLimit").captionText.text);
+            Assert.Equal("60", Control<TMP_Dropdown>(s.gameplay, "FpsLimit").captionText.text);
             Assert.False(s.blur.activeSelf);
             ShowTab(s, "Sound");
             Assert.Equal(40, Control<Slider>(s.sound, "Music").value);
             ShowTab(s, "Graphics");
             Assert.Equal(2.5f, Control<Slider>(s.graphics, "Bloom").value);
+            Assert.Equal("1280 x 1024", Control<TMP_Dropdown>(s.graphics, "Resolution").captionText.text);
             Assert.False(Control<Toggle>(s.graphics, "AmbientParticles").isOn);
 
             // the playfield scale reaches the play scene's discs

@@ -1,5 +1,6 @@
 // Stand-in for UnityEngine.Screen, Resolution, FullScreenMode, QualitySettings and Cursor: a 1920x1080 window
-// whose size and mode SetResolution changes; settings are kept and read back.
+// whose size and mode SetResolution changes, kept in PlayerPrefs across launches as the player keeps them;
+// settings are kept and read back.
 namespace UnityEngine
 {
     public enum FullScreenMode { ExclusiveFullScreen = 0, FullScreenWindow = 1, MaximizedWindow = 2, Windowed = 3 }
@@ -19,9 +20,13 @@ namespace UnityEngine
             new[] { 800, 600 }, new[] { 1024, 768 }, new[] { 1280, 720 }, new[] { 1280, 1024 }, new[] { 1366, 768 },
             new[] { 1600, 900 }, new[] { 1680, 1050 }, new[] { 1920, 1080 },
         };
-        public static int width { get; private set; } = 1920;
-        public static int height { get; private set; } = 1080;
-        public static FullScreenMode fullScreenMode { get; set; } = FullScreenMode.FullScreenWindow;
+        public static int width => PlayerPrefs.GetInt("Screen width", 1920);
+        public static int height => PlayerPrefs.GetInt("Screen height", 1080);
+        public static FullScreenMode fullScreenMode
+        {
+            get => (FullScreenMode)PlayerPrefs.GetInt("Screen mode", (int)FullScreenMode.FullScreenWindow);
+            set => PlayerPrefs.SetInt("Screen mode", (int)value);
+        }
         public static bool fullScreen
         {
             get => fullScreenMode != FullScreenMode.Windowed;
@@ -38,8 +43,8 @@ namespace UnityEngine
             => SetResolution(width, height, fullscreen ? FullScreenMode.FullScreenWindow : FullScreenMode.Windowed);
         public static void SetResolution(int width, int height, FullScreenMode mode, int preferredRefreshRate = 0)
         {
-            Screen.width = width;
-            Screen.height = height;
+            PlayerPrefs.SetInt("Screen width", width);
+            PlayerPrefs.SetInt("Screen height", height);
             fullScreenMode = mode;
         }
     }
