@@ -245,12 +245,11 @@ namespace Example
             AddButton(insert.transform, "AddLeft", "Add left note", () => timeline.AddNoteAtSide(true));
             AddButton(insert.transform, "AddRight", "Add right note", () => timeline.AddNoteAtSide(false));
             AddButton(insert.transform, "ClearAll", "Clear all notes", timeline.ClearAllNotes);
-            var showObjects = EditorToggle(insert.transform, "ShowNotes", "Show notes", timeline.ToggleMapObjects);
-            showObjects.SetIsOnWithoutNotify(true);
+            SettingToggle(insert.transform, "ShowNotes", "Show notes", timeline.ToggleMapObjects, on: true);
 
             GameObject settings = AddRect(main, "NoteSettings").gameObject;
-            var time = EditorField(settings.transform, "Time", "Time (ms)", ui.ChangeNoteTime);
-            var type = EditorDropdown(settings.transform, "Type", new List<string> { "Normal", "Reverse", "Hold Start", "Hold End" });
+            var time = SettingField(settings.transform, "Time", "Time (ms)", ui.ChangeNoteTime);
+            var type = SettingDropdown(settings.transform, "Type", "Type", new List<string> { "Normal", "Reverse", "Hold Start", "Hold End" }, null);
             type.onValueChanged.AddListener(ui.ChangeNoteType);
             var side = AddText(settings.transform, "Side", "");
             AddButton(settings.transform, "ChangeSide", "Change side", ui.ChangeNoteSide);
@@ -275,16 +274,16 @@ namespace Example
             AddButton(eventInsert.transform, "InsertEvent", "Insert event", timeline.InsertEvent);
             GameObject eventSettings = AddRect(main, "EventSettings").gameObject;
             Transform e = eventSettings.transform;
-            var colorToggle = EditorToggle(e, "Color", "Color change", null);
+            var colorToggle = SettingToggle(e, "Color", "Color change", null);
             colorToggle.onValueChanged.AddPersistentListener((UnityAction<bool>)ui.ToggleEventColorPanel);
-            var particlesToggle = EditorToggle(e, "Particles", "Particles", ui.ToggleEventParticles);
-            var specialToggle = EditorToggle(e, "Special", "Special section", ui.ToggleEventSpecial);
-            var eventTime = EditorField(e, "EventTime", "Time (ms)", ui.EventSetTime);
+            var particlesToggle = SettingToggle(e, "Particles", "Particles", ui.ToggleEventParticles);
+            var specialToggle = SettingToggle(e, "Special", "Special section", ui.ToggleEventSpecial);
+            var eventTime = SettingField(e, "EventTime", "Time (ms)", ui.EventSetTime);
             Transform colorGroup = Obj("ColorGroup", e, typeof(RectTransform), typeof(CanvasGroup)).transform;
-            var transition = EditorField(colorGroup, "Transition", "Transition time", ui.EventSetColorTransition);
-            var r = EditorField(colorGroup, "R", "R", ui.EventSetColorR);
-            var g = EditorField(colorGroup, "G", "G", ui.EventSetColorG);
-            var b = EditorField(colorGroup, "B", "B", ui.EventSetColorB);
+            var transition = SettingField(colorGroup, "Transition", "Transition time", ui.EventSetColorTransition);
+            var r = SettingField(colorGroup, "R", "R", ui.EventSetColorR);
+            var g = SettingField(colorGroup, "G", "G", ui.EventSetColorG);
+            var b = SettingField(colorGroup, "B", "B", ui.EventSetColorB);
             Slider ColorSlider(string name, UnityAction<float> set)
             {
                 var slider = Obj(name, colorGroup, typeof(RectTransform)).AddComponent<Slider>();
@@ -292,14 +291,14 @@ namespace Example
                 return slider;
             }
             GameObject oneShot = AddRect(colorGroup, "OneShot").gameObject;
-            var oneShotToggle = EditorToggle(oneShot.transform, "OneShot", "One shot", ui.EventSetOneShot);
-            var hold = EditorField(oneShot.transform, "Hold", "Hold time", ui.EventSetOneShotDuration);
-            var back = EditorField(oneShot.transform, "TransitionBack", "Transition back time", ui.EventSetOneShotTransition);
+            var oneShotToggle = SettingToggle(oneShot.transform, "OneShot", "One shot", ui.EventSetOneShot);
+            var hold = SettingField(oneShot.transform, "Hold", "Hold time", ui.EventSetOneShotDuration);
+            var back = SettingField(oneShot.transform, "TransitionBack", "Transition back time", ui.EventSetOneShotTransition);
             Transform particlesGroup = Obj("ParticlesGroup", e, typeof(RectTransform), typeof(CanvasGroup)).transform;
             var particleNames = new List<string> { "Beams", "Fireworks", "Sprinkles", "Stars" };
-            var particleType = EditorDropdown(particlesGroup, "ParticleType", particleNames);
+            var particleType = SettingDropdown(particlesGroup, "ParticleType", "ParticleType", particleNames, null);
             particleType.onValueChanged.AddListener(ui.EventSetParticlesType);
-            var duration = EditorField(particlesGroup, "Duration", "Duration", ui.EventSetParticlesDuration);
+            var duration = SettingField(particlesGroup, "Duration", "Duration", ui.EventSetParticlesDuration);
 
             ui.Set("noteSettingsPanel", settings).Set("multipleNoteSettingsPanel", multiple).Set("noteInsertPanel", insert)
                 .Set("noteTimeField", time).Set("noteTypeField", type).Set("noteSideText", side)
@@ -326,15 +325,15 @@ namespace Example
             foreach (int ms in new[] { -10, -1, 1, 10 })
                 AddButton(offsets.transform, (ms > 0 ? "+" : "") + ms, (ms > 0 ? "+" : "") + ms + " ms", () => settings.MoveTimeByAmount(ms));
             settings.Set("timeManager", s.time).Set("timingPointManager", s.timingPoints).Set("songEditor", s.editor)
-                .Set("bpmField", EditorField(panel, "Bpm", "BPM", settings.UpdateBpm))
-                .Set("timeField", EditorField(panel, "TimingTime", "Time (ms)", settings.UpdateTime))
+                .Set("bpmField", SettingField(panel, "Bpm", "BPM", settings.UpdateBpm))
+                .Set("timeField", SettingField(panel, "TimingTime", "Time (ms)", settings.UpdateTime))
                 .Set("offsetButtons", offsets.GetComponent<CanvasGroup>())
                 .Set("selectNextButton", AddButton(panel, "Next", "Next", settings.GoToNextTimingPoint))
                 .Set("selectPreviousButton", AddButton(panel, "Previous", "Previous", settings.GoToPreviousTimingPoint))
                 .Set("removeButton", AddButton(panel, "Remove", "Remove", settings.RemoveTimingPoint))
                 .Set("addButton", AddButton(panel, "Add", "Add timing point", settings.AddTimingPoint))
                 .Set("currentTimeButton", AddButton(panel, "CurrentTime", "Set to current time", settings.SetToCurrentTime));
-            EditorToggle(panel, "Metronome", "Metronome", s.metronome.ToggleMetronome).SetIsOnWithoutNotify(true);
+            SettingToggle(panel, "Metronome", "Metronome", s.metronome.ToggleMetronome, on: true);
         }
 
         /// <summary>Setup mode: title, artist, difficulty name, preview time, BPM and offset, rotation speed and appear time, cover, difficulties.</summary>
@@ -345,16 +344,16 @@ namespace Example
             s.songSettings = panel.gameObject.AddComponent<EditorSongSettingsUI>();
             EditorSetupUI setup = s.setup;
             EditorSongSettingsUI song = s.songSettings;
-            var rotation = EditorField(panel, "RotationSpeed", "Rotation speed", song.SetRotSpeed);
-            var appear = EditorField(panel, "AppearTime", "Appear time", song.SetAppearTime);
-            setup.Set("editor", s.editor).Set("previewTimeInputField", EditorField(panel, "PreviewTime", "Preview time", setup.ChangeTimeInput))
-                .Set("nameField", EditorField(panel, "Title", "Title", setup.ChangeDisplayName))
-                .Set("artistField", EditorField(panel, "Artist", "Artist", setup.ChangeArtistName))
-                .Set("diffField", EditorField(panel, "Difficulty", "Difficulty name", setup.ChangeDifficultyName))
+            var rotation = SettingField(panel, "RotationSpeed", "Rotation speed", song.SetRotSpeed);
+            var appear = SettingField(panel, "AppearTime", "Appear time", song.SetAppearTime);
+            setup.Set("editor", s.editor).Set("previewTimeInputField", SettingField(panel, "PreviewTime", "Preview time", setup.ChangeTimeInput))
+                .Set("nameField", SettingField(panel, "Title", "Title", setup.ChangeDisplayName))
+                .Set("artistField", SettingField(panel, "Artist", "Artist", setup.ChangeArtistName))
+                .Set("diffField", SettingField(panel, "Difficulty", "Difficulty name", setup.ChangeDifficultyName))
                 .Set("rotationSpeedField", rotation).Set("appearTimeField", appear);
             AddButton(panel, "PreviewHere", "Preview from here", setup.ChangeTimeButton);
-            song.Set("timeManager", s.time).Set("songEditor", s.editor).Set("bpmField", EditorField(panel, "SongBpm", "BPM", song.ClampBpm))
-                .Set("offsetField", EditorField(panel, "Offset", "Offset (ms)", null)).Set("rotationSpeedField", rotation).Set("appearTimeField", appear)
+            song.Set("timeManager", s.time).Set("songEditor", s.editor).Set("bpmField", SettingField(panel, "SongBpm", "BPM", song.ClampBpm))
+                .Set("offsetField", SettingField(panel, "Offset", "Offset (ms)", null)).Set("rotationSpeedField", rotation).Set("appearTimeField", appear)
                 .Set("rotSpeedMinMax", new Vector2(10, 500)).Set("appearTimeMinMax", new Vector2(0.3f, 3f));
             foreach (int ms in new[] { -10, -1, 1, 10 })
                 AddButton(panel, "Offset" + (ms > 0 ? "+" : "") + ms, (ms > 0 ? "+" : "") + ms + " ms", () => song.ChangeOffset(ms));
@@ -412,33 +411,6 @@ namespace Example
             s.input.Bind("shift", keys.Shift);
             s.input.Bind("alt", keys.Alt);
             s.root.AddComponent<DisableInputOnTransition>().Set("input", s.input);
-        }
-
-        /// <summary>An input field with its text, placeholder and label; onEndEdit calls the handler.</summary>
-        static TMP_InputField EditorField(Transform parent, string name, string label, UnityAction<string> onEndEdit)
-        {
-            var field = Obj(name, parent, typeof(RectTransform)).AddComponent<TMP_InputField>();
-            field.textComponent = AddText(field.transform, "Text", "");
-            field.placeholder = AddText(field.transform, "Placeholder", "");
-            AddText(field.transform, "Label", label);
-            if (onEndEdit != null) field.onEndEdit.AddListener(onEndEdit);
-            return field;
-        }
-
-        static Toggle EditorToggle(Transform parent, string name, string label, UnityAction<bool> onChange)
-        {
-            var toggle = Obj(name, parent, typeof(RectTransform)).AddComponent<Toggle>();
-            AddText(toggle.transform, "Label", label);
-            if (onChange != null) toggle.onValueChanged.AddListener(onChange);
-            return toggle;
-        }
-
-        static TMP_Dropdown EditorDropdown(Transform parent, string name, List<string> options)
-        {
-            var dropdown = Obj(name, parent, typeof(RectTransform)).AddComponent<TMP_Dropdown>();
-            dropdown.captionText = AddText(dropdown.transform, "Label", "");
-            dropdown.AddOptions(options);
-            return dropdown;
         }
     }
 }

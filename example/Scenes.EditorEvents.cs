@@ -57,7 +57,7 @@ namespace Example
 
             GameObject defaultDescription = AddText(panel, "DefaultDescription", "Add a special event or choose one to edit it").gameObject;
             Transform description = AddRect(panel, "EventDescription");
-            var type = EditorDropdown(description, "Type", new List<string>());
+            var type = SettingDropdown(description, "Type", "Type", new List<string>(), null);
             Button help = AddButton(panel, "Help", "?", events.ToggleInfoBox);
             GameObject infoBox = AddRect(panel, "InfoBox").gameObject;
             var infoText = AddText(infoBox.transform, "Text", "");
@@ -122,25 +122,28 @@ namespace Example
             switch (template)
             {
                 case AnaglyphSpawnerEvent _:
-                    return Sections(go.AddComponent<AnaglyphEventEditor>(), s, t, false).Set("maxStrengthSlider", EventSlider(t, "MaxStrength", 0, 1));
+                    return Sections(go.AddComponent<AnaglyphEventEditor>(), s, t, false).Set("maxStrengthSlider", SettingSlider(t, "MaxStrength", "MaxStrength", 0, 1, false, null));
                 case AudioVisualizerEvent _:
-                    return Sections(go.AddComponent<AudioBandsEventEditor>(), s, t, false).Set("appearTimeSlider", EventSlider(t, "AppearTime", 0, 10));
+                    return Sections(go.AddComponent<AudioBandsEventEditor>(), s, t, false).Set("appearTimeSlider", SettingSlider(t, "AppearTime", "AppearTime", 0, 10, false, null));
                 case BackgroundColorSineWaveEvent _:
                     var gradient = Sections(go.AddComponent<BackgroundGradientEventEditor>(), s, t, false)
-                        .Set("speedSlider", EventSlider(t, "Speed", 0, 10, true)).Set("gradientImage", Obj("Gradient", t, typeof(RectTransform)).AddComponent<Image>());
+                        .Set("speedSlider", SettingSlider(t, "Speed", "Speed", 0, 10, true, null)).Set("gradientImage", Obj("Gradient", t, typeof(RectTransform)).AddComponent<Image>());
                     foreach (string side in new[] { "left", "right" })
                         foreach (string c in new[] { "R", "G", "B" })
-                            gradient.Set(side + "Color" + c, EventSlider(t, (side == "left" ? "Left" : "Right") + c, 0, 255, true));
+                        {
+                            string slider = (side == "left" ? "Left" : "Right") + c;
+                            gradient.Set(side + "Color" + c, SettingSlider(t, slider, slider, 0, 255, true, null));
+                        }
                     return gradient;
                 case ChangeSpecialSectionSizeEvent _:
-                    return go.AddComponent<ChageSizeEventEditor>().Set("songEditor", s.editor).Set("timesList", Triggers(s, t, trigger => EventSlider(trigger, "Size", 0.2f, 2)));
+                    return go.AddComponent<ChageSizeEventEditor>().Set("songEditor", s.editor).Set("timesList", Triggers(s, t, trigger => SettingSlider(trigger, "Size", "Size", 0.2f, 2, false, null)));
                 case FadeoutEvent _:
                     return Sections(go.AddComponent<FadeoutEventEditor>(), s, t, true)
-                        .Set("fadeOpacitySlider", EventSlider(t, "FadeOpacity", 0, 1)).Set("flashOpacitySlider", EventSlider(t, "FlashOpacity", 0, 1));
+                        .Set("fadeOpacitySlider", SettingSlider(t, "FadeOpacity", "FadeOpacity", 0, 1, false, null)).Set("flashOpacitySlider", SettingSlider(t, "FlashOpacity", "FlashOpacity", 0, 1, false, null));
                 case FlashEvent _:
                     return go.AddComponent<FlashEventEditor>().Set("songEditor", s.editor).Set("timesList", Triggers(s, t, null))
-                        .Set("opacitySlider", EventSlider(t, "Opacity", 0, 1)).Set("durationSlider", EventSlider(t, "Duration", 0, 10))
-                        .Set("rSlider", EventSlider(t, "R", 0, 255, true)).Set("gSlider", EventSlider(t, "G", 0, 255, true)).Set("bSlider", EventSlider(t, "B", 0, 255, true))
+                        .Set("opacitySlider", SettingSlider(t, "Opacity", "Opacity", 0, 1, false, null)).Set("durationSlider", SettingSlider(t, "Duration", "Duration", 0, 10, false, null))
+                        .Set("rSlider", SettingSlider(t, "R", "R", 0, 255, true, null)).Set("gSlider", SettingSlider(t, "G", "G", 0, 255, true, null)).Set("bSlider", SettingSlider(t, "B", "B", 0, 255, true, null))
                         .Set("colorImage", Obj("Color", t, typeof(RectTransform)).AddComponent<Image>());
                 case HiddenNotesEvent _:
                     return Sections(go.AddComponent<HiddenNotesEventEditor>(), s, t, false);
@@ -149,12 +152,12 @@ namespace Example
                         .Set("lineDrawer", LineDrawer()).Set("timeSection", TimeSection(t, "Section"));
                 case RotationChangeEvent _:
                     return go.AddComponent<RotationChangesEventEditor>().Set("songEditor", s.editor).Set("rotSpeedMinMax", new Vector2(10, 500))
-                        .Set("timesList", Triggers(s, t, trigger => EditorField(trigger, "RotationSpeed", "Rotation speed", null)));
+                        .Set("timesList", Triggers(s, t, trigger => SettingField(trigger, "RotationSpeed", "Rotation speed", null)));
                 case ScaleCirclesEvent _:
-                    var ease = EditorDropdown(t, "Ease", new List<string> { "Linear", "Ease in", "Ease out", "Ease in and out" });
+                    var ease = SettingDropdown(t, "Ease", "Ease", new List<string> { "Linear", "Ease in", "Ease out", "Ease in and out" }, null);
                     return go.AddComponent<ScaleCircleEventEditor>().Set("songEditor", s.editor)
                         .Set("timesList", Triggers(s, t, trigger => { SideToggle(trigger, "Left"); SideToggle(trigger, "Right"); }))
-                        .Set("scaleSlider", EventSlider(t, "Scale", 0.2f, 2)).Set("durationSlider", EventSlider(t, "Duration", 0, 10))
+                        .Set("scaleSlider", SettingSlider(t, "Scale", "Scale", 0.2f, 2, false, null)).Set("durationSlider", SettingSlider(t, "Duration", "Duration", 0, 10, false, null))
                         .Set("easeDropdown", ease).Set("selectedSprite", Sprite.Create(new Texture2D(1, 1), new Rect(0, 0, 1, 1), new Vector2(0.5f, 0.5f)));
             }
             throw new ArgumentException("no editor for " + template.GetType().Name);
@@ -168,7 +171,7 @@ namespace Example
             Transform t = AddRect(parent, "Sections");
             var list = t.gameObject.AddComponent<CustomEventSectionList>();
             CustomEventTimeSection row = TimeSection(t, "Section");
-            if (flashDuration) EventSlider(row.transform, "FlashDuration", 0, 10);
+            if (flashDuration) SettingSlider(row.transform, "FlashDuration", "FlashDuration", 0, 10, false, null);
             row.gameObject.SetActive(false);
             list.Set("addButton", AddButton(t, "Add", "Add section")).Set("templateTimeSection", row).Set("timeline", s.timeline).Set("lineDrawer", LineDrawer());
             return editor.Set("songEditor", s.editor).Set("sectionList", list);
@@ -202,18 +205,6 @@ namespace Example
             return list;
         }
 
-        /// <summary>A slider with its value shown beside it (SliderText).</summary>
-        static Slider EventSlider(Transform parent, string name, float min, float max, bool whole = false)
-        {
-            var slider = Obj(name, parent, typeof(RectTransform)).AddComponent<Slider>();
-            slider.minValue = min;
-            slider.maxValue = max;
-            slider.wholeNumbers = whole;
-            AddText(slider.transform, "Label", name);
-            AddText(slider.transform, "Value", "").gameObject.AddComponent<SliderText>().Set("slider", slider);
-            return slider;
-        }
-
         static Toggle SideToggle(Transform parent, string side)
         {
             GameObject go = Obj(side, parent, typeof(RectTransform), typeof(Image));
@@ -231,21 +222,21 @@ namespace Example
             s.workshop = upload;
 
             Transform form = AddRect(panel, "Upload");
-            var title = EditorField(form, "Title", "Title", null);
+            var title = SettingField(form, "Title", "Title", null);
             title.interactable = false;
-            var description = EditorField(form, "Description", "Description", null);
+            var description = SettingField(form, "Description", "Description", null);
             var image = Obj("Preview", form, typeof(RectTransform)).AddComponent<RawImage>();
             var preview = image.gameObject.AddComponent<EditorPreviewImage>().Set("editor", s.editor).Set("image", image).Set("isMainPreviewImage", false);
             AddButton(form, "ChoosePreview", "Choose preview image", preview.ChangeImage);
             Transform tags = AddRect(form, "Tags");
             var tagToggles = new List<Toggle>();
             foreach (string tag in new[] { "Easy", "Normal", "Hard", "Expert", "Special Events" })
-                tagToggles.Add(EditorToggle(tags, tag.Replace(" ", ""), tag, null));
+                tagToggles.Add(SettingToggle(tags, tag.Replace(" ", ""), tag, null));
             AddButton(form, "Publish", "Publish to the Workshop", upload.SendSong);
 
             Transform uploading = AddRect(panel, "Uploading");
             AddText(uploading, "Text", "Uploading...");
-            var progress = EventSlider(uploading, "Progress", 0, 1);
+            var progress = SettingSlider(uploading, "Progress", "Progress", 0, 1, false, null);
 
             Transform finished = AddRect(panel, "Finished");
             var result = AddText(finished, "Result", "");

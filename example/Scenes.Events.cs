@@ -55,23 +55,13 @@ namespace Example
                 var spawner = disc.GetComponent<NoteSpawner>();
                 foreach (string prefab in new[] { "notePrefab", "reverseNotePrefab", "holdStartPrefab", "holdEndPrefab" })
                 {
-                    Transform body = ((Transform)FieldOf(spawner, prefab)).Find("Body");
+                    Transform body = spawner.Get<Transform>(prefab).Find("Body");
                     if (body.GetComponent<ShapeRenderer>() == null) body.gameObject.AddComponent<Disc>();
                 }
             }
             if (UnityEngine.Object.FindObjectOfType<PlayerBgPatternSkin>() == null)
                 Obj("BackgroundPattern", null, typeof(SpriteRenderer)).AddComponent<PlayerBgPatternSkin>()
                     .Set("skinSlot", PlayerSkin.SkinSlot.BackgroundPattern).Set("timeManager", s.time).Set("audioPeer", peer);
-        }
-
-        static object FieldOf(object component, string field)
-        {
-            for (Type type = component.GetType(); type != null; type = type.BaseType)
-            {
-                FieldInfo f = type.GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly);
-                if (f != null) return f.GetValue(component);
-            }
-            throw new ArgumentException($"{component.GetType().Name} has no field {field}");
         }
 
         /// <summary>The templates that special events load by address: blank prefabs with the components their code uses.</summary>

@@ -1,6 +1,7 @@
 // The menu's settings (the Settings panel with its gameplay, graphics and sound tabs), the offset
 // calibration screen with the TimeManager it drives, and the appliers that react to each setting
 // (mixer volumes, bloom, blur, particles, canvas scale mode, mobile resolution, FPS limit and vsync).
+using System.Collections.Generic;
 using System.Linq;
 using TMPro;
 using UnityEngine;
@@ -159,14 +160,16 @@ namespace Example
                 .Set("sfxSlider", SettingSlider(tab, "Sfx", "Effects volume", 0, 100, true, s.Sfx));
         }
 
-        /// <summary>A toggle whose label shows its state ("Label: on"), calling onChange when flipped.</summary>
-        static Toggle SettingToggle(Transform parent, string name, string label, UnityAction<bool> onChange)
+        /// <summary>A toggle with its label and its state shown after it (on / off), calling onChange when flipped.</summary>
+        static Toggle SettingToggle(Transform parent, string name, string label, UnityAction<bool> onChange, bool on = false)
         {
             GameObject go = Obj(name, parent, typeof(RectTransform), typeof(Image));
             var toggle = go.AddComponent<Toggle>();
-            TextMeshProUGUI text = MenuScene.AddText(go.transform, "Label", label + ": off");
-            toggle.onValueChanged.AddListener(on => text.text = label + (on ? ": on" : ": off"));
-            toggle.onValueChanged.AddListener(onChange);
+            toggle.SetIsOnWithoutNotify(on);
+            MenuScene.AddText(go.transform, "Label", label);
+            TextMeshProUGUI state = MenuScene.AddText(go.transform, "State", on ? "on" : "off");
+            toggle.onValueChanged.AddListener(on => state.text = on ? "on" : "off");
+            if (onChange != null) toggle.onValueChanged.AddListener(onChange);
             return toggle;
         }
 
@@ -180,12 +183,12 @@ namespace Example
             slider.wholeNumbers = wholeNumbers;
             MenuScene.AddText(go.transform, "Label", label);
             MenuScene.AddText(go.transform, "Value", "").gameObject.AddComponent<SliderText>().Set("slider", slider);
-            slider.onValueChanged.AddListener(onChange);
+            if (onChange != null) slider.onValueChanged.AddListener(onChange);
             return slider;
         }
 
         /// <summary>A dropdown of the options, its caption showing the chosen one.</summary>
-        static TMP_Dropdown SettingDropdown(Transform parent, string name, string label, string[] options, UnityAction<int> onChange)
+        static TMP_Dropdown SettingDropdown(Transform parent, string name, string label, IEnumerable<string> options, UnityAction<int> onChange)
         {
             GameObject go = Obj(name, parent, typeof(RectTransform), typeof(Image));
             var dropdown = go.AddComponent<TMP_Dropdown>();
@@ -196,14 +199,15 @@ namespace Example
             return dropdown;
         }
 
-        /// <summary>An input field whose end of editing calls onEndEdit with the typed text.</summary>
+        /// <summary>An input field with its text, placeholder and label (the third text, as the editor's note panel reads it); onEndEdit calls the handler.</summary>
         static TMP_InputField SettingField(Transform parent, string name, string label, UnityAction<string> onEndEdit)
         {
             GameObject go = Obj(name, parent, typeof(RectTransform), typeof(Image));
             var field = go.AddComponent<TMP_InputField>();
-            MenuScene.AddText(go.transform, "Label", label);
             field.textComponent = MenuScene.AddText(go.transform, "Text", "");
-            field.onEndEdit.AddListener(onEndEdit);
+            field.placeholder = MenuScene.AddText(go.transform, "Placeholder", "");
+            MenuScene.AddText(go.transform, "Label", label);
+            if (onEndEdit != null) field.onEndEdit.AddListener(onEndEdit);
             return field;
         }
     }

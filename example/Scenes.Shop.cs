@@ -196,7 +196,7 @@ namespace Example
 
             foreach (DiscController disc in new[] { play.leftDisc, play.rightDisc })
             {
-                Skin<PlayerDiscSkin>(Field<Disc>(disc, "disc").gameObject, Slot.MainDisc)
+                Skin<PlayerDiscSkin>(disc.Get<Disc>("disc").gameObject, Slot.MainDisc)
                     .Set("reflection", disc.GetComponentInChildren<DiscReflector>().transform);
                 if (disc.cursor.childCount == 0) Obj("Symbol", disc.cursor);
                 Skin<PlayerSkin>(disc.cursor.gameObject, Slot.Cursor);
@@ -205,7 +205,7 @@ namespace Example
                 var spawner = disc.GetComponent<NoteSpawner>();
                 Skin<PlayerNoteSkin>(NoteBody(spawner, "notePrefab"), Slot.Note);
                 HoldSkin(NoteBody(spawner, "holdStartPrefab"), "Start");
-                HoldSkin(Field<Transform>(spawner, "holdBodyPrefab").gameObject, "Body");
+                HoldSkin(spawner.Get<Transform>("holdBodyPrefab").gameObject, "Body");
                 HoldSkin(NoteBody(spawner, "holdEndPrefab"), "End");
             }
 
@@ -218,12 +218,9 @@ namespace Example
         /// <summary>The body of a note prefab (its first child), the shape that a note skin replaces.</summary>
         static GameObject NoteBody(NoteSpawner spawner, string prefabField)
         {
-            GameObject body = Field<Transform>(spawner, prefabField).GetChild(0).gameObject;
+            GameObject body = spawner.Get<Transform>(prefabField).GetChild(0).gameObject;
             if (body.GetComponent<ShapeRenderer>() == null) body.AddComponent<Disc>();
             return body;
         }
-
-        static T Field<T>(object owner, string name)
-            => (T)owner.GetType().GetField(name, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).GetValue(owner);
     }
 }

@@ -13,29 +13,12 @@ using Xunit;
 namespace Game.Tests
 {
     [Collection("engine")]
-    public class AchievementTests : IDisposable
+    public class AchievementTests
     {
         public AchievementTests()
         {
             Engine.Start();
-            Reload();
             SteamAPI.ClientRunning = true;
-            MainMenu.playedState = MainMenu.PlayState.Normal;
-        }
-
-        public void Dispose()
-        {
-            Reload();
-            SongLoader.songToLoad = null;
-        }
-
-        /// <summary>The achievements and stars the game keeps in statics are read again from the data folder.</summary>
-        static void Reload()
-        {
-            const BindingFlags flags = BindingFlags.NonPublic | BindingFlags.Static;
-            typeof(AchievementSaveSystem).GetField("loaded", flags).SetValue(null, false);
-            foreach (string field in new[] { "_availableStars", "_totalStars", "_mapStarsDict" })
-                typeof(StarSystem).GetField(field, flags).SetValue(null, null);
         }
 
         /// <summary>The achievements completed so far (pushed to Steam by the game), by asset name.</summary>
@@ -136,7 +119,7 @@ namespace Game.Tests
             string Label(string name) => Row(name).transform.Find("Claim/Label").GetComponent<TMP_Text>().text;
             AchievementMenuPanel OpenList()
             {
-                Reload();
+                Engine.ForgetSaves();
                 SceneManager.LoadScene(1);
                 EngineLoop.Step(EngineLoop.FrameTime);
                 canvas = Scenes.Menu.canvas;

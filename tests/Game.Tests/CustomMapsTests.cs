@@ -17,26 +17,9 @@ namespace Game.Tests
 {
     /// <summary>The custom maps panel of the menu: maps on disk, search, details, play, delete, create, Workshop, osu! import.</summary>
     [Collection("engine")]
-    public class CustomMapsTests : IDisposable
+    public class CustomMapsTests
     {
         static readonly string SampleAudio = Path.Combine(AppContext.BaseDirectory, "SampleMap", "audio.wav");
-
-        /// <summary>A fresh data folder; CustomSong's last saved folder (static, as in one game run) is forgotten.</summary>
-        static string Start()
-        {
-            string data = Engine.Start();
-            ForgetLastSave();
-            return data;
-        }
-
-        static void ForgetLastSave() => typeof(CustomSong).GetField("lastSavePath", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
-
-        /// <summary>What a played or created custom map leaves in statics is not left to the next test.</summary>
-        public void Dispose()
-        {
-            MainMenu.playedState = MainMenu.PlayState.Normal;
-            ForgetLastSave();
-        }
 
         static Note[] Notes(params float[] ms) => ms.Select(t => new Note { time = t, type = NoteType.Normal }).ToArray();
 
@@ -68,18 +51,6 @@ namespace Game.Tests
             WriteMap("Drift", "Waves", "bob", Notes(2000, 4000), Notes(3000));
         }
 
-        /// <summary>Scene 1, pack selection, custom maps mode: the panel once its maps are loaded.</summary>
-        static MenuCustomSongsPanel OpenCustomMaps()
-        {
-            SceneManager.LoadScene(1);
-            EngineLoop.Run(1);
-            Scenes.Menu.mainMenu.GoToPackSelection();
-            EngineLoop.Run(1);
-            Scenes.Menu.packModeSwitcher.GoToCustomSongs();
-            EngineLoop.Run(2);
-            return Scenes.Menu.customMaps;
-        }
-
         static void Reopen()
         {
             Scenes.Menu.packModeSwitcher.GoToPackSelect();
@@ -103,8 +74,8 @@ namespace Game.Tests
         [Fact]
         public void FirstRunWritesTheStarterMapAndListsIt()
         {
-            string data = Start();
-            MenuCustomSongsPanel panel = OpenCustomMaps();
+            string data = Engine.Start();
+            MenuCustomSongsPanel panel = Engine.OpenCustomMaps();
 
             string folder = Path.Combine(data, "CustomSongs", "Metronome Sample (sample)");
             Assert.Equal("Sample", (string)JObject.Parse(File.ReadAllText(Path.Combine(folder, "Sample.song")))["DisplayName"]);
@@ -118,13 +89,13 @@ namespace Game.Tests
         [Fact]
         public void ListShowsMapsFromDiskSortedByFolderAndSkipsMisnamedSongFiles()
         {
-            Start();
+            Engine.Start();
             Directory.CreateDirectory(CustomSongsLoader.mainFolderPath);
             WriteTwoMaps();
             CustomSong zeta = WriteMap("Zeta", "Alpha", "zoe", Notes(1000), Notes(2000));
             File.Copy(zeta.FilePath, Path.Combine(zeta.folderPath, "Copy.song"));
 
-            MenuCustomSongsPanel panel = OpenCustomMaps();
+            MenuCustomSongsPanel panel = Engine.OpenCustomMaps();
 
             Assert.Equal(new[] { "Zeta", "Pulse", "Drift" }, panel.loadedSongs.Select(s => s.DisplayName));
             Assert.Equal(3, Listed().Length);
@@ -134,7 +105,7 @@ namespace Game.Tests
         [Fact]
         public void SavedMapLoadsBackWithItsDifficultiesAndARenameMovesItsFolder()
         {
-            Start();
+            Engine.Start();
             CustomSong map = WriteMap("Pulse", "Synth", "alice", Notes(3000), Notes(4000), ("Hard", Notes(1000, 2000), Notes(1500)));
             map.ChangeDifficulty(0);
             map.rightDiscNotes = Notes(1000, 2000, 2500);
@@ -158,10 +129,10 @@ namespace Game.Tests
         [Fact]
         public void SearchKeepsMapsWithEveryWordInTheTitleArtistMapperOrADifficultyName()
         {
-            Start();
+            Engine.Start();
             Directory.CreateDirectory(CustomSongsLoader.mainFolderPath);
             WriteTwoMaps();
-            MenuCustomSongsPanel panel = OpenCustomMaps();
+            MenuCustomSongsPanel panel = Engine.OpenCustomMaps();
             var search = Find<TMP_InputField>("Search");
 
             foreach (var (text, expected) in new[] { ("puls", "Pulse"), ("WAVES", "Drift"), ("bob", "Drift"), ("hard", "Pulse"), ("pu lse", "Pulse"), ("synth pulse", "") })
@@ -176,13 +147,13 @@ namespace Game.Tests
         [Fact]
         public void DetailsShowTheChosenDifficultyAndAMapWithoutNotesCannotBePlayed()
         {
-            Start();
+            Engine.Start();
             Directory.CreateDirectory(CustomSongsLoader.mainFolderPath);
             WriteTwoMaps();
             WriteMap("Silence", "Quiet", "carol", Notes(), Notes());
             WriteMap("Steps", "Quiet", "carol", Notes(2000), Notes(), ("Easy", Notes(1000, 2000), Notes()), ("Hard", Notes(1000, 1500, 2000), Notes()),
                 ("Expert", Notes(1000, 1200, 1400, 1600), Notes()));
-            OpenCustomMaps();
+            Engine.OpenCustomMaps();
 
             Select("Pulse");
             Assert.Equal("Length: 0:08", TextOf("Length"));
@@ -205,10 +176,10 @@ namespace Game.Tests
         [Fact]
         public void PlayedDifficultyRunsInSceneTwoAndItsScoreShowsOnTheLeaderboardTab()
         {
-            Start();
+            Engine.Start();
             Directory.CreateDirectory(CustomSongsLoader.mainFolderPath);
             WriteTwoMaps();
-            OpenCustomMaps();
+            Engine.OpenCustomMaps();
             Select("Pulse");
             Click("Difficulty2");
             using var player = new Player(loadScene: false);
@@ -238,10 +209,10 @@ namespace Game.Tests
         [Fact]
         public void DeleteAsksFirstThenRemovesTheFolder()
         {
-            Start();
+            Engine.Start();
             Directory.CreateDirectory(CustomSongsLoader.mainFolderPath);
             WriteTwoMaps();
-            OpenCustomMaps();
+            Engine.OpenCustomMaps();
             Select("Pulse");
             string folder = Scenes.Menu.customMaps.selectedSong.folderPath;
 
@@ -261,8 +232,8 @@ namespace Game.Tests
         [Fact]
         public void CreateCopiesTheChosenAudioIntoANewMapAndOpensTheEditor()
         {
-            string data = Start();
-            OpenCustomMaps();
+            string data = Engine.Start();
+            Engine.OpenCustomMaps();
             SFB.StandaloneFileBrowser.NextPaths = new List<string> { Path.ChangeExtension(SampleAudio, "txt") };
             Click("Create");
             Assert.False(Directory.Exists(Path.Combine(data, "CustomSongs", "temp")));
@@ -282,7 +253,7 @@ namespace Game.Tests
         [Fact]
         public void WorkshopSyncCopiesSubscribedItemsAndRemovesUnsubscribedOnes()
         {
-            string data = Start();
+            string data = Engine.Start();
             Directory.CreateDirectory(CustomSongsLoader.mainFolderPath);
             WriteMap("Orbit", "Nova", "dave", Notes(1000), Notes(2000));
             string source = Path.Combine(data, "upload");
@@ -292,7 +263,7 @@ namespace Game.Tests
             try
             {
                 SteamAPI.ClientRunning = false;
-                OpenCustomMaps();
+                Engine.OpenCustomMaps();
                 Assert.Empty(Listed());
             }
             finally { SteamAPI.ClientRunning = true; }
@@ -315,7 +286,7 @@ namespace Game.Tests
         [Fact]
         public void OsuMapConvertsToNotesOnTheDiscsItsNewCombosPick()
         {
-            string path = Path.Combine(Start(), "map.osu");
+            string path = Path.Combine(Engine.Start(), "map.osu");
             File.WriteAllText(path, string.Join("\n",
                 "osu file format v14", "[Metadata]", "Title:Skyline", "Artist:Aurora", "Creator:erin", "Version:Insane",
                 "[Difficulty]", "SliderMultiplier:1.4", "[TimingPoints]", "500,500,4,2,0,60,1,0",
@@ -337,7 +308,7 @@ namespace Game.Tests
         [Fact]
         public void OpenFolderRunsTheDesktopOpener()
         {
-            Start();
+            Engine.Start();
             Assert.Null(Record.Exception(SongFolderButton.OpenFolder));
         }
     }

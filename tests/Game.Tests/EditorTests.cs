@@ -32,12 +32,7 @@ namespace Game.Tests
             if (map == null) Engine.Start();
             if (fromMenu)
             {
-                SceneManager.LoadScene(1);
-                EngineLoop.Run(1);
-                Scenes.Menu.mainMenu.GoToPackSelection();
-                EngineLoop.Run(1);
-                Scenes.Menu.packModeSwitcher.GoToCustomSongs();
-                EngineLoop.Run(2);
+                Engine.OpenCustomMaps();
                 Object.FindObjectsOfType<CustomMapButton>().Single().GetComponent<Button>().Press();
                 EngineLoop.Run(1);
                 Object.FindObjectsOfType<Button>().Single(b => b.name == "Edit").Press();

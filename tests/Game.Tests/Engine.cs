@@ -8,7 +8,7 @@ namespace Game.Tests
     public static class Engine
     {
         /// <summary>The game keeps what it loaded from its save files for the process: a new data folder starts over.</summary>
-        static void ForgetSaves()
+        public static void ForgetSaves()
         {
             foreach (var (type, field) in new[] { (typeof(StarSystem), "_availableStars"), (typeof(StarSystem), "_totalStars"), (typeof(StarSystem), "_mapStarsDict"),
                          (typeof(LocalLeaderboard), "_scoresDict"), (typeof(AchievementSaveSystem), "loaded"), (typeof(CosmeticsManager), "loaded"), (typeof(CustomSong), "lastSavePath") })
@@ -41,6 +41,18 @@ namespace Game.Tests
                 UnityEngine.SceneManagement.SceneManager.LoadNow(0);
                 return data;
             }
+        }
+
+        /// <summary>Scene 1, pack selection, custom maps mode: the panel once its maps are loaded.</summary>
+        public static MenuCustomSongsPanel OpenCustomMaps()
+        {
+            UnityEngine.SceneManagement.SceneManager.LoadScene(1);
+            EngineLoop.Run(1);
+            Example.Scenes.Menu.mainMenu.GoToPackSelection();
+            EngineLoop.Run(1);
+            Example.Scenes.Menu.packModeSwitcher.GoToCustomSongs();
+            EngineLoop.Run(2);
+            return Example.Scenes.Menu.customMaps;
         }
     }
 }

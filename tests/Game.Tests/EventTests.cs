@@ -108,45 +108,47 @@ namespace Game.Tests
             Assert.Equal(7, loaded.customEvents.OfType<PreviewModeEvent>().Single().refSong.rightDiscNotes.Length);
         }
 
-        [Fact]
-        public void CustomEventHandlerDrivesEachEventAtItsTime()
+        /// <summary>The map with every event, played by Auto.</summary>
+        static Player PlayEventsMap()
         {
             Engine.Start();
             GameModifiers.Auto = true;
             SongLoader.songToLoad = LoadBack(SaveEventsMap(withStars: false));
-            try
-            {
-                using var player = new Player();
-                var s = player.Scene;
-                CanvasGroup Overlay(string name) => UnityEngine.Object.FindObjectsOfType<CanvasGroup>().Single(g => g.name == name + "(Clone)");
-                Transform leftScale = s.leftDisc.transform.parent;
+            return new Player();
+        }
 
-                player.RunUntil(1.95);
-                Assert.Equal(0, Overlay("Template_FlashCanvas").alpha);
-                Assert.Equal(Vector3.one, leftScale.localScale);
-                player.RunUntil(2.05);
-                Assert.True(Overlay("Template_FlashCanvas").alpha > 0.4f);
-                Assert.True(leftScale.localScale.x > 1.2f);
-                Assert.Contains(UnityEngine.Object.FindObjectsOfType<ParticleSystem>(), p => p.name == "Stars(Clone)" && p.isPlaying);
-                player.RunUntil(3.95);
-                Assert.True(Overlay("Template_FadeoutCanvas").alpha > 0.7f);
-                player.RunUntil(4.95);
-                Assert.True(Root(s.leftDisc).parent.localScale.x < 0.85f);
-                player.RunUntil(6.9);
-                Assert.True(UnityEngine.Object.FindObjectsOfType<Shapes.Rectangle>().All(r => r.Color.a > 0.4f));
-                player.RunUntil(7.5);
-                Assert.NotEqual(Blue, s.camera.backgroundColor);
-                player.RunUntil(10.9);
-                Assert.False(Blit.disableBlit);
-                Assert.True(Blit.overrideBlitMaterial.GetFloat(Shader.PropertyToID("_Strength")) > 0);
-                player.RunUntil(12.6);
-                Assert.Equal(1.3f, s.sections.maxSizeMultiplier);
-                player.RunUntil(13.2);
-                Assert.Contains(UnityEngine.Object.FindObjectsOfType<HiddenNoteBehaviour>(), h => h.GetComponentInChildren<Shapes.Disc>().Color.a < 0.5f);
-                player.Frames(6);
-                Assert.True(s.endPanel.gameObject.activeInHierarchy);
-            }
-            finally { SongLoader.songToLoad = null; }
+        [Fact]
+        public void CustomEventHandlerDrivesEachEventAtItsTime()
+        {
+            using var player = PlayEventsMap();
+            var s = player.Scene;
+            CanvasGroup Overlay(string name) => UnityEngine.Object.FindObjectsOfType<CanvasGroup>().Single(g => g.name == name + "(Clone)");
+            Transform leftScale = s.leftDisc.transform.parent;
+
+            player.RunUntil(1.95);
+            Assert.Equal(0, Overlay("Template_FlashCanvas").alpha);
+            Assert.Equal(Vector3.one, leftScale.localScale);
+            player.RunUntil(2.05);
+            Assert.True(Overlay("Template_FlashCanvas").alpha > 0.4f);
+            Assert.True(leftScale.localScale.x > 1.2f);
+            Assert.Contains(UnityEngine.Object.FindObjectsOfType<ParticleSystem>(), p => p.name == "Stars(Clone)" && p.isPlaying);
+            player.RunUntil(3.95);
+            Assert.True(Overlay("Template_FadeoutCanvas").alpha > 0.7f);
+            player.RunUntil(4.95);
+            Assert.True(Root(s.leftDisc).parent.localScale.x < 0.85f);
+            player.RunUntil(6.9);
+            Assert.True(UnityEngine.Object.FindObjectsOfType<Shapes.Rectangle>().All(r => r.Color.a > 0.4f));
+            player.RunUntil(7.5);
+            Assert.NotEqual(Blue, s.camera.backgroundColor);
+            player.RunUntil(10.9);
+            Assert.False(Blit.disableBlit);
+            Assert.True(Blit.overrideBlitMaterial.GetFloat(Shader.PropertyToID("_Strength")) > 0);
+            player.RunUntil(12.6);
+            Assert.Equal(1.3f, s.sections.maxSizeMultiplier);
+            player.RunUntil(13.2);
+            Assert.Contains(UnityEngine.Object.FindObjectsOfType<HiddenNoteBehaviour>(), h => h.GetComponentInChildren<Shapes.Disc>().Color.a < 0.5f);
+            player.Frames(6);
+            Assert.True(s.endPanel.gameObject.activeInHierarchy);
         }
 
         [Fact]
@@ -166,39 +168,32 @@ namespace Game.Tests
         [Fact]
         public void BreaksAndSpecialSectionsStartAndEndAtTheirTimes()
         {
-            Engine.Start();
-            GameModifiers.Auto = true;
-            SongLoader.songToLoad = LoadBack(SaveEventsMap(withStars: false));
-            try
-            {
-                using var player = new Player();
-                var s = player.Scene;
-                Assert.Equal((6000f, 9500f), (s.time.song.breaks.Single().startTime, s.time.song.breaks.Single().endTime));
-                Assert.Equal((12000f, 14000f), (s.time.song.specialSections.Single().startTime, s.time.song.specialSections.Single().endTime));
-                var ambient = (ParticleSystem)typeof(SpecialSectionManager).GetField("ambientParticles", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(s.sections);
+            using var player = PlayEventsMap();
+            var s = player.Scene;
+            Assert.Equal((6000f, 9500f), (s.time.song.breaks.Single().startTime, s.time.song.breaks.Single().endTime));
+            Assert.Equal((12000f, 14000f), (s.time.song.specialSections.Single().startTime, s.time.song.specialSections.Single().endTime));
+            var ambient = (ParticleSystem)typeof(SpecialSectionManager).GetField("ambientParticles", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(s.sections);
 
-                player.RunUntil(5.95);
-                Assert.False(s.breakUI.activeSelf);
-                player.RunUntil(6.05);
-                Assert.True(s.breakUI.activeSelf && BreakManager.isInBreak);
-                player.RunUntil(9.55);
-                Assert.False(BreakManager.isInBreak);
-                player.RunUntil(11.95);
-                Assert.False(s.breakUI.activeSelf);
-                Assert.False(ambient.isPlaying);
-                float most = 0;
-                for (player.RunUntil(12.05); player.SongTime < 13.95; player.Frames(0.05f))
-                {
-                    Assert.True(ambient.isPlaying);
-                    Assert.Equal(2.5f, s.leftClicker.KOGBGHODAAF);
-                    most = Mathf.Max(most, Root(s.leftDisc).localScale.x);
-                }
-                Assert.True(most > 1.02f);
-                player.RunUntil(14.05);
-                Assert.False(ambient.isPlaying);
-                Assert.Equal(2f, s.leftClicker.KOGBGHODAAF);
+            player.RunUntil(5.95);
+            Assert.False(s.breakUI.activeSelf);
+            player.RunUntil(6.05);
+            Assert.True(s.breakUI.activeSelf && BreakManager.isInBreak);
+            player.RunUntil(9.55);
+            Assert.False(BreakManager.isInBreak);
+            player.RunUntil(11.95);
+            Assert.False(s.breakUI.activeSelf);
+            Assert.False(ambient.isPlaying);
+            float most = 0;
+            for (player.RunUntil(12.05); player.SongTime < 13.95; player.Frames(0.05f))
+            {
+                Assert.True(ambient.isPlaying);
+                Assert.Equal(2.5f, s.leftClicker.KOGBGHODAAF);
+                most = Mathf.Max(most, Root(s.leftDisc).localScale.x);
             }
-            finally { SongLoader.songToLoad = null; }
+            Assert.True(most > 1.02f);
+            player.RunUntil(14.05);
+            Assert.False(ambient.isPlaying);
+            Assert.Equal(2f, s.leftClicker.KOGBGHODAAF);
         }
 
         [Fact]
@@ -206,23 +201,19 @@ namespace Game.Tests
         {
             Engine.Start();
             SongLoader.songToLoad = Example.Scenes.TutorialSong();
-            try
-            {
-                using var player = new Player();
-                var s = player.Scene;
-                string Hint(DiscController disc) => disc.transform.Find("KeyHint(Clone)").GetComponent<TMPro.TextMeshPro>().text;
-                GameObject Tap(string name) => UnityEngine.Object.FindObjectsOfType<MobileTutorial>(true).Single().transform.Find("Canvas/" + name).gameObject;
+            using var player = new Player();
+            var s = player.Scene;
+            string Hint(DiscController disc) => disc.transform.Find("KeyHint(Clone)").GetComponent<TMPro.TextMeshPro>().text;
+            GameObject Tap(string name) => UnityEngine.Object.FindObjectsOfType<MobileTutorial>(true).Single().transform.Find("Canvas/" + name).gameObject;
 
-                player.RunUntil(1);
-                Assert.Equal(("Left Arrow", "Right Arrow"), (Hint(s.leftDisc), Hint(s.rightDisc)));
-                Assert.Equal(Vector3.zero, s.rightDisc.transform.position);
-                Assert.False(Tap("LeftTap").activeSelf);
-                Assert.True(Tap("RightTap").activeSelf);
-                player.RunUntil(8.1);
-                Assert.True(Tap("LeftTap").activeSelf && Tap("Line").activeSelf);
-                Assert.Equal(new Vector3(3, 0, 0), s.rightDisc.transform.position);
-            }
-            finally { SongLoader.songToLoad = null; }
+            player.RunUntil(1);
+            Assert.Equal(("Left Arrow", "Right Arrow"), (Hint(s.leftDisc), Hint(s.rightDisc)));
+            Assert.Equal(Vector3.zero, s.rightDisc.transform.position);
+            Assert.False(Tap("LeftTap").activeSelf);
+            Assert.True(Tap("RightTap").activeSelf);
+            player.RunUntil(8.1);
+            Assert.True(Tap("LeftTap").activeSelf && Tap("Line").activeSelf);
+            Assert.Equal(new Vector3(3, 0, 0), s.rightDisc.transform.position);
         }
     }
 }

@@ -1,5 +1,6 @@
 using System;
 using System.Diagnostics;
+using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
@@ -20,9 +21,6 @@ namespace Game.Tests
         static Scenes.MenuScene LoadMenu()
         {
             Engine.Start();
-            MainMenu.playedState = MainMenu.PlayState.Normal;
-            SongLoader.songToLoad = null;
-            GameModifiers.SetAll(false);
             SceneManager.LoadScene(1);
             EngineLoop.Run(1);
             return Scenes.Menu;
@@ -67,9 +65,26 @@ namespace Game.Tests
             EngineLoop.Run(2);
             Assert.Equal(1, SceneManager.GetActiveScene().buildIndex);
             Assert.Equal("someone", PlayerPreferences.Nickname);
-            // Discord presence is set only when a Discord process runs
-            bool discord = Process.GetProcessesByName("Discord").Length + Process.GetProcessesByName("DiscordCanary").Length + Process.GetProcessesByName("BetterDiscord").Length > 0;
-            Assert.Equal(discord, DiscordRichPresence.instance != null);
+        }
+
+        [Fact]
+        public void WhileDiscordRunsThePresenceShowsTheMenuThenThePlayedSong()
+        {
+            // a process named Discord, as the client's: a copy of sleep
+            string discord = Path.Combine(Path.GetTempPath(), "Discord");
+            File.Copy("/bin/sleep", discord, true);
+            using Process client = Process.Start(discord, "60");
+            try
+            {
+                Engine.Start();
+                SceneManager.LoadScene(1);
+                EngineLoop.Run(1);
+                Assert.Equal("In Menu", Discord.ActivityManager.Current?.Details);
+                SceneManager.LoadScene(2);
+                EngineLoop.Run(1);
+                Assert.Equal("Playing Metronome - Sample", Discord.ActivityManager.Current?.Details);
+            }
+            finally { Process.GetProcessById(client.Id).Kill(); }
         }
 
         [Fact]

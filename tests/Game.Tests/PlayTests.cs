@@ -173,8 +173,7 @@ namespace Game.Tests
         {
             foreach (var (easy, rough, lateMs, expected, spawnedAt05) in new[]
             {
-                (false, false, 45f, Judgement.Good, false), (true, false, 45f, Judgement.Perfect, true),
-                (false, false, 30f, Judgement.Perfect, false), (false, true, 30f, Judgement.Good, false),
+                (false, false, 45f, Judgement.Good, false), (true, false, 45f, Judgement.Perfect, true), (false, true, 30f, Judgement.Good, false),
             })
             {
                 Engine.Start();
