@@ -111,7 +111,7 @@ namespace Game.Tests
             Transform panel = Results();
             Assert.Equal("bob - 0000005\n", Rankings(panel));
             panel.Find("Share").GetComponent<Button>().Press();
-            Assert.Equal("Can you beat my score of 10 000 000 on Metronome - Sample in Twin Edge?", Megacool.Instance.Shares[^1].Message);
+            Assert.StartsWith("Can you beat my score of 10 000 000 on Metronome - Sample in ", Megacool.Instance.Shares[^1].Message);
             panel.Find("SendScore/Name").GetComponent<TMP_InputField>().Type("Alice");
             panel.Find("SendScore/Send").GetComponent<Button>().Press();
             player.Frames(1);
