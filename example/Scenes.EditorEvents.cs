@@ -77,11 +77,8 @@ namespace Example
                 var template = (CustomSongEvent)ScriptableObject.CreateInstance(eventType);
                 template.name = "Template_" + eventType.Name.Replace("Event", "");
                 DefaultEventValues(template);
-                object entry = Activator.CreateInstance(typeClass);
-                typeClass.GetField("eventTemplate").SetValue(entry, template);
-                typeClass.GetField("editor").SetValue(entry, EventEditorPanel(s, description, name.Replace(" ", ""), template));
-                typeClass.GetField("displayName").SetValue(entry, name);
-                typeClass.GetField("description").SetValue(entry, info);
+                object entry = Activator.CreateInstance(typeClass).Set("eventTemplate", template)
+                    .Set("editor", EventEditorPanel(s, description, name.Replace(" ", ""), template)).Set("displayName", name).Set("description", info);
                 types.SetValue(entry, i);
             }
 

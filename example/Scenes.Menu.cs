@@ -58,7 +58,7 @@ namespace Example
                 Button button = AddButton(title.Find("Buttons"), name, label, onClick);
                 button.gameObject.AddComponent<ScaleTween>();
                 button.gameObject.SetActive(false);
-                var buttons = (ScaleTween[])typeof(MainMenu).GetField("buttons", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(mainMenu);
+                var buttons = mainMenu.Get<ScaleTween[]>("buttons");
                 mainMenu.Set("buttons", buttons.Append(button.GetComponent<ScaleTween>()).ToArray());
                 return button;
             }
@@ -66,7 +66,7 @@ namespace Example
             /// <summary>A panel that the esc key closes when open (settings, feedback, ...).</summary>
             public void AddEscClosable(GameObject panel)
             {
-                var panels = (GameObject[])typeof(EscFunctions).GetField("opennableCanvases", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(esc);
+                var panels = esc.Get<GameObject[]>("opennableCanvases");
                 esc.Set("opennableCanvases", panels.Append(panel).ToArray());
             }
 
@@ -202,9 +202,9 @@ namespace Example
             // input: esc goes back (or closes an open panel), mods opens the mods panel; none during a transition
             GameObject inputObject = Obj("Input");
             m.esc = inputObject.AddComponent<EscFunctions>().Set("opennableCanvases", new[] { m.feedbackPanel, popupObject });
-            m.esc.Set("eventWithNoSettingsOpen", new UnityEvent());
-            ((UnityEvent)typeof(EscFunctions).GetField("eventWithNoSettingsOpen", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(m.esc))
-                .AddListener(mainMenu.GoBack);
+            var noSettingsOpen = new UnityEvent();
+            noSettingsOpen.AddListener(mainMenu.GoBack);
+            m.esc.Set("eventWithNoSettingsOpen", noSettingsOpen);
             var actions = ScriptableObject.CreateInstance<InputActionAsset>();
             InputActionMap map = actions.AddActionMap("Menu");
             map.AddAction(Action("esc"));
