@@ -72,8 +72,7 @@ namespace Game.Tests
 
             player.Load(2);
             player.PlayMap(skip: n => n.time > 9000);
-            player.RunUntil(15);
-            player.Frames(3);
+            player.Frames(8); // the fail, past 90%, pauses the map
             Assert.Equal(new[] { "SoClose" }, Completed());
             Assert.True(Saved("SoClose"));
         }
