@@ -1,7 +1,7 @@
-// Stand-in for the Megacool SDK (GIF/screenshot sharing): starts, prints and keeps the shares asked for and shares nothing.
+// Stand-in for the Megacool SDK (GIF/screenshot sharing): shares nothing; prints and keeps each share the game asks for.
 using System.Collections.Generic;
 
-public enum MegacoolSharingStrategy { CHANNEL, LINK }
+public enum MegacoolSharingStrategy { LINK }
 
 public class MegacoolRecordingConfig { }
 
@@ -14,20 +14,21 @@ public class MegacoolShareConfig
 
 public class Megacool
 {
-    public enum GifColorTableType { GifColorTableFixed, GifColorTableAnalyzeFirst, GifColorTableDynamic }
+    public enum GifColorTableType { GifColorTableAnalyzeFirst }
 
     static Megacool instance;
     public static Megacool Instance => instance ??= new Megacool();
 
-    public bool Started { get; private set; }
     public GifColorTableType GifColorTable { get; set; }
-    /// <summary>For the host and tests: the share configurations the game asked for.</summary>
+    /// <summary>For the host and tests: the shares the game asked for, oldest first.</summary>
     public readonly List<MegacoolShareConfig> Shares = new List<MegacoolShareConfig>();
 
-    public void Start() => Started = true;
-    public void ShareScreenshot(MegacoolRecordingConfig recordingConfig = null, MegacoolShareConfig shareConfig = null)
+    /// <summary>Nothing to start: no recording is made.</summary>
+    public void Start() { }
+
+    public void ShareScreenshot(MegacoolRecordingConfig recordingConfig, MegacoolShareConfig shareConfig)
     {
-        Shares.Add(shareConfig ?? new MegacoolShareConfig());
-        UnityEngine.Debug.Log($"Megacool share ({Shares[^1].ModalTitle}): {Shares[^1].Message}");
+        Shares.Add(shareConfig);
+        UnityEngine.Debug.Log($"Megacool share ({shareConfig.ModalTitle}): {shareConfig.Message}");
     }
 }

@@ -1,84 +1,72 @@
-// Stand-in for TextMesh Pro's TMP_Dropdown: keeps its options and value (clamped, firing onValueChanged as TMP does)
-// and shows the chosen option in its caption; no list is drawn. The host picks an option with Choose.
+// Stand-in for TextMesh Pro's TMP_Dropdown: keeps its options and the chosen index (held within the options, firing
+// onValueChanged on a change) and shows the chosen option's text in its caption; no list is drawn. The host picks an
+// option with Choose.
 using System;
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.Events;
-using UnityEngine.EventSystems;
 using UnityEngine.UI;
 
 namespace TMPro
 {
-    public class TMP_Dropdown : Selectable, IPointerClickHandler, ISubmitHandler
+    public class TMP_Dropdown : Selectable
     {
         [Serializable]
         public class OptionData
         {
-            [SerializeField] string m_Text;
-            [SerializeField] Sprite m_Image;
-            public string text { get => m_Text; set => m_Text = value; }
-            public Sprite image { get => m_Image; set => m_Image = value; }
+            [field: SerializeField] public string text { get; set; }
             public OptionData() { }
-            public OptionData(string text) => m_Text = text;
-            public OptionData(Sprite image) => m_Image = image;
-            public OptionData(string text, Sprite image) { m_Text = text; m_Image = image; }
+            public OptionData(string text) => this.text = text;
         }
         [Serializable] public class DropdownEvent : UnityEvent<int> { }
 
-        [SerializeField] List<OptionData> m_Options = new List<OptionData>();
-        [SerializeField] int m_Value;
-        [field: SerializeField] public RectTransform template { get; set; }
+        [SerializeField] List<OptionData> optionList;
+        [SerializeField] int chosen;
         [field: SerializeField] public TMP_Text captionText { get; set; }
-        [field: SerializeField] public Image captionImage { get; set; }
-        [field: SerializeField] public Graphic placeholder { get; set; }
-        [field: SerializeField] public TMP_Text itemText { get; set; }
-        [field: SerializeField] public Image itemImage { get; set; }
-        [field: SerializeField] public DropdownEvent onValueChanged { get; set; } = new DropdownEvent();
-        public bool IsExpanded { get; private set; }
+        [field: SerializeField] public DropdownEvent onValueChanged { get; set; }
 
         public List<OptionData> options
         {
-            get => m_Options;
-            set { m_Options = value; RefreshShownValue(); }
+            get => optionList;
+            set { optionList = value; RefreshShownValue(); }
         }
 
-        public int value { get => m_Value; set => Set(value, true); }
-        public void SetValueWithoutNotify(int input) => Set(input, false);
+        public int value { get => chosen; set => Pick(value, true); }
+        public void SetValueWithoutNotify(int input) => Pick(input, false);
 
-        void Set(int input, bool sendCallback)
+        void Pick(int index, bool notify)
         {
-            if (input == m_Value || options.Count == 0) return;
-            m_Value = Mathf.Clamp(input, placeholder != null ? -1 : 0, options.Count - 1);
+            if (index == chosen || optionList.Count == 0) return;
+            chosen = Mathf.Clamp(index, 0, optionList.Count - 1);
             RefreshShownValue();
-            if (sendCallback) onValueChanged.Invoke(m_Value);
+            if (notify) onValueChanged.Invoke(chosen);
         }
 
-        protected override void Start() => RefreshShownValue();
+        void Start() => RefreshShownValue();
 
         public void RefreshShownValue()
         {
-            OptionData data = options.Count > 0 && m_Value >= 0 ? options[Mathf.Clamp(m_Value, 0, options.Count - 1)] : null;
-            if (captionText != null) captionText.text = data?.text ?? "";
-            if (captionImage != null) { captionImage.sprite = data?.image; captionImage.enabled = captionImage.sprite != null; }
-            if (placeholder != null) placeholder.enabled = options.Count == 0 || m_Value == -1;
+            if (captionText != null)
+                captionText.text = optionList.Count > 0 ? optionList[Mathf.Clamp(chosen, 0, optionList.Count - 1)].text ?? "" : "";
         }
 
-        public void AddOptions(List<OptionData> options) { this.options.AddRange(options); RefreshShownValue(); }
-        public void AddOptions(List<string> options) { foreach (string s in options) this.options.Add(new OptionData(s)); RefreshShownValue(); }
-        public void AddOptions(List<Sprite> options) { foreach (Sprite s in options) this.options.Add(new OptionData(s)); RefreshShownValue(); }
-        public void ClearOptions() { options.Clear(); m_Value = placeholder != null ? -1 : 0; RefreshShownValue(); }
+        public void AddOptions(List<string> options)
+        {
+            foreach (string s in options) optionList.Add(new OptionData(s));
+            RefreshShownValue();
+        }
 
-        public void Show() { if (IsActive() && IsInteractable()) IsExpanded = true; }
-        public void Hide() => IsExpanded = false;
-        public virtual void OnPointerClick(PointerEventData eventData) => Show();
-        public virtual void OnSubmit(BaseEventData eventData) => Show();
+        public void ClearOptions()
+        {
+            optionList.Clear();
+            chosen = 0;
+            RefreshShownValue();
+        }
 
-        /// <summary>Host: opens the list and picks the option at index, as a user's click on it does.</summary>
+        /// <summary>Host: picks the option at index, as a click on it in the open list does (when the dropdown can be used).</summary>
         public void Choose(int index)
         {
-            if (!IsActive() || !IsInteractable()) return;
-            value = index;
-            Hide();
+            if (IsActive() && IsInteractable()) value = index;
         }
     }
 }

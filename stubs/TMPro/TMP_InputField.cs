@@ -1,6 +1,6 @@
-// Stand-in for TextMesh Pro's TMP_InputField: keeps its text, shows it in its text component, fires its events
-// (value changed, select, deselect, end edit, submit) as TMP does. The host types with Type, presses Enter with
-// Submit and clicks away with EndEdit.
+// Stand-in for TextMesh Pro's TMP_InputField: keeps its text, shows it in its text component (the placeholder only
+// while it is empty) and fires onValueChanged on each change and onEndEdit when an edit ends. Selecting the field
+// starts an edit, deselecting it ends one. The host types with Type, presses Enter with Submit and clicks away with EndEdit.
 using System;
 using UnityEngine;
 using UnityEngine.Events;
@@ -9,184 +9,112 @@ using UnityEngine.UI;
 
 namespace TMPro
 {
-    public class TMP_InputField : Selectable, IPointerClickHandler, ISubmitHandler
+    public class TMP_InputField : Selectable, IPointerClickHandler
     {
-        public enum ContentType { Standard, Autocorrected, IntegerNumber, DecimalNumber, Alphanumeric, Name, EmailAddress, Password, Pin, Custom }
-        public enum CharacterValidation { None, Digit, Integer, Decimal, Alphanumeric, Name, Regex, EmailAddress, CustomValidator }
-        public enum LineType { SingleLine, MultiLineSubmit, MultiLineNewline }
-        public enum InputType { Standard, AutoCorrect, Password }
+        public enum ContentType { Standard, IntegerNumber }
+        public enum CharacterValidation { None, Integer, Decimal }
+        public enum LineType { SingleLine, MultiLineNewline }
         [Serializable] public class OnChangeEvent : UnityEvent<string> { }
         [Serializable] public class SubmitEvent : UnityEvent<string> { }
-        [Serializable] public class SelectionEvent : UnityEvent<string> { }
 
-        [SerializeField] protected string m_Text = "";
-        [SerializeField] ContentType m_ContentType;
-        [SerializeField] CharacterValidation m_CharacterValidation;
+        [SerializeField] string content = "";
         [field: SerializeField] public TMP_Text textComponent { get; set; }
         [field: SerializeField] public Graphic placeholder { get; set; }
+        /// <summary>The most characters typing may reach (0: no limit).</summary>
         [field: SerializeField] public int characterLimit { get; set; }
         [field: SerializeField] public LineType lineType { get; set; }
-        [field: SerializeField] public InputType inputType { get; set; }
-        [field: SerializeField] public bool readOnly { get; set; }
-        [field: SerializeField] public bool restoreOriginalTextOnEscape { get; set; } = true;
-        [field: SerializeField] public OnChangeEvent onValueChanged { get; set; } = new OnChangeEvent();
-        [field: SerializeField] public SubmitEvent onEndEdit { get; set; } = new SubmitEvent();
-        [field: SerializeField] public SubmitEvent onSubmit { get; set; } = new SubmitEvent();
-        [field: SerializeField] public SelectionEvent onSelect { get; set; } = new SelectionEvent();
-        [field: SerializeField] public SelectionEvent onDeselect { get; set; } = new SelectionEvent();
+        [field: SerializeField] public CharacterValidation characterValidation { get; set; }
+        [field: SerializeField] public OnChangeEvent onValueChanged { get; set; }
+        [field: SerializeField] public SubmitEvent onEndEdit { get; set; }
 
-        bool allowInput;
-        string originalText = "";
-        public bool isFocused => allowInput;
-        public int caretPosition { get; set; }
+        bool editing;
+        public bool isFocused => editing;
 
-        public string text { get => m_Text ?? ""; set => SetText(value, true); }
-        public void SetTextWithoutNotify(string input) => SetText(input, false);
-
-        protected void SetText(string value, bool sendCallback)
+        public string text
         {
-            if (text == value) return;
-            m_Text = (value ?? "").Replace("\0", "");
-            caretPosition = m_Text.Length;
-            UpdateLabel();
-            if (sendCallback) onValueChanged.Invoke(m_Text);
-        }
-
-        public ContentType contentType
-        {
-            get => m_ContentType;
+            get => content ?? "";
             set
             {
-                m_ContentType = value;
-                switch (value)
-                {
-                    case ContentType.Standard: inputType = InputType.Standard; m_CharacterValidation = CharacterValidation.None; break;
-                    case ContentType.Autocorrected: inputType = InputType.AutoCorrect; m_CharacterValidation = CharacterValidation.None; break;
-                    case ContentType.IntegerNumber: lineType = LineType.SingleLine; inputType = InputType.Standard; m_CharacterValidation = CharacterValidation.Integer; break;
-                    case ContentType.DecimalNumber: lineType = LineType.SingleLine; inputType = InputType.Standard; m_CharacterValidation = CharacterValidation.Decimal; break;
-                    case ContentType.Alphanumeric: lineType = LineType.SingleLine; inputType = InputType.Standard; m_CharacterValidation = CharacterValidation.Alphanumeric; break;
-                    case ContentType.Name: lineType = LineType.SingleLine; inputType = InputType.Standard; m_CharacterValidation = CharacterValidation.Name; break;
-                    case ContentType.EmailAddress: lineType = LineType.SingleLine; inputType = InputType.Standard; m_CharacterValidation = CharacterValidation.EmailAddress; break;
-                    case ContentType.Password: lineType = LineType.SingleLine; inputType = InputType.Password; m_CharacterValidation = CharacterValidation.None; break;
-                    case ContentType.Pin: lineType = LineType.SingleLine; inputType = InputType.Password; m_CharacterValidation = CharacterValidation.Digit; break;
-                }
-                UpdateLabel();
+                if (text == value) return;
+                content = value ?? "";
+                Show();
+                onValueChanged.Invoke(content);
             }
         }
-        public CharacterValidation characterValidation
+
+        /// <summary>An integer field accepts only the characters of integers.</summary>
+        public ContentType contentType
         {
-            get => m_CharacterValidation;
-            set { m_CharacterValidation = value; m_ContentType = ContentType.Custom; }
+            set => characterValidation = value == ContentType.IntegerNumber ? CharacterValidation.Integer : CharacterValidation.None;
         }
 
-        protected override void OnEnable() => UpdateLabel();
-        protected override void OnDisable() { DeactivateInputField(); base.OnDisable(); }
+        protected override void OnEnable() => Show();
+        protected override void OnDisable() => StopEditing();
 
-        void UpdateLabel()
+        void Show()
         {
-            if (textComponent != null) textComponent.text = inputType == InputType.Password ? new string('*', text.Length) : text;
+            if (textComponent != null) textComponent.text = text;
             if (placeholder != null) placeholder.enabled = text.Length == 0;
         }
 
+        /// <summary>Starts an edit (when the field can be used) and makes it the selected object.</summary>
         public void ActivateInputField()
         {
             if (!IsActive() || !IsInteractable()) return;
-            if (!allowInput) { allowInput = true; originalText = text; caretPosition = text.Length; }
-            EventSystem es = EventSystem.current;
-            if (es != null && !es.alreadySelecting && es.currentSelectedGameObject != gameObject) es.SetSelectedGameObject(gameObject);
+            editing = true;
+            EventSystem events = EventSystem.current;
+            if (events != null && events.currentSelectedGameObject != gameObject) events.SetSelectedGameObject(gameObject);
         }
 
-        public void DeactivateInputField(bool clearSelection = false)
+        void StopEditing()
         {
-            if (!allowInput) return;
-            allowInput = false;
+            if (!editing) return;
+            editing = false;
             onEndEdit.Invoke(text);
         }
 
-        public override void OnSelect(BaseEventData eventData)
-        {
-            base.OnSelect(eventData);
-            onSelect.Invoke(text);
-            ActivateInputField();
-        }
-
-        public override void OnDeselect(BaseEventData eventData)
-        {
-            DeactivateInputField();
-            base.OnDeselect(eventData);
-            onDeselect.Invoke(text);
-        }
-
-        public virtual void OnPointerClick(PointerEventData eventData) { if (eventData.button == PointerEventData.InputButton.Left) ActivateInputField(); }
-        public virtual void OnSubmit(BaseEventData eventData) { if (IsActive() && IsInteractable() && !isFocused) ActivateInputField(); }
+        public override void OnSelect(BaseEventData eventData) => ActivateInputField();
+        public override void OnDeselect(BaseEventData eventData) => StopEditing();
+        public void OnPointerClick(PointerEventData eventData) => ActivateInputField();
 
         // ---- the keyboard, driven by the host ----
-        /// <summary>Host: types characters as a user does (focusing the field, validating each, honouring characterLimit;
-        /// a newline in a single-line field submits).</summary>
+        /// <summary>Host: types the characters (starting an edit), each if the validation takes it, up to characterLimit;
+        /// a newline in a single-line field is Enter.</summary>
         public void Type(string chars)
         {
-            if (!IsActive() || !IsInteractable() || readOnly) return;
-            if (!isFocused) ActivateInputField();
-            foreach (char ch in chars ?? "")
+            if (!IsActive() || !IsInteractable()) return;
+            if (!editing) ActivateInputField();
+            foreach (char c in chars)
             {
-                if (ch == '\n' && lineType != LineType.MultiLineNewline) { Submit(); return; }
-                if (characterLimit > 0 && text.Length >= characterLimit) break;
-                char valid = Validate(text, text.Length, ch);
-                if (valid != '\0') SetText(text + valid, true);
+                if (c == '\n' && lineType == LineType.SingleLine) { Submit(); return; }
+                if (characterLimit > 0 && text.Length >= characterLimit) return;
+                if (Accepts(c)) text += c;
             }
         }
 
-        /// <summary>Host: the Backspace key.</summary>
-        public void Backspace()
-        {
-            if (!IsActive() || !IsInteractable() || readOnly || text.Length == 0) return;
-            if (!isFocused) ActivateInputField();
-            SetText(text.Substring(0, text.Length - 1), true);
-        }
-
-        /// <summary>Host: the Enter key — fires onSubmit, then onEndEdit with the current text.</summary>
+        /// <summary>Host: the Enter key, which ends the edit.</summary>
         public void Submit()
         {
             if (!IsActive() || !IsInteractable()) return;
-            if (!isFocused) ActivateInputField();
-            onSubmit.Invoke(text);
-            DeactivateInputField();
+            if (!editing) ActivateInputField();
+            StopEditing();
         }
 
-        /// <summary>Host: the Escape key — restores the text from before editing and ends the edit.</summary>
-        public void Cancel()
-        {
-            if (!isFocused) return;
-            if (restoreOriginalTextOnEscape) text = originalText;
-            DeactivateInputField();
-        }
-
-        /// <summary>Host: clicking elsewhere — ends the edit (onEndEdit) and deselects the field (onDeselect).</summary>
+        /// <summary>Host: a click elsewhere, which ends the edit and drops the selection.</summary>
         public void EndEdit()
         {
-            EventSystem es = EventSystem.current;
-            if (!isFocused && (es == null || es.currentSelectedGameObject != gameObject)) ActivateInputField();
-            if (es != null && es.currentSelectedGameObject == gameObject) es.SetSelectedGameObject(null);
-            else DeactivateInputField();
+            EventSystem events = EventSystem.current;
+            if (!editing && (events == null || events.currentSelectedGameObject != gameObject)) ActivateInputField();
+            if (events != null && events.currentSelectedGameObject == gameObject) events.SetSelectedGameObject(null);
+            else StopEditing();
         }
 
-        protected char Validate(string current, int pos, char ch)
+        /// <summary>Whether the character may follow the text: digits, a minus sign only first, one decimal point (or comma) in a decimal.</summary>
+        bool Accepts(char c)
         {
-            switch (characterValidation)
-            {
-                case CharacterValidation.None: return ch;
-                case CharacterValidation.Digit: return char.IsDigit(ch) ? ch : '\0';
-                case CharacterValidation.Integer:
-                    return char.IsDigit(ch) && !(pos == 0 && current.StartsWith("-")) ? ch : ch == '-' && pos == 0 && !current.Contains("-") ? ch : '\0';
-                case CharacterValidation.Decimal:
-                    if (char.IsDigit(ch)) return !(pos == 0 && current.StartsWith("-")) ? ch : '\0';
-                    if (ch == '-') return pos == 0 && !current.Contains("-") ? ch : '\0';
-                    return (ch == '.' || ch == ',') && current.IndexOfAny(new[] { '.', ',' }) < 0 ? ch : '\0';
-                case CharacterValidation.Alphanumeric: return ch < 128 && char.IsLetterOrDigit(ch) ? ch : '\0';
-                case CharacterValidation.Name: return char.IsLetter(ch) || ch == ' ' || ch == '\'' || ch == '-' ? ch : '\0';
-                case CharacterValidation.EmailAddress: return ch < 128 && (char.IsLetterOrDigit(ch) || "@.!#$%&'*+-/=?^_`{|}~".IndexOf(ch) >= 0) ? ch : '\0';
-                default: return ch;
-            }
+            if (characterValidation == CharacterValidation.None || char.IsDigit(c)) return true;
+            if (c == '-') return text.Length == 0;
+            return characterValidation == CharacterValidation.Decimal && (c == '.' || c == ',') && text.IndexOfAny(new[] { '.', ',' }) < 0;
         }
     }
 }

@@ -1,6 +1,6 @@
-// Stand-in for UnityEngine.EventSystems: the handler interfaces, event data, ExecuteEvents and the EventSystem.
-// Nothing is raycast: the host says which object is under the pointer (MovePointerTo) and clicks objects (Click),
-// which sends the pointer events to the objects' handlers as Unity's input module does.
+// Stand-in for UnityEngine.EventSystems: the pointer and selection handler interfaces, the event data, ExecuteEvents,
+// UIBehaviour and the EventSystem. Nothing is raycast: the host says which UI object the pointer is over (MovePointerTo)
+// and clicks objects (Click); the handlers on them hear enter and exit, down, up, click, select and deselect.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -13,74 +13,36 @@ namespace UnityEngine.EventSystems
     public interface IPointerDownHandler : IEventSystemHandler { void OnPointerDown(PointerEventData eventData); }
     public interface IPointerUpHandler : IEventSystemHandler { void OnPointerUp(PointerEventData eventData); }
     public interface IPointerClickHandler : IEventSystemHandler { void OnPointerClick(PointerEventData eventData); }
-    public interface IBeginDragHandler : IEventSystemHandler { void OnBeginDrag(PointerEventData eventData); }
-    public interface IDragHandler : IEventSystemHandler { void OnDrag(PointerEventData eventData); }
-    public interface IEndDragHandler : IEventSystemHandler { void OnEndDrag(PointerEventData eventData); }
-    public interface IScrollHandler : IEventSystemHandler { void OnScroll(PointerEventData eventData); }
     public interface ISelectHandler : IEventSystemHandler { void OnSelect(BaseEventData eventData); }
     public interface IDeselectHandler : IEventSystemHandler { void OnDeselect(BaseEventData eventData); }
-    public interface ISubmitHandler : IEventSystemHandler { void OnSubmit(BaseEventData eventData); }
 
     public class BaseEventData
     {
-        protected readonly EventSystem m_EventSystem;
-        public BaseEventData(EventSystem eventSystem) => m_EventSystem = eventSystem;
-        public bool used { get; private set; }
-        public void Use() => used = true;
-        public void Reset() => used = false;
-        public GameObject selectedObject
-        {
-            get => m_EventSystem?.currentSelectedGameObject;
-            set => m_EventSystem?.SetSelectedGameObject(value, this);
-        }
+        public BaseEventData(EventSystem eventSystem) { }
     }
 
     public class PointerEventData : BaseEventData
     {
-        public enum InputButton { Left = 0, Right = 1, Middle = 2 }
-        public enum FramePressState { Pressed, Released, PressedAndReleased, NotChanged }
+        public enum InputButton { Left }
         public PointerEventData(EventSystem eventSystem) : base(eventSystem) { }
         public int pointerId { get; set; }
         public Vector2 position { get; set; }
-        public Vector2 delta { get; set; }
-        public Vector2 pressPosition { get; set; }
-        public Vector2 scrollDelta { get; set; }
         public InputButton button { get; set; }
-        public int clickCount { get; set; }
-        public float clickTime { get; set; }
-        public bool eligibleForClick { get; set; }
-        public bool dragging { get; set; }
-        public GameObject pointerEnter { get; set; }
         public GameObject pointerPress { get; set; }
-        public GameObject rawPointerPress { get; set; }
-        public GameObject pointerDrag { get; set; }
-        public RaycastResult pointerCurrentRaycast { get; set; }
-        public RaycastResult pointerPressRaycast { get; set; }
-        public List<GameObject> hovered { get; } = new List<GameObject>();
     }
 
+    /// <summary>What RaycastAll reports: the object under the pointer.</summary>
     public struct RaycastResult
     {
         public GameObject gameObject { get; set; }
-        public BaseRaycaster module;
-        public float distance, index;
-        public int depth, sortingLayer, sortingOrder;
-        public Vector3 worldPosition, worldNormal;
-        public Vector2 screenPosition;
-        public bool isValid => module != null && gameObject != null;
-        public void Clear() => this = default;
     }
 
-    /// <summary>Base of the UI components: a MonoBehaviour with Unity's overridable lifecycle methods.</summary>
+    /// <summary>Base of the UI components, whose enable and disable messages they override.</summary>
     public abstract class UIBehaviour : MonoBehaviour
     {
-        protected virtual void Awake() { }
         protected virtual void OnEnable() { }
-        protected virtual void Start() { }
         protected virtual void OnDisable() { }
-        protected virtual void OnDestroy() { }
-        public virtual bool IsActive() => isActiveAndEnabled;
-        public bool IsDestroyed() => this == null;
+        public bool IsActive() => isActiveAndEnabled;
     }
 
     public abstract class BaseRaycaster : UIBehaviour { }
@@ -88,136 +50,118 @@ namespace UnityEngine.EventSystems
     public static class ExecuteEvents
     {
         public delegate void EventFunction<T1>(T1 handler, BaseEventData eventData);
-        static T D<T>(BaseEventData d) where T : BaseEventData => d as T;
 
-        public static EventFunction<IPointerEnterHandler> pointerEnterHandler { get; } = (h, d) => h.OnPointerEnter(D<PointerEventData>(d));
-        public static EventFunction<IPointerExitHandler> pointerExitHandler { get; } = (h, d) => h.OnPointerExit(D<PointerEventData>(d));
-        public static EventFunction<IPointerDownHandler> pointerDownHandler { get; } = (h, d) => h.OnPointerDown(D<PointerEventData>(d));
-        public static EventFunction<IPointerUpHandler> pointerUpHandler { get; } = (h, d) => h.OnPointerUp(D<PointerEventData>(d));
-        public static EventFunction<IPointerClickHandler> pointerClickHandler { get; } = (h, d) => h.OnPointerClick(D<PointerEventData>(d));
-        public static EventFunction<IBeginDragHandler> beginDragHandler { get; } = (h, d) => h.OnBeginDrag(D<PointerEventData>(d));
-        public static EventFunction<IDragHandler> dragHandler { get; } = (h, d) => h.OnDrag(D<PointerEventData>(d));
-        public static EventFunction<IEndDragHandler> endDragHandler { get; } = (h, d) => h.OnEndDrag(D<PointerEventData>(d));
-        public static EventFunction<IScrollHandler> scrollHandler { get; } = (h, d) => h.OnScroll(D<PointerEventData>(d));
-        public static EventFunction<ISelectHandler> selectHandler { get; } = (h, d) => h.OnSelect(d);
-        public static EventFunction<IDeselectHandler> deselectHandler { get; } = (h, d) => h.OnDeselect(d);
-        public static EventFunction<ISubmitHandler> submitHandler { get; } = (h, d) => h.OnSubmit(d);
+        public static EventFunction<IPointerEnterHandler> pointerEnterHandler { get; } = (h, e) => h.OnPointerEnter((PointerEventData)e);
+        public static EventFunction<IPointerExitHandler> pointerExitHandler { get; } = (h, e) => h.OnPointerExit((PointerEventData)e);
+        public static EventFunction<IPointerDownHandler> pointerDownHandler { get; } = (h, e) => h.OnPointerDown((PointerEventData)e);
+        public static EventFunction<IPointerUpHandler> pointerUpHandler { get; } = (h, e) => h.OnPointerUp((PointerEventData)e);
+        public static EventFunction<IPointerClickHandler> pointerClickHandler { get; } = (h, e) => h.OnPointerClick((PointerEventData)e);
+        public static EventFunction<ISelectHandler> selectHandler { get; } = (h, e) => h.OnSelect(e);
+        public static EventFunction<IDeselectHandler> deselectHandler { get; } = (h, e) => h.OnDeselect(e);
 
-        static IEnumerable<T> Handlers<T>(GameObject go) where T : IEventSystemHandler
-            => go == null ? Enumerable.Empty<T>()
-               : go.GetComponents<Component>().Where(c => c is T && (!(c is Behaviour b) || b.isActiveAndEnabled)).Cast<T>();
+        /// <summary>The components of go that hear T: those of type T, leaving out disabled behaviours.</summary>
+        static List<T> Listeners<T>(GameObject go)
+        {
+            var found = new List<T>();
+            if (go == null) return found;
+            foreach (Component c in go.GetComponents<Component>())
+                if (c is T listener && (!(c is Behaviour b) || b.isActiveAndEnabled)) found.Add(listener);
+            return found;
+        }
 
-        /// <summary>Sends the event to every active handler on the target; true when one handled it.</summary>
+        /// <summary>Calls the function on each listener of the target (an exception is logged, the others still hear it); true when there was one.</summary>
         public static bool Execute<T>(GameObject target, BaseEventData eventData, EventFunction<T> functor) where T : IEventSystemHandler
         {
-            T[] handlers = Handlers<T>(target).ToArray();
-            foreach (T h in handlers)
+            List<T> listeners = Listeners<T>(target);
+            foreach (T listener in listeners)
             {
-                try { functor(h, eventData); }
+                try { functor(listener, eventData); }
                 catch (Exception e) { Debug.LogException(e); }
             }
-            return handlers.Length > 0;
+            return listeners.Count > 0;
         }
 
-        public static GameObject ExecuteHierarchy<T>(GameObject root, BaseEventData eventData, EventFunction<T> callbackFunction) where T : IEventSystemHandler
-        {
-            for (Transform t = root != null ? root.transform : null; t != null; t = t.parent)
-                if (Execute(t.gameObject, eventData, callbackFunction)) return t.gameObject;
-            return null;
-        }
-
-        public static bool CanHandleEvent<T>(GameObject go) where T : IEventSystemHandler => Handlers<T>(go).Any();
-
-        public static GameObject GetEventHandler<T>(GameObject root) where T : IEventSystemHandler
-        {
-            for (Transform t = root != null ? root.transform : null; t != null; t = t.parent)
-                if (CanHandleEvent<T>(t.gameObject)) return t.gameObject;
-            return null;
-        }
+        /// <summary>The nearest object from go up through its parents that has a listener of T (null: none).</summary>
+        internal static GameObject Nearest<T>(GameObject go)
+            => EventSystem.SelfAndParents(go).FirstOrDefault(g => Listeners<T>(g).Count > 0);
     }
 
     public class EventSystem : UIBehaviour
     {
-        static readonly List<EventSystem> systems = new List<EventSystem>();
+        static readonly List<EventSystem> enabledSystems = new List<EventSystem>();
         GameObject selected;
+        bool selecting;
 
-        public static EventSystem current
-        {
-            get { systems.RemoveAll(s => !s); return systems.Count > 0 ? systems[0] : null; }
-            set { systems.Remove(value); if (value != null) systems.Insert(0, value); }
-        }
+        /// <summary>The first enabled EventSystem.</summary>
+        public static EventSystem current => enabledSystems.FirstOrDefault(s => s);
 
-        [field: SerializeField] public GameObject firstSelectedGameObject { get; set; }
-        [field: SerializeField] public bool sendNavigationEvents { get; set; } = true;
-        [field: SerializeField] public int pixelDragThreshold { get; set; } = 10;
         public GameObject currentSelectedGameObject => selected;
-        public bool alreadySelecting { get; private set; }
 
-        protected override void OnEnable() { if (!systems.Contains(this)) systems.Add(this); }
-        protected override void OnDisable() => systems.Remove(this);
-        protected override void Start() { if (firstSelectedGameObject != null && selected == null) SetSelectedGameObject(firstSelectedGameObject); }
+        protected override void OnEnable() => enabledSystems.Add(this);
+        protected override void OnDisable() => enabledSystems.Remove(this);
 
-        public void SetSelectedGameObject(GameObject selected) => SetSelectedGameObject(selected, new BaseEventData(this));
-        public void SetSelectedGameObject(GameObject selected, BaseEventData pointer)
+        /// <summary>Moves the selection: the old object hears deselect, the new one select (a change asked for meanwhile is ignored).</summary>
+        public void SetSelectedGameObject(GameObject target)
         {
-            if (alreadySelecting) { Debug.LogError("Attempting to select " + selected + " while already selecting an object."); return; }
-            alreadySelecting = true;
+            if (selecting || target == selected) return;
+            selecting = true;
             try
             {
-                if (selected == this.selected) return;
-                ExecuteEvents.Execute(this.selected, pointer, ExecuteEvents.deselectHandler);
-                this.selected = selected;
-                ExecuteEvents.Execute(selected, pointer, ExecuteEvents.selectHandler);
+                var data = new BaseEventData(this);
+                GameObject old = selected;
+                selected = target;
+                ExecuteEvents.Execute(old, data, ExecuteEvents.deselectHandler);
+                ExecuteEvents.Execute(target, data, ExecuteEvents.selectHandler);
             }
-            finally { alreadySelecting = false; }
+            finally { selecting = false; }
         }
 
         // ---- the pointer, driven by the host ----
-        /// <summary>The UI object under the pointer, as the host last set it with MovePointerTo (null: none).</summary>
-        public GameObject pointerOverGameObject { get; private set; }
+        GameObject pointerOver;
 
-        public bool IsPointerOverGameObject() => IsPointerOverGameObject(-1);
-        public bool IsPointerOverGameObject(int pointerId) => pointerOverGameObject != null && pointerOverGameObject.activeInHierarchy;
+        /// <summary>Whether the pointer is over an active UI object (the one the host last moved it onto).</summary>
+        public bool IsPointerOverGameObject() => pointerOver != null && pointerOver.activeInHierarchy;
 
         public void RaycastAll(PointerEventData eventData, List<RaycastResult> raycastResults)
         {
             raycastResults.Clear();
-            if (IsPointerOverGameObject())
-                raycastResults.Add(new RaycastResult { gameObject = pointerOverGameObject, screenPosition = eventData.position });
+            if (IsPointerOverGameObject()) raycastResults.Add(new RaycastResult { gameObject = pointerOver });
         }
 
-        /// <summary>Host: moves the pointer onto target (or off everything with null), sending exit and enter events.</summary>
+        internal static IEnumerable<GameObject> SelfAndParents(GameObject go)
+        {
+            for (Transform t = go != null ? go.transform : null; t != null; t = t.parent) yield return t.gameObject;
+        }
+
+        /// <summary>Host: puts the pointer over target (null: over no UI object). The objects it leaves hear exit, those it
+        /// enters hear enter; the parents the old and new objects share hear neither.</summary>
         public void MovePointerTo(GameObject target)
         {
-            if (target == pointerOverGameObject) return;
-            var data = new PointerEventData(this) { pointerEnter = target };
-            List<GameObject> oldChain = Chain(pointerOverGameObject), newChain = Chain(target);
-            GameObject common = oldChain.FirstOrDefault(newChain.Contains);
-            pointerOverGameObject = target;
-            foreach (GameObject g in oldChain.TakeWhile(g => g != common)) ExecuteEvents.Execute(g, data, ExecuteEvents.pointerExitHandler);
-            foreach (GameObject g in newChain.TakeWhile(g => g != common)) ExecuteEvents.Execute(g, data, ExecuteEvents.pointerEnterHandler);
-        }
-        static List<GameObject> Chain(GameObject go)
-        {
-            var list = new List<GameObject>();
-            for (Transform t = go != null ? go.transform : null; t != null; t = t.parent) list.Add(t.gameObject);
-            return list;
+            if (target == pointerOver) return;
+            List<GameObject> left = SelfAndParents(pointerOver).ToList(), entered = SelfAndParents(target).ToList();
+            var shared = left.Intersect(entered).ToList();
+            pointerOver = target;
+            var data = new PointerEventData(this);
+            foreach (GameObject g in left.Except(shared)) ExecuteEvents.Execute(g, data, ExecuteEvents.pointerExitHandler);
+            foreach (GameObject g in entered.Except(shared)) ExecuteEvents.Execute(g, data, ExecuteEvents.pointerEnterHandler);
         }
 
-        /// <summary>Host: a left click on target (pointer enter, down with selection, up, click), as the input module sends it.</summary>
+        /// <summary>Host: a left click on target. The pointer moves onto it; a selection elsewhere is dropped; the nearest
+        /// object (target or a parent) that hears pointer down is pressed (else the nearest that hears clicks), hears down and
+        /// up, and is clicked when it is also the nearest that hears clicks.</summary>
         public void Click(GameObject target)
         {
             if (target == null || !target.activeInHierarchy) return;
             MovePointerTo(target);
-            var data = new PointerEventData(this) { button = PointerEventData.InputButton.Left, pointerEnter = target, eligibleForClick = true, clickCount = 1 };
-            if (ExecuteEvents.GetEventHandler<ISelectHandler>(target) != currentSelectedGameObject) SetSelectedGameObject(null, data);
-            GameObject press = ExecuteEvents.ExecuteHierarchy(target, data, ExecuteEvents.pointerDownHandler)
-                               ?? ExecuteEvents.GetEventHandler<IPointerClickHandler>(target);
-            data.pointerPress = press;
-            data.rawPointerPress = target;
-            ExecuteEvents.Execute(press, data, ExecuteEvents.pointerUpHandler);
-            if (press != null && press == ExecuteEvents.GetEventHandler<IPointerClickHandler>(target))
-                ExecuteEvents.Execute(press, data, ExecuteEvents.pointerClickHandler);
+            if (ExecuteEvents.Nearest<ISelectHandler>(target) != selected) SetSelectedGameObject(null);
+            var data = new PointerEventData(this);
+            GameObject pressed = ExecuteEvents.Nearest<IPointerDownHandler>(target);
+            ExecuteEvents.Execute(pressed, data, ExecuteEvents.pointerDownHandler);
+            pressed ??= ExecuteEvents.Nearest<IPointerClickHandler>(target);
+            data.pointerPress = pressed;
+            ExecuteEvents.Execute(pressed, data, ExecuteEvents.pointerUpHandler);
+            if (pressed != null && pressed == ExecuteEvents.Nearest<IPointerClickHandler>(target))
+                ExecuteEvents.Execute(pressed, data, ExecuteEvents.pointerClickHandler);
         }
     }
 }

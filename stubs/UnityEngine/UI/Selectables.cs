@@ -1,5 +1,5 @@
-// Stand-in for UnityEngine.UI's controls: Selectable, Button, Toggle, ToggleGroup, Slider, Scrollbar and ScrollRect.
-// They keep their values and fire their events as Unity's do (clamping, rounding, groups, CanvasGroup
+// Stand-in for UnityEngine.UI's controls: Selectable, Button, Toggle, ToggleGroup, Slider and ScrollRect.
+// They keep their values and fire their events as the game expects (clamping, rounding, groups, CanvasGroup
 // interactability); nothing is drawn. The host clicks them with Press() or EventSystem.Click.
 using System;
 using System.Collections.Generic;
@@ -9,49 +9,35 @@ using UnityEngine.EventSystems;
 
 namespace UnityEngine.UI
 {
+    /// <summary>The colours of a control's states (kept, not drawn).</summary>
     [Serializable]
     public struct ColorBlock
     {
-        public Color normalColor, highlightedColor, pressedColor, selectedColor, disabledColor;
-        public float colorMultiplier, fadeDuration;
-        public static ColorBlock defaultColorBlock => new ColorBlock
-        {
-            normalColor = new Color32(255, 255, 255, 255), highlightedColor = new Color32(245, 245, 245, 255),
-            pressedColor = new Color32(200, 200, 200, 255), selectedColor = new Color32(245, 245, 245, 255),
-            disabledColor = new Color32(200, 200, 200, 128), colorMultiplier = 1, fadeDuration = 0.1f,
-        };
+        public Color normalColor, disabledColor;
     }
 
-    public class Selectable : UIBehaviour, IPointerDownHandler, IPointerUpHandler, IPointerEnterHandler, IPointerExitHandler,
-        ISelectHandler, IDeselectHandler
+    public class Selectable : UIBehaviour, IPointerDownHandler, ISelectHandler, IDeselectHandler
     {
-        public enum Transition { None, ColorTint, SpriteSwap, Animation }
+        [SerializeField] bool canInteract = true;
+        [field: SerializeField] public ColorBlock colors { get; set; }
+        public Image image => GetComponent<Image>();
 
-        [SerializeField] bool m_Interactable = true;
-        [field: SerializeField] public Graphic targetGraphic { get; set; }
-        [field: SerializeField] public Transition transition { get; set; } = Transition.ColorTint;
-        [field: SerializeField] public ColorBlock colors { get; set; } = ColorBlock.defaultColorBlock;
-        public Image image { get => targetGraphic as Image; set => targetGraphic = value; }
-        protected bool isPointerInside { get; private set; }
-        protected bool isPointerDown { get; private set; }
-        protected bool hasSelection { get; private set; }
-
+        /// <summary>Switching it off drops the selection from this control.</summary>
         public bool interactable
         {
-            get => m_Interactable;
+            get => canInteract;
             set
             {
-                if (m_Interactable == value) return;
-                m_Interactable = value;
-                if (!value && EventSystem.current != null && EventSystem.current.currentSelectedGameObject == gameObject)
-                    EventSystem.current.SetSelectedGameObject(null);
+                canInteract = value;
+                EventSystem events = EventSystem.current;
+                if (!value && events != null && events.currentSelectedGameObject == gameObject) events.SetSelectedGameObject(null);
             }
         }
 
-        /// <summary>Interactable and not blocked by a CanvasGroup above it, as in Unity.</summary>
-        public virtual bool IsInteractable()
+        /// <summary>Interactable, and no enabled CanvasGroup above it (up to one that ignores its parents) says otherwise.</summary>
+        public bool IsInteractable()
         {
-            if (!m_Interactable) return false;
+            if (!canInteract) return false;
             for (Transform t = transform; t != null; t = t.parent)
                 foreach (CanvasGroup g in t.GetComponents<CanvasGroup>())
                 {
@@ -61,230 +47,134 @@ namespace UnityEngine.UI
             return true;
         }
 
-        public virtual void Select()
-        {
-            if (EventSystem.current == null || EventSystem.current.alreadySelecting) return;
-            EventSystem.current.SetSelectedGameObject(gameObject);
-        }
-
-        protected override void Awake() { if (targetGraphic == null) targetGraphic = GetComponent<Graphic>(); }
-        protected override void OnDisable() { isPointerInside = isPointerDown = hasSelection = false; }
-
+        /// <summary>A press selects the control when it can be used.</summary>
         public virtual void OnPointerDown(PointerEventData eventData)
         {
-            if (eventData.button != PointerEventData.InputButton.Left) return;
-            if (IsInteractable() && EventSystem.current != null) EventSystem.current.SetSelectedGameObject(gameObject, eventData);
-            isPointerDown = true;
+            if (IsInteractable() && EventSystem.current != null) EventSystem.current.SetSelectedGameObject(gameObject);
         }
-        public virtual void OnPointerUp(PointerEventData eventData) { if (eventData.button == PointerEventData.InputButton.Left) isPointerDown = false; }
-        public virtual void OnPointerEnter(PointerEventData eventData) => isPointerInside = true;
-        public virtual void OnPointerExit(PointerEventData eventData) => isPointerInside = false;
-        public virtual void OnSelect(BaseEventData eventData) => hasSelection = true;
-        public virtual void OnDeselect(BaseEventData eventData) => hasSelection = false;
+        public virtual void OnSelect(BaseEventData eventData) { }
+        public virtual void OnDeselect(BaseEventData eventData) { }
     }
 
-    public class Button : Selectable, IPointerClickHandler, ISubmitHandler
+    public class Button : Selectable, IPointerClickHandler
     {
         [Serializable] public class ButtonClickedEvent : UnityEvent { }
-        [SerializeField] ButtonClickedEvent m_OnClick = new ButtonClickedEvent();
-        public ButtonClickedEvent onClick { get => m_OnClick; set => m_OnClick = value; }
+        [field: SerializeField] public ButtonClickedEvent onClick { get; set; }
 
-        /// <summary>A click: invokes onClick when the button is active and interactable.</summary>
+        /// <summary>A click: onClick fires when the button is active and interactable.</summary>
         public void Press()
         {
-            if (!IsActive() || !IsInteractable()) return;
-            onClick.Invoke();
+            if (IsActive() && IsInteractable()) onClick.Invoke();
         }
-        public virtual void OnPointerClick(PointerEventData eventData) { if (eventData.button == PointerEventData.InputButton.Left) Press(); }
-        public virtual void OnSubmit(BaseEventData eventData) => Press();
+        public void OnPointerClick(PointerEventData eventData) => Press();
     }
 
-    public class Toggle : Selectable, IPointerClickHandler, ISubmitHandler
+    public class Toggle : Selectable, IPointerClickHandler
     {
-        public enum ToggleTransition { None, Fade }
         [Serializable] public class ToggleEvent : UnityEvent<bool> { }
 
-        [SerializeField] bool m_IsOn;
-        [SerializeField] ToggleGroup m_Group;
-        [field: SerializeField] public Graphic graphic { get; set; }
-        [field: SerializeField] public ToggleTransition toggleTransition { get; set; } = ToggleTransition.Fade;
-        [field: SerializeField] public ToggleEvent onValueChanged { get; set; } = new ToggleEvent();
+        [SerializeField] bool on;
+        [SerializeField] ToggleGroup inGroup;
+        [field: SerializeField] public ToggleEvent onValueChanged { get; set; }
 
-        public bool isOn { get => m_IsOn; set => Set(value, true); }
-        public void SetIsOnWithoutNotify(bool value) => Set(value, false);
+        public bool isOn { get => on; set => Change(value, true); }
+        public void SetIsOnWithoutNotify(bool value) => Change(value, false);
 
         public ToggleGroup group
         {
-            get => m_Group;
-            set { SetToggleGroup(value, true); PlayEffect(); }
+            get => inGroup;
+            set { Leave(); inGroup = value; Join(); }
         }
 
-        protected override void OnEnable() { SetToggleGroup(m_Group, false); PlayEffect(); }
-        protected override void OnDisable() { base.OnDisable(); SetToggleGroup(null, false); }
+        protected override void OnEnable() => Join();
+        protected override void OnDisable() => Leave();
 
-        void SetToggleGroup(ToggleGroup newGroup, bool setMemberValue)
+        void Leave() { if (inGroup != null) inGroup.toggles.Remove(this); }
+        void Join()
         {
-            if (m_Group != null) m_Group.UnregisterToggle(this);
-            if (setMemberValue) m_Group = newGroup;
-            if (newGroup != null && IsActive()) newGroup.RegisterToggle(this);
-            if (newGroup != null && isOn && IsActive()) newGroup.NotifyToggleOn(this);
+            if (inGroup == null || !IsActive()) return;
+            if (!inGroup.toggles.Contains(this)) inGroup.toggles.Add(this);
+            if (on) inGroup.TurnOffAllBut(this, true);
         }
 
-        void Set(bool value, bool sendCallback)
+        /// <summary>In an active group, turning on turns the others off; the last one on stays on.</summary>
+        void Change(bool value, bool notify)
         {
-            if (m_IsOn == value) return;
-            m_IsOn = value;
-            if (m_Group != null && m_Group.isActiveAndEnabled && IsActive())
-                if (m_IsOn || (!m_Group.AnyTogglesOn() && !m_Group.allowSwitchOff))
-                {
-                    m_IsOn = true;
-                    m_Group.NotifyToggleOn(this, sendCallback);
-                }
-            PlayEffect();
-            if (sendCallback) onValueChanged.Invoke(m_IsOn);
+            if (on == value) return;
+            on = value;
+            if (inGroup != null && inGroup.isActiveAndEnabled && IsActive() && (on || !inGroup.toggles.Any(t => t.on)))
+            {
+                on = true;
+                inGroup.TurnOffAllBut(this, notify);
+            }
+            if (notify) onValueChanged.Invoke(on);
         }
-
-        void PlayEffect() { if (graphic != null) graphic.canvasRenderer.SetAlpha(m_IsOn ? 1 : 0); }
 
         /// <summary>A click: flips isOn when the toggle is active and interactable.</summary>
         public void Press()
         {
-            if (!IsActive() || !IsInteractable()) return;
-            isOn = !isOn;
+            if (IsActive() && IsInteractable()) isOn = !isOn;
         }
-        public virtual void OnPointerClick(PointerEventData eventData) { if (eventData.button == PointerEventData.InputButton.Left) Press(); }
-        public virtual void OnSubmit(BaseEventData eventData) => Press();
+        public void OnPointerClick(PointerEventData eventData) => Press();
     }
 
+    /// <summary>Toggles of which one at most is on, and one always is once any joined.</summary>
     public class ToggleGroup : UIBehaviour
     {
-        protected readonly List<Toggle> m_Toggles = new List<Toggle>();
-        [field: SerializeField] public bool allowSwitchOff { get; set; }
+        internal readonly List<Toggle> toggles = new List<Toggle>();
 
-        protected override void Start() => EnsureValidState();
-        protected override void OnEnable() => EnsureValidState();
+        internal void TurnOffAllBut(Toggle keep, bool notify)
+        {
+            foreach (Toggle t in toggles.ToArray())
+                if (t != keep)
+                {
+                    if (notify) t.isOn = false;
+                    else t.SetIsOnWithoutNotify(false);
+                }
+        }
 
-        public void RegisterToggle(Toggle toggle) { if (!m_Toggles.Contains(toggle)) m_Toggles.Add(toggle); }
-        public void UnregisterToggle(Toggle toggle) => m_Toggles.Remove(toggle);
-        public void NotifyToggleOn(Toggle toggle, bool sendCallback = true)
+        void Start() => OneOn();
+        protected override void OnEnable() => OneOn();
+
+        void OneOn()
         {
-            foreach (Toggle t in m_Toggles.ToArray())
-            {
-                if (t == toggle) continue;
-                if (sendCallback) t.isOn = false;
-                else t.SetIsOnWithoutNotify(false);
-            }
-        }
-        public bool AnyTogglesOn() => m_Toggles.Any(t => t.isOn);
-        public IEnumerable<Toggle> ActiveToggles() => m_Toggles.Where(t => t.isOn);
-        public Toggle GetFirstActiveToggle() => ActiveToggles().FirstOrDefault();
-        public void SetAllTogglesOff(bool sendCallback = true)
-        {
-            bool old = allowSwitchOff;
-            allowSwitchOff = true;
-            foreach (Toggle t in m_Toggles.ToArray())
-                if (sendCallback) t.isOn = false; else t.SetIsOnWithoutNotify(false);
-            allowSwitchOff = old;
-        }
-        public void EnsureValidState()
-        {
-            if (!allowSwitchOff && !AnyTogglesOn() && m_Toggles.Count != 0) m_Toggles[0].isOn = true;
-            Toggle first = GetFirstActiveToggle();
-            if (first != null) NotifyToggleOn(first);
+            if (toggles.Count == 0) return;
+            Toggle first = toggles.FirstOrDefault(t => t.isOn);
+            if (first == null) toggles[0].isOn = true;
+            else TurnOffAllBut(first, true);
         }
     }
 
     public class Slider : Selectable
     {
-        public enum Direction { LeftToRight, RightToLeft, BottomToTop, TopToBottom }
         [Serializable] public class SliderEvent : UnityEvent<float> { }
 
-        [SerializeField] float m_MinValue, m_MaxValue = 1, m_Value;
-        [SerializeField] bool m_WholeNumbers;
-        [field: SerializeField] public RectTransform fillRect { get; set; }
-        [field: SerializeField] public RectTransform handleRect { get; set; }
-        [field: SerializeField] public Direction direction { get; set; }
-        [field: SerializeField] public SliderEvent onValueChanged { get; set; } = new SliderEvent();
+        [SerializeField] float min, max = 1, current;
+        [SerializeField] bool whole;
+        [field: SerializeField] public SliderEvent onValueChanged { get; set; }
 
-        public float minValue { get => m_MinValue; set { if (m_MinValue == value) return; m_MinValue = value; Set(m_Value, true); } }
-        public float maxValue { get => m_MaxValue; set { if (m_MaxValue == value) return; m_MaxValue = value; Set(m_Value, true); } }
-        public bool wholeNumbers { get => m_WholeNumbers; set { if (m_WholeNumbers == value) return; m_WholeNumbers = value; Set(m_Value, true); } }
-        public virtual float value { get => wholeNumbers ? Mathf.Round(m_Value) : m_Value; set => Set(value, true); }
-        public float normalizedValue
+        /// <summary>The limits and rounding re-clamp the value, firing onValueChanged when that changes it.</summary>
+        public float minValue { get => min; set { min = value; Change(current, true); } }
+        public float maxValue { get => max; set { max = value; Change(current, true); } }
+        public bool wholeNumbers { get => whole; set { whole = value; Change(current, true); } }
+        public float value { get => whole ? Mathf.Round(current) : current; set => Change(value, true); }
+
+        protected override void OnEnable() => Change(current, false);
+
+        void Change(float input, bool notify)
         {
-            get => Mathf.Approximately(minValue, maxValue) ? 0 : Mathf.InverseLerp(minValue, maxValue, value);
-            set => this.value = Mathf.Lerp(minValue, maxValue, value);
-        }
-        public virtual void SetValueWithoutNotify(float input) => Set(input, false);
-
-        protected override void OnEnable() => Set(m_Value, false);
-
-        float ClampValue(float input)
-        {
-            float v = Mathf.Clamp(input, minValue, maxValue);
-            return wholeNumbers ? Mathf.Round(v) : v;
-        }
-
-        protected virtual void Set(float input, bool sendCallback)
-        {
-            float newValue = ClampValue(input);
-            if (m_Value == newValue) return;
-            m_Value = newValue;
-            if (sendCallback) onValueChanged.Invoke(newValue);
+            float v = Mathf.Clamp(input, min, max);
+            if (whole) v = Mathf.Round(v);
+            if (v == current) return;
+            current = v;
+            if (notify) onValueChanged.Invoke(v);
         }
     }
 
-    public class Scrollbar : Selectable
-    {
-        [Serializable] public class ScrollEvent : UnityEvent<float> { }
-        [SerializeField] float m_Value, m_Size = 0.2f;
-        [field: SerializeField] public int numberOfSteps { get; set; }
-        [field: SerializeField] public ScrollEvent onValueChanged { get; set; } = new ScrollEvent();
-        public float size { get => m_Size; set => m_Size = Mathf.Clamp01(value); }
-        public float value { get => StepValue(m_Value); set => Set(value, true); }
-        public virtual void SetValueWithoutNotify(float input) => Set(input, false);
-        float StepValue(float v) => numberOfSteps > 1 ? Mathf.Round(v * (numberOfSteps - 1)) / (numberOfSteps - 1) : v;
-        void Set(float input, bool sendCallback)
-        {
-            float old = m_Value;
-            m_Value = Mathf.Clamp01(input);
-            if (old != m_Value && sendCallback) onValueChanged.Invoke(value);
-        }
-    }
-
+    /// <summary>A scroll view: keeps its vertical position as set (overshoot allowed, as when it springs back); 1 is the top.</summary>
     public class ScrollRect : UIBehaviour
     {
-        public enum MovementType { Unrestricted, Elastic, Clamped }
-        [Serializable] public class ScrollRectEvent : UnityEvent<Vector2> { }
-
-        [SerializeField] Vector2 m_NormalizedPosition = new Vector2(0, 1);
         [field: SerializeField] public RectTransform content { get; set; }
-        [field: SerializeField] public RectTransform viewport { get; set; }
-        [field: SerializeField] public bool horizontal { get; set; } = true;
-        [field: SerializeField] public bool vertical { get; set; } = true;
-        [field: SerializeField] public MovementType movementType { get; set; } = MovementType.Elastic;
-        [field: SerializeField] public float elasticity { get; set; } = 0.1f;
-        [field: SerializeField] public bool inertia { get; set; } = true;
-        [field: SerializeField] public float decelerationRate { get; set; } = 0.135f;
-        [field: SerializeField] public float scrollSensitivity { get; set; } = 1;
-        [field: SerializeField] public Scrollbar horizontalScrollbar { get; set; }
-        [field: SerializeField] public Scrollbar verticalScrollbar { get; set; }
-        [field: SerializeField] public ScrollRectEvent onValueChanged { get; set; } = new ScrollRectEvent();
-        public Vector2 velocity { get; set; }
-
-        /// <summary>Kept as set (not clamped: elastic scrolling allows overshoot); fires onValueChanged on change.</summary>
-        public Vector2 normalizedPosition
-        {
-            get => m_NormalizedPosition;
-            set
-            {
-                if (m_NormalizedPosition == value) return;
-                m_NormalizedPosition = value;
-                onValueChanged.Invoke(value);
-            }
-        }
-        public float horizontalNormalizedPosition { get => normalizedPosition.x; set => normalizedPosition = new Vector2(value, normalizedPosition.y); }
-        public float verticalNormalizedPosition { get => normalizedPosition.y; set => normalizedPosition = new Vector2(normalizedPosition.x, value); }
-        public void StopMovement() => velocity = Vector2.zero;
+        [field: SerializeField] public float verticalNormalizedPosition { get; set; } = 1;
     }
 }
