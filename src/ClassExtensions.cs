@@ -48,8 +48,6 @@ public static class ClassExtensions
     public static Vector3 WithX(this Vector3 v, float x) => new Vector3(x, v.y, v.z);
     public static Vector3 WithY(this Vector3 v, float y) => new Vector3(v.x, y, v.z);
     public static Vector3 WithZ(this Vector3 v, float z) => new Vector3(v.x, v.y, z);
-    public static Vector2 WithX(this Vector2 v, float x) => new Vector2(x, v.y);
-    public static Vector2 WithY(this Vector2 v, float y) => new Vector2(v.x, y);
 
     public static Color WithAlpha(this Color c, float a) => new Color(c.r, c.g, c.b, a);
     public static Color WithR(this Color c, float r) => new Color(r, c.g, c.b, c.a);

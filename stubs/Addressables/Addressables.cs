@@ -34,27 +34,18 @@ namespace UnityEngine.AddressableAssets
         }
 
         public static void Release<T>(AsyncOperationHandle<T> handle) { }
-        public static void Release(object asset) { }
-        public static bool ReleaseInstance(GameObject instance) { Object.Destroy(instance); return true; }
-        public static AsyncOperationHandle<GameObject> InstantiateAsync(object key, Transform parent = null)
-            => new AsyncOperationHandle<GameObject>(Object.Instantiate(LoadAssetAsync<GameObject>(key).Result, parent));
     }
 }
 
 namespace UnityEngine.ResourceManagement.AsyncOperations
 {
-    public enum AsyncOperationStatus { None, Succeeded, Failed }
 
     public struct AsyncOperationHandle<T>
     {
         public AsyncOperationHandle(T result) { Result = result; }
         public T Result { get; }
         public bool IsDone => true;
-        public bool IsValid() => true;
         public float PercentComplete => 1;
-        public AsyncOperationStatus Status => AsyncOperationStatus.Succeeded;
-        public System.Threading.Tasks.Task<T> Task => System.Threading.Tasks.Task.FromResult(Result);
-        public T WaitForCompletion() => Result;
         public event Action<AsyncOperationHandle<T>> Completed { add => value(this); remove { } }
     }
 }

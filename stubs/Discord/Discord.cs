@@ -7,33 +7,13 @@ namespace Discord
     public enum Result { Ok = 0, ServiceUnavailable = 1, InvalidVersion = 2, LockFailed = 3, InternalError = 4, InvalidPayload = 5, NotRunning = 26 }
 
     public enum CreateFlags { Default = 0, NoRequireDiscord = 1 }
-
-    public enum ActivityType { Playing, Streaming, Listening, Watching }
-
-    public struct ActivityTimestamps { public long Start; public long End; }
-    public struct ActivityAssets { public string LargeImage; public string LargeText; public string SmallImage; public string SmallText; }
-    public struct PartySize { public int CurrentSize; public int MaxSize; }
-    public struct ActivityParty { public string Id; public PartySize Size; }
-    public struct ActivitySecrets { public string Match; public string Join; public string Spectate; }
+    public struct ActivityAssets { public string LargeImage; }
 
     public struct Activity
     {
-        public ActivityType Type;
-        public long ApplicationId;
-        public string Name;
         public string State;
         public string Details;
-        public ActivityTimestamps Timestamps;
         public ActivityAssets Assets;
-        public ActivityParty Party;
-        public ActivitySecrets Secrets;
-        public bool Instance;
-    }
-
-    public class ResultException : Exception
-    {
-        public readonly Result Result;
-        public ResultException(Result result) : base(result.ToString()) { Result = result; }
     }
 
     public class Discord : IDisposable

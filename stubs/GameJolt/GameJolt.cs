@@ -13,7 +13,6 @@ namespace GameJolt.API.Objects
         public string Text { get; set; }
         public string Extra { get; set; }
         public string Time { get; set; }
-        public int UserID { get; set; }
         public string UserName { get; set; }
         public string GuestName { get; set; }
         public string PlayerName => string.IsNullOrEmpty(UserName) ? GuestName : UserName;

@@ -33,8 +33,6 @@ namespace Lean.Pool
             => prefab == null ? null : Spawn(prefab.gameObject, parent, worldPositionStays).GetComponent<T>();
         public static T Spawn<T>(T prefab, Vector3 position, Quaternion rotation, Transform parent = null) where T : Component
             => prefab == null ? null : Spawn(prefab.gameObject, position, rotation, parent).GetComponent<T>();
-
-        public static void Despawn(Component clone, float delay = 0) { if (clone != null) Despawn(clone.gameObject, delay); }
         public static void Despawn(GameObject clone, float delay = 0)
         {
             if (clone == null) return;
@@ -52,11 +50,6 @@ namespace Lean.Pool
             else if (!clone.activeSelf) return;
             else Debug.LogWarning("You're attempting to despawn " + clone.name + ", but it wasn't spawned from a pool; it will be destroyed.");
             Object.Destroy(clone);
-        }
-
-        public static void DespawnAll()
-        {
-            foreach (GameObject clone in Links.Keys.ToArray()) Despawn(clone);
         }
 
         static LeanGameObjectPool PoolFor(GameObject prefab)
@@ -77,7 +70,6 @@ namespace Lean.Pool
         public GameObject Prefab;
         readonly List<GameObject> despawned = new List<GameObject>();
         public int Spawned { get; private set; }
-        public int Despawned => despawned.Count(c => c);
 
         internal GameObject Spawn(Vector3 position, Quaternion rotation, Transform parent)
         {

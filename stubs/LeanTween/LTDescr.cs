@@ -12,8 +12,7 @@ public enum LeanTweenType
 
 public class LTDescr
 {
-    internal enum Kind { Value, Value3, ValueColor, Delay, Move, MoveLocal, MoveX, MoveY, MoveZ, MoveLocalX, MoveLocalY, MoveLocalZ, CanvasMove, CanvasMoveX, CanvasMoveY, CanvasMoveZ,
-        Scale, ScaleX, ScaleY, ScaleZ, Rotate, RotateZ, RotateAround, RotateAroundLocal, Alpha, AlphaCanvas, Color, TextColor, Size, MoveSpline }
+    internal enum Kind { Value, Value3, ValueColor, Move, MoveX, MoveLocalX, MoveLocalY, CanvasMove, CanvasMoveX, Scale, ScaleX, ScaleY, RotateAroundLocal, AlphaCanvas, Size, MoveSpline }
 
     internal Kind kind;
     internal GameObject target;
@@ -23,73 +22,39 @@ public class LTDescr
     internal Quaternion origRotation;
     internal LTSpline spline;
     Action onComplete, onStart;
-    Action<object> onCompleteObject;
-    object onCompleteParam, onUpdateParam;
     Action<float> onUpdateFloat;
-    Action<float, object> onUpdateFloatObject;
     Action<Vector2> onUpdateVector2;
-    Action<Vector3> onUpdateVector3;
     Action<Color> onUpdateColor;
-    AnimationCurve curve;
-    bool paused;
 
     internal int idValue;
     public int uniqueId => idValue;
-    public int id => idValue;
-    public float time, passed, delay, ratioPassed, direction = 1, overshoot = 1, period = 0.3f;
+    public float time, passed, delay, ratioPassed, overshoot = 1, period = 0.3f;
     public Vector3 from, to;
-    public bool toggle = true, hasInitiliazed, useEstimatedTime, useManualTime, useRecursion = true, destroyOnComplete;
-    public int loopCount;
-    public LeanTweenType tweenType = LeanTweenType.linear, loopType = LeanTweenType.once;
+    public bool hasInitiliazed, useEstimatedTime, useManualTime;
+    public LeanTweenType tweenType = LeanTweenType.linear;
     public Transform trans => target ? target.transform : null;
 
     public LTDescr setEase(LeanTweenType easeType) { tweenType = easeType == LeanTweenType.notUsed ? LeanTweenType.linear : easeType; return this; }
-    public LTDescr setEase(AnimationCurve easeCurve) { curve = easeCurve; tweenType = LeanTweenType.animationCurve; return this; }
     public LTDescr setDelay(float delay) { this.delay = delay; return this; }
     public LTDescr setTime(float time) { this.time = time; return this; }
     public LTDescr setFrom(float from) => setFrom(new Vector3(from, 0, 0));
     public LTDescr setFrom(Vector3 from) { this.from = from; fromSet = true; return this; }
     public LTDescr setFrom(Color from) { fromColor = from; this.from = new Vector3(from.a, 0, 0); fromSet = true; return this; }
-    public LTDescr setTo(float to) => setTo(new Vector3(to, 0, 0));
-    public LTDescr setTo(Vector3 to) { this.to = to; return this; }
     public LTDescr setTo(Color to) { toColor = to; this.to = new Vector3(to.a, 0, 0); return this; }
     public LTDescr setOnUpdate(Action<float> onUpdate) { onUpdateFloat = onUpdate; return this; }
-    public LTDescr setOnUpdate(Action<float, object> onUpdate, object onUpdateParam = null) { onUpdateFloatObject = onUpdate; this.onUpdateParam = onUpdateParam; return this; }
     public LTDescr setOnUpdate(Action<Vector2> onUpdate) { onUpdateVector2 = onUpdate; return this; }
-    public LTDescr setOnUpdate(Action<Vector3> onUpdate) { onUpdateVector3 = onUpdate; return this; }
     public LTDescr setOnUpdate(Action<Color> onUpdate) { onUpdateColor = onUpdate; return this; }
-    public LTDescr setOnUpdateParam(object param) { onUpdateParam = param; return this; }
     public LTDescr setOnComplete(Action onComplete) { this.onComplete = onComplete; return this; }
-    public LTDescr setOnComplete(Action<object> onComplete, object onCompleteParam = null) { onCompleteObject = onComplete; this.onCompleteParam = onCompleteParam; return this; }
-    public LTDescr setOnCompleteParam(object param) { onCompleteParam = param; return this; }
     public LTDescr setOnStart(Action onStart) { this.onStart = onStart; return this; }
-    public LTDescr setLoopOnce() { loopType = LeanTweenType.once; return this; }
-    public LTDescr setLoopClamp() { loopType = LeanTweenType.clamp; if (loopCount == 0) loopCount = -1; return this; }
-    public LTDescr setLoopClamp(int loops) { loopType = LeanTweenType.clamp; loopCount = loops; return this; }
-    public LTDescr setLoopPingPong() { loopType = LeanTweenType.pingPong; if (loopCount == 0) loopCount = -1; return this; }
-    public LTDescr setLoopPingPong(int loops) { loopType = LeanTweenType.pingPong; loopCount = loops == -1 ? loops : loops * 2; return this; }
-    public LTDescr setLoopCount(int loopCount) { loopType = LeanTweenType.clamp; this.loopCount = loopCount; return this; }
-    public LTDescr setRepeat(int repeat) { loopCount = repeat; if (repeat != 1 && loopType == LeanTweenType.once) loopType = LeanTweenType.clamp; return this; }
-    public LTDescr setLoopType(LeanTweenType loopType) { this.loopType = loopType; return this; }
     /// <summary>True: the tween runs on unscaled time (the real library names this parameter useUnScaledTime).</summary>
     public LTDescr setIgnoreTimeScale(bool useTimeScale) { useEstimatedTime = useTimeScale; return this; }
-    public LTDescr setUseEstimatedTime(bool useEstimatedTime) { this.useEstimatedTime = useEstimatedTime; return this; }
     public LTDescr setUseManualTime(bool useManualTime) { this.useManualTime = useManualTime; return this; }
-    public LTDescr setRecursive(bool useRecursion) { this.useRecursion = useRecursion; return this; }
-    public LTDescr setDestroyOnComplete(bool doesDestroy) { destroyOnComplete = doesDestroy; return this; }
-    public LTDescr setOvershoot(float overshoot) { this.overshoot = overshoot; return this; }
-    public LTDescr setPeriod(float period) { this.period = period; return this; }
-    public LTDescr setDirection(float direction) { this.direction = direction; return this; }
-    public LTDescr pause() { paused = true; return this; }
-    public LTDescr resume() { paused = false; return this; }
-    public bool isPaused => paused;
 
     // ---- running (called by LeanTween's loop) ----
 
     /// <summary>Advances one frame; true when the tween is over (finished, or its target is gone).</summary>
     internal bool Tick()
     {
-        if (paused) return false;
         float dt = useManualTime ? LeanTween.dtManual : useEstimatedTime ? Time.unscaledDeltaTime : Time.deltaTime;
         if (delay > 0) { delay -= dt; return false; }
         if (!hasInitiliazed)
@@ -97,17 +62,12 @@ public class LTDescr
             Init();
             if (removed) return false;
         }
-        float dir = direction;
-        passed = Mathf.Clamp(passed + dt * dir, 0, time);
+        passed = Mathf.Clamp(passed + dt, 0, time);
         ratioPassed = passed / time;
         float eased = Apply();
         CallOnUpdate(eased);
         if (removed || (hasTarget && !target)) return false;
-        bool finished = dir > 0 ? passed >= time : passed <= 0;
-        if (!finished) return false;
-        loopCount--;
-        if (loopType == LeanTweenType.pingPong) direction = -dir; else passed = 0;
-        return loopCount == 0 || loopType == LeanTweenType.once;
+        return passed >= time;
     }
 
     void Init()
@@ -115,7 +75,6 @@ public class LTDescr
         hasInitiliazed = true;
         if (time <= 0) time = float.Epsilon;
         if (!fromSet) CaptureFrom();
-        if (tweenType == LeanTweenType.punch || tweenType == LeanTweenType.easeShake) { to = from + to; }
         onStart?.Invoke();
     }
 
@@ -125,34 +84,16 @@ public class LTDescr
         switch (kind)
         {
             case Kind.Move: from = t.position; break;
-            case Kind.MoveLocal: from = t.localPosition; break;
             case Kind.MoveX: from.x = t.position.x; break;
-            case Kind.MoveY: from.x = t.position.y; break;
-            case Kind.MoveZ: from.x = t.position.z; break;
             case Kind.MoveLocalX: from.x = t.localPosition.x; break;
             case Kind.MoveLocalY: from.x = t.localPosition.y; break;
-            case Kind.MoveLocalZ: from.x = t.localPosition.z; break;
             case Kind.CanvasMove: from = Rect.anchoredPosition3D; break;
             case Kind.CanvasMoveX: from.x = Rect.anchoredPosition3D.x; break;
-            case Kind.CanvasMoveY: from.x = Rect.anchoredPosition3D.y; break;
-            case Kind.CanvasMoveZ: from.x = Rect.anchoredPosition3D.z; break;
             case Kind.Scale: from = t.localScale; break;
             case Kind.ScaleX: from.x = t.localScale.x; break;
             case Kind.ScaleY: from.x = t.localScale.y; break;
-            case Kind.ScaleZ: from.x = t.localScale.z; break;
-            case Kind.Rotate:
-                from = t.eulerAngles;
-                to = new Vector3(LeanTween.closestRot(from.x, to.x), LeanTween.closestRot(from.y, to.y), LeanTween.closestRot(from.z, to.z));
-                break;
-            case Kind.RotateZ: from.x = t.eulerAngles.z; to.x = LeanTween.closestRot(from.x, to.x); break;
-            case Kind.RotateAround: from.x = 0; origRotation = t.rotation; break;
             case Kind.RotateAroundLocal: from.x = 0; origRotation = t.localRotation; break;
-            case Kind.Alpha: from.x = LeanTween.ColorTargets(target, useRecursion).Count > 0 ? LeanTween.GetColor(LeanTween.ColorTargets(target, useRecursion)[0]).a : 1; break;
             case Kind.AlphaCanvas: from.x = LeanTween.GetCanvasAlpha(target); break;
-            case Kind.Color: case Kind.TextColor:
-                var targets = LeanTween.ColorTargets(target, kind == Kind.Color && useRecursion);
-                fromColor = targets.Count > 0 ? LeanTween.GetColor(targets[0]) : Color.white;
-                break;
             case Kind.Size: from = Rect.sizeDelta; break;
             case Kind.MoveSpline: from.x = 0; to.x = 1; break;
         }
@@ -169,32 +110,16 @@ public class LTDescr
         switch (kind)
         {
             case Kind.Move: t.position = v; break;
-            case Kind.MoveLocal: t.localPosition = v; break;
             case Kind.MoveX: { Vector3 p = t.position; p.x = v.x; t.position = p; break; }
-            case Kind.MoveY: { Vector3 p = t.position; p.y = v.x; t.position = p; break; }
-            case Kind.MoveZ: { Vector3 p = t.position; p.z = v.x; t.position = p; break; }
             case Kind.MoveLocalX: { Vector3 p = t.localPosition; p.x = v.x; t.localPosition = p; break; }
             case Kind.MoveLocalY: { Vector3 p = t.localPosition; p.y = v.x; t.localPosition = p; break; }
-            case Kind.MoveLocalZ: { Vector3 p = t.localPosition; p.z = v.x; t.localPosition = p; break; }
             case Kind.CanvasMove: Rect.anchoredPosition3D = v; break;
             case Kind.CanvasMoveX: { Vector3 p = Rect.anchoredPosition3D; p.x = v.x; Rect.anchoredPosition3D = p; break; }
-            case Kind.CanvasMoveY: { Vector3 p = Rect.anchoredPosition3D; p.y = v.x; Rect.anchoredPosition3D = p; break; }
-            case Kind.CanvasMoveZ: { Vector3 p = Rect.anchoredPosition3D; p.z = v.x; Rect.anchoredPosition3D = p; break; }
             case Kind.Scale: t.localScale = v; break;
             case Kind.ScaleX: { Vector3 s = t.localScale; s.x = v.x; t.localScale = s; break; }
             case Kind.ScaleY: { Vector3 s = t.localScale; s.y = v.x; t.localScale = s; break; }
-            case Kind.ScaleZ: { Vector3 s = t.localScale; s.z = v.x; t.localScale = s; break; }
-            case Kind.Rotate: t.eulerAngles = v; break;
-            case Kind.RotateZ: { Vector3 r = t.eulerAngles; r.z = v.x; t.eulerAngles = r; break; }
-            case Kind.RotateAround: t.rotation = Quaternion.AngleAxis(v.x, axis) * origRotation; break;
             case Kind.RotateAroundLocal: t.localRotation = origRotation * Quaternion.AngleAxis(v.x, axis); break;
-            case Kind.Alpha:
-                foreach (Component c in LeanTween.ColorTargets(target, useRecursion)) { Color col = LeanTween.GetColor(c); col.a = v.x; LeanTween.SetColor(c, col); }
-                break;
             case Kind.AlphaCanvas: LeanTween.SetCanvasAlpha(target, v.x); break;
-            case Kind.Color: case Kind.TextColor:
-                foreach (Component c in LeanTween.ColorTargets(target, kind == Kind.Color && useRecursion)) LeanTween.SetColor(c, CurrentColor(e));
-                break;
             case Kind.Size: Rect.sizeDelta = v; break;
             case Kind.MoveSpline: t.position = spline.point(v.x); break;
         }
@@ -205,23 +130,18 @@ public class LTDescr
 
     void CallOnUpdate(float e)
     {
-        bool single = kind == Kind.Value || (kind >= Kind.MoveX && kind <= Kind.MoveLocalZ) || (kind >= Kind.CanvasMoveX && kind <= Kind.CanvasMoveZ)
-            || (kind >= Kind.ScaleX && kind <= Kind.ScaleZ) || kind == Kind.RotateZ || kind == Kind.RotateAround || kind == Kind.RotateAroundLocal
-            || kind == Kind.Alpha || kind == Kind.AlphaCanvas;
+        bool single = kind == Kind.Value || kind == Kind.MoveX || kind == Kind.MoveLocalX || kind == Kind.MoveLocalY || kind == Kind.CanvasMoveX
+            || kind == Kind.ScaleX || kind == Kind.ScaleY || kind == Kind.RotateAroundLocal || kind == Kind.AlphaCanvas;
         Vector3 v = from + (to - from) * e;
         float val = single ? v.x : e;
         onUpdateFloat?.Invoke(val);
-        onUpdateFloatObject?.Invoke(val, onUpdateParam);
         onUpdateVector2?.Invoke(v);
-        onUpdateVector3?.Invoke(v);
         onUpdateColor?.Invoke(CurrentColor(e));
     }
 
     internal void CallOnComplete()
     {
         onComplete?.Invoke();
-        onCompleteObject?.Invoke(onCompleteParam);
-        if (destroyOnComplete && target) UnityEngine.Object.Destroy(target);
     }
 
     // ---- easing (Robert Penner's equations, on the ratio 0..1) ----
@@ -283,9 +203,6 @@ public class LTDescr
                 float u = Mathf.Clamp01(t);
                 return (Mathf.Sin(u * Mathf.PI * (0.2f + 2.5f * u * u * u)) * Mathf.Pow(1 - u, 2.2f) + u) * (1 + 1.2f * (1 - u));
             }
-            case LeanTweenType.easeShake: return LeanTween.shake.Evaluate(t);
-            case LeanTweenType.punch: return LeanTween.punch.Evaluate(t);
-            case LeanTweenType.animationCurve: return curve != null ? curve.Evaluate(t) : t;
             default: return t;
         }
     }

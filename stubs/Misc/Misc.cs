@@ -9,10 +9,8 @@ namespace Tymski
     {
         [SerializeField] string scenePath = "";
         public SceneReference() { }
-        public SceneReference(string scenePath) { this.scenePath = scenePath ?? ""; }
         /// <summary>The scene's asset path, e.g. "Assets/Scenes/Game.unity" (the host sets it).</summary>
         public string ScenePath { get => scenePath; set => scenePath = value ?? ""; }
-        public static implicit operator string(SceneReference reference) => reference?.ScenePath;
         public override string ToString() => ScenePath;
     }
 }
@@ -31,7 +29,6 @@ namespace UnityEngine.Audio
 {
     public class AudioMixerSnapshot : Object
     {
-        public AudioMixer audioMixer { get; set; }
         /// <summary>For the host and tests: the snapshot last transitioned to, and over how many seconds.</summary>
         public static AudioMixerSnapshot Current { get; private set; }
         public static float LastTransitionTime { get; private set; }

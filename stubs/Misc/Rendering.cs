@@ -7,10 +7,7 @@ namespace UnityEngine.Rendering
 {
     public class Volume : MonoBehaviour
     {
-        public bool isGlobal = true;
         public float weight = 1;
-        public float priority;
-        public float blendDistance;
         public VolumeProfile sharedProfile;
         VolumeProfile instance;
 
@@ -25,8 +22,6 @@ namespace UnityEngine.Rendering
             }
             set => instance = value;
         }
-
-        public bool HasInstantiatedProfile() => instance != null;
     }
 
     public class VolumeProfile : ScriptableObject
@@ -43,7 +38,6 @@ namespace UnityEngine.Rendering
         }
 
         public bool Has<T>() where T : VolumeComponent => components.Any(c => c is T);
-        public void Remove<T>() where T : VolumeComponent => components.RemoveAll(c => c is T);
 
         public bool TryGet<T>(out T component) where T : VolumeComponent
         {
@@ -61,8 +55,6 @@ namespace UnityEngine.Rendering
 
     public class VolumeComponent : ScriptableObject
     {
-        public bool active = true;
-        public string displayName { get; protected set; } = "";
 
         public void SetAllOverridesTo(bool state)
         {
@@ -84,8 +76,6 @@ namespace UnityEngine.Rendering
         [SerializeField] protected T m_Value;
         public VolumeParameter(T value = default, bool overrideState = false) { m_Value = value; this.overrideState = overrideState; }
         public virtual T value { get => m_Value; set => m_Value = value; }
-        public void Override(T x) { overrideState = true; value = x; }
-        public static implicit operator T(VolumeParameter<T> prop) => prop.m_Value;
         public override string ToString() => $"{value} ({overrideState})";
     }
 
@@ -101,14 +91,6 @@ namespace UnityEngine.Rendering
         public float min;
         public MinFloatParameter(float value, float min, bool overrideState = false) : base(value, overrideState) { this.min = min; }
         public override float value { get => m_Value; set => m_Value = Mathf.Max(value, min); }
-    }
-
-    [Serializable]
-    public class ClampedFloatParameter : FloatParameter
-    {
-        public float min, max;
-        public ClampedFloatParameter(float value, float min, float max, bool overrideState = false) : base(value, overrideState) { this.min = min; this.max = max; }
-        public override float value { get => m_Value; set => m_Value = Mathf.Clamp(value, min, max); }
     }
 }
 

@@ -3,10 +3,6 @@ using System;
 
 namespace UnityEngine.Video
 {
-    public enum VideoSource { VideoClip, Url }
-    public enum VideoRenderMode { CameraFarPlane, CameraNearPlane, RenderTexture, MaterialOverride, APIOnly }
-    public enum VideoAudioOutputMode { None, AudioSource, Direct, APIOnly }
-    public enum VideoAspectRatio { NoScaling, FitVertically, FitHorizontally, FitInside, FitOutside, Stretch }
 
     public sealed class VideoClip : Object
     {
@@ -16,9 +12,6 @@ namespace UnityEngine.Video
         public double length { get; set; }
         public double frameRate { get; set; } = 30;
         public ulong frameCount => (ulong)Math.Round(length * frameRate);
-        public uint width { get; set; } = 1920;
-        public uint height { get; set; } = 1080;
-        public string originalPath { get; set; } = "";
     }
 
     public sealed class VideoPlayer : Behaviour
@@ -29,24 +22,14 @@ namespace UnityEngine.Video
         VideoClip clipValue;
         double position;
         bool playing, paused, preparing, playWhenPrepared;
-
-        public VideoSource source { get; set; }
         public VideoClip clip { get => clipValue; set { if (clipValue == value) return; Stop(); clipValue = value; } }
         public string url { get; set; } = "";
         public bool playOnAwake { get; set; } = true;
-        public bool waitForFirstFrame { get; set; } = true;
         public bool isLooping { get; set; }
-        public bool skipOnDrop { get; set; } = true;
         public float playbackSpeed { get; set; } = 1;
-        public VideoRenderMode renderMode { get; set; } = VideoRenderMode.RenderTexture;
         public RenderTexture targetTexture { get; set; }
-        public Camera targetCamera { get; set; }
-        public float targetCameraAlpha { get; set; } = 1;
-        public VideoAspectRatio aspectRatio { get; set; } = VideoAspectRatio.FitInside;
-        public VideoAudioOutputMode audioOutputMode { get; set; } = VideoAudioOutputMode.Direct;
         public bool isPrepared { get; private set; }
         public bool isPlaying => playing && !paused;
-        public bool isPaused => paused;
         public double length => clipValue?.length ?? 0;
         public float frameRate => (float)(clipValue?.frameRate ?? 0);
         public ulong frameCount => clipValue?.frameCount ?? 0;

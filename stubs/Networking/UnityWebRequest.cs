@@ -19,12 +19,6 @@ namespace UnityEngine
         bool multipart;
 
         public void AddField(string fieldName, string value) => fields.Add((fieldName, Encoding.UTF8.GetBytes(value ?? ""), null, null));
-        public void AddField(string fieldName, int i) => AddField(fieldName, i.ToString());
-        public void AddBinaryData(string fieldName, byte[] contents, string fileName = null, string mimeType = null)
-        {
-            multipart = true;
-            fields.Add((fieldName, contents ?? new byte[0], fileName ?? fieldName + ".dat", mimeType ?? "application/octet-stream"));
-        }
 
         public Dictionary<string, string> headers => new Dictionary<string, string>
         {
@@ -64,7 +58,7 @@ namespace UnityEngine.Networking
     {
         public enum Result { InProgress, Success, ConnectionError, ProtocolError, DataProcessingError }
 
-        public const string kHttpVerbGET = "GET", kHttpVerbHEAD = "HEAD", kHttpVerbPOST = "POST", kHttpVerbPUT = "PUT", kHttpVerbCREATE = "CREATE", kHttpVerbDELETE = "DELETE";
+        public const string kHttpVerbGET = "GET", kHttpVerbPOST = "POST";
 
         /// <summary>Host setting: http(s) requests for any host but this machine go to this base address instead (path and
         /// query kept), so no run reaches outside; null sends them as they are. The GAME_WEB_REDIRECT variable sets it.</summary>
@@ -78,36 +72,23 @@ namespace UnityEngine.Networking
         CancellationTokenSource cancel;
 
         public string url { get; set; }
-        public Uri uri { get => Uri.TryCreate(url, UriKind.Absolute, out Uri u) ? u : null; set => url = value?.OriginalString; }
         public string method { get; set; } = kHttpVerbGET;
         public DownloadHandler downloadHandler { get; set; }
         public UploadHandler uploadHandler { get; set; }
         public bool disposeDownloadHandlerOnDispose { get; set; } = true;
         public bool disposeUploadHandlerOnDispose { get; set; } = true;
         public int timeout { get; set; }
-        public int redirectLimit { get; set; } = 32;
-        public bool useHttpContinue { get; set; } = true;
         public Result result { get; private set; } = Result.InProgress;
         public string error { get; private set; }
         public long responseCode { get; private set; }
         public bool isDone { get; private set; }
-        public bool isNetworkError => result == Result.ConnectionError;
-        public bool isHttpError => result == Result.ProtocolError;
-        public float downloadProgress => isDone ? 1 : 0;
-        public float uploadProgress => isDone ? 1 : 0;
         public ulong downloadedBytes { get; private set; }
-        public ulong uploadedBytes => isDone ? (ulong)(uploadHandler?.data?.Length ?? 0) : 0;
 
         public UnityWebRequest() { }
-        public UnityWebRequest(string url) { this.url = url; }
-        public UnityWebRequest(Uri uri) { this.uri = uri; }
-        public UnityWebRequest(string url, string method) { this.url = url; this.method = method; }
         public UnityWebRequest(string url, string method, DownloadHandler downloadHandler, UploadHandler uploadHandler)
         {
             this.url = url; this.method = method; this.downloadHandler = downloadHandler; this.uploadHandler = uploadHandler;
         }
-
-        public static UnityWebRequest Get(string uri) => new UnityWebRequest(uri, kHttpVerbGET, new DownloadHandlerBuffer(), null);
 
         public static UnityWebRequest Post(string uri, WWWForm formData)
         {
@@ -118,20 +99,8 @@ namespace UnityEngine.Networking
             return request;
         }
 
-        public static UnityWebRequest Post(string uri, string postData, string contentType)
-        {
-            var request = new UnityWebRequest(uri, kHttpVerbPOST, new DownloadHandlerBuffer(), new UploadHandlerRaw(Encoding.UTF8.GetBytes(postData ?? "")));
-            request.SetRequestHeader("Content-Type", contentType);
-            return request;
-        }
-
-        public static string EscapeURL(string s) => Uri.EscapeDataString(s ?? "");
-        public static string UnEscapeURL(string s) => Uri.UnescapeDataString(s ?? "");
-
         public void SetRequestHeader(string name, string value) => requestHeaders[name] = value;
         public string GetRequestHeader(string name) => requestHeaders.TryGetValue(name, out string v) ? v : null;
-        public string GetResponseHeader(string name) => responseHeaders.TryGetValue(name, out string v) ? v : null;
-        public Dictionary<string, string> GetResponseHeaders() => isDone ? new Dictionary<string, string>(responseHeaders) : null;
 
         /// <summary>Starts the request; the operation completes on a later frame (the next one for a file).</summary>
         public UnityWebRequestAsyncOperation SendWebRequest()
@@ -250,8 +219,6 @@ namespace UnityEngine.Networking
         byte[] bytes;
         public bool isDone { get; private set; }
         public string error { get; private set; }
-        public byte[] data => bytes;
-        public string text => bytes == null ? null : Encoding.UTF8.GetString(bytes);
 
         /// <summary>Takes the downloaded bytes on the main thread; returns an error text when they cannot be processed.</summary>
         internal string Receive(byte[] received, string url)
@@ -268,7 +235,6 @@ namespace UnityEngine.Networking
 
     public sealed class DownloadHandlerBuffer : DownloadHandler
     {
-        public static string GetContent(UnityWebRequest www) => Checked<DownloadHandlerBuffer>(www).text;
 
         internal static T Checked<T>(UnityWebRequest www) where T : DownloadHandler
         {
@@ -282,10 +248,8 @@ namespace UnityEngine.Networking
     {
         readonly AudioType audioType;
         public DownloadHandlerAudioClip(string url, AudioType audioType) { this.audioType = audioType; }
-        public DownloadHandlerAudioClip(Uri uri, AudioType audioType) { this.audioType = audioType; }
 
         public bool streamAudio { get; set; }
-        public bool compressed { get; set; }
         public AudioClip audioClip { get; private set; }
 
         public static AudioClip GetContent(UnityWebRequest www) => DownloadHandlerBuffer.Checked<DownloadHandlerAudioClip>(www).audioClip;
@@ -332,7 +296,6 @@ namespace UnityEngine.Networking
     {
         public static UnityWebRequest GetAudioClip(string uri, AudioType audioType)
             => new UnityWebRequest(uri, UnityWebRequest.kHttpVerbGET, new DownloadHandlerAudioClip(uri, audioType), null);
-        public static UnityWebRequest GetAudioClip(Uri uri, AudioType audioType) => GetAudioClip(uri?.OriginalString, audioType);
     }
 
     public static class UnityWebRequestTexture
@@ -340,7 +303,6 @@ namespace UnityEngine.Networking
         public static UnityWebRequest GetTexture(string uri) => GetTexture(uri, false);
         public static UnityWebRequest GetTexture(string uri, bool nonReadable)
             => new UnityWebRequest(uri, UnityWebRequest.kHttpVerbGET, new DownloadHandlerTexture(!nonReadable), null);
-        public static UnityWebRequest GetTexture(Uri uri) => GetTexture(uri?.OriginalString, false);
     }
 
     /// <summary>Decodes WAV (NAudio) and MP3 (NLayer) bytes into an AudioClip with real samples.</summary>

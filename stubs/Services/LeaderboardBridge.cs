@@ -20,8 +20,6 @@ public class CoroutineLeaderboardServerBridge : MonoBehaviour
 
     /// <summary>Host setting: false makes every request fail (an unreachable server).</summary>
     public static bool ServerReachable { get; set; } = true;
-
-    public void SendUserValue(string userName, int value, Action onSuccess, Action onFail) => Send(userName, value, onSuccess, onFail);
     public void SendUserValue(string userName, float value, Action onSuccess, Action onFail) => Send(userName, value, onSuccess, onFail);
 
     static void Send(string userName, double value, Action onSuccess, Action onFail)
@@ -40,7 +38,4 @@ public class CoroutineLeaderboardServerBridge : MonoBehaviour
         bool ok = ServerReachable;
         NextFrame.Post(() => { if (ok) onSuccess?.Invoke(page); else onFail?.Invoke(); });
     }
-
-    /// <summary>For the host and tests: empties the server.</summary>
-    public static void ClearServer() => server.Clear();
 }

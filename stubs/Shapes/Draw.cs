@@ -68,29 +68,13 @@ namespace Shapes
             Matrix = s.matrix; Color = s.color; Thickness = s.thickness; Radius = s.radius; ThicknessSpace = s.thicknessSpace; RadiusSpace = s.radiusSpace;
             LineEndCaps = s.lineEndCaps; UseDashes = s.useDashes; DashStyle = s.dashStyle; BlendMode = s.blendMode;
         }
-        public static void ResetAllDrawStates() => Restore(new State
-        {
-            matrix = Matrix4x4.identity, color = Color.white, thickness = 0.05f, radius = 1, lineEndCaps = LineEndCap.Round,
-            dashStyle = new DashStyle(), blendMode = ShapesBlendMode.Transparent
-        });
-
-        public static void Line(Vector3 start, Vector3 end) { }
         public static void Line(Vector3 start, Vector3 end, Color color) { }
-        public static void Line(Vector3 start, Vector3 end, float thickness) { }
-        public static void Line(Vector3 start, Vector3 end, float thickness, Color color) { }
         public static void Disc(Vector3 pos) { }
-        public static void Disc(Vector3 pos, float radius) { }
-        public static void Disc(Vector3 pos, Color color) { }
         public static void Disc(Vector3 pos, float radius, Color color) { }
         public static void Ring(Vector3 pos) { }
-        public static void Ring(Vector3 pos, float radius) { }
-        public static void Ring(Vector3 pos, Color color) { }
         public static void Ring(Vector3 pos, float radius, Color color) { }
         public static void Ring(Vector3 pos, float radius, float thickness, Color color) { }
-        public static void Arc(Vector3 pos, float angleRadStart, float angleRadEnd) { }
         public static void Arc(Vector3 pos, Quaternion rot, float angleRadStart, float angleRadEnd) { }
-        public static void Rectangle(Vector3 pos, Rect rect) { }
         public static void Rectangle(Vector3 pos, Rect rect, float cornerRadius) { }
-        public static void Rectangle(Vector3 pos, float width, float height) { }
     }
 }

@@ -20,12 +20,6 @@ namespace Steamworks
         /// <summary>Host setting: false stands for a machine without the Steam client (--no-steam).</summary>
         public static bool ClientRunning { get; set; } = true;
 
-        public static bool Init() => ClientRunning;
-        public static void Shutdown() { }
-        public static void RunCallbacks() { }
-        public static bool IsSteamRunning() => ClientRunning;
-        public static bool RestartAppIfNecessary(AppId_t unOwnAppID) => false;
-
         /// <summary>As Steamworks.NET does, a call while the client is not initialised throws.</summary>
         internal static void Check()
         {
@@ -91,7 +85,6 @@ namespace Steamworks
         sealed class Store
         {
             public Dictionary<string, bool> achievements = new Dictionary<string, bool>();
-            public Dictionary<string, double> stats = new Dictionary<string, double>();
         }
 
         static Store store;
@@ -113,8 +106,6 @@ namespace Steamworks
         }
 
         static bool Known(string name) => !string.IsNullOrEmpty(name) && (KnownAchievements == null || KnownAchievements.Contains(name));
-
-        public static bool RequestCurrentStats() { SteamAPI.Check(); return true; }
 
         public static bool GetAchievement(string pchName, out bool pbAchieved)
         {
@@ -141,11 +132,6 @@ namespace Steamworks
             return true;
         }
 
-        public static bool GetStat(string pchName, out int pData) { SteamAPI.Check(); Current.stats.TryGetValue(pchName ?? "", out double v); pData = (int)v; return pchName != null; }
-        public static bool GetStat(string pchName, out float pData) { SteamAPI.Check(); Current.stats.TryGetValue(pchName ?? "", out double v); pData = (float)v; return pchName != null; }
-        public static bool SetStat(string pchName, int nData) { SteamAPI.Check(); Current.stats[pchName] = nData; return true; }
-        public static bool SetStat(string pchName, float fData) { SteamAPI.Check(); Current.stats[pchName] = fData; return true; }
-
         /// <summary>Keeps the achievements and stats for the account (a file in the data folder).</summary>
         public static bool StoreStats()
         {
@@ -153,14 +139,6 @@ namespace Steamworks
             Directory.CreateDirectory(Path.GetDirectoryName(FilePath));
             File.WriteAllText(FilePath, JsonConvert.SerializeObject(Current));
             return true;
-        }
-
-        public static bool ResetAllStats(bool bAchievementsToo)
-        {
-            SteamAPI.Check();
-            Current.stats.Clear();
-            if (bAchievementsToo) Current.achievements.Clear();
-            return StoreStats();
         }
 
         /// <summary>For the host and tests: the achievement names currently unlocked.</summary>

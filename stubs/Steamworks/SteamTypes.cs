@@ -16,34 +16,26 @@ namespace Steamworks
         public override int GetHashCode() => m_PublishedFileId.GetHashCode();
         public static bool operator ==(PublishedFileId_t a, PublishedFileId_t b) => a.m_PublishedFileId == b.m_PublishedFileId;
         public static bool operator !=(PublishedFileId_t a, PublishedFileId_t b) => !(a == b);
-        public static explicit operator PublishedFileId_t(ulong value) => new PublishedFileId_t(value);
-        public static explicit operator ulong(PublishedFileId_t that) => that.m_PublishedFileId;
     }
 
     public struct UGCUpdateHandle_t : IEquatable<UGCUpdateHandle_t>
     {
-        public static readonly UGCUpdateHandle_t Invalid = new UGCUpdateHandle_t(0xFFFFFFFFFFFFFFFF);
         public ulong m_UGCUpdateHandle;
         public UGCUpdateHandle_t(ulong value) { m_UGCUpdateHandle = value; }
         public override string ToString() => m_UGCUpdateHandle.ToString();
         public override bool Equals(object other) => other is UGCUpdateHandle_t o && Equals(o);
         public bool Equals(UGCUpdateHandle_t other) => m_UGCUpdateHandle == other.m_UGCUpdateHandle;
         public override int GetHashCode() => m_UGCUpdateHandle.GetHashCode();
-        public static bool operator ==(UGCUpdateHandle_t a, UGCUpdateHandle_t b) => a.m_UGCUpdateHandle == b.m_UGCUpdateHandle;
-        public static bool operator !=(UGCUpdateHandle_t a, UGCUpdateHandle_t b) => !(a == b);
     }
 
     public struct UGCQueryHandle_t : IEquatable<UGCQueryHandle_t>
     {
-        public static readonly UGCQueryHandle_t Invalid = new UGCQueryHandle_t(0xFFFFFFFFFFFFFFFF);
         public ulong m_UGCQueryHandle;
         public UGCQueryHandle_t(ulong value) { m_UGCQueryHandle = value; }
         public override string ToString() => m_UGCQueryHandle.ToString();
         public override bool Equals(object other) => other is UGCQueryHandle_t o && Equals(o);
         public bool Equals(UGCQueryHandle_t other) => m_UGCQueryHandle == other.m_UGCQueryHandle;
         public override int GetHashCode() => m_UGCQueryHandle.GetHashCode();
-        public static bool operator ==(UGCQueryHandle_t a, UGCQueryHandle_t b) => a.m_UGCQueryHandle == b.m_UGCQueryHandle;
-        public static bool operator !=(UGCQueryHandle_t a, UGCQueryHandle_t b) => !(a == b);
     }
 
     public struct UGCHandle_t : IEquatable<UGCHandle_t>
@@ -55,8 +47,6 @@ namespace Steamworks
         public override bool Equals(object other) => other is UGCHandle_t o && Equals(o);
         public bool Equals(UGCHandle_t other) => m_UGCHandle == other.m_UGCHandle;
         public override int GetHashCode() => m_UGCHandle.GetHashCode();
-        public static bool operator ==(UGCHandle_t a, UGCHandle_t b) => a.m_UGCHandle == b.m_UGCHandle;
-        public static bool operator !=(UGCHandle_t a, UGCHandle_t b) => !(a == b);
     }
 
     public struct SteamAPICall_t : IEquatable<SteamAPICall_t>
@@ -74,15 +64,12 @@ namespace Steamworks
 
     public struct AppId_t : IEquatable<AppId_t>
     {
-        public static readonly AppId_t Invalid = new AppId_t(0x0);
         public uint m_AppId;
         public AppId_t(uint value) { m_AppId = value; }
         public override string ToString() => m_AppId.ToString();
         public override bool Equals(object other) => other is AppId_t o && Equals(o);
         public bool Equals(AppId_t other) => m_AppId == other.m_AppId;
         public override int GetHashCode() => m_AppId.GetHashCode();
-        public static bool operator ==(AppId_t a, AppId_t b) => a.m_AppId == b.m_AppId;
-        public static bool operator !=(AppId_t a, AppId_t b) => !(a == b);
     }
 
     public struct CSteamID : IEquatable<CSteamID>
@@ -90,13 +77,10 @@ namespace Steamworks
         public static readonly CSteamID Nil = new CSteamID();
         public ulong m_SteamID;
         public CSteamID(ulong id) { m_SteamID = id; }
-        public bool IsValid() => m_SteamID != 0;
         public override string ToString() => m_SteamID.ToString();
         public override bool Equals(object other) => other is CSteamID o && Equals(o);
         public bool Equals(CSteamID other) => m_SteamID == other.m_SteamID;
         public override int GetHashCode() => m_SteamID.GetHashCode();
-        public static bool operator ==(CSteamID a, CSteamID b) => a.m_SteamID == b.m_SteamID;
-        public static bool operator !=(CSteamID a, CSteamID b) => !(a == b);
     }
 
     public enum EResult
@@ -116,13 +100,6 @@ namespace Steamworks
     {
         k_ERemoteStoragePublishedFileVisibilityPublic = 0, k_ERemoteStoragePublishedFileVisibilityFriendsOnly = 1,
         k_ERemoteStoragePublishedFileVisibilityPrivate = 2, k_ERemoteStoragePublishedFileVisibilityUnlisted = 3,
-    }
-
-    [Flags]
-    public enum EItemState
-    {
-        k_EItemStateNone = 0, k_EItemStateSubscribed = 1, k_EItemStateLegacyItem = 2, k_EItemStateInstalled = 4,
-        k_EItemStateNeedsUpdate = 8, k_EItemStateDownloading = 16, k_EItemStateDownloadPending = 32,
     }
 
     public enum EItemUpdateStatus
@@ -168,13 +145,6 @@ namespace Steamworks
         public EResult m_eResult;
         public uint m_unNumResultsReturned;
         public uint m_unTotalMatchingResults;
-        public bool m_bCachedData;
-    }
-
-    public struct RemoteStorageSubscribePublishedFileResult_t
-    {
-        public EResult m_eResult;
-        public PublishedFileId_t m_nPublishedFileId;
     }
 
     public struct RemoteStorageUnsubscribePublishedFileResult_t
@@ -191,13 +161,6 @@ namespace Steamworks
         public int m_nSizeInBytes;
         public string m_pchFileName;
         public ulong m_ulSteamIDOwner;
-    }
-
-    /// <summary>Sent (to Callback&lt;T&gt;) when the user subscribes to an item.</summary>
-    public struct RemoteStoragePublishedFileSubscribed_t
-    {
-        public PublishedFileId_t m_nPublishedFileId;
-        public AppId_t m_nAppID;
     }
 
     public struct RemoteStoragePublishedFileUnsubscribed_t
@@ -218,11 +181,8 @@ namespace Steamworks
         public ulong m_ulSteamIDOwner;
         public uint m_rtimeCreated;
         public uint m_rtimeUpdated;
-        public uint m_rtimeAddedToUserList;
         public ERemoteStoragePublishedFileVisibility m_eVisibility;
-        public bool m_bBanned;
         public bool m_bAcceptedForUse;
-        public bool m_bTagsTruncated;
         public string m_rgchTags;
         public UGCHandle_t m_hFile;
         public UGCHandle_t m_hPreviewFile;
@@ -230,10 +190,6 @@ namespace Steamworks
         public int m_nFileSize;
         public int m_nPreviewFileSize;
         public string m_rgchURL;
-        public uint m_unVotesUp;
-        public uint m_unVotesDown;
-        public float m_flScore;
-        public uint m_unNumChildren;
     }
 
     /// <summary>Pending call results: each completes at the start of the frame after the call.</summary>
@@ -292,8 +248,6 @@ namespace Steamworks
 
         public static CallResult<T> Create(APIDispatchDelegate func = null) => new CallResult<T>(func);
 
-        public SteamAPICall_t Handle => call;
-
         public void Set(SteamAPICall_t hAPICall, APIDispatchDelegate func = null)
         {
             if (func != null) this.func = func;
@@ -312,10 +266,6 @@ namespace Steamworks
         public delegate void DispatchDelegate(T param);
         static readonly List<Callback<T>> registered = new List<Callback<T>>();
         DispatchDelegate func;
-
-        public Callback(DispatchDelegate func) { Register(func); }
-        public static Callback<T> Create(DispatchDelegate func) => new Callback<T>(func);
-        public void Register(DispatchDelegate func) { this.func = func; if (!registered.Contains(this)) registered.Add(this); }
         public void Unregister() => registered.Remove(this);
         public void Dispose() => Unregister();
 

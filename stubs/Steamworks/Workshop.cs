@@ -97,7 +97,7 @@ namespace Steamworks
         sealed class Update
         {
             public ulong item;
-            public string title, description, content, preview, language;
+            public string title, description, content, preview;
             public string[] tags;
             public ERemoteStoragePublishedFileVisibility? visibility;
             public SteamAPICall_t submitted = SteamAPICall_t.Invalid;
@@ -164,14 +164,6 @@ namespace Steamworks
             Update u = Open(handle);
             if (u == null || pchDescription == null || pchDescription.Length > k_cchPublishedDocumentDescriptionMax) return false;
             u.description = pchDescription;
-            return true;
-        }
-
-        public static bool SetItemUpdateLanguage(UGCUpdateHandle_t handle, string pchLanguage)
-        {
-            Update u = Open(handle);
-            if (u == null) return false;
-            u.language = pchLanguage;
             return true;
         }
 
@@ -256,22 +248,6 @@ namespace Steamworks
             return SteamCalls.Start(new DeleteItemResult_t { m_eResult = result, m_nPublishedFileId = nPublishedFileID });
         }
 
-        public static SteamAPICall_t SubscribeItem(PublishedFileId_t nPublishedFileID)
-        {
-            SteamAPI.Check();
-            WorkshopItem item = WorkshopStore.Get(nPublishedFileID);
-            if (item != null && !item.subscribed)
-            {
-                item.subscribed = true;
-                WorkshopStore.Save();
-                Callback<RemoteStoragePublishedFileSubscribed_t>.Raise(new RemoteStoragePublishedFileSubscribed_t { m_nPublishedFileId = nPublishedFileID, m_nAppID = new AppId_t(item.appId) });
-            }
-            return SteamCalls.Start(new RemoteStorageSubscribePublishedFileResult_t
-            {
-                m_eResult = item == null ? EResult.k_EResultFileNotFound : EResult.k_EResultOK, m_nPublishedFileId = nPublishedFileID
-            });
-        }
-
         public static SteamAPICall_t UnsubscribeItem(PublishedFileId_t nPublishedFileID)
         {
             SteamAPI.Check();
@@ -298,13 +274,6 @@ namespace Steamworks
             WorkshopItem[] list = Subscribed.Take((int)Math.Min(cMaxEntries, (uint)pvecPublishedFileID.Length)).ToArray();
             for (int i = 0; i < list.Length; i++) pvecPublishedFileID[i] = new PublishedFileId_t(list[i].id);
             return (uint)list.Length;
-        }
-
-        public static uint GetItemState(PublishedFileId_t nPublishedFileID)
-        {
-            SteamAPI.Check();
-            WorkshopItem item = WorkshopStore.Get(nPublishedFileID);
-            return item == null || !item.subscribed ? 0u : (uint)(EItemState.k_EItemStateSubscribed | EItemState.k_EItemStateInstalled);
         }
 
         /// <summary>Installed means subscribed: the folder is the item's content folder in the local store.</summary>

@@ -1,5 +1,5 @@
 // Stand-in for Unity's coroutines and yield instructions: nested IEnumerators, WaitForSeconds (scaled),
-// WaitForSecondsRealtime, WaitUntil/WaitWhile, waiting on another Coroutine or an AsyncOperation.
+// WaitForSecondsRealtime, WaitUntil, waiting on another Coroutine or an AsyncOperation.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -16,7 +16,6 @@ namespace UnityEngine
     }
 
     public class WaitForEndOfFrame : YieldInstruction { }
-    public class WaitForFixedUpdate : YieldInstruction { }
 
     public abstract class CustomYieldInstruction : IEnumerator
     {
@@ -50,22 +49,12 @@ namespace UnityEngine
         public override bool keepWaiting => !predicate();
     }
 
-    public sealed class WaitWhile : CustomYieldInstruction
-    {
-        readonly Func<bool> predicate;
-        public WaitWhile(Func<bool> predicate) => this.predicate = predicate;
-        public override bool keepWaiting => predicate();
-    }
-
     public class AsyncOperation : YieldInstruction
     {
         Action<AsyncOperation> onCompleted;
         public bool isDone { get; protected set; }
         public float progress { get; protected set; }
         public bool allowSceneActivation { get; set; } = true;
-        public int priority { get; set; }
-        /// <summary>Raised on completion; at once for a handler added after it.</summary>
-        public event Action<AsyncOperation> completed { add { onCompleted += value; if (isDone) value(this); } remove => onCompleted -= value; }
         public void Complete() { if (isDone) return; isDone = true; progress = 1; onCompleted?.Invoke(this); }
     }
 

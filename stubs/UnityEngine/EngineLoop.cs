@@ -1,5 +1,5 @@
 // Stand-in for the Unity player loop (not a Unity type): lifecycle messages in Unity's order, Time,
-// Invoke/Destroy delays, end-of-frame destruction and scene loading. The host (example/) and the tests
+// Destroy delays, end-of-frame destruction and scene loading. The host (example/) and the tests
 // drive it with Step/Run.
 using System;
 using System.Collections.Generic;
@@ -14,7 +14,7 @@ namespace UnityEngine
         internal static readonly List<ScriptableObject> assets = new List<ScriptableObject>();
         internal static readonly List<Object> destroyQueue = new List<Object>();
         static readonly List<Component> pending = new List<Component>();
-        static readonly List<(double at, bool real, Action action, object owner, string method)> delays = new List<(double, bool, Action, object, string)>();
+        static readonly List<(double at, Action action)> delays = new List<(double, Action)>();
         static int deferDepth;
         static bool initialized;
         static float fixedAccumulator;
@@ -177,7 +177,6 @@ namespace UnityEngine
             if (c.awoken) Messages.Send(c, "OnDestroy", null);
             c.destroyed = true;
             pending.Remove(c);
-            CancelDelays(c, null);
         }
 
         static void FlushDestroyed()
@@ -208,15 +207,12 @@ namespace UnityEngine
             Application.hasQuit = false;
         }
 
-        // ---- delays (Invoke, Destroy with a time) ----
-        internal static void Delay(float seconds, Action action, object owner = null, string method = null, bool real = false)
-            => delays.Add(((real ? Time.realtimeSinceStartupAsDouble : Time.timeAsDouble) + seconds, real, action, owner, method));
-        internal static void CancelDelays(object owner, string method) => delays.RemoveAll(d => d.owner == owner && (method == null || d.method == method));
-        internal static bool HasDelay(object owner, string method) => delays.Any(d => d.owner == owner && (method == null || d.method == method));
+        // ---- delays (Destroy with a time, Lean Pool's delayed Despawn) ----
+        internal static void Delay(float seconds, Action action) => delays.Add((Time.timeAsDouble + seconds, action));
         static void RunDelays()
         {
             foreach (var d in delays.ToArray())
-                if ((d.real ? Time.realtimeSinceStartupAsDouble : Time.timeAsDouble) >= d.at - 1e-6 && delays.Remove(d)) d.action();
+                if (Time.timeAsDouble >= d.at - 1e-6 && delays.Remove(d)) d.action();
         }
     }
 
@@ -228,17 +224,10 @@ namespace UnityEngine
         public static float unscaledTime { get; private set; }
         public static double unscaledTimeAsDouble { get; private set; }
         public static float unscaledDeltaTime { get; private set; }
-        public static float smoothDeltaTime => deltaTime;
         public static float timeScale { get; set; } = 1;
         public static float fixedDeltaTime { get; set; } = 0.02f;
-        public static float fixedUnscaledDeltaTime => fixedDeltaTime;
-        public static float fixedTime => time;
-        public static float maximumDeltaTime { get; set; } = 0.3333f;
         public static int frameCount { get; private set; }
-        public static float realtimeSinceStartup => (float)realtimeSinceStartupAsDouble;
         public static double realtimeSinceStartupAsDouble => unscaledTimeAsDouble;
-        public static float timeSinceLevelLoad => time - levelLoadTime;
-        internal static float levelLoadTime;
 
         internal static void Advance(float dt)
         {
@@ -253,7 +242,7 @@ namespace UnityEngine
 
         internal static void Reset()
         {
-            time = unscaledTime = deltaTime = unscaledDeltaTime = levelLoadTime = 0;
+            time = unscaledTime = deltaTime = unscaledDeltaTime = 0;
             timeAsDouble = unscaledTimeAsDouble = 0;
             frameCount = 0;
             timeScale = 1;

@@ -16,26 +16,12 @@ namespace UnityEngine
     {
         /// <summary>Where the log goes; standard error unless a host or test sets it.</summary>
         public static TextWriter Output = Console.Error;
-        public static bool isDebugBuild => false;
         static void Write(string kind, object message) { Output?.WriteLine($"[{kind}] {message}"); Application.RaiseLog($"{message}", kind); }
         public static void Log(object message) => Write("log", message);
-        public static void Log(object message, Object context) => Log(message);
-        public static void LogFormat(string format, params object[] args) => Log(string.Format(format, args));
         public static void LogWarning(object message) => Write("warning", message);
-        public static void LogWarning(object message, Object context) => LogWarning(message);
         public static void LogError(object message) => Write("error", message);
-        public static void LogError(object message, Object context) => LogError(message);
-        public static void LogErrorFormat(string format, params object[] args) => LogError(string.Format(format, args));
         public static void LogException(Exception e) => Write("exception", e);
-        public static void LogException(Exception e, Object context) => LogException(e);
-        public static void Assert(bool condition, object message = null) { if (!condition) LogError("Assertion failed " + message); }
-        public static void DrawLine(Vector3 a, Vector3 b, Color c = default, float d = 0) { }
-        public static void DrawRay(Vector3 a, Vector3 b, Color c = default, float d = 0) { }
     }
-
-    public enum RuntimePlatform { WindowsPlayer, OSXPlayer, LinuxPlayer, Android, IPhonePlayer, WindowsEditor, LinuxEditor, OSXEditor, WebGLPlayer }
-    public enum SystemLanguage { English, Unknown }
-    public enum NetworkReachability { NotReachable, ReachableViaCarrierDataNetwork, ReachableViaLocalAreaNetwork }
 
     public static class Application
     {
@@ -46,23 +32,7 @@ namespace UnityEngine
             get => dataPath_;
             set { dataPath_ = value; Directory.CreateDirectory(value); PlayerPrefs.Reload(); }
         }
-        public static string dataPath => persistentDataPath;
-        public static string streamingAssetsPath => Path.Combine(persistentDataPath, "StreamingAssets");
-        public static string temporaryCachePath => Path.GetTempPath();
         public static bool isEditor => false;
-        public static bool isPlaying => true;
-        public static bool isFocused { get; set; } = true;
-        public static bool isMobilePlatform => false;
-        public static bool runInBackground { get; set; }
-        public static RuntimePlatform platform => RuntimePlatform.LinuxPlayer;
-        public static SystemLanguage systemLanguage => SystemLanguage.English;
-        public static NetworkReachability internetReachability => NetworkReachability.ReachableViaLocalAreaNetwork;
-        public static string version => "1.0";
-        public static string productName => "Game";
-        public static string companyName => "Game";
-        public static string identifier => "game";
-        public static string unityVersion => "2021.3";
-        public static int targetFrameRate { get; set; } = -1;
         public static bool hasQuit { get; internal set; }
         public static event Action quitting;
         public static event Func<bool> wantsToQuit;
@@ -111,7 +81,6 @@ namespace UnityEngine
         public static string GetString(string key, string defaultValue = "") => Values.TryGetValue(key, out object v) && v is string s ? s : defaultValue;
         public static bool HasKey(string key) => Values.ContainsKey(key);
         public static void DeleteKey(string key) { Values.Remove(key); Save(); }
-        public static void DeleteAll() { Values.Clear(); Save(); }
         public static void Save()
         {
             if (values == null) return;
@@ -125,34 +94,21 @@ namespace UnityEngine
     {
         public static readonly Dictionary<string, Object> Registered = new Dictionary<string, Object>();
         public static Object Load(string path) => Registered.TryGetValue(path, out Object o) ? o : null;
-        public static T Load<T>(string path) where T : Object => Load(path) as T;
-        public static T[] LoadAll<T>(string path) where T : Object
-            => Registered.Where(p => p.Key.StartsWith(path)).Select(p => p.Value).OfType<T>().ToArray();
-        public static void UnloadUnusedAssets() { }
     }
 
     // ---- attributes ----
     public class PropertyAttribute : Attribute { }
     [AttributeUsage(AttributeTargets.Field)] public sealed class SerializeField : Attribute { }
-    [AttributeUsage(AttributeTargets.Field)] public sealed class SerializeReference : Attribute { }
-    [AttributeUsage(AttributeTargets.Field)] public sealed class HideInInspector : Attribute { }
     public class SpaceAttribute : PropertyAttribute { public SpaceAttribute(float height = 8) { } }
     public class HeaderAttribute : PropertyAttribute { public readonly string header; public HeaderAttribute(string header) => this.header = header; }
-    public class TooltipAttribute : PropertyAttribute { public TooltipAttribute(string tooltip) { } }
     public class RangeAttribute : PropertyAttribute { public readonly float min, max; public RangeAttribute(float min, float max) { this.min = min; this.max = max; } }
-    public class MinAttribute : PropertyAttribute { public MinAttribute(float min) { } }
     public class TextAreaAttribute : PropertyAttribute { public TextAreaAttribute() { } public TextAreaAttribute(int minLines, int maxLines) { } }
-    public class MultilineAttribute : PropertyAttribute { public MultilineAttribute(int lines = 3) { } }
-    public class ColorUsageAttribute : PropertyAttribute { public ColorUsageAttribute(bool showAlpha) { } public ColorUsageAttribute(bool showAlpha, bool hdr) { } }
+    public class ColorUsageAttribute : PropertyAttribute { public ColorUsageAttribute(bool showAlpha, bool hdr) { } }
     public class GradientUsageAttribute : PropertyAttribute { public GradientUsageAttribute(bool hdr) { } }
-    public class DelayedAttribute : PropertyAttribute { }
     public sealed class CreateAssetMenuAttribute : Attribute { public string fileName, menuName; public int order; }
     public sealed class ContextMenu : Attribute { public ContextMenu(string itemName) { } }
     public sealed class ExecuteAlways : Attribute { }
-    public sealed class ExecuteInEditMode : Attribute { }
     public sealed class DisallowMultipleComponent : Attribute { }
-    public sealed class AddComponentMenu : Attribute { public AddComponentMenu(string menu) { } }
-    public sealed class SelectionBaseAttribute : Attribute { }
     public class DefaultExecutionOrder : Attribute { public int order; public DefaultExecutionOrder(int order) => this.order = order; }
     [AttributeUsage(AttributeTargets.Class, AllowMultiple = true)]
     public sealed class RequireComponent : Attribute
@@ -161,12 +117,10 @@ namespace UnityEngine
         public RequireComponent(Type type) => m_Type0 = type;
         public RequireComponent(Type type, Type type2) { m_Type0 = type; m_Type1 = type2; }
     }
-    public enum RuntimeInitializeLoadType { AfterSceneLoad, BeforeSceneLoad, AfterAssembliesLoaded, BeforeSplashScreen, SubsystemRegistration }
     [AttributeUsage(AttributeTargets.Method)]
     public sealed class RuntimeInitializeOnLoadMethodAttribute : Attribute
     {
         public RuntimeInitializeOnLoadMethodAttribute() { }
-        public RuntimeInitializeOnLoadMethodAttribute(RuntimeInitializeLoadType loadType) { }
     }
 }
 
@@ -181,7 +135,6 @@ namespace UnityEngine.Events
     public delegate void UnityAction();
     public delegate void UnityAction<T0>(T0 arg0);
     public delegate void UnityAction<T0, T1>(T0 arg0, T1 arg1);
-    public delegate void UnityAction<T0, T1, T2>(T0 arg0, T1 arg1, T2 arg2);
 
     [Serializable]
     public abstract class UnityEventBase
@@ -195,7 +148,6 @@ namespace UnityEngine.Events
         public void RemoveAllListeners() => listeners.RemoveAll(d => !persistent.Contains(d));
         /// <summary>Host: a listener set in the scene file (a persistent one), e.g. a method of a component.</summary>
         public void AddPersistentListener(Delegate d) { Add(d); persistent.Add(d); }
-        public int GetPersistentEventCount() => listeners.Count;
 
         /// <summary>A clone keeps listeners on objects (remapped into the clone), not runtime lambdas.</summary>
         internal UnityEventBase CloneFor(Dictionary<object, object> map)
@@ -216,7 +168,6 @@ namespace UnityEngine.Events
     [Serializable] public class UnityEvent : UnityEventBase
     {
         public void AddListener(UnityAction a) => Add(a);
-        public void RemoveListener(UnityAction a) => Remove(a);
         public void Invoke() => Call();
     }
     [Serializable] public class UnityEvent<T0> : UnityEventBase
@@ -227,8 +178,6 @@ namespace UnityEngine.Events
     }
     [Serializable] public class UnityEvent<T0, T1> : UnityEventBase
     {
-        public void AddListener(UnityAction<T0, T1> a) => Add(a);
-        public void RemoveListener(UnityAction<T0, T1> a) => Remove(a);
         public void Invoke(T0 a, T1 b) => Call(a, b);
     }
 }
@@ -242,10 +191,6 @@ namespace UnityEngine.SceneManagement
         public int buildIndex { get; internal set; }
         public string name { get; internal set; }
         public string path => "Assets/Scenes/" + name + ".unity";
-        public bool isLoaded => true;
-        public bool IsValid() => buildIndex >= 0;
-        public GameObject[] GetRootGameObjects()
-            => EngineLoop.objects.Where(g => g.transform.parent == null && !g.isAsset && !g.keepOnLoad).ToArray();
         public static bool operator ==(Scene a, Scene b) => a.buildIndex == b.buildIndex;
         public static bool operator !=(Scene a, Scene b) => !(a == b);
         public override bool Equals(object o) => o is Scene s && s == this;
@@ -261,8 +206,6 @@ namespace UnityEngine.SceneManagement
         public static event UnityEngine.Events.UnityAction<Scene, LoadSceneMode> sceneLoaded;
         public static event UnityEngine.Events.UnityAction<Scene> sceneUnloaded;
         public static event UnityEngine.Events.UnityAction<Scene, Scene> activeSceneChanged;
-        public static int sceneCountInBuildSettings => builders.Count;
-        public static int sceneCount => 1;
 
         /// <summary>The host registers the builder of each scene by build index.</summary>
         public static void Register(int buildIndex, string name, Action build) => builders[buildIndex] = (name, build);
@@ -270,15 +213,12 @@ namespace UnityEngine.SceneManagement
         public static Scene GetActiveScene() => active;
         public static void LoadScene(int buildIndex) => LoadScene(buildIndex, LoadSceneMode.Single);
         public static void LoadScene(int buildIndex, LoadSceneMode mode) => next = (buildIndex, new AsyncOperation());
-        public static void LoadScene(string name) => LoadScene(IndexOf(name));
         public static AsyncOperation LoadSceneAsync(int buildIndex, LoadSceneMode mode = LoadSceneMode.Single)
         {
             var op = new AsyncOperation();
             next = (buildIndex, op);
             return op;
         }
-        public static AsyncOperation LoadSceneAsync(string name, LoadSceneMode mode = LoadSceneMode.Single) => LoadSceneAsync(IndexOf(name), mode);
-        static int IndexOf(string name) => builders.FirstOrDefault(b => b.Value.name == name || name.EndsWith("/" + b.Value.name + ".unity")).Key;
 
         /// <summary>Loads the requested scene at the start of the next frame, as the player does.</summary>
         internal static void LoadPending()
@@ -297,7 +237,6 @@ namespace UnityEngine.SceneManagement
             EngineLoop.UnloadScene();
             if (old.buildIndex >= 0) sceneUnloaded?.Invoke(old);
             active = new Scene { buildIndex = buildIndex, name = scene.name };
-            Time.levelLoadTime = Time.time;
             EngineLoop.BeginBatch();
             try { scene.build(); }
             finally { EngineLoop.EndBatch(); }

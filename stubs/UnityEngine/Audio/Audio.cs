@@ -19,9 +19,7 @@ namespace UnityEngine
         public int samples => data.Length / Math.Max(1, channels);
         public float length => samples / (float)frequency;
         public AudioDataLoadState loadState => AudioDataLoadState.Loaded;
-        public bool preloadAudioData => true;
         public bool LoadAudioData() => true;
-        public bool UnloadAudioData() => true;
 
         public static AudioClip Create(string name, int lengthSamples, int channels, int frequency, bool stream)
             => new AudioClip { name = name, channels = channels, frequency = frequency, data = new float[lengthSamples * channels] };
@@ -55,11 +53,7 @@ namespace UnityEngine
         public float volume { get; set; } = 1;
         public float pitch { get; set; } = 1;
         public bool loop { get; set; }
-        public bool mute { get; set; }
         public bool playOnAwake { get; set; } = true;
-        public float panStereo { get; set; }
-        public float spatialBlend { get; set; }
-        public int priority { get; set; } = 128;
         public bool ignoreListenerPause { get; set; }
         public Audio.AudioMixerGroup outputAudioMixerGroup { get; set; }
         public bool isPlaying => playing && !paused;
@@ -75,14 +69,9 @@ namespace UnityEngine
         void OnDestroy() => EngineLoop.PreUpdate -= Tick;
 
         public void Play() { if (clipValue == null) return; playing = true; paused = false; startAt = -1; }
-        public void Play(ulong delay) => Play();
-        public void PlayDelayed(float delay) { Play(); startAt = AudioSettings.dspTime + delay; }
-        public void PlayScheduled(double dspTime) { Play(); startAt = dspTime; }
         public void Pause() { if (playing) paused = true; }
         public void UnPause() => paused = false;
         public void Stop() { playing = false; paused = false; position = 0; }
-        public void PlayOneShot(AudioClip c, float volumeScale = 1) { }
-        public static void PlayClipAtPoint(AudioClip c, Vector3 position, float volume = 1) { }
 
         void Tick()
         {
@@ -138,28 +127,16 @@ namespace UnityEngine
                     }
             }
         }
-
-        public void GetOutputData(float[] samples, int channel)
-        {
-            Array.Clear(samples, 0, samples.Length);
-            if (clipValue == null || !isPlaying) return;
-            var buffer = new float[samples.Length * clipValue.channels];
-            clipValue.GetData(buffer, timeSamples);
-            for (int i = 0; i < samples.Length; i++) samples[i] = buffer[i * clipValue.channels] * volume;
-        }
     }
 
     public class AudioListener : AudioBehaviour
     {
         public static bool pause { get; set; }
-        public static float volume { get; set; } = 1;
     }
 
     public static class AudioSettings
     {
         public static double dspTime => Time.unscaledTimeAsDouble;
-        public static int outputSampleRate => 48000;
-        public static void GetDSPBufferSize(out int bufferLength, out int numBuffers) { bufferLength = 1024; numBuffers = 4; }
     }
 }
 
@@ -181,7 +158,6 @@ namespace UnityEngine.Audio
         }
         public bool SetFloat(string name, float value) { parameters[name] = value; return true; }
         public bool GetFloat(string name, out float value) => parameters.TryGetValue(name, out value);
-        public bool ClearFloat(string name) => parameters.Remove(name);
         public AudioMixerGroup[] FindMatchingGroups(string subPath) => groups.Where(g => g.name.Contains(subPath)).ToArray();
     }
 }

@@ -1,5 +1,5 @@
 // Stand-in for UnityEngine.Texture2D: real pixels; PNG/JPG decode (StbImageSharp) and PNG encode
-// (StbImageWriteSharp); ImageConversion.LoadImage.
+// (StbImageWriteSharp).
 using System;
 using System.IO;
 using StbImageSharp;
@@ -14,15 +14,10 @@ namespace UnityEngine
         Color[] pixels;
         public Texture2D(int width, int height) { Resize(width, height); }
         public Texture2D(int width, int height, TextureFormat format, bool mipChain) : this(width, height) { }
-        public TextureFormat format => TextureFormat.RGBA32;
-        public static Texture2D whiteTexture { get { var t = new Texture2D(1, 1); t.SetPixel(0, 0, Color.white); return t; } }
-        public static Texture2D blackTexture => new Texture2D(1, 1);
 
         void Resize(int w, int h) { base.width = w; base.height = h; pixels = new Color[Math.Max(0, w * h)]; }
-        public bool Reinitialize(int w, int h) { Resize(w, h); return true; }
         public Color GetPixel(int x, int y) => pixels[Mathf.Clamp(y, 0, height - 1) * width + Mathf.Clamp(x, 0, width - 1)];
         public void SetPixel(int x, int y, Color c) { if (x >= 0 && y >= 0 && x < width && y < height) pixels[y * width + x] = c; }
-        public Color[] GetPixels() => (Color[])pixels.Clone();
         public Color[] GetPixels(int x, int y, int blockWidth, int blockHeight)
         {
             var block = new Color[blockWidth * blockHeight];
@@ -34,7 +29,6 @@ namespace UnityEngine
         public Color32[] GetPixels32() => Array.ConvertAll(pixels, c => (Color32)c);
         public void SetPixels32(Color32[] colors) => SetPixels(Array.ConvertAll(colors, c => (Color)c));
         public void Apply() { }
-        public void Apply(bool updateMipmaps, bool makeNoLongerReadable = false) { }
 
         /// <summary>Decodes PNG or JPG bytes (rows stored bottom-up, as Unity does).</summary>
         public bool LoadImage(byte[] data)
@@ -68,10 +62,5 @@ namespace UnityEngine
             new ImageWriter().WritePng(bytes, width, height, StbImageWriteSharp.ColorComponents.RedGreenBlueAlpha, stream);
             return stream.ToArray();
         }
-    }
-
-    public static class ImageConversion
-    {
-        public static bool LoadImage(this Texture2D tex, byte[] data, bool markNonReadable) => tex.LoadImage(data);
     }
 }
