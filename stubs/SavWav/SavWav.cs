@@ -1,7 +1,7 @@
-// Stand-in for the commonly copied SavWav helper: writes an AudioClip as a 16-bit PCM WAV file.
+// Stand-in for the commonly copied SavWav helper: writes an AudioClip as a 16-bit PCM WAV file (NAudio's WaveFileWriter).
 using System;
 using System.IO;
-using System.Text;
+using NAudio.Wave;
 using UnityEngine;
 
 public static class SavWav
@@ -15,19 +15,12 @@ public static class SavWav
         var dir = Path.GetDirectoryName(path);
         if (!string.IsNullOrEmpty(dir)) Directory.CreateDirectory(dir);
 
-        int channels = Math.Max(1, clip.channels), rate = clip.frequency;
+        int channels = Math.Max(1, clip.channels);
         var samples = new float[clip.samples * channels];
         clip.GetData(samples, 0);
-        int dataBytes = samples.Length * 2;
-
-        using (var w = new BinaryWriter(File.Create(path)))
-        {
-            w.Write(Encoding.ASCII.GetBytes("RIFF")); w.Write(36 + dataBytes); w.Write(Encoding.ASCII.GetBytes("WAVE"));
-            w.Write(Encoding.ASCII.GetBytes("fmt ")); w.Write(16); w.Write((short)1); w.Write((short)channels);
-            w.Write(rate); w.Write(rate * channels * 2); w.Write((short)(channels * 2)); w.Write((short)16);
-            w.Write(Encoding.ASCII.GetBytes("data")); w.Write(dataBytes);
-            foreach (var s in samples) w.Write((short)Math.Round(Math.Max(-1f, Math.Min(1f, s)) * short.MaxValue));
-        }
+        short[] pcm = Array.ConvertAll(samples, s => (short)Math.Round(Mathf.Clamp(s, -1, 1) * short.MaxValue));
+        using (var writer = new WaveFileWriter(path, new WaveFormat(clip.frequency, 16, channels)))
+            writer.WriteSamples(pcm, 0, pcm.Length);
         return true;
     }
 }

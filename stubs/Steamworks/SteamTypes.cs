@@ -5,82 +5,43 @@ using UnityEngine;
 
 namespace Steamworks
 {
-    public struct PublishedFileId_t : IEquatable<PublishedFileId_t>
+    // Handles are plain numbers: two are equal when their numbers are (a struct's own Equals does that).
+    public struct PublishedFileId_t
     {
-        public static readonly PublishedFileId_t Invalid = new PublishedFileId_t(0xFFFFFFFFFFFFFFFF);
+        public static readonly PublishedFileId_t Invalid = new PublishedFileId_t(ulong.MaxValue);
         public ulong m_PublishedFileId;
         public PublishedFileId_t(ulong value) { m_PublishedFileId = value; }
         public override string ToString() => m_PublishedFileId.ToString();
-        public override bool Equals(object other) => other is PublishedFileId_t o && Equals(o);
-        public bool Equals(PublishedFileId_t other) => m_PublishedFileId == other.m_PublishedFileId;
-        public override int GetHashCode() => m_PublishedFileId.GetHashCode();
         public static bool operator ==(PublishedFileId_t a, PublishedFileId_t b) => a.m_PublishedFileId == b.m_PublishedFileId;
         public static bool operator !=(PublishedFileId_t a, PublishedFileId_t b) => !(a == b);
     }
 
-    public struct UGCUpdateHandle_t : IEquatable<UGCUpdateHandle_t>
-    {
-        public ulong m_UGCUpdateHandle;
-        public UGCUpdateHandle_t(ulong value) { m_UGCUpdateHandle = value; }
-        public override string ToString() => m_UGCUpdateHandle.ToString();
-        public override bool Equals(object other) => other is UGCUpdateHandle_t o && Equals(o);
-        public bool Equals(UGCUpdateHandle_t other) => m_UGCUpdateHandle == other.m_UGCUpdateHandle;
-        public override int GetHashCode() => m_UGCUpdateHandle.GetHashCode();
-    }
+    public struct UGCUpdateHandle_t { public ulong m_UGCUpdateHandle; public UGCUpdateHandle_t(ulong value) { m_UGCUpdateHandle = value; } }
+    public struct UGCQueryHandle_t { public ulong m_UGCQueryHandle; public UGCQueryHandle_t(ulong value) { m_UGCQueryHandle = value; } }
 
-    public struct UGCQueryHandle_t : IEquatable<UGCQueryHandle_t>
+    public struct UGCHandle_t
     {
-        public ulong m_UGCQueryHandle;
-        public UGCQueryHandle_t(ulong value) { m_UGCQueryHandle = value; }
-        public override string ToString() => m_UGCQueryHandle.ToString();
-        public override bool Equals(object other) => other is UGCQueryHandle_t o && Equals(o);
-        public bool Equals(UGCQueryHandle_t other) => m_UGCQueryHandle == other.m_UGCQueryHandle;
-        public override int GetHashCode() => m_UGCQueryHandle.GetHashCode();
-    }
-
-    public struct UGCHandle_t : IEquatable<UGCHandle_t>
-    {
-        public static readonly UGCHandle_t Invalid = new UGCHandle_t(0xFFFFFFFFFFFFFFFF);
+        public static readonly UGCHandle_t Invalid = new UGCHandle_t(ulong.MaxValue);
         public ulong m_UGCHandle;
         public UGCHandle_t(ulong value) { m_UGCHandle = value; }
-        public override string ToString() => m_UGCHandle.ToString();
-        public override bool Equals(object other) => other is UGCHandle_t o && Equals(o);
-        public bool Equals(UGCHandle_t other) => m_UGCHandle == other.m_UGCHandle;
-        public override int GetHashCode() => m_UGCHandle.GetHashCode();
     }
 
-    public struct SteamAPICall_t : IEquatable<SteamAPICall_t>
+    public struct SteamAPICall_t
     {
-        public static readonly SteamAPICall_t Invalid = new SteamAPICall_t(0x0);
+        public static readonly SteamAPICall_t Invalid = new SteamAPICall_t(0);
         public ulong m_SteamAPICall;
         public SteamAPICall_t(ulong value) { m_SteamAPICall = value; }
-        public override string ToString() => m_SteamAPICall.ToString();
-        public override bool Equals(object other) => other is SteamAPICall_t o && Equals(o);
-        public bool Equals(SteamAPICall_t other) => m_SteamAPICall == other.m_SteamAPICall;
-        public override int GetHashCode() => m_SteamAPICall.GetHashCode();
         public static bool operator ==(SteamAPICall_t a, SteamAPICall_t b) => a.m_SteamAPICall == b.m_SteamAPICall;
         public static bool operator !=(SteamAPICall_t a, SteamAPICall_t b) => !(a == b);
     }
 
-    public struct AppId_t : IEquatable<AppId_t>
-    {
-        public uint m_AppId;
-        public AppId_t(uint value) { m_AppId = value; }
-        public override string ToString() => m_AppId.ToString();
-        public override bool Equals(object other) => other is AppId_t o && Equals(o);
-        public bool Equals(AppId_t other) => m_AppId == other.m_AppId;
-        public override int GetHashCode() => m_AppId.GetHashCode();
-    }
+    public struct AppId_t { public uint m_AppId; public AppId_t(uint value) { m_AppId = value; } }
 
-    public struct CSteamID : IEquatable<CSteamID>
+    public struct CSteamID
     {
         public static readonly CSteamID Nil = new CSteamID();
         public ulong m_SteamID;
         public CSteamID(ulong id) { m_SteamID = id; }
-        public override string ToString() => m_SteamID.ToString();
-        public override bool Equals(object other) => other is CSteamID o && Equals(o);
-        public bool Equals(CSteamID other) => m_SteamID == other.m_SteamID;
-        public override int GetHashCode() => m_SteamID.GetHashCode();
     }
 
     public enum EResult

@@ -1,9 +1,10 @@
 // Stand-in for Unity's audio: AudioClip holds real samples; AudioSource plays nothing aloud but keeps
 // real time (time, isPlaying, pitch, pause) from the player loop; AudioSettings.dspTime advances with
-// it; GetSpectrumData analyses the clip's samples at the current time. Mixer parameters are kept.
+// it; GetSpectrumData analyses the clip's samples at the current time (NAudio's FFT). Mixer parameters are kept.
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using NAudio.Dsp;
 
 namespace UnityEngine
 {
@@ -86,45 +87,34 @@ namespace UnityEngine
             }
         }
 
-        /// <summary>The magnitude spectrum (FFT over a Hann window) of the clip around the current time.</summary>
+        /// <summary>The magnitude spectrum of the clip around the current time: 2 x samples.Length frames of the channel,
+        /// shaped by the window asked for, through NAudio's FFT (which scales by 1/n); the first samples.Length bins, times the volume.</summary>
         public void GetSpectrumData(float[] samples, int channel, FFTWindow window)
         {
             int n = samples.Length * 2;
             Array.Clear(samples, 0, samples.Length);
-            if (clipValue == null || !isPlaying || (n & (n - 1)) != 0) return;
+            if (clipValue == null || !isPlaying || n == 0 || (n & (n - 1)) != 0) return;
             int ch = clipValue.channels;
             var buffer = new float[n * ch];
             clipValue.GetData(buffer, Math.Max(0, timeSamples - n / 2));
-            var re = new double[n];
-            var im = new double[n];
-            for (int i = 0; i < n; i++)
-                re[i] = buffer[i * ch + Math.Min(channel, ch - 1)] * (0.5 - 0.5 * Math.Cos(2 * Math.PI * i / (n - 1)));
-            Fft(re, im);
-            for (int k = 0; k < samples.Length; k++) samples[k] = (float)(Math.Sqrt(re[k] * re[k] + im[k] * im[k]) / n * volume);
+            var frames = new Complex[n];
+            for (int i = 0; i < n; i++) frames[i].X = (float)(buffer[i * ch + Math.Min(channel, ch - 1)] * Weight(window, i, n));
+            FastFourierTransform.FFT(true, System.Numerics.BitOperations.Log2((uint)n), frames);
+            for (int k = 0; k < samples.Length; k++) samples[k] = (float)Math.Sqrt(frames[k].X * frames[k].X + frames[k].Y * frames[k].Y) * volume;
         }
 
-        static void Fft(double[] re, double[] im)
+        /// <summary>The weight of frame i of n under the window.</summary>
+        static double Weight(FFTWindow window, int i, int n)
         {
-            int n = re.Length;
-            for (int i = 1, j = 0; i < n; i++)
+            double phase = 2 * Math.PI * i / (n - 1);
+            switch (window)
             {
-                int bit = n >> 1;
-                for (; (j & bit) != 0; bit >>= 1) j ^= bit;
-                j ^= bit;
-                if (i < j) { (re[i], re[j]) = (re[j], re[i]); (im[i], im[j]) = (im[j], im[i]); }
-            }
-            for (int len = 2; len <= n; len <<= 1)
-            {
-                double angle = -2 * Math.PI / len;
-                for (int i = 0; i < n; i += len)
-                    for (int k = 0; k < len / 2; k++)
-                    {
-                        double wr = Math.Cos(angle * k), wi = Math.Sin(angle * k);
-                        int a = i + k, b = i + k + len / 2;
-                        double xr = re[b] * wr - im[b] * wi, xi = re[b] * wi + im[b] * wr;
-                        re[b] = re[a] - xr; im[b] = im[a] - xi;
-                        re[a] += xr; im[a] += xi;
-                    }
+                case FFTWindow.Triangle: return 1 - Math.Abs(2.0 * i / (n - 1) - 1);
+                case FFTWindow.Hamming: return FastFourierTransform.HammingWindow(i, n);
+                case FFTWindow.Hanning: return FastFourierTransform.HannWindow(i, n);
+                case FFTWindow.Blackman: return 0.42 - 0.5 * Math.Cos(phase) + 0.08 * Math.Cos(2 * phase);
+                case FFTWindow.BlackmanHarris: return FastFourierTransform.BlackmannHarrisWindow(i, n);
+                default: return 1;
             }
         }
     }
