@@ -20,13 +20,7 @@ namespace Discord
     {
         readonly ActivityManager activityManager;
         internal readonly List<Action> callbacks = new List<Action>();
-        public long ClientId { get; }
-
-        public Discord(long clientId, ulong flags)
-        {
-            ClientId = clientId;
-            activityManager = new ActivityManager(this);
-        }
+        public Discord(long clientId, ulong flags) => activityManager = new ActivityManager(this);
 
         public ActivityManager GetActivityManager() => activityManager;
 

@@ -12,7 +12,6 @@ namespace GameJolt.API.Objects
         public int Value { get; set; }
         public string Text { get; set; }
         public string Extra { get; set; }
-        public string Time { get; set; }
         public string UserName { get; set; }
         public string GuestName { get; set; }
         public string PlayerName => string.IsNullOrEmpty(UserName) ? GuestName : UserName;
@@ -53,7 +52,6 @@ namespace GameJolt.API
         {
             if (score == null || string.IsNullOrEmpty(score.PlayerName)) { NextFrame.Post(() => callback?.Invoke(false)); return; }
             score.Extra = extra ?? score.Extra ?? "";
-            score.Time = "just now";
             List<Entry> list = Table(table);
             Entry old = list.FirstOrDefault(e => string.Equals(e.score.PlayerName, score.PlayerName, StringComparison.OrdinalIgnoreCase));
             if (old == null) list.Add(new Entry { score = score, order = ++added });

@@ -28,7 +28,7 @@ public class LTDescr
 
     internal int idValue;
     public int uniqueId => idValue;
-    public float time, passed, delay, ratioPassed, overshoot = 1, period = 0.3f;
+    public float time, passed, delay, ratioPassed;
     public Vector3 from, to;
     public bool hasInitiliazed, useEstimatedTime, useManualTime;
     public LeanTweenType tweenType = LeanTweenType.linear;
@@ -144,78 +144,27 @@ public class LTDescr
         onComplete?.Invoke();
     }
 
-    // ---- easing (Robert Penner's equations, on the ratio 0..1) ----
+    // ---- easing: the curves that the game and its maps name; any other type runs linearly ----
     float Ease(float t)
     {
         switch (tweenType)
         {
             case LeanTweenType.easeInQuad: return t * t;
-            case LeanTweenType.easeOutQuad: return -t * (t - 2);
-            case LeanTweenType.easeInOutQuad: return t < 0.5f ? 2 * t * t : -1 + (4 - 2 * t) * t;
-            case LeanTweenType.easeInCubic: return t * t * t;
-            case LeanTweenType.easeOutCubic: { float u = t - 1; return u * u * u + 1; }
-            case LeanTweenType.easeInOutCubic: return t < 0.5f ? 4 * t * t * t : 1 + 4 * Cube(t - 1);
-            case LeanTweenType.easeInQuart: return t * t * t * t;
-            case LeanTweenType.easeOutQuart: { float u = t - 1; return 1 - u * u * u * u; }
-            case LeanTweenType.easeInOutQuart: { if (t < 0.5f) return 8 * t * t * t * t; float u = t - 1; return 1 - 8 * u * u * u * u; }
-            case LeanTweenType.easeInQuint: return t * t * t * t * t;
-            case LeanTweenType.easeOutQuint: { float u = t - 1; return u * u * u * u * u + 1; }
-            case LeanTweenType.easeInOutQuint: { if (t < 0.5f) return 16 * t * t * t * t * t; float u = t - 1; return 1 + 16 * u * u * u * u * u; }
-            case LeanTweenType.easeInSine: return 1 - Mathf.Cos(t * Mathf.PI / 2);
-            case LeanTweenType.easeOutSine: return Mathf.Sin(t * Mathf.PI / 2);
-            case LeanTweenType.easeInOutSine: return -0.5f * (Mathf.Cos(Mathf.PI * t) - 1);
-            case LeanTweenType.easeInExpo: return t <= 0 ? 0 : Mathf.Pow(2, 10 * (t - 1));
-            case LeanTweenType.easeOutExpo: return t >= 1 ? 1 : 1 - Mathf.Pow(2, -10 * t);
-            case LeanTweenType.easeInOutExpo:
-                if (t <= 0) return 0;
-                if (t >= 1) return 1;
-                return t < 0.5f ? 0.5f * Mathf.Pow(2, 20 * t - 10) : 1 - 0.5f * Mathf.Pow(2, -20 * t + 10);
-            case LeanTweenType.easeInCirc: return 1 - Mathf.Sqrt(Math.Max(0, 1 - t * t));
-            case LeanTweenType.easeOutCirc: { float u = t - 1; return Mathf.Sqrt(Math.Max(0, 1 - u * u)); }
-            case LeanTweenType.easeInOutCirc:
-                return t < 0.5f ? 0.5f * (1 - Mathf.Sqrt(Math.Max(0, 1 - 4 * t * t))) : 0.5f * (Mathf.Sqrt(Math.Max(0, 1 - Sq(2 * t - 2))) + 1);
-            case LeanTweenType.easeInBounce: return 1 - Bounce(1 - t);
-            case LeanTweenType.easeOutBounce: return Bounce(t);
-            case LeanTweenType.easeInOutBounce: return t < 0.5f ? 0.5f * (1 - Bounce(1 - 2 * t)) : 0.5f * Bounce(2 * t - 1) + 0.5f;
-            case LeanTweenType.easeInBack: { float s = 1.70158f * overshoot; return t * t * ((s + 1) * t - s); }
-            case LeanTweenType.easeOutBack: { float s = 1.70158f * overshoot, u = t - 1; return u * u * ((s + 1) * u + s) + 1; }
-            case LeanTweenType.easeInOutBack:
+            case LeanTweenType.easeOutQuad: return 1 - (1 - t) * (1 - t);
+            case LeanTweenType.easeInQuart: return Pow4(t);
+            case LeanTweenType.easeOutQuart: return 1 - Pow4(1 - t);
+            case LeanTweenType.easeInOutQuart: return t < 0.5f ? 8 * Pow4(t) : 1 - 8 * Pow4(1 - t);
+            case LeanTweenType.easeOutBack:
             {
-                float s = 1.70158f * overshoot * 1.525f;
-                if (t < 0.5f) { float u = 2 * t; return 0.5f * u * u * ((s + 1) * u - s); }
-                float w = 2 * t - 2; return 0.5f * (w * w * ((s + 1) * w + s) + 2);
-            }
-            case LeanTweenType.easeInElastic:
-                if (t <= 0 || t >= 1) return t <= 0 ? 0 : 1;
-                return -Mathf.Pow(2, 10 * (t - 1)) * Mathf.Sin((t - 1 - period / 4) * (2 * Mathf.PI) / period) * overshoot;
-            case LeanTweenType.easeOutElastic:
-                if (t <= 0 || t >= 1) return t <= 0 ? 0 : 1;
-                return Mathf.Pow(2, -10 * t) * Mathf.Sin((t - period / 4) * (2 * Mathf.PI) / period) * overshoot + 1;
-            case LeanTweenType.easeInOutElastic:
-            {
-                if (t <= 0 || t >= 1) return t <= 0 ? 0 : 1;
-                float p = period * 1.5f, u = 2 * t - 1;
-                if (u < 0) return -0.5f * Mathf.Pow(2, 10 * u) * Mathf.Sin((u - p / 4) * (2 * Mathf.PI) / p) * overshoot;
-                return Mathf.Pow(2, -10 * u) * Mathf.Sin((u - p / 4) * (2 * Mathf.PI) / p) * 0.5f * overshoot + 1;
-            }
-            case LeanTweenType.easeSpring:
-            {
-                float u = Mathf.Clamp01(t);
-                return (Mathf.Sin(u * Mathf.PI * (0.2f + 2.5f * u * u * u)) * Mathf.Pow(1 - u, 2.2f) + u) * (1 + 1.2f * (1 - u));
+                const float overshoot = 1.70158f; // goes about 10% past the end before settling
+                float u = t - 1;
+                return 1 + u * u * ((overshoot + 1) * u + overshoot);
             }
             default: return t;
         }
     }
 
-    static float Sq(float x) => x * x;
-    static float Cube(float x) => x * x * x;
-    static float Bounce(float t)
-    {
-        if (t < 1 / 2.75f) return 7.5625f * t * t;
-        if (t < 2 / 2.75f) { t -= 1.5f / 2.75f; return 7.5625f * t * t + 0.75f; }
-        if (t < 2.5f / 2.75f) { t -= 2.25f / 2.75f; return 7.5625f * t * t + 0.9375f; }
-        t -= 2.625f / 2.75f; return 7.5625f * t * t + 0.984375f;
-    }
+    static float Pow4(float x) => x * x * x * x;
 }
 
 /// <summary>A Catmull-Rom path; the first and last points only shape the ends.</summary>

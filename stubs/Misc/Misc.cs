@@ -29,9 +29,7 @@ namespace UnityEngine.Audio
 {
     public class AudioMixerSnapshot : Object
     {
-        /// <summary>For the host and tests: the snapshot last transitioned to, and over how many seconds.</summary>
-        public static AudioMixerSnapshot Current { get; private set; }
-        public static float LastTransitionTime { get; private set; }
-        public void TransitionTo(float timeToReach) { Current = this; LastTransitionTime = timeToReach; }
+        /// <summary>Nothing is heard, so there is nothing to blend to.</summary>
+        public void TransitionTo(float timeToReach) { }
     }
 }

@@ -49,10 +49,7 @@ namespace UnityEngine
 
 namespace UnityEngine.Networking
 {
-    public class UnityWebRequestAsyncOperation : AsyncOperation
-    {
-        public UnityWebRequest webRequest { get; internal set; }
-    }
+    public class UnityWebRequestAsyncOperation : AsyncOperation { }
 
     public class UnityWebRequest : IDisposable
     {
@@ -67,7 +64,6 @@ namespace UnityEngine.Networking
         static readonly HttpClient http = new HttpClient(new HttpClientHandler { AllowAutoRedirect = true }) { Timeout = Timeout.InfiniteTimeSpan };
 
         readonly Dictionary<string, string> requestHeaders = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
-        Dictionary<string, string> responseHeaders = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
         UnityWebRequestAsyncOperation operation;
         CancellationTokenSource cancel;
 
@@ -80,9 +76,7 @@ namespace UnityEngine.Networking
         public int timeout { get; set; }
         public Result result { get; private set; } = Result.InProgress;
         public string error { get; private set; }
-        public long responseCode { get; private set; }
         public bool isDone { get; private set; }
-        public ulong downloadedBytes { get; private set; }
 
         public UnityWebRequest() { }
         public UnityWebRequest(string url, string method, DownloadHandler downloadHandler, UploadHandler uploadHandler)
@@ -106,7 +100,7 @@ namespace UnityEngine.Networking
         public UnityWebRequestAsyncOperation SendWebRequest()
         {
             if (operation != null) throw new InvalidOperationException("UnityWebRequest has already been sent; its instance cannot be reused.");
-            operation = new UnityWebRequestAsyncOperation { webRequest = this };
+            operation = new UnityWebRequestAsyncOperation();
             string target = url ?? "";
             bool isHttp = target.StartsWith("http://", StringComparison.OrdinalIgnoreCase) || target.StartsWith("https://", StringComparison.OrdinalIgnoreCase);
             if (!isHttp)
@@ -129,12 +123,11 @@ namespace UnityEngine.Networking
                 message.Headers.TryAddWithoutValidation(h.Key, h.Value);
             cancel = timeout > 0 ? new CancellationTokenSource(TimeSpan.FromSeconds(timeout)) : new CancellationTokenSource();
             CancellationToken token = cancel.Token;
-            Task<(int code, Dictionary<string, string> headers, byte[] data)> task = Task.Run(async () =>
+            Task<(int code, byte[] data)> task = Task.Run(async () =>
             {
                 using HttpResponseMessage response = await http.SendAsync(message, token);
-                var headers = response.Headers.Concat(response.Content.Headers).ToDictionary(h => h.Key, h => string.Join(", ", h.Value), StringComparer.OrdinalIgnoreCase);
                 byte[] data = await response.Content.ReadAsByteArrayAsync(token);
-                return ((int)response.StatusCode, headers, data);
+                return ((int)response.StatusCode, data);
             });
             NextFrame.Poll(() =>
             {
@@ -142,11 +135,10 @@ namespace UnityEngine.Networking
                 if (!task.IsCompleted) return false;
                 if (task.Status == TaskStatus.RanToCompletion)
                 {
-                    var (code, headers, data) = task.Result;
-                    responseHeaders = headers;
-                    Finish(code, data, code >= 400 ? $"HTTP/1.1 {code} {ReasonPhrase(code)}" : null);
+                    var (code, data) = task.Result;
+                    Finish(data, code >= 400 ? $"HTTP/1.1 {code} {ReasonPhrase(code)}" : null);
                 }
-                else Finish(0, null, ConnectionMessage(task.Exception?.GetBaseException(), token.IsCancellationRequested));
+                else Finish(null, ConnectionMessage(task.Exception?.GetBaseException(), token.IsCancellationRequested));
                 return true;
             });
             return operation;
@@ -172,17 +164,15 @@ namespace UnityEngine.Networking
         void FinishFile(string path)
         {
             if (isDone) return;
-            if (!File.Exists(path)) { Finish(0, null, "Cannot connect to destination host"); return; }
+            if (!File.Exists(path)) { Finish(null, "Cannot connect to destination host"); return; }
             byte[] data;
             try { data = File.ReadAllBytes(path); }
-            catch (Exception) { Finish(0, null, "Cannot connect to destination host"); return; }
-            Finish(200, data, null);
+            catch (Exception) { Finish(null, "Cannot connect to destination host"); return; }
+            Finish(data, null);
         }
 
-        void Finish(long code, byte[] data, string failure)
+        void Finish(byte[] data, string failure)
         {
-            responseCode = code;
-            downloadedBytes = (ulong)(data?.Length ?? 0);
             if (failure != null && data == null) { result = Result.ConnectionError; error = failure; }
             else
             {
@@ -199,7 +189,6 @@ namespace UnityEngine.Networking
         {
             if (isDone || operation == null) return;
             cancel?.Cancel();
-            responseCode = 0;
             result = Result.ConnectionError;
             error = "Request aborted";
             isDone = true;
@@ -216,16 +205,12 @@ namespace UnityEngine.Networking
 
     public abstract class DownloadHandler : IDisposable
     {
-        byte[] bytes;
-        public bool isDone { get; private set; }
         public string error { get; private set; }
 
         /// <summary>Takes the downloaded bytes on the main thread; returns an error text when they cannot be processed.</summary>
         internal string Receive(byte[] received, string url)
         {
-            bytes = received;
             error = Process(received, url);
-            isDone = true;
             return error;
         }
 

@@ -1,5 +1,5 @@
 // Stand-in for the OsuParsers library: a small reader of the .osu beatmap text format
-// ([General], [Metadata], [Difficulty], [TimingPoints], [HitObjects]; other sections are ignored).
+// ([Metadata] names, the slider multiplier of [Difficulty], [TimingPoints], [HitObjects]: what the converter reads).
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -10,23 +10,14 @@ using OsuParsers.Beatmaps.Objects;
 
 namespace OsuParsers.Beatmaps.Sections
 {
-    public class BeatmapGeneralSection
-    {
-        public string AudioFilename;
-        public int AudioLeadIn, PreviewTime, Mode;
-    }
-
     public class BeatmapMetadataSection
     {
-        public string Title = "", TitleUnicode = "", Artist = "", ArtistUnicode = "", Creator = "", Version = "", Source = "";
-        public string[] Tags = new string[0];
-        public int BeatmapID, BeatmapSetID;
+        public string Title = "", Artist = "", Creator = "", Version = "";
     }
 
     public class BeatmapDifficultySection
     {
-        public float HPDrainRate = 5, CircleSize = 5, OverallDifficulty = 5, ApproachRate = 5;
-        public double SliderMultiplier = 1.4, SliderTickRate = 1;
+        public double SliderMultiplier = 1.4;
     }
 }
 
@@ -37,25 +28,19 @@ namespace OsuParsers.Beatmaps.Objects
         public int Offset;
         /// <summary>Ms per beat; negative on inherited points, where -100/BeatLength is the slider velocity multiplier.</summary>
         public double BeatLength;
-        public int Meter = 4;
         public bool Inherited;
-        public bool KiaiMode;
     }
 
     public class HitObject
     {
-        public System.Numerics.Vector2 Position;
         public int StartTime, EndTime;
         public bool IsNewCombo;
-        public int ComboOffset;
     }
 
     public class HitCircle : HitObject { }
 
     public class Slider : HitObject
     {
-        public char CurveType = 'B';
-        public List<System.Numerics.Vector2> SliderPoints = new List<System.Numerics.Vector2>();
         public int Repeats = 1;
         public double PixelLength;
     }
@@ -67,8 +52,6 @@ namespace OsuParsers.Beatmaps
 {
     public class Beatmap
     {
-        public int Version = 14;
-        public Sections.BeatmapGeneralSection GeneralSection = new Sections.BeatmapGeneralSection();
         public Sections.BeatmapMetadataSection MetadataSection = new Sections.BeatmapMetadataSection();
         public Sections.BeatmapDifficultySection DifficultySection = new Sections.BeatmapDifficultySection();
         public List<TimingPoint> TimingPoints = new List<TimingPoint>();
@@ -94,15 +77,10 @@ namespace OsuParsers.Decoders
             {
                 var line = raw.Trim();
                 if (line.Length == 0 || line.StartsWith("//")) continue;
-                if (line.StartsWith("osu file format v"))
-                {
-                    int.TryParse(line.Substring(17), NumberStyles.Integer, Inv, out map.Version);
-                    continue;
-                }
                 if (line.StartsWith("[") && line.EndsWith("]")) { section = line.Substring(1, line.Length - 2); continue; }
                 switch (section)
                 {
-                    case "General": case "Metadata": case "Difficulty":
+                    case "Metadata": case "Difficulty":
                         int colon = line.IndexOf(':');
                         if (colon > 0) KeyValue(map, line.Substring(0, colon).Trim(), line.Substring(colon + 1).Trim());
                         break;
@@ -115,29 +93,14 @@ namespace OsuParsers.Decoders
 
         static void KeyValue(Beatmap map, string key, string v)
         {
-            var g = map.GeneralSection; var m = map.MetadataSection; var d = map.DifficultySection;
+            var m = map.MetadataSection;
             switch (key)
             {
-                case "AudioFilename": g.AudioFilename = v; break;
-                case "AudioLeadIn": g.AudioLeadIn = I(v); break;
-                case "PreviewTime": g.PreviewTime = I(v); break;
-                case "Mode": g.Mode = I(v); break;
                 case "Title": m.Title = v; break;
-                case "TitleUnicode": m.TitleUnicode = v; break;
                 case "Artist": m.Artist = v; break;
-                case "ArtistUnicode": m.ArtistUnicode = v; break;
                 case "Creator": m.Creator = v; break;
                 case "Version": m.Version = v; break;
-                case "Source": m.Source = v; break;
-                case "Tags": m.Tags = v.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries); break;
-                case "BeatmapID": m.BeatmapID = I(v); break;
-                case "BeatmapSetID": m.BeatmapSetID = I(v); break;
-                case "HPDrainRate": d.HPDrainRate = (float)D(v); break;
-                case "CircleSize": d.CircleSize = (float)D(v); break;
-                case "OverallDifficulty": d.OverallDifficulty = (float)D(v); break;
-                case "ApproachRate": d.ApproachRate = (float)D(v); break;
-                case "SliderMultiplier": d.SliderMultiplier = D(v); break;
-                case "SliderTickRate": d.SliderTickRate = D(v); break;
+                case "SliderMultiplier": map.DifficultySection.SliderMultiplier = D(v); break;
             }
         }
 
@@ -146,9 +109,7 @@ namespace OsuParsers.Decoders
         {
             var f = line.Split(',');
             var tp = new TimingPoint { Offset = I(f[0]), BeatLength = D(f[1]) };
-            if (f.Length > 2) tp.Meter = I(f[2]);
             tp.Inherited = f.Length > 6 ? f[6].Trim() == "0" : tp.BeatLength < 0;
-            if (f.Length > 7) tp.KiaiMode = (I(f[7]) & 1) != 0;
             return tp;
         }
 
@@ -160,26 +121,14 @@ namespace OsuParsers.Decoders
             HitObject h;
             if ((type & 2) != 0)
             {
-                var s = new Slider();
-                var curve = f[5].Split('|');
-                s.CurveType = curve[0].Length > 0 ? curve[0][0] : 'B';
-                foreach (var p in curve.Skip(1))
-                {
-                    var xy = p.Split(':');
-                    s.SliderPoints.Add(new System.Numerics.Vector2((float)D(xy[0]), (float)D(xy[1])));
-                }
-                s.Repeats = I(f[6]);
-                s.PixelLength = D(f[7]);
-                h = s;
+                h = new Slider { Repeats = I(f[6]), PixelLength = D(f[7]) };
             }
             else if ((type & 8) != 0) h = new Spinner();
             else if ((type & 128) != 0) h = new HitObject();
             else h = new HitCircle();
 
-            h.Position = new System.Numerics.Vector2((float)D(f[0]), (float)D(f[1]));
             h.StartTime = h.EndTime = I(f[2]);
             h.IsNewCombo = (type & 4) != 0;
-            h.ComboOffset = (type >> 4) & 7;
             if (h is Slider sl) sl.EndTime = sl.StartTime + (int)Math.Round(SliderDuration(map, sl));
             else if (h is Spinner) h.EndTime = I(f[5]);
             else if ((type & 128) != 0) h.EndTime = I(f[5].Split(':')[0]);

@@ -7,8 +7,6 @@ namespace Shapes
     /// <summary>What Draw.Command returns; disposing it ends the command.</summary>
     public class DrawCommand : IDisposable
     {
-        public readonly Camera cam;
-        internal DrawCommand(Camera cam) => this.cam = cam;
         public void Dispose() => Draw.commandDepth = Math.Max(0, Draw.commandDepth - 1);
     }
 
@@ -50,7 +48,7 @@ namespace Shapes
         public static DrawCommand Command(Camera cam)
         {
             commandDepth++;
-            return new DrawCommand(cam);
+            return new DrawCommand();
         }
         /// <summary>The real second parameter is UnityEngine.Rendering.Universal.RenderPassEvent; any enum is taken so Shapes doesn't depend on the URP stand-in.</summary>
         public static DrawCommand Command<TEvent>(Camera cam, TEvent cameraEvent) where TEvent : struct, Enum => Command(cam);

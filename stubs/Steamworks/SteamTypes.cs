@@ -91,7 +91,6 @@ namespace Steamworks
     {
         public EResult m_eResult;
         public bool m_bUserNeedsToAcceptWorkshopLegalAgreement;
-        public PublishedFileId_t m_nPublishedFileId;
     }
 
     public struct DeleteItemResult_t
@@ -100,57 +99,20 @@ namespace Steamworks
         public PublishedFileId_t m_nPublishedFileId;
     }
 
-    public struct SteamUGCQueryCompleted_t
-    {
-        public UGCQueryHandle_t m_handle;
-        public EResult m_eResult;
-        public uint m_unNumResultsReturned;
-        public uint m_unTotalMatchingResults;
-    }
-
-    public struct RemoteStorageUnsubscribePublishedFileResult_t
-    {
-        public EResult m_eResult;
-        public PublishedFileId_t m_nPublishedFileId;
-    }
-
-    public struct RemoteStorageDownloadUGCResult_t
-    {
-        public EResult m_eResult;
-        public UGCHandle_t m_hFile;
-        public AppId_t m_nAppID;
-        public int m_nSizeInBytes;
-        public string m_pchFileName;
-        public ulong m_ulSteamIDOwner;
-    }
-
-    public struct RemoteStoragePublishedFileUnsubscribed_t
-    {
-        public PublishedFileId_t m_nPublishedFileId;
-        public AppId_t m_nAppID;
-    }
+    // The game only waits for these results and notices, it reads none of their fields.
+    public struct SteamUGCQueryCompleted_t { }
+    public struct RemoteStorageUnsubscribePublishedFileResult_t { }
+    public struct RemoteStorageDownloadUGCResult_t { }
+    public struct RemoteStoragePublishedFileUnsubscribed_t { }
 
     public struct SteamUGCDetails_t
     {
-        public PublishedFileId_t m_nPublishedFileId;
-        public EResult m_eResult;
-        public EWorkshopFileType m_eFileType;
-        public AppId_t m_nCreatorAppID;
-        public AppId_t m_nConsumerAppID;
-        public string m_rgchTitle;
         public string m_rgchDescription;
         public ulong m_ulSteamIDOwner;
-        public uint m_rtimeCreated;
-        public uint m_rtimeUpdated;
-        public ERemoteStoragePublishedFileVisibility m_eVisibility;
-        public bool m_bAcceptedForUse;
         public string m_rgchTags;
-        public UGCHandle_t m_hFile;
         public UGCHandle_t m_hPreviewFile;
-        public string m_pchFileName;
         public int m_nFileSize;
         public int m_nPreviewFileSize;
-        public string m_rgchURL;
     }
 
     /// <summary>Pending call results: each completes at the start of the frame after the call.</summary>

@@ -223,7 +223,7 @@ namespace Steamworks
                 item.updated = WorkshopStore.Now;
                 WorkshopStore.Save();
             }
-            u.submitted = SteamCalls.Start(new SubmitItemUpdateResult_t { m_eResult = result, m_nPublishedFileId = id });
+            u.submitted = SteamCalls.Start(new SubmitItemUpdateResult_t { m_eResult = result });
             return u.submitted;
         }
 
@@ -256,12 +256,9 @@ namespace Steamworks
             {
                 item.subscribed = false;
                 WorkshopStore.Save();
-                Callback<RemoteStoragePublishedFileUnsubscribed_t>.Raise(new RemoteStoragePublishedFileUnsubscribed_t { m_nPublishedFileId = nPublishedFileID, m_nAppID = new AppId_t(item.appId) });
+                Callback<RemoteStoragePublishedFileUnsubscribed_t>.Raise(new RemoteStoragePublishedFileUnsubscribed_t());
             }
-            return SteamCalls.Start(new RemoteStorageUnsubscribePublishedFileResult_t
-            {
-                m_eResult = item == null ? EResult.k_EResultFileNotFound : EResult.k_EResultOK, m_nPublishedFileId = nPublishedFileID
-            });
+            return SteamCalls.Start(new RemoteStorageUnsubscribePublishedFileResult_t());
         }
 
         static IEnumerable<WorkshopItem> Subscribed => WorkshopStore.Items.Values.Where(i => i.subscribed).OrderBy(i => i.id);
@@ -313,11 +310,7 @@ namespace Steamworks
         {
             SteamAPI.Check();
             if (!queries.TryGetValue(handle.m_UGCQueryHandle, out Query q)) return SteamAPICall_t.Invalid;
-            return SteamCalls.Start(new SteamUGCQueryCompleted_t
-            {
-                m_handle = handle, m_eResult = EResult.k_EResultOK,
-                m_unNumResultsReturned = (uint)q.ids.Length, m_unTotalMatchingResults = (uint)q.ids.Length,
-            });
+            return SteamCalls.Start(new SteamUGCQueryCompleted_t());
         }
 
         public static bool GetQueryUGCResult(UGCQueryHandle_t handle, uint index, out SteamUGCDetails_t pDetails)
@@ -334,30 +327,17 @@ namespace Steamworks
         static SteamUGCDetails_t Details(PublishedFileId_t id, bool longDescription)
         {
             WorkshopItem item = WorkshopStore.Get(id);
-            if (item == null) return new SteamUGCDetails_t { m_nPublishedFileId = id, m_eResult = EResult.k_EResultFileNotFound, m_rgchTitle = "", m_rgchDescription = "", m_rgchTags = "" };
+            if (item == null) return new SteamUGCDetails_t { m_rgchDescription = "", m_rgchTags = "" };
             string preview = WorkshopStore.PreviewPath(item);
             bool hasPreview = preview != null && File.Exists(preview);
             return new SteamUGCDetails_t
             {
-                m_nPublishedFileId = id,
-                m_eResult = EResult.k_EResultOK,
-                m_eFileType = EWorkshopFileType.k_EWorkshopFileTypeCommunity,
-                m_nCreatorAppID = new AppId_t(item.appId),
-                m_nConsumerAppID = new AppId_t(item.appId),
-                m_rgchTitle = item.title,
                 m_rgchDescription = longDescription || item.description.Length <= 255 ? item.description : item.description.Substring(0, 255),
                 m_ulSteamIDOwner = item.owner,
-                m_rtimeCreated = item.created,
-                m_rtimeUpdated = item.updated,
-                m_eVisibility = item.visibility,
-                m_bAcceptedForUse = true,
                 m_rgchTags = item.tags,
-                m_hFile = UGCHandle_t.Invalid,
                 m_hPreviewFile = hasPreview ? new UGCHandle_t(item.id) : UGCHandle_t.Invalid,
-                m_pchFileName = "",
                 m_nFileSize = (int)WorkshopStore.FolderSize(WorkshopStore.ContentFolder(item.id)),
                 m_nPreviewFileSize = hasPreview ? (int)new FileInfo(preview).Length : 0,
-                m_rgchURL = "",
             };
         }
     }
@@ -377,11 +357,7 @@ namespace Steamworks
             SteamAPI.Check();
             string path = PreviewFile(hContent);
             if (path == null) return SteamAPICall_t.Invalid;
-            return SteamCalls.Start(new RemoteStorageDownloadUGCResult_t
-            {
-                m_eResult = EResult.k_EResultOK, m_hFile = hContent, m_nAppID = new AppId_t(SteamUtils.AppId),
-                m_nSizeInBytes = (int)new FileInfo(path).Length, m_pchFileName = Path.GetFileName(path), m_ulSteamIDOwner = SteamUser.LocalSteamID,
-            });
+            return SteamCalls.Start(new RemoteStorageDownloadUGCResult_t());
         }
 
         public static int UGCRead(UGCHandle_t hContent, byte[] pvData, int cubDataToRead, uint cOffset, EUGCReadAction eAction)

@@ -53,16 +53,13 @@ namespace UnityEngine
     {
         Action<AsyncOperation> onCompleted;
         public bool isDone { get; protected set; }
-        public float progress { get; protected set; }
         public bool allowSceneActivation { get; set; } = true;
-        public void Complete() { if (isDone) return; isDone = true; progress = 1; onCompleted?.Invoke(this); }
+        public void Complete() { if (isDone) return; isDone = true; onCompleted?.Invoke(this); }
     }
 
     public sealed class Coroutine : YieldInstruction
     {
         internal MonoBehaviour owner;
-        internal IEnumerator root;
-        internal string method;
         internal readonly Stack<IEnumerator> stack = new Stack<IEnumerator>();
         internal object waiting;
         internal double waitUntil;
@@ -81,7 +78,7 @@ namespace UnityEngine
                 Debug.LogError($"Coroutine couldn't be started because the game object '{owner.name}' is inactive!");
                 return null;
             }
-            var co = new Coroutine { owner = owner, root = routine, method = routine.GetType().Name.Split('>')[0].TrimStart('<') };
+            var co = new Coroutine { owner = owner };
             co.stack.Push(routine);
             running.Add(co);
             Advance(co);

@@ -221,7 +221,6 @@ namespace UnityEngine
         public static float time { get; private set; }
         public static double timeAsDouble { get; private set; }
         public static float deltaTime { get; private set; }
-        public static float unscaledTime { get; private set; }
         public static double unscaledTimeAsDouble { get; private set; }
         public static float unscaledDeltaTime { get; private set; }
         public static float timeScale { get; set; } = 1;
@@ -234,7 +233,6 @@ namespace UnityEngine
             frameCount++;
             unscaledDeltaTime = dt;
             unscaledTimeAsDouble += dt;
-            unscaledTime = (float)unscaledTimeAsDouble;
             deltaTime = dt * timeScale;
             timeAsDouble += deltaTime;
             time = (float)timeAsDouble;
@@ -242,7 +240,7 @@ namespace UnityEngine
 
         internal static void Reset()
         {
-            time = unscaledTime = deltaTime = unscaledDeltaTime = 0;
+            time = deltaTime = unscaledDeltaTime = 0;
             timeAsDouble = unscaledTimeAsDouble = 0;
             frameCount = 0;
             timeScale = 1;

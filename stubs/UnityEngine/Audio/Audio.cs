@@ -132,10 +132,7 @@ namespace UnityEngine
 
 namespace UnityEngine.Audio
 {
-    public class AudioMixerGroup : Object
-    {
-        public AudioMixer audioMixer { get; internal set; }
-    }
+    public class AudioMixerGroup : Object { }
 
     public class AudioMixer : Object
     {
@@ -144,7 +141,7 @@ namespace UnityEngine.Audio
         public AudioMixer(params string[] groupNames)
         {
             name = "MasterMixer";
-            foreach (string g in groupNames.Prepend("Master")) groups.Add(new AudioMixerGroup { name = g, audioMixer = this });
+            foreach (string g in groupNames.Prepend("Master")) groups.Add(new AudioMixerGroup { name = g });
         }
         public bool SetFloat(string name, float value) { parameters[name] = value; return true; }
         public bool GetFloat(string name, out float value) => parameters.TryGetValue(name, out value);

@@ -39,10 +39,8 @@ namespace UnityEngine
         public Texture2D texture { get; private set; }
         public Rect rect { get; private set; }
         public Rect textureRect => rect;
-        public Vector2 pivot { get; private set; }
-        public float pixelsPerUnit { get; private set; } = 100;
         public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot, float pixelsPerUnit = 100)
-            => new Sprite { texture = texture, rect = rect, pivot = pivot, pixelsPerUnit = pixelsPerUnit, name = texture?.name ?? "" };
+            => new Sprite { texture = texture, rect = rect, name = texture?.name ?? "" };
     }
 
     public class Shader : Object
@@ -54,8 +52,7 @@ namespace UnityEngine
     public class Material : Object
     {
         readonly Dictionary<string, object> props = new Dictionary<string, object>();
-        public Shader shader { get; set; }
-        public Material(Shader shader) => this.shader = shader;
+        public Material(Shader shader) { }
         public void SetFloat(int id, float v) => props["#" + id] = v;
         public float GetFloat(int id) => props.TryGetValue("#" + id, out object v) && v is float f ? f : 0;
         public void SetColor(string n, Color v) => props[n] = v;

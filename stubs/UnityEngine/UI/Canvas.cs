@@ -1,16 +1,10 @@
 // Stand-in for UnityEngine.Canvas, CanvasGroup, CanvasRenderer and RectTransformUtility: values kept, nothing drawn.
 namespace UnityEngine
 {
-    public enum RenderMode { ScreenSpaceOverlay, ScreenSpaceCamera, WorldSpace }
-
     [RequireComponent(typeof(RectTransform))]
     public class Canvas : Behaviour
     {
-        [field: SerializeField] public RenderMode renderMode { get; set; }
         [field: SerializeField] public Camera worldCamera { get; set; }
-        [field: SerializeField] public float scaleFactor { get; set; } = 1;
-        [field: SerializeField] public float referencePixelsPerUnit { get; set; } = 100;
-        public bool isRootCanvas => transform.parent == null || transform.parent.GetComponentInParent<Canvas>() == null;
     }
 
     public class CanvasGroup : Behaviour

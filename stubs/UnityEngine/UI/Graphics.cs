@@ -1,5 +1,5 @@
 // Stand-in for UnityEngine.UI's graphics: Graphic, MaskableGraphic, Image, RawImage and CanvasScaler
-// keep their values and draw nothing; CanvasScaler sets its Canvas's scaleFactor as Unity's does.
+// keep their values and draw nothing.
 using UnityEngine.EventSystems;
 
 namespace UnityEngine.UI
@@ -35,40 +35,10 @@ namespace UnityEngine.UI
         [field: SerializeField] public Texture texture { get; set; }
     }
 
+    /// <summary>Keeps the match setting the game switches by aspect ratio; nothing is laid out.</summary>
     [RequireComponent(typeof(Canvas))]
     public class CanvasScaler : UIBehaviour
     {
-        public enum ScaleMode { ConstantPixelSize, ScaleWithScreenSize, ConstantPhysicalSize }
-        public enum ScreenMatchMode { MatchWidthOrHeight = 0, Expand = 1, Shrink = 2 }
-
-        [field: SerializeField] public ScaleMode uiScaleMode { get; set; }
-        [field: SerializeField] public float scaleFactor { get; set; } = 1;
-        [field: SerializeField] public float referencePixelsPerUnit { get; set; } = 100;
-        [field: SerializeField] public Vector2 referenceResolution { get; set; } = new Vector2(800, 600);
-        [field: SerializeField] public ScreenMatchMode screenMatchMode { get; set; }
-        [SerializeField] float m_MatchWidthOrHeight;
-        public float matchWidthOrHeight { get => m_MatchWidthOrHeight; set => m_MatchWidthOrHeight = Mathf.Clamp01(value); }
-
-        protected override void OnEnable() => Handle();
-        void Update() => Handle();
-
-        void Handle()
-        {
-            Canvas canvas = GetComponent<Canvas>();
-            if (canvas == null || !canvas.isRootCanvas || canvas.renderMode == RenderMode.WorldSpace) return;
-            canvas.scaleFactor = uiScaleMode == ScaleMode.ScaleWithScreenSize ? ScreenSizeScale() : scaleFactor;
-            canvas.referencePixelsPerUnit = referencePixelsPerUnit;
-        }
-
-        float ScreenSizeScale()
-        {
-            float w = Screen.width / referenceResolution.x, h = Screen.height / referenceResolution.y;
-            switch (screenMatchMode)
-            {
-                case ScreenMatchMode.Expand: return Mathf.Min(w, h);
-                case ScreenMatchMode.Shrink: return Mathf.Max(w, h);
-                default: return Mathf.Pow(2, Mathf.Lerp(Mathf.Log(w, 2), Mathf.Log(h, 2), matchWidthOrHeight));
-            }
-        }
+        [field: SerializeField] public float matchWidthOrHeight { get; set; }
     }
 }
