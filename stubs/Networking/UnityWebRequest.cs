@@ -19,12 +19,6 @@ namespace UnityEngine
         bool multipart;
 
         public void AddField(string fieldName, string value) => fields.Add((fieldName, Encoding.UTF8.GetBytes(value ?? ""), null, null));
-        public void AddField(string fieldName, int i) => AddField(fieldName, i.ToString());
-        public void AddBinaryData(string fieldName, byte[] contents, string fileName = null, string mimeType = null)
-        {
-            multipart = true;
-            fields.Add((fieldName, contents ?? new byte[0], fileName ?? fieldName + ".dat", mimeType ?? "application/octet-stream"));
-        }
 
         public Dictionary<string, string> headers => new Dictionary<string, string>
         {
@@ -55,16 +49,13 @@ namespace UnityEngine
 
 namespace UnityEngine.Networking
 {
-    public class UnityWebRequestAsyncOperation : AsyncOperation
-    {
-        public UnityWebRequest webRequest { get; internal set; }
-    }
+    public class UnityWebRequestAsyncOperation : AsyncOperation { }
 
     public class UnityWebRequest : IDisposable
     {
         public enum Result { InProgress, Success, ConnectionError, ProtocolError, DataProcessingError }
 
-        public const string kHttpVerbGET = "GET", kHttpVerbHEAD = "HEAD", kHttpVerbPOST = "POST", kHttpVerbPUT = "PUT", kHttpVerbCREATE = "CREATE", kHttpVerbDELETE = "DELETE";
+        public const string kHttpVerbGET = "GET", kHttpVerbPOST = "POST";
 
         /// <summary>Host setting: http(s) requests for any host but this machine go to this base address instead (path and
         /// query kept), so no run reaches outside; null sends them as they are. The GAME_WEB_REDIRECT variable sets it.</summary>
@@ -73,41 +64,25 @@ namespace UnityEngine.Networking
         static readonly HttpClient http = new HttpClient(new HttpClientHandler { AllowAutoRedirect = true }) { Timeout = Timeout.InfiniteTimeSpan };
 
         readonly Dictionary<string, string> requestHeaders = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
-        Dictionary<string, string> responseHeaders = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
         UnityWebRequestAsyncOperation operation;
         CancellationTokenSource cancel;
 
         public string url { get; set; }
-        public Uri uri { get => Uri.TryCreate(url, UriKind.Absolute, out Uri u) ? u : null; set => url = value?.OriginalString; }
         public string method { get; set; } = kHttpVerbGET;
         public DownloadHandler downloadHandler { get; set; }
         public UploadHandler uploadHandler { get; set; }
         public bool disposeDownloadHandlerOnDispose { get; set; } = true;
         public bool disposeUploadHandlerOnDispose { get; set; } = true;
         public int timeout { get; set; }
-        public int redirectLimit { get; set; } = 32;
-        public bool useHttpContinue { get; set; } = true;
         public Result result { get; private set; } = Result.InProgress;
         public string error { get; private set; }
-        public long responseCode { get; private set; }
         public bool isDone { get; private set; }
-        public bool isNetworkError => result == Result.ConnectionError;
-        public bool isHttpError => result == Result.ProtocolError;
-        public float downloadProgress => isDone ? 1 : 0;
-        public float uploadProgress => isDone ? 1 : 0;
-        public ulong downloadedBytes { get; private set; }
-        public ulong uploadedBytes => isDone ? (ulong)(uploadHandler?.data?.Length ?? 0) : 0;
 
         public UnityWebRequest() { }
-        public UnityWebRequest(string url) { this.url = url; }
-        public UnityWebRequest(Uri uri) { this.uri = uri; }
-        public UnityWebRequest(string url, string method) { this.url = url; this.method = method; }
         public UnityWebRequest(string url, string method, DownloadHandler downloadHandler, UploadHandler uploadHandler)
         {
             this.url = url; this.method = method; this.downloadHandler = downloadHandler; this.uploadHandler = uploadHandler;
         }
-
-        public static UnityWebRequest Get(string uri) => new UnityWebRequest(uri, kHttpVerbGET, new DownloadHandlerBuffer(), null);
 
         public static UnityWebRequest Post(string uri, WWWForm formData)
         {
@@ -118,26 +93,14 @@ namespace UnityEngine.Networking
             return request;
         }
 
-        public static UnityWebRequest Post(string uri, string postData, string contentType)
-        {
-            var request = new UnityWebRequest(uri, kHttpVerbPOST, new DownloadHandlerBuffer(), new UploadHandlerRaw(Encoding.UTF8.GetBytes(postData ?? "")));
-            request.SetRequestHeader("Content-Type", contentType);
-            return request;
-        }
-
-        public static string EscapeURL(string s) => Uri.EscapeDataString(s ?? "");
-        public static string UnEscapeURL(string s) => Uri.UnescapeDataString(s ?? "");
-
         public void SetRequestHeader(string name, string value) => requestHeaders[name] = value;
         public string GetRequestHeader(string name) => requestHeaders.TryGetValue(name, out string v) ? v : null;
-        public string GetResponseHeader(string name) => responseHeaders.TryGetValue(name, out string v) ? v : null;
-        public Dictionary<string, string> GetResponseHeaders() => isDone ? new Dictionary<string, string>(responseHeaders) : null;
 
         /// <summary>Starts the request; the operation completes on a later frame (the next one for a file).</summary>
         public UnityWebRequestAsyncOperation SendWebRequest()
         {
             if (operation != null) throw new InvalidOperationException("UnityWebRequest has already been sent; its instance cannot be reused.");
-            operation = new UnityWebRequestAsyncOperation { webRequest = this };
+            operation = new UnityWebRequestAsyncOperation();
             string target = url ?? "";
             bool isHttp = target.StartsWith("http://", StringComparison.OrdinalIgnoreCase) || target.StartsWith("https://", StringComparison.OrdinalIgnoreCase);
             if (!isHttp)
@@ -160,12 +123,11 @@ namespace UnityEngine.Networking
                 message.Headers.TryAddWithoutValidation(h.Key, h.Value);
             cancel = timeout > 0 ? new CancellationTokenSource(TimeSpan.FromSeconds(timeout)) : new CancellationTokenSource();
             CancellationToken token = cancel.Token;
-            Task<(int code, Dictionary<string, string> headers, byte[] data)> task = Task.Run(async () =>
+            Task<(int code, byte[] data)> task = Task.Run(async () =>
             {
                 using HttpResponseMessage response = await http.SendAsync(message, token);
-                var headers = response.Headers.Concat(response.Content.Headers).ToDictionary(h => h.Key, h => string.Join(", ", h.Value), StringComparer.OrdinalIgnoreCase);
                 byte[] data = await response.Content.ReadAsByteArrayAsync(token);
-                return ((int)response.StatusCode, headers, data);
+                return ((int)response.StatusCode, data);
             });
             NextFrame.Poll(() =>
             {
@@ -173,11 +135,10 @@ namespace UnityEngine.Networking
                 if (!task.IsCompleted) return false;
                 if (task.Status == TaskStatus.RanToCompletion)
                 {
-                    var (code, headers, data) = task.Result;
-                    responseHeaders = headers;
-                    Finish(code, data, code >= 400 ? $"HTTP/1.1 {code} {ReasonPhrase(code)}" : null);
+                    var (code, data) = task.Result;
+                    Finish(data, code >= 400 ? $"HTTP/1.1 {code} {ReasonPhrase(code)}" : null);
                 }
-                else Finish(0, null, ConnectionMessage(task.Exception?.GetBaseException(), token.IsCancellationRequested));
+                else Finish(null, ConnectionMessage(task.Exception?.GetBaseException(), token.IsCancellationRequested));
                 return true;
             });
             return operation;
@@ -203,17 +164,15 @@ namespace UnityEngine.Networking
         void FinishFile(string path)
         {
             if (isDone) return;
-            if (!File.Exists(path)) { Finish(0, null, "Cannot connect to destination host"); return; }
+            if (!File.Exists(path)) { Finish(null, "Cannot connect to destination host"); return; }
             byte[] data;
             try { data = File.ReadAllBytes(path); }
-            catch (Exception) { Finish(0, null, "Cannot connect to destination host"); return; }
-            Finish(200, data, null);
+            catch (Exception) { Finish(null, "Cannot connect to destination host"); return; }
+            Finish(data, null);
         }
 
-        void Finish(long code, byte[] data, string failure)
+        void Finish(byte[] data, string failure)
         {
-            responseCode = code;
-            downloadedBytes = (ulong)(data?.Length ?? 0);
             if (failure != null && data == null) { result = Result.ConnectionError; error = failure; }
             else
             {
@@ -230,7 +189,6 @@ namespace UnityEngine.Networking
         {
             if (isDone || operation == null) return;
             cancel?.Cancel();
-            responseCode = 0;
             result = Result.ConnectionError;
             error = "Request aborted";
             isDone = true;
@@ -247,18 +205,12 @@ namespace UnityEngine.Networking
 
     public abstract class DownloadHandler : IDisposable
     {
-        byte[] bytes;
-        public bool isDone { get; private set; }
         public string error { get; private set; }
-        public byte[] data => bytes;
-        public string text => bytes == null ? null : Encoding.UTF8.GetString(bytes);
 
         /// <summary>Takes the downloaded bytes on the main thread; returns an error text when they cannot be processed.</summary>
         internal string Receive(byte[] received, string url)
         {
-            bytes = received;
             error = Process(received, url);
-            isDone = true;
             return error;
         }
 
@@ -268,7 +220,6 @@ namespace UnityEngine.Networking
 
     public sealed class DownloadHandlerBuffer : DownloadHandler
     {
-        public static string GetContent(UnityWebRequest www) => Checked<DownloadHandlerBuffer>(www).text;
 
         internal static T Checked<T>(UnityWebRequest www) where T : DownloadHandler
         {
@@ -282,10 +233,8 @@ namespace UnityEngine.Networking
     {
         readonly AudioType audioType;
         public DownloadHandlerAudioClip(string url, AudioType audioType) { this.audioType = audioType; }
-        public DownloadHandlerAudioClip(Uri uri, AudioType audioType) { this.audioType = audioType; }
 
         public bool streamAudio { get; set; }
-        public bool compressed { get; set; }
         public AudioClip audioClip { get; private set; }
 
         public static AudioClip GetContent(UnityWebRequest www) => DownloadHandlerBuffer.Checked<DownloadHandlerAudioClip>(www).audioClip;
@@ -332,7 +281,6 @@ namespace UnityEngine.Networking
     {
         public static UnityWebRequest GetAudioClip(string uri, AudioType audioType)
             => new UnityWebRequest(uri, UnityWebRequest.kHttpVerbGET, new DownloadHandlerAudioClip(uri, audioType), null);
-        public static UnityWebRequest GetAudioClip(Uri uri, AudioType audioType) => GetAudioClip(uri?.OriginalString, audioType);
     }
 
     public static class UnityWebRequestTexture
@@ -340,7 +288,6 @@ namespace UnityEngine.Networking
         public static UnityWebRequest GetTexture(string uri) => GetTexture(uri, false);
         public static UnityWebRequest GetTexture(string uri, bool nonReadable)
             => new UnityWebRequest(uri, UnityWebRequest.kHttpVerbGET, new DownloadHandlerTexture(!nonReadable), null);
-        public static UnityWebRequest GetTexture(Uri uri) => GetTexture(uri?.OriginalString, false);
     }
 
     /// <summary>Decodes WAV (NAudio) and MP3 (NLayer) bytes into an AudioClip with real samples.</summary>

@@ -7,8 +7,6 @@ namespace Shapes
     /// <summary>What Draw.Command returns; disposing it ends the command.</summary>
     public class DrawCommand : IDisposable
     {
-        public readonly Camera cam;
-        internal DrawCommand(Camera cam) => this.cam = cam;
         public void Dispose() => Draw.commandDepth = Math.Max(0, Draw.commandDepth - 1);
     }
 
@@ -50,7 +48,7 @@ namespace Shapes
         public static DrawCommand Command(Camera cam)
         {
             commandDepth++;
-            return new DrawCommand(cam);
+            return new DrawCommand();
         }
         /// <summary>The real second parameter is UnityEngine.Rendering.Universal.RenderPassEvent; any enum is taken so Shapes doesn't depend on the URP stand-in.</summary>
         public static DrawCommand Command<TEvent>(Camera cam, TEvent cameraEvent) where TEvent : struct, Enum => Command(cam);
@@ -68,29 +66,13 @@ namespace Shapes
             Matrix = s.matrix; Color = s.color; Thickness = s.thickness; Radius = s.radius; ThicknessSpace = s.thicknessSpace; RadiusSpace = s.radiusSpace;
             LineEndCaps = s.lineEndCaps; UseDashes = s.useDashes; DashStyle = s.dashStyle; BlendMode = s.blendMode;
         }
-        public static void ResetAllDrawStates() => Restore(new State
-        {
-            matrix = Matrix4x4.identity, color = Color.white, thickness = 0.05f, radius = 1, lineEndCaps = LineEndCap.Round,
-            dashStyle = new DashStyle(), blendMode = ShapesBlendMode.Transparent
-        });
-
-        public static void Line(Vector3 start, Vector3 end) { }
         public static void Line(Vector3 start, Vector3 end, Color color) { }
-        public static void Line(Vector3 start, Vector3 end, float thickness) { }
-        public static void Line(Vector3 start, Vector3 end, float thickness, Color color) { }
         public static void Disc(Vector3 pos) { }
-        public static void Disc(Vector3 pos, float radius) { }
-        public static void Disc(Vector3 pos, Color color) { }
         public static void Disc(Vector3 pos, float radius, Color color) { }
         public static void Ring(Vector3 pos) { }
-        public static void Ring(Vector3 pos, float radius) { }
-        public static void Ring(Vector3 pos, Color color) { }
         public static void Ring(Vector3 pos, float radius, Color color) { }
         public static void Ring(Vector3 pos, float radius, float thickness, Color color) { }
-        public static void Arc(Vector3 pos, float angleRadStart, float angleRadEnd) { }
         public static void Arc(Vector3 pos, Quaternion rot, float angleRadStart, float angleRadEnd) { }
-        public static void Rectangle(Vector3 pos, Rect rect) { }
         public static void Rectangle(Vector3 pos, Rect rect, float cornerRadius) { }
-        public static void Rectangle(Vector3 pos, float width, float height) { }
     }
 }

@@ -1,5 +1,5 @@
 // Stand-in for Unity's coroutines and yield instructions: nested IEnumerators, WaitForSeconds (scaled),
-// WaitForSecondsRealtime, WaitUntil/WaitWhile, waiting on another Coroutine or an AsyncOperation.
+// WaitForSecondsRealtime, WaitUntil, waiting on another Coroutine or an AsyncOperation.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -16,7 +16,6 @@ namespace UnityEngine
     }
 
     public class WaitForEndOfFrame : YieldInstruction { }
-    public class WaitForFixedUpdate : YieldInstruction { }
 
     public abstract class CustomYieldInstruction : IEnumerator
     {
@@ -50,30 +49,17 @@ namespace UnityEngine
         public override bool keepWaiting => !predicate();
     }
 
-    public sealed class WaitWhile : CustomYieldInstruction
-    {
-        readonly Func<bool> predicate;
-        public WaitWhile(Func<bool> predicate) => this.predicate = predicate;
-        public override bool keepWaiting => predicate();
-    }
-
     public class AsyncOperation : YieldInstruction
     {
         Action<AsyncOperation> onCompleted;
         public bool isDone { get; protected set; }
-        public float progress { get; protected set; }
         public bool allowSceneActivation { get; set; } = true;
-        public int priority { get; set; }
-        /// <summary>Raised on completion; at once for a handler added after it.</summary>
-        public event Action<AsyncOperation> completed { add { onCompleted += value; if (isDone) value(this); } remove => onCompleted -= value; }
-        public void Complete() { if (isDone) return; isDone = true; progress = 1; onCompleted?.Invoke(this); }
+        public void Complete() { if (isDone) return; isDone = true; onCompleted?.Invoke(this); }
     }
 
     public sealed class Coroutine : YieldInstruction
     {
         internal MonoBehaviour owner;
-        internal IEnumerator root;
-        internal string method;
         internal readonly Stack<IEnumerator> stack = new Stack<IEnumerator>();
         internal object waiting;
         internal double waitUntil;
@@ -92,7 +78,7 @@ namespace UnityEngine
                 Debug.LogError($"Coroutine couldn't be started because the game object '{owner.name}' is inactive!");
                 return null;
             }
-            var co = new Coroutine { owner = owner, root = routine, method = routine.GetType().Name.Split('>')[0].TrimStart('<') };
+            var co = new Coroutine { owner = owner };
             co.stack.Push(routine);
             running.Add(co);
             Advance(co);

@@ -1,9 +1,10 @@
 // Stand-in for Unity's audio: AudioClip holds real samples; AudioSource plays nothing aloud but keeps
 // real time (time, isPlaying, pitch, pause) from the player loop; AudioSettings.dspTime advances with
-// it; GetSpectrumData analyses the clip's samples at the current time. Mixer parameters are kept.
+// it; GetSpectrumData analyses the clip's samples at the current time (NAudio's FFT). Mixer parameters are kept.
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using NAudio.Dsp;
 
 namespace UnityEngine
 {
@@ -19,9 +20,7 @@ namespace UnityEngine
         public int samples => data.Length / Math.Max(1, channels);
         public float length => samples / (float)frequency;
         public AudioDataLoadState loadState => AudioDataLoadState.Loaded;
-        public bool preloadAudioData => true;
         public bool LoadAudioData() => true;
-        public bool UnloadAudioData() => true;
 
         public static AudioClip Create(string name, int lengthSamples, int channels, int frequency, bool stream)
             => new AudioClip { name = name, channels = channels, frequency = frequency, data = new float[lengthSamples * channels] };
@@ -55,11 +54,7 @@ namespace UnityEngine
         public float volume { get; set; } = 1;
         public float pitch { get; set; } = 1;
         public bool loop { get; set; }
-        public bool mute { get; set; }
         public bool playOnAwake { get; set; } = true;
-        public float panStereo { get; set; }
-        public float spatialBlend { get; set; }
-        public int priority { get; set; } = 128;
         public bool ignoreListenerPause { get; set; }
         public Audio.AudioMixerGroup outputAudioMixerGroup { get; set; }
         public bool isPlaying => playing && !paused;
@@ -75,14 +70,9 @@ namespace UnityEngine
         void OnDestroy() => EngineLoop.PreUpdate -= Tick;
 
         public void Play() { if (clipValue == null) return; playing = true; paused = false; startAt = -1; }
-        public void Play(ulong delay) => Play();
-        public void PlayDelayed(float delay) { Play(); startAt = AudioSettings.dspTime + delay; }
-        public void PlayScheduled(double dspTime) { Play(); startAt = dspTime; }
         public void Pause() { if (playing) paused = true; }
         public void UnPause() => paused = false;
         public void Stop() { playing = false; paused = false; position = 0; }
-        public void PlayOneShot(AudioClip c, float volumeScale = 1) { }
-        public static void PlayClipAtPoint(AudioClip c, Vector3 position, float volume = 1) { }
 
         void Tick()
         {
@@ -97,78 +87,52 @@ namespace UnityEngine
             }
         }
 
-        /// <summary>The magnitude spectrum (FFT over a Hann window) of the clip around the current time.</summary>
+        /// <summary>The magnitude spectrum of the clip around the current time: 2 x samples.Length frames of the channel,
+        /// shaped by the window asked for, through NAudio's FFT (which scales by 1/n); the first samples.Length bins, times the volume.</summary>
         public void GetSpectrumData(float[] samples, int channel, FFTWindow window)
         {
             int n = samples.Length * 2;
             Array.Clear(samples, 0, samples.Length);
-            if (clipValue == null || !isPlaying || (n & (n - 1)) != 0) return;
+            if (clipValue == null || !isPlaying || n == 0 || (n & (n - 1)) != 0) return;
             int ch = clipValue.channels;
             var buffer = new float[n * ch];
             clipValue.GetData(buffer, Math.Max(0, timeSamples - n / 2));
-            var re = new double[n];
-            var im = new double[n];
-            for (int i = 0; i < n; i++)
-                re[i] = buffer[i * ch + Math.Min(channel, ch - 1)] * (0.5 - 0.5 * Math.Cos(2 * Math.PI * i / (n - 1)));
-            Fft(re, im);
-            for (int k = 0; k < samples.Length; k++) samples[k] = (float)(Math.Sqrt(re[k] * re[k] + im[k] * im[k]) / n * volume);
+            var frames = new Complex[n];
+            for (int i = 0; i < n; i++) frames[i].X = (float)(buffer[i * ch + Math.Min(channel, ch - 1)] * Weight(window, i, n));
+            FastFourierTransform.FFT(true, System.Numerics.BitOperations.Log2((uint)n), frames);
+            for (int k = 0; k < samples.Length; k++) samples[k] = (float)Math.Sqrt(frames[k].X * frames[k].X + frames[k].Y * frames[k].Y) * volume;
         }
 
-        static void Fft(double[] re, double[] im)
+        /// <summary>The weight of frame i of n under the window.</summary>
+        static double Weight(FFTWindow window, int i, int n)
         {
-            int n = re.Length;
-            for (int i = 1, j = 0; i < n; i++)
+            double phase = 2 * Math.PI * i / (n - 1);
+            switch (window)
             {
-                int bit = n >> 1;
-                for (; (j & bit) != 0; bit >>= 1) j ^= bit;
-                j ^= bit;
-                if (i < j) { (re[i], re[j]) = (re[j], re[i]); (im[i], im[j]) = (im[j], im[i]); }
+                case FFTWindow.Triangle: return 1 - Math.Abs(2.0 * i / (n - 1) - 1);
+                case FFTWindow.Hamming: return FastFourierTransform.HammingWindow(i, n);
+                case FFTWindow.Hanning: return FastFourierTransform.HannWindow(i, n);
+                case FFTWindow.Blackman: return 0.42 - 0.5 * Math.Cos(phase) + 0.08 * Math.Cos(2 * phase);
+                case FFTWindow.BlackmanHarris: return FastFourierTransform.BlackmannHarrisWindow(i, n);
+                default: return 1;
             }
-            for (int len = 2; len <= n; len <<= 1)
-            {
-                double angle = -2 * Math.PI / len;
-                for (int i = 0; i < n; i += len)
-                    for (int k = 0; k < len / 2; k++)
-                    {
-                        double wr = Math.Cos(angle * k), wi = Math.Sin(angle * k);
-                        int a = i + k, b = i + k + len / 2;
-                        double xr = re[b] * wr - im[b] * wi, xi = re[b] * wi + im[b] * wr;
-                        re[b] = re[a] - xr; im[b] = im[a] - xi;
-                        re[a] += xr; im[a] += xi;
-                    }
-            }
-        }
-
-        public void GetOutputData(float[] samples, int channel)
-        {
-            Array.Clear(samples, 0, samples.Length);
-            if (clipValue == null || !isPlaying) return;
-            var buffer = new float[samples.Length * clipValue.channels];
-            clipValue.GetData(buffer, timeSamples);
-            for (int i = 0; i < samples.Length; i++) samples[i] = buffer[i * clipValue.channels] * volume;
         }
     }
 
     public class AudioListener : AudioBehaviour
     {
         public static bool pause { get; set; }
-        public static float volume { get; set; } = 1;
     }
 
     public static class AudioSettings
     {
         public static double dspTime => Time.unscaledTimeAsDouble;
-        public static int outputSampleRate => 48000;
-        public static void GetDSPBufferSize(out int bufferLength, out int numBuffers) { bufferLength = 1024; numBuffers = 4; }
     }
 }
 
 namespace UnityEngine.Audio
 {
-    public class AudioMixerGroup : Object
-    {
-        public AudioMixer audioMixer { get; internal set; }
-    }
+    public class AudioMixerGroup : Object { }
 
     public class AudioMixer : Object
     {
@@ -177,11 +141,10 @@ namespace UnityEngine.Audio
         public AudioMixer(params string[] groupNames)
         {
             name = "MasterMixer";
-            foreach (string g in groupNames.Prepend("Master")) groups.Add(new AudioMixerGroup { name = g, audioMixer = this });
+            foreach (string g in groupNames.Prepend("Master")) groups.Add(new AudioMixerGroup { name = g });
         }
         public bool SetFloat(string name, float value) { parameters[name] = value; return true; }
         public bool GetFloat(string name, out float value) => parameters.TryGetValue(name, out value);
-        public bool ClearFloat(string name) => parameters.Remove(name);
         public AudioMixerGroup[] FindMatchingGroups(string subPath) => groups.Where(g => g.name.Contains(subPath)).ToArray();
     }
 }
