@@ -38,4 +38,7 @@ public class CoroutineLeaderboardServerBridge : MonoBehaviour
         bool ok = ServerReachable;
         NextFrame.Post(() => { if (ok) onSuccess?.Invoke(page); else onFail?.Invoke(); });
     }
+
+    /// <summary>For the host and tests: empties the server.</summary>
+    public static void ClearServer() => server.Clear();
 }

@@ -34,6 +34,7 @@ namespace UnityEngine
         }
         public static bool isEditor => false;
         public static bool hasQuit { get; internal set; }
+        public static int targetFrameRate { get; set; } = -1;
         public static event Action quitting;
         public static event Func<bool> wantsToQuit;
         public delegate void LogCallback(string condition, string stackTrace, LogType type);
