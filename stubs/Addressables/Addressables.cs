@@ -39,7 +39,6 @@ namespace UnityEngine.AddressableAssets
 
 namespace UnityEngine.ResourceManagement.AsyncOperations
 {
-
     public struct AsyncOperationHandle<T>
     {
         public AsyncOperationHandle(T result) { Result = result; }

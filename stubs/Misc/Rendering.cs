@@ -55,7 +55,6 @@ namespace UnityEngine.Rendering
 
     public class VolumeComponent : ScriptableObject
     {
-
         public void SetAllOverridesTo(bool state)
         {
             foreach (var f in GetType().GetFields())

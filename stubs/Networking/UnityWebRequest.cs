@@ -220,7 +220,6 @@ namespace UnityEngine.Networking
 
     public sealed class DownloadHandlerBuffer : DownloadHandler
     {
-
         internal static T Checked<T>(UnityWebRequest www) where T : DownloadHandler
         {
             if (www == null) throw new ArgumentNullException(nameof(www));

@@ -1,5 +1,5 @@
-// Stand-in for TextMesh Pro's text components (TMP_Text, TextMeshProUGUI, TextMeshPro) and their enums and font
-// asset: they keep the text and style set on them and draw nothing; preferred sizes are rough estimates.
+// Stand-in for TextMesh Pro's text components (TMP_Text, TextMeshProUGUI, TextMeshPro): they keep the text and
+// style set on them and draw nothing.
 using System;
 using System.Globalization;
 using System.Linq;
@@ -10,7 +10,6 @@ using UnityEngine.UI;
 
 namespace TMPro
 {
-
     public abstract class TMP_Text : MaskableGraphic
     {
         [SerializeField] protected string m_text = "";

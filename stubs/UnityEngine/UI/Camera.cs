@@ -5,7 +5,6 @@ using System.Linq;
 
 namespace UnityEngine
 {
-
     public class Camera : Behaviour
     {
         static readonly List<Camera> enabledCameras = new List<Camera>();
