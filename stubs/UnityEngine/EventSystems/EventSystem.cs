@@ -45,8 +45,6 @@ namespace UnityEngine.EventSystems
         public bool IsActive() => isActiveAndEnabled;
     }
 
-    public abstract class BaseRaycaster : UIBehaviour { }
-
     public static class ExecuteEvents
     {
         public delegate void EventFunction<T1>(T1 handler, BaseEventData eventData);

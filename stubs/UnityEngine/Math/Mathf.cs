@@ -38,7 +38,6 @@ namespace UnityEngine
         public static float LerpUnclamped(float a, float b, float t) => a + (b - a) * t;
 
         /// <summary>True when a and b differ by no more than a millionth of the larger (or of 1 near zero).</summary>
-        public static bool Approximately(float a, float b) => Math.Abs(a - b) <= 1e-6f * Math.Max(1f, Math.Max(Math.Abs(a), Math.Abs(b)));
 
         /// <summary>Where value lies from a (0) to b (1), clamped; 0 when a equals b.</summary>
         public static float InverseLerp(float a, float b, float value) => a == b ? 0 : Clamp01((value - a) / (b - a));

@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine.Canvas, CanvasGroup, CanvasRenderer and RectTransformUtility: values kept, nothing drawn.
+// Stand-in for UnityEngine.Canvas, CanvasGroup and RectTransformUtility: values kept, nothing drawn.
 namespace UnityEngine
 {
     [RequireComponent(typeof(RectTransform))]
@@ -14,12 +14,6 @@ namespace UnityEngine
         [field: SerializeField] public bool interactable { get; set; } = true;
         [field: SerializeField] public bool blocksRaycasts { get; set; } = true;
         [field: SerializeField] public bool ignoreParentGroups { get; set; }
-    }
-
-    public class CanvasRenderer : Component
-    {
-        Color colorValue = Color.white;
-        public void SetAlpha(float alpha) => colorValue.a = alpha;
     }
 
     public static class RectTransformUtility
