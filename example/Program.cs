@@ -81,6 +81,8 @@ namespace Example
                     Console.WriteLine($"{Scenes.PathOf(text.transform)}: {text.GetParsedText().Replace("\n", " | ")}{(Off(text.transform) ? " (off)" : "")}");
         }
 
+        static EventSystem Events => EventSystem.current ?? throw new ArgumentException("no EventSystem");
+
         /// <summary>Clicks (through the EventSystem, as the pointer does) the Nth active object whose path ends with PATH, as `show` prints it.</summary>
         static void Click(string[] args)
         {
@@ -90,7 +92,7 @@ namespace Example
             GameObject target = UnityEngine.Object.FindObjectsOfType<Transform>().Select(t => t.gameObject)
                 .Where(g => g.activeInHierarchy && ("/" + Scenes.PathOf(g.transform)).EndsWith("/" + path)).Skip(n - 1).FirstOrDefault()
                 ?? throw new ArgumentException($"no active object {path}" + (n > 1 ? $" #{n}" : ""));
-            (UnityEngine.EventSystems.EventSystem.current ?? throw new ArgumentException("no EventSystem")).Click(target);
+            Events.Click(target);
         }
 
         /// <summary>Selects the active input field whose path ends with PATH, replaces its text (change events fire) and ends the edit, as a user typing it does.</summary>
@@ -106,7 +108,7 @@ namespace Example
         static void Slide(string path, float value)
         {
             UnityEngine.UI.Slider slider = Find<UnityEngine.UI.Slider>(path);
-            EventSystem events = EventSystem.current ?? throw new ArgumentException("no EventSystem");
+            EventSystem events = Events;
             events.MovePointerTo(slider.gameObject);
             var data = new PointerEventData(events) { button = PointerEventData.InputButton.Left, pointerPress = slider.gameObject };
             ExecuteEvents.Execute(slider.gameObject, data, ExecuteEvents.pointerDownHandler);
@@ -126,7 +128,7 @@ namespace Example
             bool ui = target != null && target.GetComponentInParent<Canvas>() != null;
             Vector3 point = screen ? new Vector3(F(0), F(1)) : target.TransformPoint(new Vector3(F(1), F(2)));
             UnityEngine.InputSystem.Mouse.current.WarpCursorPosition(ui || screen ? point : Camera.main.WorldToScreenPoint(point));
-            (EventSystem.current ?? throw new ArgumentException("no EventSystem")).MovePointerTo(ui ? target.gameObject : null);
+            Events.MovePointerTo(ui ? target.gameObject : null);
             Console.WriteLine($"pointer at {UnityEngine.InputSystem.Mouse.current.position.ReadValue()}");
         }
 

@@ -178,9 +178,7 @@ namespace Example
 
             var bridge = panel.gameObject.AddComponent<CoroutineLeaderboardServerBridge>();
             var send = Obj("SendScore", panel, typeof(RectTransform)).AddComponent<LeaderboardSendEntry>().Set("scoreManager", s.score).Set("leaderboard", bridge);
-            var name = Obj("Name", send.transform, typeof(RectTransform)).AddComponent<TMP_InputField>();
-            name.textComponent = MenuScene.AddText(name.transform, "Text", "");
-            name.onValueChanged.AddListener(send.SetUsername);
+            SettingField(send.transform, "Name", "Name", null).onValueChanged.AddListener(send.SetUsername);
             MenuScene.AddButton(send.transform, "Send", "Send", send.SendScore);
             GameObject rankings = Obj("Rankings", panel, typeof(RectTransform));
             rankings.AddComponent<LeaderBoardGetScores>().Set("rankingsText", MenuScene.AddText(rankings.transform, "Text", "")).Set("leaderboard", bridge);
