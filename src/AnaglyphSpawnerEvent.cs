@@ -23,6 +23,11 @@ public class AnaglyphSpawnerEvent : CustomSongEvent
 
     public override void SpawnPrefabs(CustomEventHandler eventHandler)
     {
+        // AnaglyphToBeat needs at least one window; with no sections the effect never shows.
+        if (sections.Count == 0)
+        {
+            return;
+        }
         var anaglyphToBeat = Instantiate(anaglyph).GetComponent<AnaglyphToBeat>();
 
         anaglyphToBeat.mat = anaglyphMat;
@@ -56,7 +61,7 @@ public class AnaglyphSpawnerEvent : CustomSongEvent
     {
         public override void WriteJson(JsonWriter writer, Section value, JsonSerializer serializer)
         {
-            var str = $"{value.startTime}:{value.endTime}";
+            var str = FormattableString.Invariant($"{value.startTime}:{value.endTime}");
             writer.WriteValue(str);
         }
 

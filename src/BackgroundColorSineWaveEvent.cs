@@ -56,7 +56,7 @@ public class BackgroundColorSineWaveEvent : CustomSongEvent
 
         if (activated)
         {
-            float t = -Mathf.Abs(Mathf.Sin(currentTime * sineSpeed * SecondsPerBeat(currentTime))) + 1;
+            float t = -Mathf.Abs(Mathf.Sin(currentTime * sineSpeed / SecondsPerBeat(currentTime))) + 1;
             mainCam.backgroundColor = colorGradient.Evaluate(t);
         }
     }
@@ -80,7 +80,7 @@ public class BackgroundColorSineWaveEvent : CustomSongEvent
     {
         public override void WriteJson(JsonWriter writer, Activation value, JsonSerializer serializer)
         {
-            var str = $"{value.startTime}:{value.endTime}";
+            var str = FormattableString.Invariant($"{value.startTime}:{value.endTime}");
             writer.WriteValue(str);
         }
 

@@ -109,11 +109,12 @@ public class BackgroundEffectsManager : MonoBehaviour
         // holdDuration is multiplied by 1000 to match time's units: a 0.5 hold moves the end event
         // 500 later.
         eventEnd.time += songEvent.colorChangeEvent.holdDuration * 1000;
-        // The return fade uses transitionBackTime, and the hold and back times are cleared, so the
-        // copy is a plain colour change.
+        // The return fade uses transitionBackTime, and the hold and back times and the particles
+        // (spawned by the one-shot itself) are cleared, so the copy is a plain colour change.
         eventEnd.colorChangeEvent.transitionTime = songEvent.colorChangeEvent.transitionBackTime;
         eventEnd.colorChangeEvent.holdDuration = 0;
         eventEnd.colorChangeEvent.transitionBackTime = 0;
+        eventEnd.particles = false;
         return eventEnd;
     }
 

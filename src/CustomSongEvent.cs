@@ -2,6 +2,7 @@ using System;
 using System.Reflection;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
+using Newtonsoft.Json.Serialization;
 using UnityEngine;
 using UnityEngine.AddressableAssets;
 using UnityEngine.ResourceManagement.AsyncOperations;
@@ -41,7 +42,19 @@ public abstract class CustomSongEvent : ScriptableObject
     {
         JsonSerializerSettings serializerSettings = Song.SongSerializerSettings();
         serializerSettings.TypeNameHandling = TypeNameHandling.Auto;
+        serializerSettings.SerializationBinder = new GameTypesBinder();
         return serializerSettings;
+    }
+
+    // Event data comes from shared map files: the type names in it resolve only to the game's own types.
+    private class GameTypesBinder : DefaultSerializationBinder
+    {
+        public override Type BindToType(string assemblyName, string typeName)
+        {
+            Assembly game = typeof(CustomSongEvent).Assembly;
+            Type type = assemblyName == game.GetName().Name ? game.GetType(typeName) : null;
+            return type ?? throw new JsonSerializationException($"Type '{typeName}, {assemblyName}' is not a game type.");
+        }
     }
 
     public string ToJson()

@@ -108,7 +108,7 @@ public class FadeoutEvent : CustomSongEvent
     {
         public override void WriteJson(JsonWriter writer, Fadeout value, JsonSerializer serializer)
         {
-            var toWrite = $"{value.startTime}:{value.endTime}:{value.flashDuration}";
+            var toWrite = FormattableString.Invariant($"{value.startTime}:{value.endTime}:{value.flashDuration}");
 
             writer.WriteValue(toWrite);
         }

@@ -23,7 +23,7 @@ public struct TimedParticles
 
         system.Play();
             
-        UnityEngine.Object.Destroy(system, duration + 1);
+        UnityEngine.Object.Destroy(system.gameObject, duration + 1);
 
         return system;
     }

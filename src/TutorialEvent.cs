@@ -33,7 +33,7 @@ public class TutorialEvent : CustomSongEvent
 
 	public override void Init(TimeManager _timeManager, AudioPeer _audioPeer, DiscController _leftDisc, DiscController _rightDisc, Canvas _mainCanvas)
 	{
-		ExtensionMethods.TutorialFlag = false;
+		ExtensionMethods.TutorialFlag = true;
 		base.Init(_timeManager, _audioPeer, _leftDisc, _rightDisc, _mainCanvas);
 	}
 

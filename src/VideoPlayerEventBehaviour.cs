@@ -51,6 +51,11 @@ public class VideoPlayerEventBehaviour : CustomEventBehaviour
 		};
 	}
 
+	private void OnDestroy()
+	{
+		Destroy(rt);
+	}
+
 	private void LateUpdate()
 	{
 		double timeNeeded = timeManager.GetCurrentAudioTime();

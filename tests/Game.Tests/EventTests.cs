@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using UnityEngine;
@@ -108,6 +109,71 @@ namespace Game.Tests
             Assert.Equal(7, loaded.customEvents.OfType<PreviewModeEvent>().Single().refSong.rightDiscNotes.Length);
         }
 
+        [Fact]
+        public void EventDataReadsTheGamesTypesOnlyAndUnderAnyLocale()
+        {
+            Engine.Start();
+            Assert.Throws<Newtonsoft.Json.JsonSerializationException>(() => CustomSongEvent.FromJson(
+                "{\"$type\":\"BackgroundColorSineWaveEvent, Game\",\"colorGradient\":{\"$type\":\"UnityEngine.Gradient, Stubs\"}}"));
+
+            CultureInfo culture = CultureInfo.CurrentCulture;
+            try
+            {
+                CultureInfo.CurrentCulture = new CultureInfo("fa-IR"); // writes 3.5 as 3٫5
+                string fadeout = Event<FadeoutEvent>(e => e.fadeouts = new List<FadeoutEvent.Fadeout> { new FadeoutEvent.Fadeout(3.5f, 4) { flashDuration = 0.5f } }).ToJson();
+                string anaglyph = Event<AnaglyphSpawnerEvent>(e => e.sections = new List<AnaglyphSpawnerEvent.Section> { new AnaglyphSpawnerEvent.Section(10.5f, 11) }).ToJson();
+                CultureInfo.CurrentCulture = CultureInfo.InvariantCulture;
+                FadeoutEvent.Fadeout read = ((FadeoutEvent)CustomSongEvent.FromJson(fadeout)).fadeouts[0];
+                Assert.Equal((3.5f, 4f, 0.5f), (read.startTime, read.endTime, read.flashDuration));
+                Assert.Equal(10.5f, ((AnaglyphSpawnerEvent)CustomSongEvent.FromJson(anaglyph)).sections[0].startTime);
+            }
+            finally { CultureInfo.CurrentCulture = culture; }
+        }
+
+        /// <summary>The sample map with these colour and particle events and special events.</summary>
+        static Player PlaySample(SongEvent[] songEvents, params CustomSongEvent[] events)
+        {
+            Engine.Start();
+            var map = ScriptableObject.CreateInstance<CustomSong>();
+            map.Load(Path.Combine(AppContext.BaseDirectory, "SampleMap", "Sample.song"));
+            map.clip = Example.Scenes.SampleSong().clip;
+            map.CalculateNoteAngles();
+            map.songEvents = songEvents;
+            map.SpecialEvents = events.Select(e => e.ToJson()).ToArray();
+            map.LoadSpecialEvents();
+            SongLoader.songToLoad = map;
+            return new Player();
+        }
+
+        [Fact]
+        public void OneShotParticlesSpawnOnceAndAreRemovedWhole()
+        {
+            SongEvent flash = Colour(1000, Red, true);
+            (flash.particles, flash.particlesEvent) = (true, Particles(0, "Stars").particlesEvent);
+            using var player = PlaySample(new[] { flash });
+            ParticleSystem[] Stars() => UnityEngine.Object.FindObjectsOfType<ParticleSystem>().Where(p => p.transform.root.name == "Stars(Clone)").ToArray();
+
+            player.RunUntil(1.7); // the colour is back at 1.5 s
+            Assert.Equal(2, Stars().Length); // one spawn: the system and its child
+            player.RunUntil(3.2); // 1 s of particles, destroyed 1 s later
+            Assert.Empty(Stars());
+        }
+
+        [Fact]
+        public void AnaglyphEventWithNoSectionsPlaysWithoutErrors()
+        {
+            var errors = new List<string>();
+            Application.LogCallback log = (message, _, type) => { if (type == LogType.Exception) errors.Add(message); };
+            Application.logMessageReceived += log;
+            try
+            {
+                using var player = PlaySample(new SongEvent[0], Event<AnaglyphSpawnerEvent>(e => e.sections = new List<AnaglyphSpawnerEvent.Section>()));
+                player.RunUntil(3);
+            }
+            finally { Application.logMessageReceived -= log; }
+            Assert.Empty(errors);
+        }
+
         /// <summary>The map with every event, played by Auto.</summary>
         static Player PlayEventsMap()
         {
@@ -207,6 +273,7 @@ namespace Game.Tests
             GameObject Tap(string name) => UnityEngine.Object.FindObjectsOfType<MobileTutorial>(true).Single().transform.Find("Canvas/" + name).gameObject;
 
             player.RunUntil(1);
+            Assert.True(ExtensionMethods.TutorialFlag);
             Assert.Equal(("Left Arrow", "Right Arrow"), (Hint(s.leftDisc), Hint(s.rightDisc)));
             Assert.Equal(Vector3.zero, s.rightDisc.transform.position);
             Assert.False(Tap("LeftTap").activeSelf);
