@@ -125,6 +125,7 @@ public class CustomSong : Song
         var url = audioPath;
         using (var www = UnityWebRequestMultimedia.GetAudioClip(url, audioType))
         {
+            ((DownloadHandlerAudioClip)www.downloadHandler).streamAudio = stream;
             yield return www.SendWebRequest();
             if (www.result == UnityWebRequest.Result.ConnectionError)
             {
@@ -132,7 +133,6 @@ public class CustomSong : Song
             }
             else
             {
-                ((DownloadHandlerAudioClip)www.downloadHandler).streamAudio = stream;
                 var clip = DownloadHandlerAudioClip.GetContent(www);
                 this.clip = clip;
             }
@@ -163,7 +163,7 @@ public class CustomSong : Song
                 using (var www = UnityWebRequestTexture.GetTexture(url))
                 {
                     yield return www.SendWebRequest();
-                    if (www.result == UnityWebRequest.Result.ConnectionError)
+                    if (www.result != UnityWebRequest.Result.Success)
                     {
                         Debug.Log(www.error);
                     }
@@ -226,7 +226,7 @@ public class CustomSong : Song
         }
         else
         {
-            songFileName = DisplayName + ".song";
+            songFileName = string.Join("_", DisplayName.Split(Path.GetInvalidFileNameChars())) + ".song";
         }
 
         Save(null, true, lastFileName);

@@ -82,8 +82,8 @@ public class CustomSongsLoader : MonoBehaviour
             Directory.CreateDirectory(workshopFolder);
         }
 
-        // Each query's callback sets this flag at its very end; the WaitUntil below keeps only one
-        // query in flight, so songsChanged is final when the coroutine ends.
+        // Each query's callback sets this flag when it ends, even on an exception; the WaitUntil below
+        // keeps only one query in flight, so songsChanged is final when the coroutine ends.
         bool previousQueryCompleted = false;
 
         foreach (var workshopLevelID in subscribedItems)
@@ -96,70 +96,76 @@ public class CustomSongsLoader : MonoBehaviour
 
             m_SteamUGCQueryCompleted.Set(h, (param, bIOFailure) =>
             {
-                if (bIOFailure)
+                try
                 {
-                    Debug.Log("Get workshop query failed");
-                }
-                else
-                {
-                    // Only result 0 is read, since each query asks about a single item; install
-                    // info is available only once Steam has the item on disk.
-                    SteamUGC.GetQueryUGCResult(getWorkshopQuery, 0, out SteamUGCDetails_t pDetails);
-                    if (SteamUGC.GetItemInstallInfo(workshopLevelID, out var punSizeOnDisk, out var pchFolder, (uint)pDetails.m_nFileSize,
-                        out var punTimeStamp))
+                    if (bIOFailure)
                     {
-                        CustomSong song = null;
-                        var songPath = "";
-
-                        // The first .song file in Steam's folder is loaded just to learn the
-                        // level's folder name under _WorkshopSongs.
-                        foreach (var path in Directory.GetFiles(pchFolder))
+                        Debug.Log("Get workshop query failed");
+                    }
+                    else
+                    {
+                        // Only result 0 is read, since each query asks about a single item; install
+                        // info is available only once Steam has the item on disk.
+                        SteamUGC.GetQueryUGCResult(getWorkshopQuery, 0, out SteamUGCDetails_t pDetails);
+                        if (SteamUGC.GetItemInstallInfo(workshopLevelID, out var punSizeOnDisk, out var pchFolder, 1024,
+                            out var punTimeStamp))
                         {
-                            if (Path.GetExtension(path) != ".song") continue;
-                            song = ScriptableObject.CreateInstance<CustomSong>();
-                            song.Load(path);
-                            songPath = path;
-                            break;
-                        }
+                            CustomSong song = null;
+                            var songPath = "";
 
-                        if (song != null)
-                        {
-                            var destinationFolderPath = Path.Combine(workshopFolder, song.mapFolderName);
-
-                            if (NeedsToBeUpdated(song, destinationFolderPath, songPath, (long)punTimeStamp))
+                            // The first .song file in Steam's folder is loaded just to learn the
+                            // level's folder name under _WorkshopSongs.
+                            foreach (var path in Directory.GetFiles(pchFolder))
                             {
-                                // The old copy is removed before copying, since CopyDirectory does
-                                // not overwrite existing files.
-                                if (Directory.Exists(destinationFolderPath))
-                                {
-                                    Directory.Delete(destinationFolderPath, true);
-                                }
+                                if (Path.GetExtension(path) != ".song") continue;
+                                song = ScriptableObject.CreateInstance<CustomSong>();
+                                song.Load(path);
+                                songPath = path;
+                                break;
+                            }
 
-                                CopyDirectory(pchFolder, destinationFolderPath, true);
-                                songsChanged = true;
+                            if (song != null)
+                            {
+                                var destinationFolderPath = Path.Combine(workshopFolder, song.mapFolderName);
 
-                                foreach (var path in Directory.GetFiles(destinationFolderPath))
+                                if (NeedsToBeUpdated(song, destinationFolderPath, songPath, (long)punTimeStamp))
                                 {
-                                    if (Path.GetExtension(path) != ".song") continue;
-                                    // Reloaded from the copy, stamped with the item ID and
-                                    // workshop flag, and saved back so later loads recognise it;
-                                    // aligning lastSavePath with the song's folder first stops
-                                    // Save from treating this write as a rename.
-                                    song = ScriptableObject.CreateInstance<CustomSong>();
-                                    song.Load(path);
-                                    song.steamFileID = workshopLevelID.m_PublishedFileId;
-                                    song.downloadedFromWorkshop = true;
-                                    song.ResetLastSavePath();
-                                    song.Save();
-                                    song.ResetLastSavePath();
-                                    break;
+                                    // The old copy is removed before copying, since CopyDirectory does
+                                    // not overwrite existing files.
+                                    if (Directory.Exists(destinationFolderPath))
+                                    {
+                                        Directory.Delete(destinationFolderPath, true);
+                                    }
+
+                                    CopyDirectory(pchFolder, destinationFolderPath, true);
+                                    songsChanged = true;
+
+                                    foreach (var path in Directory.GetFiles(destinationFolderPath))
+                                    {
+                                        if (Path.GetExtension(path) != ".song") continue;
+                                        // Reloaded from the copy, stamped with the item ID and
+                                        // workshop flag, and saved back so later loads recognise it;
+                                        // aligning lastSavePath with the song's folder first stops
+                                        // Save from treating this write as a rename.
+                                        song = ScriptableObject.CreateInstance<CustomSong>();
+                                        song.Load(path);
+                                        song.steamFileID = workshopLevelID.m_PublishedFileId;
+                                        song.downloadedFromWorkshop = true;
+                                        song.ResetLastSavePath();
+                                        song.Save();
+                                        song.ResetLastSavePath();
+                                        break;
+                                    }
                                 }
                             }
                         }
                     }
                 }
-
-                previousQueryCompleted = true;
+                finally
+                {
+                    SteamUGC.ReleaseQueryUGCRequest(getWorkshopQuery);
+                    previousQueryCompleted = true;
+                }
             });
 
             yield return new WaitUntil(() => previousQueryCompleted);
@@ -167,9 +173,9 @@ public class CustomSongsLoader : MonoBehaviour
     }
 
     /// <summary>
-    /// True when the level's workshop copy is missing, or when the .song file in Steam's folder was
-    /// last written before the install timestamp Steam reports, e.g. written at 1000 with timestamp
-    /// 1200; otherwise the existing copy is kept.
+    /// True when the level's workshop copy is missing, or when the copy's .song file was last written
+    /// before the item's update timestamp Steam reports, e.g. written at 1000 with timestamp 1200;
+    /// otherwise the existing copy is kept.
     /// </summary>
     private static bool NeedsToBeUpdated(CustomSong song, string songFolderPath, string steamSongFilePath, long lastUpdateTimeUnix)
     {
@@ -179,9 +185,9 @@ public class CustomSongsLoader : MonoBehaviour
             return true;
         }
 
-        if (new DateTimeOffset(File.GetLastWriteTime(steamSongFilePath)).ToUnixTimeSeconds() < lastUpdateTimeUnix)
+        if (new DateTimeOffset(File.GetLastWriteTime(Path.Combine(songFolderPath, Path.GetFileName(steamSongFilePath)))).ToUnixTimeSeconds() < lastUpdateTimeUnix)
         {
-            // if the file of the song in the workshop folder is older than the file downloaded by steam, then it needs to update
+            // if the file of the song in the workshop folder is older than the item's last update on steam, then it needs to update
             return true;
         }
 

@@ -1,5 +1,6 @@
 using System;
 using System.Collections;
+using System.Collections.Generic;
 using UnityEngine;
 using Debug = UnityEngine.Debug;
 
@@ -40,7 +41,34 @@ public class EditorMapLoader : MonoBehaviour
 
     private IEnumerator CreateCustomMapCoroutine()
     {
-        yield return customMapToLoad.CreateAssets();
+        // Steps the nested asset loading by hand, so an exception at any step reaches the catch below.
+        var steps = new Stack<IEnumerator>();
+        steps.Push(customMapToLoad.CreateAssets());
+        while (steps.Count > 0)
+        {
+            object step;
+            try
+            {
+                if (!steps.Peek().MoveNext())
+                {
+                    steps.Pop();
+                    continue;
+                }
+                step = steps.Peek().Current;
+            }
+            catch (Exception e)
+            {
+                errorGameobject.SetActive(true);
+                WaitUtils.Wait(5, false, () => { Singleton<TransitionManager>.instance.LoadScene(1); });
+                Debug.LogError(e.Message);
+                yield break;
+            }
+
+            if (step is IEnumerator nested)
+                steps.Push(nested);
+            else
+                yield return step;
+        }
 
         LoadMap(customMapToLoad);
         customMapToLoad = null;

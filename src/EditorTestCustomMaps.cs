@@ -18,6 +18,7 @@ public class EditorTestCustomMaps : MonoBehaviour
         {
             songsLoader.LoadAllCustomSongs(songs =>
             {
+                if (songs.Length == 0) return;
                 var mapToLoad = songs[0];
 
                 foreach (var customSong in songs)

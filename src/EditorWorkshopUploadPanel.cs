@@ -78,6 +78,7 @@ public class EditorWorkshopUploadPanel : MonoBehaviour
                         ChangeUploadState(UploadState.Finished);
                         checkLogsButton.gameObject.SetActive(false);
                         uploadResultText.text = "You're not the original creator of this song, you can't update it!";
+                        SteamUGC.ReleaseQueryUGCRequest(getCurrentWorkshopQuery);
                         return;
                     }
                     

@@ -204,6 +204,7 @@ public class MenuCustomSongsPanel : MonoBehaviour
         if (selectedSong == null) return;
         Action deleteAction = () =>
         {
+            CustomSong song = selectedSong;
             if (selectedSong.downloadedFromWorkshop)
                 SteamUGC.UnsubscribeItem(new PublishedFileId_t(selectedSong.steamFileID));
 
@@ -212,7 +213,7 @@ public class MenuCustomSongsPanel : MonoBehaviour
 
             WaitUtils.Wait(selectedSong.downloadedFromWorkshop ? 0.5f : 0, false, () =>
             {
-                System.IO.Directory.Delete(selectedSong.folderPath, true);
+                System.IO.Directory.Delete(song.folderPath, true);
                 selectedSong = null;
                 LoadMaps();
             });
@@ -241,7 +242,11 @@ public class MenuCustomSongsPanel : MonoBehaviour
 
         string path = System.IO.Path.Combine(Application.persistentDataPath, "CustomSongs", "temp");
         if (System.IO.Directory.Exists(path))
+        {
+            if (System.IO.Directory.Exists(path + "_backup"))
+                System.IO.Directory.Delete(path + "_backup", true);
             System.IO.Directory.Move(path, path + "_backup");
+        }
 
         CustomSong song = ScriptableObject.CreateInstance<CustomSong>();
         song.bpm = 128;

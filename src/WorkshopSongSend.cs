@@ -173,7 +173,8 @@ public static class WorkshopSongSend
             !SteamUGC.SetItemVisibility(updateHandle, ERemoteStoragePublishedFileVisibility.k_ERemoteStoragePublishedFileVisibilityPublic))
         {
             errors.Add(Error.InvalidUpdateHandle);
-            yield return DeleteItem(lastUploadId);
+            if (updateId == new PublishedFileId_t())
+                yield return DeleteItem(lastUploadId);
             yield break;
         }
         
@@ -200,7 +201,8 @@ public static class WorkshopSongSend
         
         if (!OperationSucceeded)
         {
-            yield return DeleteItem(lastUploadId);
+            if (updateId == new PublishedFileId_t())
+                yield return DeleteItem(lastUploadId);
         }
         else
         { //Operation Success
