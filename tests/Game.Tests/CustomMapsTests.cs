@@ -230,6 +230,50 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void DeletingAWorkshopMapSparesTheMapSelectedDuringItsWait()
+        {
+            string data = Engine.Start();
+            SteamUGC.AddItem("Orbit", Upload(data, "Orbit"));
+            CustomSong drift = WriteMap("Drift", "Waves", "bob", Notes(2000), Notes(3000));
+            Engine.OpenCustomMaps();
+            Select("Orbit");
+            Click("Delete");
+            Find<Button>("Confirm").Press();
+            EngineLoop.Run(0.1f);
+            Select("Drift");
+            EngineLoop.Run(2);
+            Assert.True(Directory.Exists(drift.folderPath));
+            Assert.Equal(new[] { "Drift" }, Listed());
+        }
+
+        [Fact]
+        public void ATitleWithASlashSavesFromTheEditorAndIsListed()
+        {
+            Engine.Start();
+            CustomSong map = WriteMap("Night", "Duo", "erin", Notes(1000), Notes());
+            map.DisplayName = "Night/Day";
+            map.SaveFromEditor();
+            Engine.OpenCustomMaps();
+            Assert.Equal(new[] { "Night/Day" }, Listed());
+        }
+
+        [Fact]
+        public void CreateReplacesAnOlderBackupOfTheTempMap()
+        {
+            string data = Engine.Start();
+            string temp = Path.Combine(data, "CustomSongs", "temp");
+            Directory.CreateDirectory(temp + "_backup");
+            Directory.CreateDirectory(temp);
+            File.WriteAllText(Path.Combine(temp, "notes.txt"), "last");
+            Engine.OpenCustomMaps();
+            SFB.StandaloneFileBrowser.NextPaths = new List<string> { SampleAudio };
+            Click("Create");
+            EngineLoop.Run(1);
+            Assert.Equal(3, SceneManager.GetActiveScene().buildIndex);
+            Assert.Equal("last", File.ReadAllText(Path.Combine(temp + "_backup", "notes.txt")));
+        }
+
+        [Fact]
         public void CreateCopiesTheChosenAudioIntoANewMapAndOpensTheEditor()
         {
             string data = Engine.Start();
@@ -281,6 +325,48 @@ namespace Game.Tests
             Reopen();
             Assert.False(Directory.Exists(copy));
             Assert.Empty(Listed());
+        }
+
+        /// <summary>Writes a map and moves its folder out of the custom maps, as the files of a Workshop item.</summary>
+        static string Upload(string data, string title)
+        {
+            string folder = WriteMap(title, "Nova", "dave", Notes(1000), Notes(2000)).folderPath, source = Path.Combine(data, "upload-" + title);
+            Directory.Move(folder, source);
+            return source;
+        }
+
+        [Fact]
+        public void WorkshopCopyIsRenewedOnlyWhenOlderThanTheItemsLastUpdate()
+        {
+            string data = Engine.Start();
+            PublishedFileId_t item = SteamUGC.AddItem("Orbit", Upload(data, "Orbit"));
+            string steamSong = Path.Combine(data, "Workshop", item.m_PublishedFileId.ToString(), "Orbit.song");
+            string copy = Path.Combine(CustomSongsLoader.mainFolderPath, "_WorkshopSongs", "Nova Orbit (dave)"), mark = Path.Combine(copy, "mark");
+            File.SetLastWriteTime(steamSong, DateTime.Now.AddHours(-2));
+            Engine.OpenCustomMaps();
+            File.WriteAllText(mark, "");
+            Reopen();
+            Assert.True(File.Exists(mark));
+
+            // Steam's files written after the item's update, the copy before it
+            File.SetLastWriteTime(steamSong, DateTime.Now.AddHours(2));
+            File.SetLastWriteTime(Path.Combine(copy, "Orbit.song"), DateTime.Now.AddHours(-2));
+            Reopen();
+            Assert.False(File.Exists(mark));
+        }
+
+        [Fact]
+        public void ABrokenWorkshopSongFileOrCoverDoesNotStopTheList()
+        {
+            string data = Engine.Start();
+            CustomSong drift = WriteMap("Drift", "Waves", "bob", Notes(2000), Notes(3000));
+            File.WriteAllText(Path.Combine(drift.folderPath, "thumb.png"), "not an image");
+            string bad = Directory.CreateDirectory(Path.Combine(data, "bad")).FullName;
+            File.WriteAllText(Path.Combine(bad, "Bad.song"), "{");
+            File.Copy(SampleAudio, Path.Combine(bad, "audio.wav"));
+            SteamUGC.AddItem("Bad", bad);
+            Engine.OpenCustomMaps();
+            Assert.Equal(new[] { "Drift" }, Listed());
         }
 
         [Fact]

@@ -4,6 +4,7 @@ using System.Linq;
 using Example;
 using Newtonsoft.Json.Linq;
 using SFB;
+using Steamworks;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
@@ -136,6 +137,22 @@ namespace Game.Tests
             Publish("Second");
             item = (JObject)Items().Single();
             Assert.Equal((id, "Second"), ((ulong)item["id"], (string)item["description"]));
+        }
+
+        [Fact]
+        public void AFailedUpdateKeepsThePublishedItem()
+        {
+            Open();
+            string folder = ((CustomSong)E.editor.song).folderPath;
+            PublishedFileId_t own = SteamUGC.AddItem("Mine", folder, owner: SteamUser.LocalSteamID), other = SteamUGC.AddItem("Theirs", folder);
+            // 17 tags of 64 characters overflow the tag list; another user's item refuses the submission
+            foreach (var (id, tags) in new[] { (own, Enumerable.Repeat(new string('t', 64), 17).ToArray()), (other, new string[0]) })
+            {
+                E.editor.StartCoroutine(WorkshopSongSend.UploadItem("Title", folder, Path.Combine(folder, "thumb.png"), "", tags, null, id));
+                EngineLoop.Run(0.2f);
+            }
+            Assert.Equal(2, Items().Count);
+            Assert.Equal(new[] { WorkshopSongSend.Error.UpdateItemFailed }, WorkshopSongSend.errors);
         }
 
         [Fact]

@@ -93,6 +93,21 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void AMapWhoseAssetsFailToLoadShowsTheErrorThenTheMenu()
+        {
+            Engine.Start();
+            SceneManager.LoadScene(1);
+            EngineLoop.Step(EngineLoop.FrameTime);
+            EditorMapLoader.customMapToLoad = Reload();
+            EditorMapLoader.customMapToLoad.audioFileName = null; // a song file without its audio file's name
+            SceneManager.LoadScene(3);
+            EngineLoop.Run(1);
+            Assert.True(E.loader.transform.Find("Error").gameObject.activeSelf);
+            EngineLoop.Run(6);
+            Assert.Equal(1, SceneManager.GetActiveScene().buildIndex);
+        }
+
+        [Fact]
         public void OpensTheMapFromTheCustomMapsPanelAndPlaysPausesSeeksAndChangesSpeed()
         {
             Open(fromMenu: true);
