@@ -41,7 +41,7 @@ public class FeedbackPrompt : MonoBehaviour
 		if(bugReport)
 			form.AddField("entry.66584217", "Yes");
 
-		var post = UnityWebRequest.Post(formsUrl, form);
+		using var post = UnityWebRequest.Post(formsUrl, form);
 		yield return post.SendWebRequest();
 	}
 }

@@ -19,6 +19,8 @@ public class MenuStarPanel : MonoBehaviour
     {
         WaitUtils.Wait(Time.deltaTime, scaled: true, () =>
         {
+            if (!isActiveAndEnabled)
+                return;
             songSelection.OnSelectedSongChanged += UpdateUI;
             UpdateUI(songSelection.selectedSong);
         });

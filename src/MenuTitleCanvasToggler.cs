@@ -28,7 +28,8 @@ public class MenuTitleCanvasToggler : MonoBehaviour
         
         WaitUtils.Wait(maxTime, false, () =>
         {
-            titleCanvas.SetActive(false);
+            if (!isActiveAndEnabled)
+                titleCanvas.SetActive(false);
         });
         
         fadeTweens.ForEach(tween =>

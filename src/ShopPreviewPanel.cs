@@ -12,6 +12,7 @@ public class ShopPreviewPanel : MonoBehaviour
     private Dictionary<PlayerSkin.SkinSlot, string> previewLoadout;
     private Dictionary<PlayerSkin.SkinSlot, GameObject> previewGameobjects = new Dictionary<PlayerSkin.SkinSlot, GameObject>();
     private List<GameObject> holdNotePreviewGameobjects = new List<GameObject>();
+    private int previewUpdates; // a load that completes after a later update is stale
 
     [Space]
     [SerializeField] private Disc mainDisc;
@@ -75,6 +76,7 @@ public class ShopPreviewPanel : MonoBehaviour
 
     void UpdatePreview()
     {
+        previewUpdates++;
         previewParent.localScale = Vector3.zero;
         scaleUpTween.Play(previewParent.LeanScale(Vector3.one, scaleUpTween.time));
 
@@ -107,8 +109,11 @@ public class ShopPreviewPanel : MonoBehaviour
 
         if (!defaultIsVisible)
         {
+            int update = previewUpdates;
             Addressables.LoadAssetAsync<GameObject>(addr).Completed += (handle) =>
             {
+                if (update != previewUpdates)
+                    return;
                 //Spawn exsisting prefab
                 GameObject skinGameobject = Instantiate(handle.Result, defaultSkin.transform.position, defaultSkin.transform.rotation, defaultSkin.transform);
                 skinGameobject.transform.localPosition = Vector3.zero;
@@ -139,14 +144,21 @@ public class ShopPreviewPanel : MonoBehaviour
         string bgPatternAddress = GetLoadoutSlot(PlayerSkin.SkinSlot.BackgroundPattern);  
         if (string.IsNullOrWhiteSpace(bgPatternAddress))
         {
+            if (bgPattern.sprite != startingBgPattern)
+                Destroy(bgPattern.sprite);
             bgPattern.sprite = startingBgPattern; 
         }
         else
         {
+            int update = previewUpdates;
             Addressables.LoadAssetAsync<Texture2D>(bgPatternAddress).Completed += (handle) =>
             {
+                if (update != previewUpdates)
+                    return;
                 Texture2D textureLoaded = handle.Result;
                 Sprite spriteFromTexture = Sprite.Create(textureLoaded, new Rect(0.0f, 0.0f, textureLoaded.width, textureLoaded.height), new Vector2(0.5f, 0.5f));
+                if (bgPattern.sprite != startingBgPattern)
+                    Destroy(bgPattern.sprite);
                 bgPattern.sprite = spriteFromTexture;
             };
         }
@@ -160,6 +172,7 @@ public class ShopPreviewPanel : MonoBehaviour
 
         // Show or hide the default holdnote sprites
         holdStart.enabled = isDefault;
+        holdEnd.enabled = isDefault;
         holdBody.SetActive(isDefault);
         
         // Always destroy the children of that gameobject before continuing
@@ -172,8 +185,11 @@ public class ShopPreviewPanel : MonoBehaviour
         
         holdNotePreviewGameobjects = new List<GameObject>();
         
+        int update = previewUpdates;
         Addressables.LoadAssetAsync<GameObject>(address).Completed += (handle) =>
         {
+            if (update != previewUpdates)
+                return;
             var bundle = handle.Result.GetComponent<HoldNoteSkinBundle>();
             
             holdNotePreviewGameobjects.Add(SpawnPrefabAt(bundle.holdStartPrefab, holdStart.gameObject));
