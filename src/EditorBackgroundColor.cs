@@ -85,7 +85,7 @@ public class EditorBackgroundColor : MonoBehaviour
         }
         
         if (songColorEvents.Count == 1)
-            return songColorEvents[0];
+            return currentTime >= songColorEvents[0].timeInSec ? songColorEvents[0] : null;
 
         for (int i = 0; i < songColorEvents.Count; i++)
         {

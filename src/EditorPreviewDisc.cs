@@ -124,6 +124,8 @@ public class EditorPreviewDisc : ImmediateModeShapeDrawer
             if (notes[i].overrideAngle)
             {
                 anglesFromFirst.Add(notes[i], notes[i].newAngle);
+                angles[i] = (angles[i - 1].reverse ? angles[i - 1].dir * -1 : angles[i - 1].dir, notes[i].newAngle,
+                    notes[i].timeInSec - difficultySettings.noteAppearTime, notes[i].type == NoteType.Reverse);
                 continue;
             }
             

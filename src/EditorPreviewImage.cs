@@ -84,8 +84,10 @@ public class EditorPreviewImage : MonoBehaviour
     {
         filePath = path;
         
-        UnityWebRequest loader = UnityWebRequestTexture.GetTexture(path);
+        using UnityWebRequest loader = UnityWebRequestTexture.GetTexture(path);
         yield return loader.SendWebRequest();
+        if (loader.result != UnityWebRequest.Result.Success)
+            yield break;
         
         Texture2D newText = DownloadHandlerTexture.GetContent(loader);
         image.texture = newText;
@@ -102,7 +104,7 @@ public class EditorPreviewImage : MonoBehaviour
 
             editor.currentMetaData.Thumbnail = Sprite.Create(newText, rect, pivot);
 
-            string fileExtension = "thumb" + Path.GetExtension(path);
+            string fileExtension = "thumb.png";
             cs.thumbnailFileName = fileExtension;
             byte[] bytes = newText.EncodeToPNG();
             File.WriteAllBytes(Path.Combine(cs.folderPath, cs.thumbnailFileName), bytes);

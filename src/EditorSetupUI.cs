@@ -33,10 +33,10 @@ public class EditorSetupUI : MonoBehaviour
 
     public void ChangeTimeInput(string input)
     {
-        if (string.IsNullOrEmpty(input))
+        if (!float.TryParse(input, NumberStyles.Float, CultureInfo.CurrentCulture, out var time))
             return;
 
-        ChangePreviewTime(float.Parse(input, CultureInfo.InvariantCulture));
+        ChangePreviewTime(time);
     }
 
     public void ChangeTimeButton()

@@ -34,6 +34,7 @@ public class EditorSongSettingsUI : MonoBehaviour
         if (!float.TryParse(stringValue, NumberStyles.AllowDecimalPoint | NumberStyles.Float, CultureInfo.CurrentCulture, out var value))
             return;
 
+        value = Mathf.Clamp(value, rotSpeedMinMax.x, rotSpeedMinMax.y);
         songEditor.difficultySettings.rotationSpeed = value;
         rotationSpeedField.text = value.ToString(CultureInfo.CurrentCulture);
     }

@@ -9,7 +9,8 @@ public class EditorTimeScaleUI : MonoBehaviour
 
     public void UpdateSpeed(int i)
     {
-        if (!editor.IsPaused)
+        bool wasPaused = editor.IsPaused;
+        if (!wasPaused)
         {
             editor.Pause();
             editor.paused = true;
@@ -29,8 +30,13 @@ public class EditorTimeScaleUI : MonoBehaviour
         editor.lastPitch = musicSource.pitch;
         musicSource.pitch = pitch;
 
-        if (!editor.IsPaused)
+        if (wasPaused)
+        {
+            // Unpausing and pausing at once keeps the place at the new pitch without playing.
+            editor.UnPause();
+            editor.Pause();
             return;
+        }
 
         WaitUtils.Wait(Time.deltaTime, false, () =>
         {

@@ -48,6 +48,8 @@ public class MergeCirclesEventEditor : CustomEventEditor<MergeCirclesEvent>
     private void OnDisable()
     {
         timeline.DrawAdditionalShapes -= DrawTimelineLines;
+        timeSection.currentTimeButtonStart.onClick.RemoveListener(CurrentTimeStart);
+        timeSection.currentTimeButtonEnd.onClick.RemoveListener(CurrentTimeEnd);
     }
     private void DrawTimelineLines()
     {

@@ -151,7 +151,7 @@ public class NoteTimeline : ImmediateModeShapeDrawer
         base.OnEnable();
         undoQueue = new Deque<TimelineState>();
         redoQueue = new Deque<TimelineState>();
-        modeManager.OnEditorModeChanged += mode => DeselectEverything();
+        modeManager.OnEditorModeChanged += DeselectOnModeChange;
         timingPointManager.OnTimingPointChanged += UpdateTimingPoint;
         timingPointManager.OnTimingPointUpdated += UpdateTimeline;
 
@@ -164,6 +164,7 @@ public class NoteTimeline : ImmediateModeShapeDrawer
     
     public override void OnDisable()
     {
+        modeManager.OnEditorModeChanged -= DeselectOnModeChange;
         timingPointManager.OnTimingPointChanged -= UpdateTimingPoint;
         timingPointManager.OnTimingPointUpdated -= UpdateTimeline;
         songEditor.OnUnPause -= ResetNoteHitsounds;
@@ -172,6 +173,8 @@ public class NoteTimeline : ImmediateModeShapeDrawer
         
         savedTimelineProperties = (barWidth, beatSnapDivisor);
     }
+
+    private void DeselectOnModeChange(SongEditorModeManager.EditorMode mode) => DeselectEverything();
     
     public void UpdatePosition(float t)
     {
@@ -532,7 +535,7 @@ public class NoteTimeline : ImmediateModeShapeDrawer
                 newTime = SnapTimeMs(PosToTime(mouseWorldPos) * 1000f + songOffsetMs) - songOffsetMs;
             else newTime = SnapTime(PosToTime(mouseWorldPos)) * 1000f;
 
-            if (songEvents.Any(e => Math.Abs(SnapTimeMs(e.time) - SnapTimeMs(newTime)) <= TimePerBeat)) return;
+            if (songEvents.Any(e => Math.Abs(SnapTimeMs(e.time) - SnapTimeMs(newTime + songOffsetMs)) <= TimePerBeat)) return;
 
             newTime += songOffsetMs;
 
@@ -726,7 +729,7 @@ public class NoteTimeline : ImmediateModeShapeDrawer
             {
                 if (EditorFunctionButtons.CtrlPressed)
                 {
-                    if (boxSelectedNotes.Count == 0)
+                    if (boxSelectedNotes.Count == 0 && previouslySelectedNote != null)
                         boxSelectedNotes.Add(previouslySelectedNote);
 
                     if (!boxSelectedNotes.Contains(selectedNote))
@@ -1083,6 +1086,7 @@ public class NoteTimeline : ImmediateModeShapeDrawer
             DeselectNote();
             ui.HideNoteSettings();
         }
+        boxSelectedNotes.Clear();
     }
 
     private void RemoveNote(TimelineNote note)

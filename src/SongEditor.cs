@@ -190,10 +190,13 @@ public class SongEditor : MonoBehaviour
             waveFormColor);
     }
 
+    private int waveFormOffsetMs;
+
     private void SetTimelinePos()
     {
         var displayLength = waveFormImageWidth / songLength / 1000;
-        var deltaPos = -songOffsetMs * displayLength;
+        var deltaPos = -(songOffsetMs - waveFormOffsetMs) * displayLength;
+        waveFormOffsetMs = songOffsetMs;
 
         waveFormImage.rectTransform.anchoredPosition = new Vector2(waveFormImage.rectTransform.anchoredPosition.x + deltaPos, waveFormImage.rectTransform.anchoredPosition.y);
     }
@@ -353,7 +356,11 @@ public class SongEditor : MonoBehaviour
 
     public void SnapToTime(float time)
     {
-        if (!paused) Pause();
+        if (!paused)
+        {
+            Pause();
+            paused = true;
+        }
         time = Mathf.Clamp(time, songOffset, songLength - songOffset - 0.1f);
         songSlider.value = Mathf.Clamp01((time - songOffset) / songLength);
         timeManager.SetStartTime(time / timeManager.SongPitch);

@@ -248,7 +248,8 @@ public class SongEditorUI : MonoBehaviour
 
         angleOverrideToggle.isOn = selectedNote.overrideAngle;
         noteAngleField.enabled = selectedNote.overrideAngle;
-        noteAngleField.text = selectedNote.overrideAngle ? selectedNote.newAngle.ToString() : "Default";
+        if (EventSystem.current.currentSelectedGameObject != noteAngleField.gameObject)
+            noteAngleField.text = selectedNote.overrideAngle ? selectedNote.newAngle.ToString() : "Default";
 
         if (EventSystem.current.currentSelectedGameObject != noteTimeField.gameObject)
         {

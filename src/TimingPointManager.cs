@@ -3,8 +3,8 @@
  * Each LateUpdate finds the last marker at or before the audio time and stores it in
  * currentTimingPoint. It raises OnTimingPointChanged only when that reference changes.
  * Previous/next lookup, add, remove and the edits all work on songEditor.song.timingPoints and
- * currentTimingPoint. They depend on that list being in ascending time order, which adding and
- * removing restore by re-sorting.
+ * currentTimingPoint. They depend on that list being in ascending time order, which adding,
+ * removing and changing a marker's time restore by re-sorting.
  */
 using System;
 using System.Linq;
@@ -194,7 +194,8 @@ public class TimingPointManager : MonoBehaviour
     public void ChangeTime(float newTime)
     {
         if (currentTimingPoint is null) return;
-        // Sets time without re-sorting the list or raising an event.
+        // Sets time and re-sorts the list, without raising an event.
         currentTimingPoint.time = newTime;
+        Sort();
     }
 }

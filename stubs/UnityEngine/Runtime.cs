@@ -169,6 +169,7 @@ namespace UnityEngine.Events
     [Serializable] public class UnityEvent : UnityEventBase
     {
         public void AddListener(UnityAction a) => Add(a);
+        public void RemoveListener(UnityAction a) => Remove(a);
         public void Invoke() => Call();
     }
     [Serializable] public class UnityEvent<T0> : UnityEventBase

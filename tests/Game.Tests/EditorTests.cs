@@ -124,9 +124,13 @@ namespace Game.Tests
 
             Assert.Equal(5, E.speed.options.Count);
             E.speed.Choose(2);
+            EngineLoop.Run(1);
+            Assert.True(E.editor.paused);
+            Assert.Equal(9.75f, E.editor.ManagerTime, 3);
+            Key("space");
             EngineLoop.Run(2);
             Assert.Equal(0.5f, E.time.SongPitch);
-            Assert.InRange(E.editor.ManagerTime, 10.7f, 10.75f);
+            Assert.InRange(E.editor.ManagerTime, 10.7f, 10.77f);
 
             Click("TopBar/Stop");
             Assert.Equal(0, E.editor.TimelineTime);
@@ -153,6 +157,12 @@ namespace Game.Tests
             Ui<TMP_InputField>("Notes/NoteSettings/Time(Clone)").Type("45\n");
             Assert.True(At(NoteSide.Left, 500).overrideAngle);
             Assert.Equal(45, At(NoteSide.Left, 500).newAngle);
+            var angle = Ui<TMP_InputField>("Notes/NoteSettings/Time(Clone)");
+            angle.ActivateInputField();
+            angle.text = "";
+            foreach (char c in "-7.5") { angle.Type(c.ToString()); EngineLoop.Step(EngineLoop.FrameTime); }
+            angle.Submit();
+            Assert.Equal(-7.5f, At(NoteSide.Left, 500).newAngle);
 
             // drag the right note from 1 s to 1.5 s
             MouseAt(NoteSide.Right, 1000);
@@ -246,6 +256,78 @@ namespace Game.Tests
             float[] beats = { 1.0f, 1.85f, 2.45f, 3.05f, 3.65f };
             Assert.Equal(beats.Length, ticks.Count);
             for (int i = 0; i < beats.Length; i++) Assert.InRange(ticks[i] - beats[i], 0, 0.02f);
+
+            // a marker moved past the next one is found after it
+            Seek(2.5f);
+            Click("Timing/Add");
+            Seek(1.25f);
+            Enter("Timing/TimingTime", "3000");
+            Assert.Equal(new[] { 0f, 2500f, 3000f }, E.editor.song.timingPoints.Select(p => p.time));
+            Seek(2.7f);
+            Assert.Equal(2500f, E.timingPoints.currentTimingPoint.time);
+        }
+
+        [Fact]
+        public void CtrlClickWithNothingSelectedBoxSelectsThatNoteForCopying()
+        {
+            Open();
+            Scenes.Action("ctrl").Press();
+            MouseAt(NoteSide.Right, 2000);
+            Key("select");
+            Scenes.Action("ctrl").Release();
+            Assert.Equal(new[] { At(NoteSide.Right, 2000) }, E.timeline.boxSelectedNotes);
+            Key("ctrl", "copy");
+            Seek(2.5f);
+            Key("ctrl", "paste");
+            Assert.NotNull(At(NoteSide.Right, 2500));
+        }
+
+        [Fact]
+        public void PreviewDiscAndBackgroundFollowAnOverrideAngleAndTheColourEventTime()
+        {
+            Open();
+            // the note after an override angle turns on from that angle
+            TimelineNote note = At(NoteSide.Right, 3000);
+            (note.overrideAngle, note.newAngle) = (true, 45);
+            EngineLoop.Step(EngineLoop.FrameTime);
+            var preview = E.root.transform.Find("RightPreview").GetComponent<EditorPreviewDisc>();
+            var angles = (Dictionary<TimelineNote, float>)typeof(EditorPreviewDisc)
+                .GetField("anglesFromFirst", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(preview);
+            Assert.Equal(120, System.Math.Abs(angles[At(NoteSide.Right, 4000)] - 45), 3);
+
+            // before the only colour change (at 2 s, kept), with another event, the start colour stays
+            Color start = E.camera.backgroundColor;
+            E.timeline.songEvents.Single().colorChangeEvent.oneShot = false;
+            Seek(3);
+            Click("Notes/EventInsert/InsertEvent");
+            Ui<Toggle>("Notes/EventSettings/Color").Press();
+            Seek(0.5f);
+            EngineLoop.Run(1);
+            Assert.Equal(start.ToString(), E.camera.backgroundColor.ToString());
+        }
+
+        [Fact]
+        public void SetupPreviewTimeReadsTheLocaleAndAnOffsetChangeMovesTheWaveformByTheChange()
+        {
+            Open();
+            Click("Tabs/SetupTab");
+            var culture = System.Globalization.CultureInfo.CurrentCulture;
+            try
+            {
+                System.Globalization.CultureInfo.CurrentCulture = new System.Globalization.CultureInfo("de-DE");
+                Enter("Setup/PreviewTime", "12,5");
+                Assert.Equal(12.5f, E.editor.currentMetaData.PreviewTimeSeconds, 3);
+            }
+            finally { System.Globalization.CultureInfo.CurrentCulture = culture; }
+
+            var waveform = Ui<RectTransform>("Waveform");
+            float x = waveform.anchoredPosition.x;
+            Enter("Setup/Offset", "100");
+            Click("Setup/Apply");
+            Assert.NotEqual(x, waveform.anchoredPosition.x);
+            Enter("Setup/Offset", "0");
+            Click("Setup/Apply");
+            Assert.Equal(x, waveform.anchoredPosition.x, 3);
         }
 
         [Fact]
