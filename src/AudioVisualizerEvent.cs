@@ -118,7 +118,7 @@ public class AudioVisualizerEvent : CustomSongEvent
     {
         public override void WriteJson(JsonWriter writer, Fade value, JsonSerializer serializer)
         {
-            var str = $"{value.startTime}:{value.endTime}";
+            var str = FormattableString.Invariant($"{value.startTime}:{value.endTime}");
             writer.WriteValue(str);
         }
 

@@ -76,7 +76,7 @@ public class ChangeSpecialSectionSizeEvent : CustomSongEvent
     {
         public override void WriteJson(JsonWriter writer, Change value, JsonSerializer serializer)
         {
-            var str = $"{value.startTime}:{value.size}";
+            var str = FormattableString.Invariant($"{value.startTime}:{value.size}");
             writer.WriteValue(str);
         }
 

@@ -119,7 +119,7 @@ public class FlashEvent : CustomSongEvent
     {
         public override void WriteJson(JsonWriter writer, Flash value, JsonSerializer serializer)
         {
-            var text = $"{value.time}:{value.flashDuration}"; 
+            var text = FormattableString.Invariant($"{value.time}:{value.flashDuration}"); 
             writer.WriteValue(text);
         }
 

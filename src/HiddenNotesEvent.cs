@@ -74,7 +74,7 @@ public class HiddenNotesEvent : CustomSongEvent
     {
         public override void WriteJson(JsonWriter writer, HiddenSection value, JsonSerializer serializer)
         {
-            var text = $"{value.startTime}:{value.endTime}"; 
+            var text = FormattableString.Invariant($"{value.startTime}:{value.endTime}"); 
             writer.WriteValue(text);
         }
 

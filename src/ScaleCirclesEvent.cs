@@ -122,7 +122,7 @@ public class ScaleCirclesEvent : CustomSongEvent
     {
         public override void WriteJson(JsonWriter writer, ScaleEvent value, JsonSerializer serializer)
         {
-            var text = $"{value.time}:{(int)value.side}"; 
+            var text = FormattableString.Invariant($"{value.time}:{(int)value.side}"); 
             writer.WriteValue(text);
         }
 
