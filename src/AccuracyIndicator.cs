@@ -24,9 +24,19 @@ public class AccuracyIndicator : MonoBehaviour
 
     private void OnEnable()
     {
-        scoreManager.OnBaseValueUpdate += () => UpdateAcc(ScoreManager.accuracy);
-        PlayerPreferences.OnSwapAccuracyComboChanged += (state) => UpdateAcc(ScoreManager.accuracy);
+        scoreManager.OnBaseValueUpdate += UpdateToAccuracy;
+        PlayerPreferences.OnSwapAccuracyComboChanged += UpdateOnSwap;
     }
+
+    private void OnDisable()
+    {
+        scoreManager.OnBaseValueUpdate -= UpdateToAccuracy;
+        PlayerPreferences.OnSwapAccuracyComboChanged -= UpdateOnSwap;
+    }
+
+    private void UpdateToAccuracy() => UpdateAcc(ScoreManager.accuracy);
+
+    private void UpdateOnSwap(bool state) => UpdateAcc(ScoreManager.accuracy);
 
     private void Update()
     {

@@ -70,7 +70,7 @@ public class AutoModInput : MonoBehaviour
             }
         }
 
-        if (time < 0)
+        if (time < 0 || leftQueue == null)
             return;
 
         if (leftQueue.Count > 0)

@@ -134,6 +134,10 @@ public class HoldBody : MonoBehaviour
     {
         gameObject.SetActive(true);
         failed = false;
+        if (noteClicker != null)
+        {
+            noteClicker.OOEFIFCJFNO += GreyOutOnMiss;
+        }
     }
 
     private void Update()

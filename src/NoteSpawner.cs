@@ -89,7 +89,7 @@ public class NoteSpawner : MonoBehaviour
         spawnedNotes = new Queue<Note>();
 
         // A click only raises a counter; the despawn itself happens in Update, one note per frame.
-        noteClicker.AMNLIJBAAMG += () => notesToDiscard++;
+        noteClicker.AMNLIJBAAMG += CountClick;
         isFirstNote = true;
 
         cursorRotator = cursorRotation.GetComponentInChildren<CursorRotator>();
@@ -139,10 +139,12 @@ public class NoteSpawner : MonoBehaviour
     /// </summary>
     private Dictionary<Note, GameObject> spawnedChordNoteIndicators = new Dictionary<Note, GameObject>();
 
-    private void OnDisable()
+    private void OnDestroy()
     {
-        noteClicker.AMNLIJBAAMG -= TryDiscardFrontNote;
+        noteClicker.AMNLIJBAAMG -= CountClick;
     }
+
+    private void CountClick() => notesToDiscard++;
 
     private void Update()
     {
@@ -188,7 +190,7 @@ public class NoteSpawner : MonoBehaviour
             // stored back into lastDir after spawning.
             int dir = lastDir * (note.type is NoteType.Reverse ? -1 : 1);
 
-            var spawnedNote = CreateNote(note, angle, dir);
+            var spawnedNote = CreateNote(ref note, angle, dir);
 
             // Null only for a hold end under Double Time, which then gets no object, no queue
             // entry and no indicator.
@@ -217,7 +219,7 @@ public class NoteSpawner : MonoBehaviour
         spawnedChordNoteIndicators.Add(note, indicator.gameObject);
     }
 
-    private GameObject CreateNote(Note note, float angle, float dir)
+    private GameObject CreateNote(ref Note note, float angle, float dir)
     {
         GameObject newNote;
 
@@ -249,12 +251,12 @@ public class NoteSpawner : MonoBehaviour
 
             case NoteType.HoldStart:
             {
-                // Under Double Time, the chart note itself is changed to Normal and spawned as
+                // Under Double Time, the dequeued note itself is changed to Normal and spawned as
                 // one, and the HoldEnd case drops the matching end.
                 if (GameModifiers.NoHold)
                 {
                     note.type = NoteType.Normal;
-                    return CreateNote(note, angle, dir);
+                    return CreateNote(ref note, angle, dir);
                 }
                 
                 newNote = LeanPool

@@ -1,6 +1,6 @@
 /*
  * Turns a quick first-finger touch into an up, down, left or right swipe event. Enhanced-touch
- * callbacks record the viewport position and timestamp on finger down, then on finger up.
+ * callbacks record the screen position and timestamp on finger down, then on finger up.
  * DetectSwipe then filters the gesture by duration and distance. SwipeDirection picks the matching
  * axis by dot product, invokes that event and plays the swipe sound.
  */
@@ -56,7 +56,7 @@ public class SwipeGest : MonoBehaviour
         // swipe.
         if (finger.index != 0) return;
 
-        startPos = mainCam.ScreenToViewportPoint(finger.screenPosition);
+        startPos = finger.screenPosition;
         startTime = (float)finger.currentTouch.startTime;
     }
 
@@ -64,7 +64,7 @@ public class SwipeGest : MonoBehaviour
     {
         if (finger.index != 0) return;
 
-        endPos = mainCam.ScreenToViewportPoint(finger.screenPosition);
+        endPos = finger.screenPosition;
         endTime = (float)finger.currentTouch.time;
         DetectSwipe();
 

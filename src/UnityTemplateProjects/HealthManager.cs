@@ -37,7 +37,7 @@ namespace UnityTemplateProjects {
             _countDownStartTime = lastNote.timeInSec;
         }
         
-        private void OnDisable() {
+        private void OnDestroy() {
             NoteClicker.EHPAKEHJDGK -= AddHealthOnGood_OrRemoveOnBad;
         }
 

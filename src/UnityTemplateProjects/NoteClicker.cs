@@ -715,13 +715,13 @@ public class NoteClicker : MonoBehaviour
 
     public bool CJKJCCMLDBO(double clickOffset)
     {
-        double clickOffsetMs = clickOffset * 229d;
+        double clickOffsetMs = clickOffset * 1000d;
         bool flag = clickOffsetMs > -Timings.miss * this.GetTimingScaleB() && clickOffsetMs <= -TimingsF().ok * this.GetTimingScaleF();
         if (flag)
         {
-            this.ShowStatusB("Ok", true);
-            NoteClicker.EHPAKEHJDGK?.Invoke(this, Judgement.Ok, clickOffsetMs);
-            return false;
+            this.ShowStatus("Miss", true);
+            NoteClicker.EHPAKEHJDGK?.Invoke(this, Judgement.Miss, clickOffsetMs);
+            return true;
         }
         bool flag2 = clickOffsetMs > -TimingsE().ok * this.GetTimingScaleC() && clickOffsetMs <= TimingsC().ok * this.GetTimingScaleC();
         if (flag2)
@@ -731,18 +731,18 @@ public class NoteClicker : MonoBehaviour
             NoteClicker.EHPAKEHJDGK?.Invoke(this, tuple.Item3, clickOffsetMs);
             return true;
         }
-        return true;
+        return false;
     }
 
     public bool BIFMEOJFNOE(double clickOffset)
     {
-        double clickOffsetMs = clickOffset * 1778d;
+        double clickOffsetMs = clickOffset * 1000d;
         bool flag = clickOffsetMs > -TimingsE().miss * this.GetTimingScaleE() && clickOffsetMs <= -TimingsA().ok * this.GetTimingScaleE();
         if (flag)
         {
-            this.ShowStatusA("<Keyboard>/pageUp", false);
-            NoteClicker.EHPAKEHJDGK?.Invoke(this, Judgement.Ok, clickOffsetMs);
-            return false;
+            this.ShowStatus("Miss", true);
+            NoteClicker.EHPAKEHJDGK?.Invoke(this, Judgement.Miss, clickOffsetMs);
+            return true;
         }
         bool flag2 = clickOffsetMs > -TimingsD().ok * this.GetTimingScale() && clickOffsetMs <= TimingsB().ok * this.GetTimingScaleE();
         if (flag2)
@@ -750,7 +750,7 @@ public class NoteClicker : MonoBehaviour
             (float, Action, Judgement) tuple = this.judgementWindows.First(x => x.Item1 >= Math.Abs(clickOffsetMs));
             tuple.Item2();
             NoteClicker.EHPAKEHJDGK?.Invoke(this, tuple.Item3, clickOffsetMs);
-            return false;
+            return true;
         }
         return false;
     }
@@ -778,76 +778,76 @@ public class NoteClicker : MonoBehaviour
 
     public bool NFNLGFDLJLP(double releaseOffset)
     {
-        double releaseOffsetMs = releaseOffset * 1463d;
-        bool flag = releaseOffsetMs <= -TimingsA().ok * 724f * this.GetTimingScaleD();
+        double releaseOffsetMs = releaseOffset * 1000d;
+        bool flag = releaseOffsetMs <= -TimingsA().ok * NoteClicker.HoldWindowScale * this.GetTimingScaleD();
         if (flag)
         {
-            this.ShowStatusB("A", true);
-            NoteClicker.EHPAKEHJDGK?.Invoke(this, Judgement.Ok, releaseOffsetMs);
+            this.ShowStatus("Miss", true);
+            NoteClicker.EHPAKEHJDGK?.Invoke(this, Judgement.Miss, releaseOffsetMs);
             return true;
         }
-        bool flag2 = releaseOffsetMs > -TimingsB().ok * 1440f * this.GetTimingScale() && releaseOffsetMs <= TimingsE().ok * 266f * this.GetTimingScaleD();
+        bool flag2 = releaseOffsetMs > -TimingsB().ok * NoteClicker.HoldWindowScale * this.GetTimingScale() && releaseOffsetMs <= TimingsE().ok * NoteClicker.HoldWindowScale * this.GetTimingScaleD();
         if (flag2)
         {
             (float, Action, Judgement) tuple = this.judgementWindows.First(x => x.Item1 >= Math.Abs(releaseOffsetMs * 0.625));
             tuple.Item2();
             NoteClicker.EHPAKEHJDGK?.Invoke(this, tuple.Item3, releaseOffsetMs);
-            return false;
+            return true;
         }
-        return true;
+        return false;
     }
 
     public bool PFBPMMBCNCH(double releaseOffset)
     {
-        double releaseOffsetMs = releaseOffset * 1552d;
-        bool flag = releaseOffsetMs <= -Timings.ok * 1277f * this.GetTimingScaleF();
+        double releaseOffsetMs = releaseOffset * 1000d;
+        bool flag = releaseOffsetMs <= -Timings.ok * NoteClicker.HoldWindowScale * this.GetTimingScaleF();
         if (flag)
         {
-            this.ShowStatusB("<Keyboard>/upArrow", false);
-            NoteClicker.EHPAKEHJDGK?.Invoke(this, Judgement.Ok, releaseOffsetMs);
+            this.ShowStatus("Miss", true);
+            NoteClicker.EHPAKEHJDGK?.Invoke(this, Judgement.Miss, releaseOffsetMs);
             return true;
         }
-        bool flag2 = releaseOffsetMs > -TimingsC().ok * 386f * this.GetTimingScaleB() && releaseOffsetMs <= Timings.ok * 1609f * this.GetTimingScaleB();
+        bool flag2 = releaseOffsetMs > -TimingsC().ok * NoteClicker.HoldWindowScale * this.GetTimingScaleB() && releaseOffsetMs <= Timings.ok * NoteClicker.HoldWindowScale * this.GetTimingScaleB();
         if (flag2)
         {
             (float, Action, Judgement) tuple = this.judgementWindows.First(x => x.Item1 >= Math.Abs(releaseOffsetMs * 0.625));
             tuple.Item2();
             NoteClicker.EHPAKEHJDGK?.Invoke(this, tuple.Item3, releaseOffsetMs);
-            return false;
+            return true;
         }
-        return true;
+        return false;
     }
 
     public bool FHBBOBPNMMA(double releaseOffset)
     {
-        double releaseOffsetMs = releaseOffset * 1208d;
-        bool flag = releaseOffsetMs <= -TimingsB().ok * 1107f * this.GetTimingScaleD();
+        double releaseOffsetMs = releaseOffset * 1000d;
+        bool flag = releaseOffsetMs <= -TimingsB().ok * NoteClicker.HoldWindowScale * this.GetTimingScaleD();
         if (flag)
         {
-            this.ShowStatusA("<Gamepad>/rightshoulder", false);
-            NoteClicker.EHPAKEHJDGK?.Invoke(this, Judgement.Good, releaseOffsetMs);
-            return false;
+            this.ShowStatus("Miss", true);
+            NoteClicker.EHPAKEHJDGK?.Invoke(this, Judgement.Miss, releaseOffsetMs);
+            return true;
         }
-        bool flag2 = releaseOffsetMs > -TimingsC().ok * 1734f * this.GetTimingScale() && releaseOffsetMs <= Timings.ok * 458f * this.GetTimingScaleD();
+        bool flag2 = releaseOffsetMs > -TimingsC().ok * NoteClicker.HoldWindowScale * this.GetTimingScale() && releaseOffsetMs <= Timings.ok * NoteClicker.HoldWindowScale * this.GetTimingScaleD();
         if (flag2)
         {
             (float, Action, Judgement) tuple = this.judgementWindows.First(x => x.Item1 >= Math.Abs(releaseOffsetMs * 0.625));
             tuple.Item2();
             NoteClicker.EHPAKEHJDGK?.Invoke(this, tuple.Item3, releaseOffsetMs);
-            return false;
+            return true;
         }
         return false;
     }
 
     public bool MIPCOLDFLDI(double clickOffset)
     {
-        double clickOffsetMs = clickOffset * 1808d;
+        double clickOffsetMs = clickOffset * 1000d;
         bool flag = clickOffsetMs > -TimingsB().miss * GetTimingScaleC() && clickOffsetMs <= -TimingsC().ok * GetTimingScaleD();
         if (flag)
         {
-            this.ShowStatusB("<Gamepad>/leftStick", true);
-            NoteClicker.EHPAKEHJDGK?.Invoke(this, Judgement.Good, clickOffsetMs);
-            return false;
+            this.ShowStatus("Miss", true);
+            NoteClicker.EHPAKEHJDGK?.Invoke(this, Judgement.Miss, clickOffsetMs);
+            return true;
         }
         bool flag2 = clickOffsetMs > -TimingsE().ok * GetTimingScaleC() && clickOffsetMs <= TimingsE().ok * this.GetTimingScale();
         if (flag2)
@@ -857,7 +857,7 @@ public class NoteClicker : MonoBehaviour
             NoteClicker.EHPAKEHJDGK?.Invoke(this, func1.Item3, clickOffsetMs);
             return true;
         }
-        return true;
+        return false;
     }
 
     private void ProcessInputK(bool started, bool canceled)
@@ -909,7 +909,7 @@ public class NoteClicker : MonoBehaviour
     private void ProcessInputC(bool started, bool canceled)
     {
         this.isHolding = !canceled;
-        if (this.NIJOPOGFCLF.Count > 1)
+        if (this.NIJOPOGFCLF.Count > 0)
         {
             Note note = this.NIJOPOGFCLF.Peek();
             double num = this.songTimeManager.GetCurrentAudioTime() - note.timeInSec;
@@ -920,7 +920,7 @@ public class NoteClicker : MonoBehaviour
             }
             else
             {
-                bool flag2 = note.type == NoteType.HoldStart && canceled;
+                bool flag2 = note.type == NoteType.HoldEnd && canceled;
                 if (flag2)
                 {
                     this.NFNLGFDLJLP(num);
@@ -955,7 +955,7 @@ public class NoteClicker : MonoBehaviour
     private void ProcessInputD(bool started, bool canceled)
     {
         this.isHolding = !canceled;
-        if (this.NIJOPOGFCLF.Count > 1)
+        if (this.NIJOPOGFCLF.Count > 0)
         {
             Note note = this.NIJOPOGFCLF.Peek();
             double num = this.songTimeManager.GetCurrentAudioTime() - note.timeInSec;
@@ -966,7 +966,7 @@ public class NoteClicker : MonoBehaviour
             }
             else
             {
-                bool flag2 = note.type == NoteType.Reverse && canceled;
+                bool flag2 = note.type == NoteType.HoldEnd && canceled;
                 if (flag2)
                 {
                     this.PFBPMMBCNCH(num);
@@ -1264,18 +1264,18 @@ public class NoteClicker : MonoBehaviour
 
     private float GetTimingScaleC()
     {
-        float num = 404f;
+        float num = 1f;
         bool slowMode = GameModifiers.Drowsy;
         if (slowMode)
         {
-            num = 1978f;
+            num = 0.75f;
         }
         else
         {
             bool fastMode = GameModifiers.Rapid;
             if (fastMode)
             {
-                num = 150f;
+                num = 1.25f;
             }
         }
         return num;
@@ -1283,18 +1283,18 @@ public class NoteClicker : MonoBehaviour
 
     private float GetTimingScaleD()
     {
-        float num = 1339f;
+        float num = 1f;
         bool slowMode = GameModifiers.Drowsy;
         if (slowMode)
         {
-            num = 473f;
+            num = 0.75f;
         }
         else
         {
             bool fastMode = GameModifiers.Rapid;
             if (fastMode)
             {
-                num = 594f;
+                num = 1.25f;
             }
         }
         return num;
@@ -1302,18 +1302,18 @@ public class NoteClicker : MonoBehaviour
 
     private float GetTimingScaleE()
     {
-        float num = 565f;
+        float num = 1f;
         bool slowMode = GameModifiers.Drowsy;
         if (slowMode)
         {
-            num = 113f;
+            num = 0.75f;
         }
         else
         {
             bool fastMode = GameModifiers.Rapid;
             if (fastMode)
             {
-                num = 964f;
+                num = 1.25f;
             }
         }
         return num;
@@ -1321,18 +1321,18 @@ public class NoteClicker : MonoBehaviour
 
     private float GetTimingScaleB()
     {
-        float num = 811f;
+        float num = 1f;
         bool slowMode = GameModifiers.Drowsy;
         if (slowMode)
         {
-            num = 467f;
+            num = 0.75f;
         }
         else
         {
             bool fastMode = GameModifiers.Rapid;
             if (fastMode)
             {
-                num = 618f;
+                num = 1.25f;
             }
         }
         return num;
@@ -1340,18 +1340,18 @@ public class NoteClicker : MonoBehaviour
 
     private float GetTimingScaleF()
     {
-        float num = 576f;
+        float num = 1f;
         bool slowMode = GameModifiers.Drowsy;
         if (slowMode)
         {
-            num = 1143f;
+            num = 0.75f;
         }
         else
         {
             bool fastMode = GameModifiers.Rapid;
             if (fastMode)
             {
-                num = 1565f;
+                num = 1.25f;
             }
         }
         return num;
@@ -1619,7 +1619,7 @@ public class NoteClicker : MonoBehaviour
     private void ProcessInputJ(bool started, bool canceled)
     {
         this.isHolding = !canceled;
-        if (this.NIJOPOGFCLF.Count > 1)
+        if (this.NIJOPOGFCLF.Count > 0)
         {
             Note note = this.NIJOPOGFCLF.Peek();
             double num = this.songTimeManager.GetCurrentAudioTime() - note.timeInSec;
@@ -1653,7 +1653,7 @@ public class NoteClicker : MonoBehaviour
             }
             else
             {
-                bool flag2 = note.type == NoteType.Normal && canceled;
+                bool flag2 = note.type == NoteType.HoldEnd && canceled;
                 if (flag2)
                 {
                     this.FHBBOBPNMMA(num);

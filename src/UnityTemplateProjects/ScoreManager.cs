@@ -157,6 +157,11 @@ namespace UnityTemplateProjects
             NoteClicker.EHPAKEHJDGK -= UpdateScoreBasedOnJudgement;
         }
 
+        private void OnDestroy()
+        {
+            PlayerPreferences.OnSwapAccuracyComboChanged -= LocalStrings_OnSwapAccuracyComboChanged;
+        }
+
         private void LocalStrings_OnSwapAccuracyComboChanged(bool _)
         {
             ShowNewAccuracyCombo();
@@ -262,7 +267,7 @@ namespace UnityTemplateProjects
 
             score = rawScore + comboScore;
             accuracy = totalAcc / totalNotes;
-            if (rawScore / maxScore > 0.999f)
+            if (score / maxScore > 0.999f)
             {
                 score = maxScore;
             }
