@@ -172,6 +172,23 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void SwipingAcrossTheSongsShowsTheNextAndThePreviousSong()
+        {
+            Scenes.MenuScene m = ToSongSelection();
+            void Swipe(float fromX, float toX)
+            {
+                UnityEngine.InputSystem.EnhancedTouch.Touch.FingerDown(0, new Vector2(fromX, 540));
+                EngineLoop.Run(0.2f);
+                UnityEngine.InputSystem.EnhancedTouch.Touch.FingerUp(0, new Vector2(toX, 540));
+                EngineLoop.Run(1);
+            }
+            Swipe(1500, 300);
+            Assert.NotEqual("Sample", Text(m.songSelection, "Song/Info/Title"));
+            Swipe(300, 1500);
+            Assert.Equal("Sample", Text(m.songSelection, "Song/Info/Title"));
+        }
+
+        [Fact]
         public void FeedbackIsPostedAsAForm()
         {
             var port = new TcpListener(IPAddress.Loopback, 0);

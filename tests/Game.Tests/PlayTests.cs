@@ -1,10 +1,14 @@
+using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
 using UnityTemplateProjects;
 using Xunit;
+using Object = UnityEngine.Object;
 
 namespace Game.Tests
 {
@@ -77,6 +81,71 @@ namespace Game.Tests
             player.Frames(8);
             Assert.Contains(player.Judgements.Skip(judged), j => j.judgement == Judgement.Perfect);
             Assert.True(player.Scene.endPanel.gameObject.activeInHierarchy);
+        }
+
+        static void Fire(Action<UnityEngine.InputSystem.InputAction.CallbackContext> handler, bool press)
+        {
+            var action = new UnityEngine.InputSystem.InputAction("test");
+            action.Enable();
+            action.started += handler;
+            action.canceled += handler;
+            if (press) action.Press(); else action.Release();
+        }
+
+        [Fact]
+        public void EveryInputHandlerJudgesLikeTheKeys()
+        {
+            List<Judgement> Play(Action<NoteClicker, bool, bool> input)
+            {
+                Engine.Start();
+                using var player = new Player();
+                player.PlayMap(-140, n => n.time > 2500, input: input); // each disc's first note early, in the miss range
+                player.PlayMap(60, n => n.time <= 2500, input: input);
+                player.Frames(1);
+                return player.Judgements.Select(j => j.judgement).ToList();
+            }
+            List<Judgement> keys = Play(null);
+            Assert.Equal(26, keys.Count);
+            Assert.Equal(new[] { Judgement.Miss, Judgement.Miss }, keys.Take(2));
+            Assert.All(keys.Skip(2), j => Assert.Equal(Judgement.Good, j)); // hold ends released as late too
+            foreach (var input in new Action<NoteClicker, bool, bool>[]
+                     {
+                         (c, s, x) => c.NLPODKECENC(s, x), (c, s, x) => c.BBFJIKJNPOL(s, x), (c, s, x) => c.OKOJBDCLNLL(s, x),
+                         (c, s, x) => Fire(c.GIFDGGJLLEJ, s), (c, s, x) => Fire(c.LKBLDOHJOAI, s),
+                     })
+                Assert.Equal(keys, Play(input));
+        }
+
+        [Fact]
+        public void SwapSettingAndAccuracyHandlersGoWithTheirObjects()
+        {
+            Engine.Start();
+            using var player = new Player();
+            var indicator = Object.FindObjectOfType<AccuracyIndicator>();
+            indicator.enabled = false;
+            indicator.enabled = true;
+            Delegate[] Handlers(Type type, string name, object target) =>
+                ((Delegate)type.GetField(name, BindingFlags.NonPublic | BindingFlags.Static | BindingFlags.Instance).GetValue(target))?.GetInvocationList() ?? new Delegate[0];
+            Assert.Single(Handlers(typeof(ScoreManager), "OnBaseValueUpdate", player.Scene.score), d => d.Target == (object)indicator);
+            Assert.Single(Handlers(typeof(PlayerPreferences), "OnSwapAccuracyComboChanged", null), d => d.Target == (object)indicator);
+            player.Load(1);
+            Assert.DoesNotContain(Handlers(typeof(PlayerPreferences), "OnSwapAccuracyComboChanged", null), d => d.Target is Object o && o == null);
+        }
+
+        [Fact]
+        public void NoHoldChordHoldStartTakesItsChordIndicatorAlong()
+        {
+            Engine.Start();
+            GameModifiers.NoHold = true;
+            Song song = Object.Instantiate(Example.Scenes.PackSong());
+            song.leftDiscNotes = song.leftDiscNotes.Select(n => { if (n.time == 6500) n.time = 6000; return n; }).ToArray(); // with the right hold start
+            SongLoader.songToLoad = song;
+            using var player = new Player();
+            player.PlayMap();
+            player.Frames(8);
+            var indicators = Object.FindObjectsOfType<Transform>(true).Where(t => t.name.StartsWith("ChordIndicator ") && !t.name.EndsWith("(Pool)")).ToList();
+            Assert.Equal(2, indicators.Count);
+            Assert.All(indicators, t => Assert.False(t.gameObject.activeSelf));
         }
 
         [Fact]

@@ -41,9 +41,9 @@ namespace Game.Tests
 
         /// <summary>
         /// Presses each note of the map at its time plus lateMs (releasing hold ends), skipping those skip picks;
-        /// by touch: a finger on that disc's half of the screen.
+        /// by touch: a finger on that disc's half of the screen; by input: that handler of the disc's clicker (started, canceled).
         /// </summary>
-        public void PlayMap(float lateMs = 0, Func<Note, bool> skip = null, bool touch = false)
+        public void PlayMap(float lateMs = 0, Func<Note, bool> skip = null, bool touch = false, Action<NoteClicker, bool, bool> input = null)
         {
             Song song = Scene.time.song;
             var notes = song.rightDiscNotes.Select(n => (n, right: true)).Concat(song.leftDiscNotes.Select(n => (n, right: false)))
@@ -55,8 +55,9 @@ namespace Game.Tests
                 string action = right ? "right" : "left";
                 int finger = right ? 1 : 0;
                 var at = new Vector2(Screen.width * (right ? 0.75f : 0.25f), Screen.height / 2f);
-                Action press = touch ? () => Touch.FingerDown(finger, at) : () => Scenes.Action(action).Press();
-                Action release = touch ? () => Touch.FingerUp(finger, at) : () => Scenes.Action(action).Release();
+                NoteClicker clicker = right ? Scene.rightClicker : Scene.leftClicker;
+                Action press = input != null ? () => input(clicker, true, false) : touch ? () => Touch.FingerDown(finger, at) : () => Scenes.Action(action).Press();
+                Action release = input != null ? () => input(clicker, false, true) : touch ? () => Touch.FingerUp(finger, at) : () => Scenes.Action(action).Release();
                 if (note.type == NoteType.HoldEnd) { release(); continue; }
                 press();
                 if (note.type != NoteType.HoldStart) release();
