@@ -267,7 +267,7 @@ namespace UnityTemplateProjects
 
             score = rawScore + comboScore;
             accuracy = totalAcc / totalNotes;
-            if (score / maxScore > 0.999f)
+            if (rawScore / hitScoreMax > 0.999f)
             {
                 score = maxScore;
             }

@@ -186,7 +186,7 @@ namespace Game.Tests
             player.Frames(1);
             Assert.Equal(0, UnityEngine.SceneManagement.SceneManager.GetActiveScene().buildIndex);
             player.Load(2);
-            Assert.Equal("alice - 10000002\nbob - 0000005\n", Rankings(Results()));
+            Assert.Equal("alice - 10000000\nbob - 0000005\n", Rankings(Results()));
         }
 
         [Fact]
