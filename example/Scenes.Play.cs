@@ -209,7 +209,7 @@ namespace Example
             GameObject miss = Prefab("Miss", typeof(ScaleTween));
             GameObject scaledMiss = Prefab("ScaledMiss");
             scaledMiss.PrefabChild("Text", typeof(ScaleTween));
-            clicker.FFBDGPKJGOH = cursor;
+            clicker.cursor = cursor;
             clicker.Set("discController", controller).Set("songTimeManager", s.time).Set("rotationManager", rotation)
                 .Set("missPrefab", miss.GetComponent<ScaleTween>()).Set("scaledMissPrefab", scaledMiss).Views();
 

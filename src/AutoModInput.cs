@@ -42,8 +42,8 @@ public class AutoModInput : MonoBehaviour
         
         touchInput.enabled = buttonInput.enabled = false;
 
-        leftQueue = new System.Collections.Generic.Queue<Note>(noteClickerLeft.NIJOPOGFCLF);
-        rightQueue = new System.Collections.Generic.Queue<Note>(noteClickerRight.NIJOPOGFCLF);
+        leftQueue = new System.Collections.Generic.Queue<Note>(noteClickerLeft.notesToClick);
+        rightQueue = new System.Collections.Generic.Queue<Note>(noteClickerRight.notesToClick);
     }
 
     private void Update()
@@ -89,7 +89,7 @@ public class AutoModInput : MonoBehaviour
         var disc = right ? rightDisc : leftDisc;
         disc.StartInput();
 
-        clicker.OCEFIMHFECP(true, false);
+        clicker.OnInput(true, false);
     }
 
     private void EndInput(bool right)
@@ -98,6 +98,6 @@ public class AutoModInput : MonoBehaviour
         var disc = right ? rightDisc : leftDisc;
         disc.EndInput();
 
-        clicker.OCEFIMHFECP(false, true);
+        clicker.OnInput(false, true);
     }
 }

@@ -53,6 +53,6 @@ public class ButtonInput : MonoBehaviour
             disc.EndInput();
         }
 
-        (right ? rightClicker : leftClicker).OCEFIMHFECP(started, canceled);
+        (right ? rightClicker : leftClicker).OnInput(started, canceled);
     }
 }

@@ -107,14 +107,14 @@ public class DiscController : MonoBehaviour
         tweenId = cursor.LeanScale(startScale, scaleTweenTime).setEase(tweenType).uniqueId;
 
         // Play hitsound when letting go on a hold end note as well
-        if (clicker.NIJOPOGFCLF.Count <= 0)
+        if (clicker.notesToClick.Count <= 0)
         {
             return;
         }
 
         // Peek is reached only after the count check above, so it never runs on an empty queue.
         if (PlayerPreferences.HoldReleaseHitsound && !PlayerPreferences.MuteHitsounds &&
-            clicker.NIJOPOGFCLF.Peek().type == NoteType.HoldEnd)
+            clicker.notesToClick.Peek().type == NoteType.HoldEnd)
         {
             AudioManager.Play(hitSoundClip, 0.5f, rightDisc ? hitSoundPitch : hitSoundPitch + 0.1f);
         }

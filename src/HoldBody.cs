@@ -87,7 +87,7 @@ public class HoldBody : MonoBehaviour
 
         CalculateAngles();
         ChangeAlpha(1);
-        noteClicker.OOEFIFCJFNO += GreyOutOnMiss;
+        noteClicker.OnNoteMiss += GreyOutOnMiss;
     }
 
     public void Init(HoldBody parentHoldBody)
@@ -114,7 +114,7 @@ public class HoldBody : MonoBehaviour
     {
         if (noteClicker != null)
         {
-            noteClicker.OOEFIFCJFNO -= GreyOutOnMiss;
+            noteClicker.OnNoteMiss -= GreyOutOnMiss;
         }
     }
 
@@ -136,7 +136,7 @@ public class HoldBody : MonoBehaviour
         failed = false;
         if (noteClicker != null)
         {
-            noteClicker.OOEFIFCJFNO += GreyOutOnMiss;
+            noteClicker.OnNoteMiss += GreyOutOnMiss;
         }
     }
 

@@ -55,12 +55,12 @@ public class JudgementLines : MonoBehaviour
         }
         spawnedJudgementLines.Clear();
 
-        NoteClicker.EHPAKEHJDGK += SpawnJudgementLine;
+        NoteClicker.OnNoteClick += SpawnJudgementLine;
     }
 
     private void OnDisable()
     {
-        NoteClicker.EHPAKEHJDGK -= SpawnJudgementLine;
+        NoteClicker.OnNoteClick -= SpawnJudgementLine;
     }
 
     private void SpawnJudgementLine(NoteClicker _, Judgement judgement, double offset)

@@ -50,8 +50,8 @@ public class MobileTutorial : MonoBehaviour
     private void Start()
     {
         startAlpha = leftTap.alpha;
-        leftClicker.AMNLIJBAAMG += () => ScaleIcon(false);
-        rightClicker.AMNLIJBAAMG += () => ScaleIcon(true);
+        leftClicker.OnNoteDequeued += () => ScaleIcon(false);
+        rightClicker.OnNoteDequeued += () => ScaleIcon(true);
 
         leftStartScale = leftTap.transform.localScale;
         rightStartScale = rightTap.transform.localScale;
@@ -69,14 +69,14 @@ public class MobileTutorial : MonoBehaviour
     private void Update()
     {
         float currentTime = (float)timeManager.GetCurrentAudioTime();
-        FadeIcons(rightClicker.NIJOPOGFCLF, currentTime);
-        FadeIcons(leftClicker.NIJOPOGFCLF, currentTime);
+        FadeIcons(rightClicker.notesToClick, currentTime);
+        FadeIcons(leftClicker.notesToClick, currentTime);
     }
 
     private void FadeIcons(System.Collections.Generic.Queue<Note> queue, float currentTime) 
     {
         bool appear = false;
-        bool right = queue == rightClicker.NIJOPOGFCLF;
+        bool right = queue == rightClicker.notesToClick;
         if (queue.Count > 0)
         {
             var note = queue.Peek();

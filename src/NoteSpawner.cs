@@ -89,7 +89,7 @@ public class NoteSpawner : MonoBehaviour
         spawnedNotes = new Queue<Note>();
 
         // A click only raises a counter; the despawn itself happens in Update, one note per frame.
-        noteClicker.AMNLIJBAAMG += CountClick;
+        noteClicker.OnNoteDequeued += CountClick;
         isFirstNote = true;
 
         cursorRotator = cursorRotation.GetComponentInChildren<CursorRotator>();
@@ -141,7 +141,7 @@ public class NoteSpawner : MonoBehaviour
 
     private void OnDestroy()
     {
-        noteClicker.AMNLIJBAAMG -= CountClick;
+        noteClicker.OnNoteDequeued -= CountClick;
     }
 
     private void CountClick() => notesToDiscard++;

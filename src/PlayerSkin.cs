@@ -93,7 +93,7 @@ public class PlayerSkin : MonoBehaviour
 
             controller.cursor = spawnedSkin.transform;
 
-            GetComponentInParent<NoteClicker>().FFBDGPKJGOH = spawnedSkin.transform;
+            GetComponentInParent<NoteClicker>().cursor = spawnedSkin.transform;
         }
 
         PostProcessSpawnedSkin(spawnedSkin);

@@ -67,7 +67,7 @@ public class SpecialSectionManager : MonoBehaviour
         
         // Saved before any section runs, so EndSection can restore them.
         vignetteStart = vignette.scaleMinMax.y;
-        scoreTextScaleStart = leftClicker.KOGBGHODAAF;
+        scoreTextScaleStart = leftClicker.statusTextStartScale;
     }
 
     private void Update()
@@ -111,8 +111,8 @@ public class SpecialSectionManager : MonoBehaviour
         
         vignette.scaleMinMax.y = vignetteMax;
 
-        leftClicker.KOGBGHODAAF = scoreTextScaleSize;
-        rightClicker.KOGBGHODAAF = scoreTextScaleSize;
+        leftClicker.statusTextStartScale = scoreTextScaleSize;
+        rightClicker.statusTextStartScale = scoreTextScaleSize;
         
         postProcessing.gameObject.SetActive(true);
         // Cancelling first keeps a fade-out from the last section from completing later and
@@ -133,8 +133,8 @@ public class SpecialSectionManager : MonoBehaviour
         ambientParticles.Stop();
 
         vignette.scaleMinMax.y = vignetteStart;
-        leftClicker.KOGBGHODAAF = scoreTextScaleStart;
-        rightClicker.KOGBGHODAAF = scoreTextScaleStart;
+        leftClicker.statusTextStartScale = scoreTextScaleStart;
+        rightClicker.statusTextStartScale = scoreTextScaleStart;
         
         LeanTween.cancel(postProcessTweenId);
         postProcessTweenId = postProcessing.LeanWeight(1, 0, postProcessingTweenTime).setOnComplete(() =>

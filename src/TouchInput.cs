@@ -42,7 +42,7 @@ public class TouchInput : MonoBehaviour
         bool right = finger.screenPosition.x >= screenDivider * Screen.width;
         fingerSides[finger.index] = right;
         (right ? rightDisc : leftDisc).StartInput();
-        (right ? rightClicker : leftClicker).OCEFIMHFECP(true, false);
+        (right ? rightClicker : leftClicker).OnInput(true, false);
         OnInput?.Invoke(right);
     }
 
@@ -53,6 +53,6 @@ public class TouchInput : MonoBehaviour
 
         fingerSides.Remove(finger.index);
         (right ? rightDisc : leftDisc).EndInput();
-        (right ? rightClicker : leftClicker).OCEFIMHFECP(false, true);
+        (right ? rightClicker : leftClicker).OnInput(false, true);
     }
 }

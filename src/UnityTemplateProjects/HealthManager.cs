@@ -31,14 +31,14 @@ namespace UnityTemplateProjects {
 
         private void Start() {
             health = maxHealth;
-            NoteClicker.EHPAKEHJDGK += AddHealthOnGood_OrRemoveOnBad;
+            NoteClicker.OnNoteClick += AddHealthOnGood_OrRemoveOnBad;
             PauseDownCountIsRunning = false;
             Note lastNote = timeManager.song.leftDiscNotes.Concat(timeManager.song.rightDiscNotes).OrderBy(note => note.time).First();
             _countDownStartTime = lastNote.timeInSec;
         }
         
         private void OnDestroy() {
-            NoteClicker.EHPAKEHJDGK -= AddHealthOnGood_OrRemoveOnBad;
+            NoteClicker.OnNoteClick -= AddHealthOnGood_OrRemoveOnBad;
         }
 
         private void AddHealthOnGood_OrRemoveOnBad(NoteClicker clicker, Judgement judgement, double diff) {

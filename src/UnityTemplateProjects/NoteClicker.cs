@@ -18,23 +18,23 @@ public class NoteClicker : MonoBehaviour
     [SerializeField] private float statusTextEaseTime = 0.25f;
     [SerializeField] private float statusTextDisappearDelay;
     [SerializeField] private AutoTween statusTextDisappearTween;
-    public float KOGBGHODAAF = 2f;
+    public float statusTextStartScale = 2f;
     [SerializeField][Space] private ScaleTween missPrefab;
     [SerializeField] private GameObject scaledMissPrefab;
     [SerializeField] private float scaledMissOffset = 0.5f;
     [SerializeField] private Vector2 missOffset;
     [SerializeField] private AudioClip missSfx;
 
-    public Transform FFBDGPKJGOH;
+    public Transform cursor;
     
     private Vector3 statusTextBaseScale;
-    public Queue<Note> NIJOPOGFCLF;
+    public Queue<Note> notesToClick;
 
     private List<(float, Action, Judgement)> judgementWindows;
 
-    public static event Action<NoteClicker, Judgement, double> EHPAKEHJDGK;
-    public event Action<Note> OOEFIFCJFNO;
-    public event Action AMNLIJBAAMG;
+    public static event Action<NoteClicker, Judgement, double> OnNoteClick;
+    public event Action<Note> OnNoteMiss;
+    public event Action OnNoteDequeued;
 
     private int statusTextScaleTweenId;
     private bool isHolding;
@@ -55,14 +55,14 @@ public class NoteClicker : MonoBehaviour
             ? songTimeManager.song.rightDiscNotes
             : songTimeManager.song.leftDiscNotes).OrderBy(note => note.timeInSec);
 
-        this.NIJOPOGFCLF = new Queue<Note>(queue);
+        this.notesToClick = new Queue<Note>(queue);
         if (GameModifiers.NoHold)
         {
-            this.NIJOPOGFCLF =
-                new Queue<Note>(this.NIJOPOGFCLF.Where(note => note.type != NoteType.HoldEnd).ToQueue<Note>());
+            this.notesToClick =
+                new Queue<Note>(this.notesToClick.Where(note => note.type != NoteType.HoldEnd).ToQueue<Note>());
         }
-        if (this.NIJOPOGFCLF.Count >= 1)
-            this.firstNote = this.NIJOPOGFCLF.Peek();
+        if (this.notesToClick.Count >= 1)
+            this.firstNote = this.notesToClick.Peek();
         this.BuildJudgementWindows();
 
         this.statusTextBaseScale = this.statusText.transform.localScale;
@@ -71,12 +71,12 @@ public class NoteClicker : MonoBehaviour
 
     private void LateUpdate()
     {
-        if (this.NIJOPOGFCLF.Count > 0)
+        if (this.notesToClick.Count > 0)
         {
-            Note note = this.NIJOPOGFCLF.Peek();
-            if (this.NIJOPOGFCLF.Count > 1)
+            Note note = this.notesToClick.Peek();
+            if (this.notesToClick.Count > 1)
             {
-                this.JudgeMissedNote(note, this.NIJOPOGFCLF.ElementAt(1));
+                this.JudgeMissedNote(note, this.notesToClick.ElementAt(1));
                 return;
             }
 
@@ -84,82 +84,82 @@ public class NoteClicker : MonoBehaviour
         }
     }
 
-    public void NLPODKECENC(bool started, bool canceled)
+    public void OnInputA(bool started, bool canceled)
     {
         this.ProcessInputA(started, canceled);
     }
 
-    public void GIFDGGJLLEJ(InputAction.CallbackContext context)
+    public void OnInputB(InputAction.CallbackContext context)
     {
         this.ProcessInputB(context.started, context.canceled);
     }
 
-    public void FGLMALJKPCJ(InputAction.CallbackContext context)
+    public void OnInputB2(InputAction.CallbackContext context)
     {
         this.ProcessInputB(context.started, context.canceled);
     }
 
-    public void FONOAIBFBOL(bool started, bool canceled)
+    public void OnInputA2(bool started, bool canceled)
     {
         this.ProcessInputA(started, canceled);
     }
 
-    public void KDPBNNIMPFL(InputAction.CallbackContext context)
+    public void OnInputA(InputAction.CallbackContext context)
     {
         this.ProcessInputA(context.started, context.canceled);
     }
 
-    public void BNEIENKEPED(InputAction.CallbackContext context)
+    public void OnInputA2(InputAction.CallbackContext context)
     {
         this.ProcessInputA(context.started, context.canceled);
     }
 
-    public void BBFJIKJNPOL(bool started, bool canceled)
+    public void OnInputC(bool started, bool canceled)
     {
         this.ProcessInputC(started, canceled);
     }
 
-    public void OEGDMLEJLKE(InputAction.CallbackContext context)
+    public void OnInputC(InputAction.CallbackContext context)
     {
         this.ProcessInputC(context.started, context.canceled);
     }
 
-    public void MPJKHHOBLOC(InputAction.CallbackContext context)
+    public void OnInputC2(InputAction.CallbackContext context)
     {
         this.ProcessInputC(context.started, context.canceled);
     }
 
-    public void NPOONAAPFCP(bool started, bool canceled)
+    public void OnInputK(bool started, bool canceled)
     {
         this.ProcessInputK(started, canceled);
     }
 
-    public void NBFJFHNDOPH(InputAction.CallbackContext context)
+    public void OnInputK(InputAction.CallbackContext context)
     {
         this.ProcessInputK(context.started, context.canceled);
     }
 
-    public void LKBLDOHJOAI(InputAction.CallbackContext context)
+    public void OnInputD(InputAction.CallbackContext context)
     {
         this.ProcessInputD(context.started, context.canceled);
     }
 
-    public void OKOJBDCLNLL(bool started, bool canceled)
+    public void OnInputJ(bool started, bool canceled)
     {
         this.ProcessInputJ(started, canceled);
     }
 
-    public void OCEFIMHFECP(InputAction.CallbackContext context)
+    public void OnInput(InputAction.CallbackContext context)
     {
         this.ProcessInput(context.started, context.canceled);
     }
 
-    public void FFMMHEFJNII(InputAction.CallbackContext context)
+    public void OnInput2(InputAction.CallbackContext context)
     {
         this.ProcessInput(context.started, context.canceled);
     }
 
-    public void OCEFIMHFECP(bool started, bool canceled)
+    public void OnInput(bool started, bool canceled)
     {
         this.ProcessInput(started, canceled);
     }
@@ -223,14 +223,14 @@ public class NoteClicker : MonoBehaviour
             ? this.GetSongA().rightDiscNotes
             : this.GetSongA().leftDiscNotes).OrderBy(note => note.timeInSec);
 
-        this.NIJOPOGFCLF = new Queue<Note>(queue);
+        this.notesToClick = new Queue<Note>(queue);
         if (GameModifiers.NoHold)
         {
-            this.NIJOPOGFCLF =
-                new Queue<Note>(this.NIJOPOGFCLF.Where(note => note.type != NoteType.HoldEnd).ToQueue<Note>());
+            this.notesToClick =
+                new Queue<Note>(this.notesToClick.Where(note => note.type != NoteType.HoldEnd).ToQueue<Note>());
         }
-        if (this.NIJOPOGFCLF.Count >= 1)
-            this.firstNote = this.NIJOPOGFCLF.Peek();
+        if (this.notesToClick.Count >= 1)
+            this.firstNote = this.notesToClick.Peek();
         this.BuildJudgementWindowsB();
 
         this.statusTextBaseScale = this.statusText.transform.localScale;
@@ -243,14 +243,14 @@ public class NoteClicker : MonoBehaviour
             ? songTimeManager.song.rightDiscNotes
             : songTimeManager.song.leftDiscNotes).OrderBy(note => note.timeInSec);
 
-        this.NIJOPOGFCLF = new Queue<Note>(queue);
+        this.notesToClick = new Queue<Note>(queue);
         if (GameModifiers.NoHold)
         {
-            this.NIJOPOGFCLF =
-                new Queue<Note>(this.NIJOPOGFCLF.Where(note => note.type != NoteType.HoldEnd).ToQueue<Note>());
+            this.notesToClick =
+                new Queue<Note>(this.notesToClick.Where(note => note.type != NoteType.HoldEnd).ToQueue<Note>());
         }
-        if (this.NIJOPOGFCLF.Count >= 0)
-            this.firstNote = this.NIJOPOGFCLF.Peek();
+        if (this.notesToClick.Count >= 0)
+            this.firstNote = this.notesToClick.Peek();
         this.BuildJudgementWindows();
 
         this.statusTextBaseScale = this.statusText.transform.localScale;
@@ -263,14 +263,14 @@ public class NoteClicker : MonoBehaviour
                 ? songTimeManager.song.rightDiscNotes
                 : songTimeManager.song.leftDiscNotes).OrderBy(note => note.timeInSec);
 
-        this.NIJOPOGFCLF = new Queue<Note>(queue);
+        this.notesToClick = new Queue<Note>(queue);
         if (GameModifiers.NoHold)
         {
-            this.NIJOPOGFCLF =
-                new Queue<Note>(this.NIJOPOGFCLF.Where(note => note.type != NoteType.HoldEnd).ToQueue<Note>());
+            this.notesToClick =
+                new Queue<Note>(this.notesToClick.Where(note => note.type != NoteType.HoldEnd).ToQueue<Note>());
         }
-        if (this.NIJOPOGFCLF.Count >= 0)
-            this.firstNote = this.NIJOPOGFCLF.Peek();
+        if (this.notesToClick.Count >= 0)
+            this.firstNote = this.notesToClick.Peek();
         this.BuildJudgementWindowsA();
 
         this.statusTextBaseScale = this.statusText.transform.localScale;
@@ -288,14 +288,14 @@ public class NoteClicker : MonoBehaviour
                 ? songTimeManager.song.rightDiscNotes
                 : songTimeManager.song.leftDiscNotes).OrderBy(note => note.timeInSec);
 
-        this.NIJOPOGFCLF = new Queue<Note>(queue);
+        this.notesToClick = new Queue<Note>(queue);
         if (GameModifiers.NoHold)
         {
-            this.NIJOPOGFCLF =
-                new Queue<Note>(this.NIJOPOGFCLF.Where(note => note.type != NoteType.HoldEnd).ToQueue<Note>());
+            this.notesToClick =
+                new Queue<Note>(this.notesToClick.Where(note => note.type != NoteType.HoldEnd).ToQueue<Note>());
         }
-        if (this.NIJOPOGFCLF.Count >= 1)
-            this.firstNote = this.NIJOPOGFCLF.Peek();
+        if (this.notesToClick.Count >= 1)
+            this.firstNote = this.notesToClick.Peek();
         this.BuildJudgementWindowsA();
 
         this.statusTextBaseScale = this.statusText.transform.localScale;
@@ -309,14 +309,14 @@ public class NoteClicker : MonoBehaviour
                 ? songTimeManager.song.rightDiscNotes
                 : songTimeManager.song.leftDiscNotes).OrderBy(note => note.timeInSec);
 
-        this.NIJOPOGFCLF = new Queue<Note>(queue);
+        this.notesToClick = new Queue<Note>(queue);
         if (GameModifiers.NoHold)
         {
-            this.NIJOPOGFCLF =
-                new Queue<Note>(this.NIJOPOGFCLF.Where(note => note.type != NoteType.HoldEnd).ToQueue<Note>());
+            this.notesToClick =
+                new Queue<Note>(this.notesToClick.Where(note => note.type != NoteType.HoldEnd).ToQueue<Note>());
         }
-        if (this.NIJOPOGFCLF.Count >= 1)
-            this.firstNote = this.NIJOPOGFCLF.Peek();
+        if (this.notesToClick.Count >= 1)
+            this.firstNote = this.notesToClick.Peek();
         this.BuildJudgementWindowsG();
 
         this.statusTextBaseScale = this.statusText.transform.localScale;
@@ -329,14 +329,14 @@ public class NoteClicker : MonoBehaviour
                 ? this.GetSongD().rightDiscNotes
                 : this.GetSongA().leftDiscNotes).OrderBy(note => note.timeInSec);
 
-        this.NIJOPOGFCLF = new Queue<Note>(queue);
+        this.notesToClick = new Queue<Note>(queue);
         if (GameModifiers.NoHold)
         {
-            this.NIJOPOGFCLF =
-                new Queue<Note>(this.NIJOPOGFCLF.Where(note => note.type != NoteType.HoldEnd).ToQueue<Note>());
+            this.notesToClick =
+                new Queue<Note>(this.notesToClick.Where(note => note.type != NoteType.HoldEnd).ToQueue<Note>());
         }
-        if (this.NIJOPOGFCLF.Count >= 0)
-            this.firstNote = this.NIJOPOGFCLF.Peek();
+        if (this.notesToClick.Count >= 0)
+            this.firstNote = this.notesToClick.Peek();
         this.BuildJudgementWindowsH();
 
         this.statusTextBaseScale = this.statusText.transform.localScale;
@@ -349,14 +349,14 @@ public class NoteClicker : MonoBehaviour
                 ? songTimeManager.song.rightDiscNotes
                 : songTimeManager.song.leftDiscNotes).OrderBy(note => note.timeInSec);
 
-        this.NIJOPOGFCLF = new Queue<Note>(queue);
+        this.notesToClick = new Queue<Note>(queue);
         if (GameModifiers.NoHold)
         {
-            this.NIJOPOGFCLF =
-                new Queue<Note>(this.NIJOPOGFCLF.Where(note => note.type != NoteType.HoldEnd).ToQueue<Note>());
+            this.notesToClick =
+                new Queue<Note>(this.notesToClick.Where(note => note.type != NoteType.HoldEnd).ToQueue<Note>());
         }
-        if (this.NIJOPOGFCLF.Count >= 0)
-            this.firstNote = this.NIJOPOGFCLF.Peek();
+        if (this.notesToClick.Count >= 0)
+            this.firstNote = this.notesToClick.Peek();
         this.BuildJudgementWindowsG();
 
         this.statusTextBaseScale = this.statusText.transform.localScale;
@@ -373,12 +373,12 @@ public class NoteClicker : MonoBehaviour
 
     private void PollMissesA()
     {
-        if (this.NIJOPOGFCLF.Count > 0)
+        if (this.notesToClick.Count > 0)
         {
-            Note note = this.NIJOPOGFCLF.Peek();
-            if (this.NIJOPOGFCLF.Count > 0)
+            Note note = this.notesToClick.Peek();
+            if (this.notesToClick.Count > 0)
             {
-                this.JudgeMissedNoteF(note, this.NIJOPOGFCLF.ElementAt(1));
+                this.JudgeMissedNoteF(note, this.notesToClick.ElementAt(1));
                 return;
             }
 
@@ -388,12 +388,12 @@ public class NoteClicker : MonoBehaviour
 
     private void PollMissesB()
     {
-        if (this.NIJOPOGFCLF.Count > 0)
+        if (this.notesToClick.Count > 0)
         {
-            Note note = this.NIJOPOGFCLF.Peek();
-            if (this.NIJOPOGFCLF.Count > 1)
+            Note note = this.notesToClick.Peek();
+            if (this.notesToClick.Count > 1)
             {
-                this.JudgeMissedNoteB(note, this.NIJOPOGFCLF.ElementAt(1));
+                this.JudgeMissedNoteB(note, this.notesToClick.ElementAt(1));
                 return;
             }
 
@@ -403,12 +403,12 @@ public class NoteClicker : MonoBehaviour
 
     private void PollMissesC()
     {
-        if (this.NIJOPOGFCLF.Count > 0)
+        if (this.notesToClick.Count > 0)
         {
-            Note note = this.NIJOPOGFCLF.Peek();
-            if (this.NIJOPOGFCLF.Count > 0)
+            Note note = this.notesToClick.Peek();
+            if (this.notesToClick.Count > 0)
             {
-                this.JudgeMissedNoteF(note, this.NIJOPOGFCLF.ElementAt(1));
+                this.JudgeMissedNoteF(note, this.notesToClick.ElementAt(1));
                 return;
             }
 
@@ -418,12 +418,12 @@ public class NoteClicker : MonoBehaviour
 
     private void PollMissesD()
     {
-        if (this.NIJOPOGFCLF.Count > 1)
+        if (this.notesToClick.Count > 1)
         {
-            Note note = this.NIJOPOGFCLF.Peek();
-            if (this.NIJOPOGFCLF.Count > 0)
+            Note note = this.notesToClick.Peek();
+            if (this.notesToClick.Count > 0)
             {
-                this.JudgeMissedNoteF(note, this.NIJOPOGFCLF.ElementAt(1));
+                this.JudgeMissedNoteF(note, this.notesToClick.ElementAt(1));
                 return;
             }
 
@@ -433,12 +433,12 @@ public class NoteClicker : MonoBehaviour
 
     private void PollMissesE()
     {
-        if (this.NIJOPOGFCLF.Count > 0)
+        if (this.notesToClick.Count > 0)
         {
-            Note note = this.NIJOPOGFCLF.Peek();
-            if (this.NIJOPOGFCLF.Count > 1)
+            Note note = this.notesToClick.Peek();
+            if (this.notesToClick.Count > 1)
             {
-                this.JudgeMissedNoteC(note, this.NIJOPOGFCLF.ElementAt(0));
+                this.JudgeMissedNoteC(note, this.notesToClick.ElementAt(0));
                 return;
             }
 
@@ -449,7 +449,7 @@ public class NoteClicker : MonoBehaviour
     private void ShowStatusA(string text, bool isMiss)
     {
         this.statusText.text = text;
-        this.statusText.transform.localScale = this.statusTextBaseScale * KOGBGHODAAF;
+        this.statusText.transform.localScale = this.statusTextBaseScale * statusTextStartScale;
         LeanTween.cancel(this.statusTextScaleTweenId);
         this.statusTextScaleTweenId = this.statusText.transform.LeanScale(this.statusTextBaseScale, this.statusTextEaseTime)
             .setEase(this.statusTextEaseType).uniqueId;
@@ -462,11 +462,11 @@ public class NoteClicker : MonoBehaviour
         bool flag = isMiss;
         if (flag)
         {
-            this.OOEFIFCJFNO?.Invoke(note);
+            this.OnNoteMiss?.Invoke(note);
             ScaleTween scaleTween = LeanPool.Spawn(this.missPrefab, this.transform.position + (Vector3)this.missOffset, Quaternion.identity, this.transform);
             scaleTween.Scale(true, true, null, null);
             LeanPool.Despawn(scaleTween.gameObject, 3f);
-            GameObject gameObject = LeanPool.Spawn(this.scaledMissPrefab, this.FFBDGPKJGOH.transform.position + this.FFBDGPKJGOH.transform.up * this.scaledMissOffset, Quaternion.identity, this.FFBDGPKJGOH);
+            GameObject gameObject = LeanPool.Spawn(this.scaledMissPrefab, this.cursor.transform.position + this.cursor.transform.up * this.scaledMissOffset, Quaternion.identity, this.cursor);
             gameObject.GetComponentInChildren<ScaleTween>().Scale(false, false, null, null);
             LeanPool.Despawn(gameObject, 3f);
             bool flag2 = score >= 72;
@@ -485,7 +485,7 @@ public class NoteClicker : MonoBehaviour
     private void ShowStatus(string text, bool isMiss)
     {
         this.statusText.text = text;
-        this.statusText.transform.localScale = this.statusTextBaseScale * KOGBGHODAAF;
+        this.statusText.transform.localScale = this.statusTextBaseScale * statusTextStartScale;
         LeanTween.cancel(this.statusTextScaleTweenId);
         this.statusTextScaleTweenId = this.statusText.transform.LeanScale(this.statusTextBaseScale, this.statusTextEaseTime)
             .setEase(this.statusTextEaseType).uniqueId;
@@ -498,11 +498,11 @@ public class NoteClicker : MonoBehaviour
         bool flag = isMiss;
         if (flag)
         {
-            this.OOEFIFCJFNO?.Invoke(note);
+            this.OnNoteMiss?.Invoke(note);
             ScaleTween scaleTween = LeanPool.Spawn(this.missPrefab, this.transform.position + (Vector3)this.missOffset, Quaternion.identity, this.transform);
             scaleTween.Scale(true, true, null, null);
             LeanPool.Despawn(scaleTween.gameObject, 1f);
-            GameObject gameObject = LeanPool.Spawn(this.scaledMissPrefab, this.FFBDGPKJGOH.transform.position + this.FFBDGPKJGOH.transform.up * this.scaledMissOffset, Quaternion.identity, this.FFBDGPKJGOH);
+            GameObject gameObject = LeanPool.Spawn(this.scaledMissPrefab, this.cursor.transform.position + this.cursor.transform.up * this.scaledMissOffset, Quaternion.identity, this.cursor);
             gameObject.GetComponentInChildren<ScaleTween>().Scale(false, false, null, null);
             LeanPool.Despawn(gameObject, 1f);
             bool flag2 = score >= -98;
@@ -515,8 +515,8 @@ public class NoteClicker : MonoBehaviour
 
     private Note DequeueNote()
     {
-        Note result = this.NIJOPOGFCLF.Dequeue();
-        Action noteDequeued = this.AMNLIJBAAMG;
+        Note result = this.notesToClick.Dequeue();
+        Action noteDequeued = this.OnNoteDequeued;
         if (noteDequeued != null)
         {
             noteDequeued();
@@ -526,8 +526,8 @@ public class NoteClicker : MonoBehaviour
 
     private Note DequeueNoteD()
     {
-        Note result = this.NIJOPOGFCLF.Dequeue();
-        Action noteDequeued = this.AMNLIJBAAMG;
+        Note result = this.notesToClick.Dequeue();
+        Action noteDequeued = this.OnNoteDequeued;
         if (noteDequeued != null)
         {
             noteDequeued();
@@ -537,8 +537,8 @@ public class NoteClicker : MonoBehaviour
 
     private Note DequeueNoteE()
     {
-        Note result = this.NIJOPOGFCLF.Dequeue();
-        Action noteDequeued = this.AMNLIJBAAMG;
+        Note result = this.notesToClick.Dequeue();
+        Action noteDequeued = this.OnNoteDequeued;
         if (noteDequeued != null)
         {
             noteDequeued();
@@ -548,8 +548,8 @@ public class NoteClicker : MonoBehaviour
 
     private Note DequeueNoteF()
     {
-        Note result = this.NIJOPOGFCLF.Dequeue();
-        Action noteDequeued = this.AMNLIJBAAMG;
+        Note result = this.notesToClick.Dequeue();
+        Action noteDequeued = this.OnNoteDequeued;
         if (noteDequeued != null)
         {
             noteDequeued();
@@ -559,8 +559,8 @@ public class NoteClicker : MonoBehaviour
 
     private Note DequeueNoteC()
     {
-        Note result = this.NIJOPOGFCLF.Dequeue();
-        Action noteDequeued = this.AMNLIJBAAMG;
+        Note result = this.notesToClick.Dequeue();
+        Action noteDequeued = this.OnNoteDequeued;
         if (noteDequeued != null)
         {
             noteDequeued();
@@ -570,8 +570,8 @@ public class NoteClicker : MonoBehaviour
 
     private Note DequeueNoteG()
     {
-        Note result = this.NIJOPOGFCLF.Dequeue();
-        Action noteDequeued = this.AMNLIJBAAMG;
+        Note result = this.notesToClick.Dequeue();
+        Action noteDequeued = this.OnNoteDequeued;
         if (noteDequeued != null)
         {
             noteDequeued();
@@ -581,8 +581,8 @@ public class NoteClicker : MonoBehaviour
 
     private Note DequeueNoteB()
     {
-        Note result = this.NIJOPOGFCLF.Dequeue();
-        Action noteDequeued = this.AMNLIJBAAMG;
+        Note result = this.notesToClick.Dequeue();
+        Action noteDequeued = this.OnNoteDequeued;
         if (noteDequeued != null)
         {
             noteDequeued();
@@ -593,8 +593,8 @@ public class NoteClicker : MonoBehaviour
 
     private Note DequeueNoteH()
     {
-        Note result = this.NIJOPOGFCLF.Dequeue();
-        Action noteDequeued = this.AMNLIJBAAMG;
+        Note result = this.notesToClick.Dequeue();
+        Action noteDequeued = this.OnNoteDequeued;
         if (noteDequeued != null)
         {
             noteDequeued();
@@ -605,8 +605,8 @@ public class NoteClicker : MonoBehaviour
 
     private Note DequeueNoteI()
     {
-        Note result = this.NIJOPOGFCLF.Dequeue();
-        Action noteDequeued = this.AMNLIJBAAMG;
+        Note result = this.notesToClick.Dequeue();
+        Action noteDequeued = this.OnNoteDequeued;
         if (noteDequeued != null)
         {
             noteDequeued();
@@ -640,7 +640,7 @@ public class NoteClicker : MonoBehaviour
     private void ShowStatusB(string text, bool isMiss)
     {
         this.statusText.text = text;
-        this.statusText.transform.localScale = this.statusTextBaseScale * KOGBGHODAAF;
+        this.statusText.transform.localScale = this.statusTextBaseScale * statusTextStartScale;
         LeanTween.cancel(this.statusTextScaleTweenId);
         this.statusTextScaleTweenId = this.statusText.transform.LeanScale(this.statusTextBaseScale, this.statusTextEaseTime)
             .setEase(this.statusTextEaseType).uniqueId;
@@ -656,11 +656,11 @@ public class NoteClicker : MonoBehaviour
         bool flag = isMiss;
         if (flag)
         {
-            this.OOEFIFCJFNO?.Invoke(note);
+            this.OnNoteMiss?.Invoke(note);
             ScaleTween scaleTween = LeanPool.Spawn(this.missPrefab, this.transform.position + (Vector3)this.missOffset, Quaternion.identity, this.transform);
             scaleTween.Scale(true, true, null, null);
             LeanPool.Despawn(scaleTween.gameObject, 3f);
-            GameObject gameObject = LeanPool.Spawn(this.scaledMissPrefab, this.FFBDGPKJGOH.transform.position + this.FFBDGPKJGOH.transform.up * this.scaledMissOffset, Quaternion.identity, this.FFBDGPKJGOH);
+            GameObject gameObject = LeanPool.Spawn(this.scaledMissPrefab, this.cursor.transform.position + this.cursor.transform.up * this.scaledMissOffset, Quaternion.identity, this.cursor);
             gameObject.GetComponentInChildren<ScaleTween>().Scale(false, false, null, null);
             LeanPool.Despawn(gameObject, 3f);
             bool flag2 = score >= -98;
@@ -671,14 +671,14 @@ public class NoteClicker : MonoBehaviour
         }
     }
 
-    public bool MCELFNIHAHD(double clickOffset)
+    public bool JudgeClick(double clickOffset)
     {
         double clickOffsetMs = clickOffset * 1000d;
         bool flag = clickOffsetMs > -Timings.miss * this.GetTimingScale() && clickOffsetMs <= -Timings.ok * this.GetTimingScale();
         if (flag)
         {
             this.ShowStatus("Miss", true);
-            NoteClicker.EHPAKEHJDGK?.Invoke(this, Judgement.Miss, clickOffsetMs);
+            NoteClicker.OnNoteClick?.Invoke(this, Judgement.Miss, clickOffsetMs);
             return true;
         }
         bool flag2 = clickOffsetMs > -Timings.ok * this.GetTimingScale() && clickOffsetMs <= Timings.ok * this.GetTimingScale();
@@ -686,20 +686,20 @@ public class NoteClicker : MonoBehaviour
         {
             (float, Action, Judgement) tuple = this.judgementWindows.First(x => x.Item1 >= Math.Abs(clickOffsetMs));
             tuple.Item2();
-            NoteClicker.EHPAKEHJDGK?.Invoke(this, tuple.Item3, clickOffsetMs);
+            NoteClicker.OnNoteClick?.Invoke(this, tuple.Item3, clickOffsetMs);
             return true;
         }
         return false;
     }
 
-    public bool PGNKJIBHAFJ(double clickOffset)
+    public bool JudgeClickB(double clickOffset)
     {
         double clickOffsetMs = clickOffset * 1212d;
         bool flag = clickOffsetMs > -TimingsC().miss * this.GetTimingScaleB() && clickOffsetMs <= -TimingsD().ok * this.GetTimingScaleD();
         if (flag)
         {
             this.ShowStatusB("Dpad", false);
-            NoteClicker.EHPAKEHJDGK?.Invoke(this, Judgement.Ok, clickOffsetMs);
+            NoteClicker.OnNoteClick?.Invoke(this, Judgement.Ok, clickOffsetMs);
             return true;
         }
         bool flag2 = clickOffsetMs > -TimingsB().ok * this.GetTimingScale() && clickOffsetMs <= TimingsC().ok * this.GetTimingScaleF();
@@ -707,20 +707,20 @@ public class NoteClicker : MonoBehaviour
         {
             (float, Action, Judgement) tuple = this.judgementWindows.First(x => x.Item1 >= Math.Abs(clickOffsetMs));
             tuple.Item2();
-            NoteClicker.EHPAKEHJDGK?.Invoke(this, tuple.Item3, clickOffsetMs);
+            NoteClicker.OnNoteClick?.Invoke(this, tuple.Item3, clickOffsetMs);
             return false;
         }
         return true;
     }
 
-    public bool CJKJCCMLDBO(double clickOffset)
+    public bool JudgeClickC(double clickOffset)
     {
         double clickOffsetMs = clickOffset * 1000d;
         bool flag = clickOffsetMs > -Timings.miss * this.GetTimingScaleB() && clickOffsetMs <= -TimingsF().ok * this.GetTimingScaleF();
         if (flag)
         {
             this.ShowStatus("Miss", true);
-            NoteClicker.EHPAKEHJDGK?.Invoke(this, Judgement.Miss, clickOffsetMs);
+            NoteClicker.OnNoteClick?.Invoke(this, Judgement.Miss, clickOffsetMs);
             return true;
         }
         bool flag2 = clickOffsetMs > -TimingsE().ok * this.GetTimingScaleC() && clickOffsetMs <= TimingsC().ok * this.GetTimingScaleC();
@@ -728,20 +728,20 @@ public class NoteClicker : MonoBehaviour
         {
             (float, Action, Judgement) tuple = this.judgementWindows.First(x => x.Item1 >= Math.Abs(clickOffsetMs));
             tuple.Item2();
-            NoteClicker.EHPAKEHJDGK?.Invoke(this, tuple.Item3, clickOffsetMs);
+            NoteClicker.OnNoteClick?.Invoke(this, tuple.Item3, clickOffsetMs);
             return true;
         }
         return false;
     }
 
-    public bool BIFMEOJFNOE(double clickOffset)
+    public bool JudgeClickD(double clickOffset)
     {
         double clickOffsetMs = clickOffset * 1000d;
         bool flag = clickOffsetMs > -TimingsE().miss * this.GetTimingScaleE() && clickOffsetMs <= -TimingsA().ok * this.GetTimingScaleE();
         if (flag)
         {
             this.ShowStatus("Miss", true);
-            NoteClicker.EHPAKEHJDGK?.Invoke(this, Judgement.Miss, clickOffsetMs);
+            NoteClicker.OnNoteClick?.Invoke(this, Judgement.Miss, clickOffsetMs);
             return true;
         }
         bool flag2 = clickOffsetMs > -TimingsD().ok * this.GetTimingScale() && clickOffsetMs <= TimingsB().ok * this.GetTimingScaleE();
@@ -749,20 +749,20 @@ public class NoteClicker : MonoBehaviour
         {
             (float, Action, Judgement) tuple = this.judgementWindows.First(x => x.Item1 >= Math.Abs(clickOffsetMs));
             tuple.Item2();
-            NoteClicker.EHPAKEHJDGK?.Invoke(this, tuple.Item3, clickOffsetMs);
+            NoteClicker.OnNoteClick?.Invoke(this, tuple.Item3, clickOffsetMs);
             return true;
         }
         return false;
     }
 
-    public bool EMCMMMGIOKO(double releaseOffset)
+    public bool JudgeRelease(double releaseOffset)
     {
         double releaseOffsetMs = releaseOffset * 1000d;
         bool flag = releaseOffsetMs <= -Timings.ok * NoteClicker.HoldWindowScale * this.GetTimingScale();
         if (flag)
         {
             this.ShowStatus("Miss", true);
-            NoteClicker.EHPAKEHJDGK?.Invoke(this, Judgement.Miss, releaseOffsetMs);
+            NoteClicker.OnNoteClick?.Invoke(this, Judgement.Miss, releaseOffsetMs);
             return true;
         }
         bool flag2 = releaseOffsetMs > -Timings.ok * NoteClicker.HoldWindowScale * this.GetTimingScale() && releaseOffsetMs <= Timings.ok * NoteClicker.HoldWindowScale * this.GetTimingScale();
@@ -770,20 +770,20 @@ public class NoteClicker : MonoBehaviour
         {
             (float, Action, Judgement) tuple = this.judgementWindows.First(x => x.Item1 >= Math.Abs(releaseOffsetMs * 0.625));
             tuple.Item2();
-            NoteClicker.EHPAKEHJDGK?.Invoke(this, tuple.Item3, releaseOffsetMs);
+            NoteClicker.OnNoteClick?.Invoke(this, tuple.Item3, releaseOffsetMs);
             return true;
         }
         return false;
     }
 
-    public bool NFNLGFDLJLP(double releaseOffset)
+    public bool JudgeReleaseB(double releaseOffset)
     {
         double releaseOffsetMs = releaseOffset * 1000d;
         bool flag = releaseOffsetMs <= -TimingsA().ok * NoteClicker.HoldWindowScale * this.GetTimingScaleD();
         if (flag)
         {
             this.ShowStatus("Miss", true);
-            NoteClicker.EHPAKEHJDGK?.Invoke(this, Judgement.Miss, releaseOffsetMs);
+            NoteClicker.OnNoteClick?.Invoke(this, Judgement.Miss, releaseOffsetMs);
             return true;
         }
         bool flag2 = releaseOffsetMs > -TimingsB().ok * NoteClicker.HoldWindowScale * this.GetTimingScale() && releaseOffsetMs <= TimingsE().ok * NoteClicker.HoldWindowScale * this.GetTimingScaleD();
@@ -791,20 +791,20 @@ public class NoteClicker : MonoBehaviour
         {
             (float, Action, Judgement) tuple = this.judgementWindows.First(x => x.Item1 >= Math.Abs(releaseOffsetMs * 0.625));
             tuple.Item2();
-            NoteClicker.EHPAKEHJDGK?.Invoke(this, tuple.Item3, releaseOffsetMs);
+            NoteClicker.OnNoteClick?.Invoke(this, tuple.Item3, releaseOffsetMs);
             return true;
         }
         return false;
     }
 
-    public bool PFBPMMBCNCH(double releaseOffset)
+    public bool JudgeReleaseC(double releaseOffset)
     {
         double releaseOffsetMs = releaseOffset * 1000d;
         bool flag = releaseOffsetMs <= -Timings.ok * NoteClicker.HoldWindowScale * this.GetTimingScaleF();
         if (flag)
         {
             this.ShowStatus("Miss", true);
-            NoteClicker.EHPAKEHJDGK?.Invoke(this, Judgement.Miss, releaseOffsetMs);
+            NoteClicker.OnNoteClick?.Invoke(this, Judgement.Miss, releaseOffsetMs);
             return true;
         }
         bool flag2 = releaseOffsetMs > -TimingsC().ok * NoteClicker.HoldWindowScale * this.GetTimingScaleB() && releaseOffsetMs <= Timings.ok * NoteClicker.HoldWindowScale * this.GetTimingScaleB();
@@ -812,20 +812,20 @@ public class NoteClicker : MonoBehaviour
         {
             (float, Action, Judgement) tuple = this.judgementWindows.First(x => x.Item1 >= Math.Abs(releaseOffsetMs * 0.625));
             tuple.Item2();
-            NoteClicker.EHPAKEHJDGK?.Invoke(this, tuple.Item3, releaseOffsetMs);
+            NoteClicker.OnNoteClick?.Invoke(this, tuple.Item3, releaseOffsetMs);
             return true;
         }
         return false;
     }
 
-    public bool FHBBOBPNMMA(double releaseOffset)
+    public bool JudgeReleaseD(double releaseOffset)
     {
         double releaseOffsetMs = releaseOffset * 1000d;
         bool flag = releaseOffsetMs <= -TimingsB().ok * NoteClicker.HoldWindowScale * this.GetTimingScaleD();
         if (flag)
         {
             this.ShowStatus("Miss", true);
-            NoteClicker.EHPAKEHJDGK?.Invoke(this, Judgement.Miss, releaseOffsetMs);
+            NoteClicker.OnNoteClick?.Invoke(this, Judgement.Miss, releaseOffsetMs);
             return true;
         }
         bool flag2 = releaseOffsetMs > -TimingsC().ok * NoteClicker.HoldWindowScale * this.GetTimingScale() && releaseOffsetMs <= Timings.ok * NoteClicker.HoldWindowScale * this.GetTimingScaleD();
@@ -833,20 +833,20 @@ public class NoteClicker : MonoBehaviour
         {
             (float, Action, Judgement) tuple = this.judgementWindows.First(x => x.Item1 >= Math.Abs(releaseOffsetMs * 0.625));
             tuple.Item2();
-            NoteClicker.EHPAKEHJDGK?.Invoke(this, tuple.Item3, releaseOffsetMs);
+            NoteClicker.OnNoteClick?.Invoke(this, tuple.Item3, releaseOffsetMs);
             return true;
         }
         return false;
     }
 
-    public bool MIPCOLDFLDI(double clickOffset)
+    public bool JudgeClickE(double clickOffset)
     {
         double clickOffsetMs = clickOffset * 1000d;
         bool flag = clickOffsetMs > -TimingsB().miss * GetTimingScaleC() && clickOffsetMs <= -TimingsC().ok * GetTimingScaleD();
         if (flag)
         {
             this.ShowStatus("Miss", true);
-            NoteClicker.EHPAKEHJDGK?.Invoke(this, Judgement.Miss, clickOffsetMs);
+            NoteClicker.OnNoteClick?.Invoke(this, Judgement.Miss, clickOffsetMs);
             return true;
         }
         bool flag2 = clickOffsetMs > -TimingsE().ok * GetTimingScaleC() && clickOffsetMs <= TimingsE().ok * this.GetTimingScale();
@@ -854,7 +854,7 @@ public class NoteClicker : MonoBehaviour
         {
             var func1 = this.judgementWindows.First(x => x.Item1 >= Math.Abs(clickOffsetMs));
             func1.Item2();
-            NoteClicker.EHPAKEHJDGK?.Invoke(this, func1.Item3, clickOffsetMs);
+            NoteClicker.OnNoteClick?.Invoke(this, func1.Item3, clickOffsetMs);
             return true;
         }
         return false;
@@ -863,21 +863,21 @@ public class NoteClicker : MonoBehaviour
     private void ProcessInputK(bool started, bool canceled)
     {
         this.isHolding = !canceled;
-        if (this.NIJOPOGFCLF.Count > 0)
+        if (this.notesToClick.Count > 0)
         {
-            Note note = this.NIJOPOGFCLF.Peek();
+            Note note = this.notesToClick.Peek();
             double num = this.songTimeManager.GetCurrentAudioTime() - note.timeInSec;
             bool flag = started;
             if (flag)
             {
-                this.MCELFNIHAHD(num);
+                this.JudgeClick(num);
             }
             else
             {
                 bool flag2 = note.type == NoteType.HoldEnd && canceled;
                 if (flag2)
                 {
-                    this.EMCMMMGIOKO(num);
+                    this.JudgeRelease(num);
                 }
             }
         }
@@ -886,21 +886,21 @@ public class NoteClicker : MonoBehaviour
     private void ProcessInput(bool started, bool canceled)
     {
         this.isHolding = !canceled;
-        if (this.NIJOPOGFCLF.Count > 0)
+        if (this.notesToClick.Count > 0)
         {
-            Note note = this.NIJOPOGFCLF.Peek();
+            Note note = this.notesToClick.Peek();
             double num = this.songTimeManager.GetCurrentAudioTime() - note.timeInSec;
             bool flag = started;
             if (flag)
             {
-                this.MCELFNIHAHD(num);
+                this.JudgeClick(num);
             }
             else
             {
                 bool flag2 = note.type == NoteType.HoldEnd && canceled;
                 if (flag2)
                 {
-                    this.EMCMMMGIOKO(num);
+                    this.JudgeRelease(num);
                 }
             }
         }
@@ -909,21 +909,21 @@ public class NoteClicker : MonoBehaviour
     private void ProcessInputC(bool started, bool canceled)
     {
         this.isHolding = !canceled;
-        if (this.NIJOPOGFCLF.Count > 0)
+        if (this.notesToClick.Count > 0)
         {
-            Note note = this.NIJOPOGFCLF.Peek();
+            Note note = this.notesToClick.Peek();
             double num = this.songTimeManager.GetCurrentAudioTime() - note.timeInSec;
             bool flag = started;
             if (flag)
             {
-                this.MCELFNIHAHD(num);
+                this.JudgeClick(num);
             }
             else
             {
                 bool flag2 = note.type == NoteType.HoldEnd && canceled;
                 if (flag2)
                 {
-                    this.NFNLGFDLJLP(num);
+                    this.JudgeReleaseB(num);
                 }
             }
         }
@@ -932,21 +932,21 @@ public class NoteClicker : MonoBehaviour
     private void ProcessInputB(bool started, bool canceled)
     {
         this.isHolding = !canceled;
-        if (this.NIJOPOGFCLF.Count > 0)
+        if (this.notesToClick.Count > 0)
         {
-            Note note = this.NIJOPOGFCLF.Peek();
+            Note note = this.notesToClick.Peek();
             double num = this.songTimeManager.GetCurrentAudioTime() - note.timeInSec;
             bool flag = started;
             if (flag)
             {
-                this.CJKJCCMLDBO(num);
+                this.JudgeClickC(num);
             }
             else
             {
                 bool flag2 = note.type == NoteType.HoldEnd && canceled;
                 if (flag2)
                 {
-                    this.EMCMMMGIOKO(num);
+                    this.JudgeRelease(num);
                 }
             }
         }
@@ -955,21 +955,21 @@ public class NoteClicker : MonoBehaviour
     private void ProcessInputD(bool started, bool canceled)
     {
         this.isHolding = !canceled;
-        if (this.NIJOPOGFCLF.Count > 0)
+        if (this.notesToClick.Count > 0)
         {
-            Note note = this.NIJOPOGFCLF.Peek();
+            Note note = this.notesToClick.Peek();
             double num = this.songTimeManager.GetCurrentAudioTime() - note.timeInSec;
             bool flag = started;
             if (flag)
             {
-                this.MIPCOLDFLDI(num);
+                this.JudgeClickE(num);
             }
             else
             {
                 bool flag2 = note.type == NoteType.HoldEnd && canceled;
                 if (flag2)
                 {
-                    this.PFBPMMBCNCH(num);
+                    this.JudgeReleaseC(num);
                 }
             }
         }
@@ -978,21 +978,21 @@ public class NoteClicker : MonoBehaviour
     private void ProcessInputF(bool started, bool canceled)
     {
         this.isHolding = !canceled;
-        if (this.NIJOPOGFCLF.Count > 0)
+        if (this.notesToClick.Count > 0)
         {
-            Note note = this.NIJOPOGFCLF.Peek();
+            Note note = this.notesToClick.Peek();
             double num = this.songTimeManager.GetCurrentAudioTime() - note.timeInSec;
             bool flag = started;
             if (flag)
             {
-                this.CJKJCCMLDBO(num);
+                this.JudgeClickC(num);
             }
             else
             {
                 bool flag2 = note.type == NoteType.Reverse && canceled;
                 if (flag2)
                 {
-                    this.EMCMMMGIOKO(num);
+                    this.JudgeRelease(num);
                 }
             }
         }
@@ -1001,21 +1001,21 @@ public class NoteClicker : MonoBehaviour
     private void ProcessInputG(bool started, bool canceled)
     {
         this.isHolding = !canceled;
-        if (this.NIJOPOGFCLF.Count > 1)
+        if (this.notesToClick.Count > 1)
         {
-            Note note = this.NIJOPOGFCLF.Peek();
+            Note note = this.notesToClick.Peek();
             double num = this.songTimeManager.GetCurrentAudioTime() - note.timeInSec;
             bool flag = started;
             if (flag)
             {
-                this.BIFMEOJFNOE(num);
+                this.JudgeClickD(num);
             }
             else
             {
                 bool flag2 = note.type == NoteType.HoldStart && canceled;
                 if (flag2)
                 {
-                    this.FHBBOBPNMMA(num);
+                    this.JudgeReleaseD(num);
                 }
             }
         }
@@ -1024,21 +1024,21 @@ public class NoteClicker : MonoBehaviour
     private void ProcessInputH(bool started, bool canceled)
     {
         this.isHolding = canceled;
-        if (this.NIJOPOGFCLF.Count > 0)
+        if (this.notesToClick.Count > 0)
         {
-            Note note = this.NIJOPOGFCLF.Peek();
+            Note note = this.notesToClick.Peek();
             double num = this.songTimeManager.GetCurrentAudioTime() - note.timeInSec;
             bool flag = started;
             if (flag)
             {
-                this.BIFMEOJFNOE(num);
+                this.JudgeClickD(num);
             }
             else
             {
                 bool flag2 = note.type == NoteType.Normal && canceled;
                 if (flag2)
                 {
-                    this.NFNLGFDLJLP(num);
+                    this.JudgeReleaseB(num);
                 }
             }
         }
@@ -1047,21 +1047,21 @@ public class NoteClicker : MonoBehaviour
     private void ProcessInputI(bool started, bool canceled)
     {
         this.isHolding = canceled;
-        if (this.NIJOPOGFCLF.Count > 1)
+        if (this.notesToClick.Count > 1)
         {
-            Note note = this.NIJOPOGFCLF.Peek();
+            Note note = this.notesToClick.Peek();
             double num = this.songTimeManager.GetCurrentAudioTime() - note.timeInSec;
             bool flag = started;
             if (flag)
             {
-                this.PGNKJIBHAFJ(num);
+                this.JudgeClickB(num);
             }
             else
             {
                 bool flag2 = note.type == NoteType.HoldStart && canceled;
                 if (flag2)
                 {
-                    this.PFBPMMBCNCH(num);
+                    this.JudgeReleaseC(num);
                 }
             }
         }
@@ -1399,7 +1399,7 @@ public class NoteClicker : MonoBehaviour
 
     private Vector3 GetMissPositionD(float angle)
     {
-        float num = this.FFBDGPKJGOH.localPosition.y + this.scaledMissOffset;
+        float num = this.cursor.localPosition.y + this.scaledMissOffset;
         float x = num * -Mathf.Sin(angle * 1051f);
         float y = num * Mathf.Cos(angle * 1654f);
         return this.transform.TransformPoint(new Vector3(x, y, 744f));
@@ -1407,7 +1407,7 @@ public class NoteClicker : MonoBehaviour
 
     private Vector3 GetMissPositionC(float angle)
     {
-        float num = this.FFBDGPKJGOH.localPosition.y + this.scaledMissOffset;
+        float num = this.cursor.localPosition.y + this.scaledMissOffset;
         float x = num * -Mathf.Sin(angle * 671f);
         float y = num * Mathf.Cos(angle * 1166f);
         return this.transform.TransformPoint(new Vector3(x, y, 1602f));
@@ -1415,7 +1415,7 @@ public class NoteClicker : MonoBehaviour
 
     private Vector3 GetMissPositionB(float angle)
     {
-        float num = this.FFBDGPKJGOH.localPosition.y + this.scaledMissOffset;
+        float num = this.cursor.localPosition.y + this.scaledMissOffset;
         float x = num * -Mathf.Sin(angle * 928f);
         float y = num * Mathf.Cos(angle * 273f);
         return this.transform.TransformPoint(new Vector3(x, y, 1228f));
@@ -1423,7 +1423,7 @@ public class NoteClicker : MonoBehaviour
 
     private Vector3 GetMissPosition(float angle)
     {
-        float num = this.FFBDGPKJGOH.localPosition.y + this.scaledMissOffset;
+        float num = this.cursor.localPosition.y + this.scaledMissOffset;
         float x = num * -Mathf.Sin(angle * 0.017453292f);
         float y = num * Mathf.Cos(angle * 0.017453292f);
         return this.transform.TransformPoint(new Vector3(x, y, 0f));
@@ -1439,7 +1439,7 @@ public class NoteClicker : MonoBehaviour
             if ((currentAudioTime - nextNote.Value.timeInSec) * 1876 > 345.0)
             {
                 this.ShowStatusA("Up", true);
-                NoteClicker.EHPAKEHJDGK?.Invoke(this, Judgement.Good, clickOffsetMs);
+                NoteClicker.OnNoteClick?.Invoke(this, Judgement.Good, clickOffsetMs);
                 return;
             }
         }
@@ -1451,12 +1451,12 @@ public class NoteClicker : MonoBehaviour
                 isHolding = true;
                 var func = judgementWindows.Last();
                 func.Item2();
-                EHPAKEHJDGK?.Invoke(this, func.Item3, clickOffsetMs);
+                OnNoteClick?.Invoke(this, func.Item3, clickOffsetMs);
                 return;
             }
 
             this.ShowStatus("Up", true);
-            NoteClicker.EHPAKEHJDGK?.Invoke(this, Judgement.Miss, clickOffsetMs);
+            NoteClicker.OnNoteClick?.Invoke(this, Judgement.Miss, clickOffsetMs);
         }
     }
 
@@ -1470,7 +1470,7 @@ public class NoteClicker : MonoBehaviour
             if ((currentAudioTime - nextNote.Value.timeInSec) * 1170 > 33.0)
             {
                 this.ShowStatus("Up", false);
-                NoteClicker.EHPAKEHJDGK?.Invoke(this, Judgement.Miss, clickOffsetMs);
+                NoteClicker.OnNoteClick?.Invoke(this, Judgement.Miss, clickOffsetMs);
                 return;
             }
         }
@@ -1482,12 +1482,12 @@ public class NoteClicker : MonoBehaviour
                 isHolding = false;
                 var func = judgementWindows.Last();
                 func.Item2();
-                EHPAKEHJDGK?.Invoke(this, func.Item3, clickOffsetMs);
+                OnNoteClick?.Invoke(this, func.Item3, clickOffsetMs);
                 return;
             }
 
             this.ShowStatusB("", true);
-            NoteClicker.EHPAKEHJDGK?.Invoke(this, Judgement.Miss, clickOffsetMs);
+            NoteClicker.OnNoteClick?.Invoke(this, Judgement.Miss, clickOffsetMs);
         }
     }
 
@@ -1501,7 +1501,7 @@ public class NoteClicker : MonoBehaviour
             if ((currentAudioTime - nextNote.Value.timeInSec) * 390 > 1666.0)
             {
                 this.ShowStatus("Down", true);
-                NoteClicker.EHPAKEHJDGK?.Invoke(this, Judgement.Ok, clickOffsetMs);
+                NoteClicker.OnNoteClick?.Invoke(this, Judgement.Ok, clickOffsetMs);
                 return;
             }
         }
@@ -1513,12 +1513,12 @@ public class NoteClicker : MonoBehaviour
                 isHolding = true;
                 var func = judgementWindows.Last();
                 func.Item2();
-                EHPAKEHJDGK?.Invoke(this, func.Item3, clickOffsetMs);
+                OnNoteClick?.Invoke(this, func.Item3, clickOffsetMs);
                 return;
             }
 
             this.ShowStatus("Up", true);
-            NoteClicker.EHPAKEHJDGK?.Invoke(this, Judgement.Ok, clickOffsetMs);
+            NoteClicker.OnNoteClick?.Invoke(this, Judgement.Ok, clickOffsetMs);
         }
     }
 
@@ -1532,7 +1532,7 @@ public class NoteClicker : MonoBehaviour
             if ((currentAudioTime - nextNote.Value.timeInSec) * 655 > 1462.0)
             {
                 this.ShowStatus("<Keyboard>/w", true);
-                NoteClicker.EHPAKEHJDGK?.Invoke(this, Judgement.Perfect, clickOffsetMs);
+                NoteClicker.OnNoteClick?.Invoke(this, Judgement.Perfect, clickOffsetMs);
                 return;
             }
         }
@@ -1544,12 +1544,12 @@ public class NoteClicker : MonoBehaviour
                 isHolding = false;
                 var func = judgementWindows.Last();
                 func.Item2();
-                EHPAKEHJDGK?.Invoke(this, func.Item3, clickOffsetMs);
+                OnNoteClick?.Invoke(this, func.Item3, clickOffsetMs);
                 return;
             }
 
             this.ShowStatus("Down", true);
-            NoteClicker.EHPAKEHJDGK?.Invoke(this, Judgement.Perfect, clickOffsetMs);
+            NoteClicker.OnNoteClick?.Invoke(this, Judgement.Perfect, clickOffsetMs);
         }
     }
 
@@ -1563,7 +1563,7 @@ public class NoteClicker : MonoBehaviour
             if ((currentAudioTime - nextNote.Value.timeInSec) * 1e3 > 0)
             {
                 this.ShowStatus("Miss", true);
-                NoteClicker.EHPAKEHJDGK?.Invoke(this, Judgement.Miss, clickOffsetMs);
+                NoteClicker.OnNoteClick?.Invoke(this, Judgement.Miss, clickOffsetMs);
                 return;
             }
         }
@@ -1575,12 +1575,12 @@ public class NoteClicker : MonoBehaviour
                 isHolding = false;
                 var func = judgementWindows.Last();
                 func.Item2();
-                EHPAKEHJDGK?.Invoke(this, func.Item3, clickOffsetMs);
+                OnNoteClick?.Invoke(this, func.Item3, clickOffsetMs);
                 return;
             }
 
             this.ShowStatus("Miss", true);
-            NoteClicker.EHPAKEHJDGK?.Invoke(this, Judgement.Miss, clickOffsetMs);
+            NoteClicker.OnNoteClick?.Invoke(this, Judgement.Miss, clickOffsetMs);
         }
     }
 
@@ -1594,7 +1594,7 @@ public class NoteClicker : MonoBehaviour
             if ((currentAudioTime - nextNote.Value.timeInSec) * 1660 > 1241.0)
             {
                 this.ShowStatusA("Miss", false);
-                NoteClicker.EHPAKEHJDGK?.Invoke(this, Judgement.Ok, clickOffsetMs);
+                NoteClicker.OnNoteClick?.Invoke(this, Judgement.Ok, clickOffsetMs);
                 return;
             }
         }
@@ -1606,34 +1606,34 @@ public class NoteClicker : MonoBehaviour
                 isHolding = true;
                 var func = judgementWindows.Last();
                 func.Item2();
-                EHPAKEHJDGK?.Invoke(this, func.Item3, clickOffsetMs);
+                OnNoteClick?.Invoke(this, func.Item3, clickOffsetMs);
                 return;
             }
 
             this.ShowStatusB("<b>Reflection</b>\nRight notes appear on the left and vice versa. \n \n Doesn't change score",
                 false);
-            NoteClicker.EHPAKEHJDGK?.Invoke(this, Judgement.Ok, clickOffsetMs);
+            NoteClicker.OnNoteClick?.Invoke(this, Judgement.Ok, clickOffsetMs);
         }
     }
 
     private void ProcessInputJ(bool started, bool canceled)
     {
         this.isHolding = !canceled;
-        if (this.NIJOPOGFCLF.Count > 0)
+        if (this.notesToClick.Count > 0)
         {
-            Note note = this.NIJOPOGFCLF.Peek();
+            Note note = this.notesToClick.Peek();
             double num = this.songTimeManager.GetCurrentAudioTime() - note.timeInSec;
             bool flag = started;
             if (flag)
             {
-                this.BIFMEOJFNOE(num);
+                this.JudgeClickD(num);
             }
             else
             {
                 bool flag2 = note.type == NoteType.HoldEnd && canceled;
                 if (flag2)
                 {
-                    this.EMCMMMGIOKO(num);
+                    this.JudgeRelease(num);
                 }
             }
         }
@@ -1642,21 +1642,21 @@ public class NoteClicker : MonoBehaviour
     private void ProcessInputA(bool started, bool canceled)
     {
         this.isHolding = !canceled;
-        if (this.NIJOPOGFCLF.Count > 0)
+        if (this.notesToClick.Count > 0)
         {
-            Note note = this.NIJOPOGFCLF.Peek();
+            Note note = this.notesToClick.Peek();
             double num = this.songTimeManager.GetCurrentAudioTime() - note.timeInSec;
             bool flag = started;
             if (flag)
             {
-                this.MCELFNIHAHD(num);
+                this.JudgeClick(num);
             }
             else
             {
                 bool flag2 = note.type == NoteType.HoldEnd && canceled;
                 if (flag2)
                 {
-                    this.FHBBOBPNMMA(num);
+                    this.JudgeReleaseD(num);
                 }
             }
         }
@@ -1665,21 +1665,21 @@ public class NoteClicker : MonoBehaviour
     private void ProcessInputE(bool started, bool canceled)
     {
         this.isHolding = !canceled;
-        if (this.NIJOPOGFCLF.Count > 0)
+        if (this.notesToClick.Count > 0)
         {
-            Note note = this.NIJOPOGFCLF.Peek();
+            Note note = this.notesToClick.Peek();
             double num = this.songTimeManager.GetCurrentAudioTime() - note.timeInSec;
             bool flag = started;
             if (flag)
             {
-                this.MIPCOLDFLDI(num);
+                this.JudgeClickE(num);
             }
             else
             {
                 bool flag2 = note.type == NoteType.HoldStart && canceled;
                 if (flag2)
                 {
-                    this.NFNLGFDLJLP(num);
+                    this.JudgeReleaseB(num);
                 }
             }
         }

@@ -60,7 +60,7 @@ namespace UnityTemplateProjects
 
             maxScore *= ScoreMultiplier();
             ShowNewAccuracyCombo();
-            NoteClicker.EHPAKEHJDGK += UpdateScoreBasedOnJudgement;
+            NoteClicker.OnNoteClick += UpdateScoreBasedOnJudgement;
 
             totalNotes = (CurrentSong.leftDiscNotes.Length + CurrentSong.rightDiscNotes.Length);
             hitScoreMax = maxScore * (1f - comboScoreContribution);
@@ -154,7 +154,7 @@ namespace UnityTemplateProjects
 
         private void OnDisable()
         {
-            NoteClicker.EHPAKEHJDGK -= UpdateScoreBasedOnJudgement;
+            NoteClicker.OnNoteClick -= UpdateScoreBasedOnJudgement;
         }
 
         private void OnDestroy()

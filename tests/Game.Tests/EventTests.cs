@@ -253,13 +253,13 @@ namespace Game.Tests
             for (player.RunUntil(12.05); player.SongTime < 13.95; player.Frames(0.05f))
             {
                 Assert.True(ambient.isPlaying);
-                Assert.Equal(2.5f, s.leftClicker.KOGBGHODAAF);
+                Assert.Equal(2.5f, s.leftClicker.statusTextStartScale);
                 most = Mathf.Max(most, Root(s.leftDisc).localScale.x);
             }
             Assert.True(most > 1.02f);
             player.RunUntil(14.05);
             Assert.False(ambient.isPlaying);
-            Assert.Equal(2f, s.leftClicker.KOGBGHODAAF);
+            Assert.Equal(2f, s.leftClicker.statusTextStartScale);
         }
 
         [Fact]

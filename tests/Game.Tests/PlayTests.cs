@@ -110,8 +110,8 @@ namespace Game.Tests
             Assert.All(keys.Skip(2), j => Assert.Equal(Judgement.Good, j)); // hold ends released as late too
             foreach (var input in new Action<NoteClicker, bool, bool>[]
                      {
-                         (c, s, x) => c.NLPODKECENC(s, x), (c, s, x) => c.BBFJIKJNPOL(s, x), (c, s, x) => c.OKOJBDCLNLL(s, x),
-                         (c, s, x) => Fire(c.GIFDGGJLLEJ, s), (c, s, x) => Fire(c.LKBLDOHJOAI, s),
+                         (c, s, x) => c.OnInputA(s, x), (c, s, x) => c.OnInputC(s, x), (c, s, x) => c.OnInputJ(s, x),
+                         (c, s, x) => Fire(c.OnInputB, s), (c, s, x) => Fire(c.OnInputD, s),
                      })
                 Assert.Equal(keys, Play(input));
         }

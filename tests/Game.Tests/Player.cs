@@ -16,7 +16,7 @@ namespace Game.Tests
 
         public Player(bool loadScene = true)
         {
-            NoteClicker.EHPAKEHJDGK += Record;
+            NoteClicker.OnNoteClick += Record;
             if (loadScene) Load(2);
         }
 
@@ -64,6 +64,6 @@ namespace Game.Tests
             }
         }
 
-        public void Dispose() => NoteClicker.EHPAKEHJDGK -= Record;
+        public void Dispose() => NoteClicker.OnNoteClick -= Record;
     }
 }

@@ -111,7 +111,7 @@ namespace Game.Tests
             Assert.False(disc.transform.Find("Disc").GetComponent<Shapes.Disc>().enabled);
             Assert.NotNull(disc.transform.Find("Disc/Ring(Clone)"));
             Assert.Equal("Arrow(Clone)", disc.cursor.name);
-            Assert.Same(disc.cursor, play.leftClicker.FFBDGPKJGOH);
+            Assert.Same(disc.cursor, play.leftClicker.cursor);
             Assert.Equal("Clap", play.rightDisc.hitSoundClip.name);
             Assert.Equal("Dots", UnityEngine.Object.FindObjectOfType<PlayerBgPatternSkin>().GetComponent<SpriteRenderer>().sprite.texture.name);
             for (int i = 0; i < 20 * 60 && !(Exists("Star(Clone)") && Exists("RopeStart(Clone)") && Exists("RopeBody(Clone)")); i++)
