@@ -100,8 +100,8 @@ public class Song : ScriptableObject
 
     public void CalcNoteAngles()
     {
-        OCIBBPIGEAH.FIGPDDJABNH = false;
-        OCIBBPIGEAH.OACPHOCEHLH = false;
+        NoteAngleFlags.RightCalculated = false;
+        NoteAngleFlags.LeftCalculated = false;
         CalculateNoteAngles();
     }
 

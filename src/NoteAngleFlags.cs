@@ -1,0 +1,5 @@
+public static class NoteAngleFlags
+{
+    public static bool RightCalculated;
+    public static bool LeftCalculated;
+}

@@ -1,5 +1,0 @@
-public static class OCIBBPIGEAH
-{
-    public static bool FIGPDDJABNH;
-    public static bool OACPHOCEHLH;
-}
