@@ -62,7 +62,7 @@ public class HoldBody : MonoBehaviour
         endLine = endLineTransform.GetComponentInChildren<Shapes.Line>();
 
         // These are removed only in OnDestroy, not in OnDisable, because DisableOnFail deactivates
-        // this object and it must still receive Respawned.
+        // this object and it must still receive OnContinue.
         HealthManager.OnLose += DisableOnFail;
         HealthManager.OnContinue += EnableOnRespawn;
     }

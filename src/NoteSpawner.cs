@@ -46,8 +46,8 @@ public class NoteSpawner : MonoBehaviour
     private CursorRotator cursorRotator;
 
     /// <summary>
-    /// Lead time in seconds between a note appearing and its hit time. With a base of 2, Double or
-    /// Nothing gives 3 and Speed Boost gives 1.5; Double or Nothing wins if both are active.
+    /// Lead time in seconds between a note appearing and its hit time. With a base of 2, Easy gives 3
+    /// and Rough gives 1.5; Easy wins if both are active.
     /// </summary>
     private float noteAppearTime =>
         GameModifiers.Easy ? difficultySettings.noteAppearTime * 1.5f :
@@ -192,7 +192,7 @@ public class NoteSpawner : MonoBehaviour
 
             var spawnedNote = CreateNote(ref note, angle, dir);
 
-            // Null only for a hold end under Double Time, which then gets no object, no queue
+            // Null only for a hold end under No-Hold, which then gets no object, no queue
             // entry and no indicator.
             if (spawnedNote != null)
             {
@@ -251,7 +251,7 @@ public class NoteSpawner : MonoBehaviour
 
             case NoteType.HoldStart:
             {
-                // Under Double Time, the dequeued note itself is changed to Normal and spawned as
+                // Under No-Hold, the dequeued note itself is changed to Normal and spawned as
                 // one, and the HoldEnd case drops the matching end.
                 if (GameModifiers.NoHold)
                 {
