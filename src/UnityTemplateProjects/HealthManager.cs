@@ -33,8 +33,8 @@ namespace UnityTemplateProjects {
             health = maxHealth;
             NoteClicker.OnNoteClick += AddHealthOnGood_OrRemoveOnBad;
             PauseDownCountIsRunning = false;
-            Note lastNote = timeManager.song.leftDiscNotes.Concat(timeManager.song.rightDiscNotes).OrderBy(note => note.time).First();
-            _countDownStartTime = lastNote.timeInSec;
+            Note firstNote = timeManager.song.leftDiscNotes.Concat(timeManager.song.rightDiscNotes).OrderBy(note => note.time).First();
+            _countDownStartTime = firstNote.timeInSec;
         }
         
         private void OnDestroy() {

@@ -458,7 +458,7 @@ public class NoteClicker : MonoBehaviour
             .Play(this.statusText.LeanColor(Color.clear, this.statusTextDisappearTween.time))
             .setDelay(this.statusTextDisappearDelay);
         Note note = this.DequeueNote();
-        int score = ScoreManager.combo;
+        int combo = ScoreManager.combo;
         bool flag = isMiss;
         if (flag)
         {
@@ -469,7 +469,7 @@ public class NoteClicker : MonoBehaviour
             GameObject gameObject = LeanPool.Spawn(this.scaledMissPrefab, this.cursor.transform.position + this.cursor.transform.up * this.scaledMissOffset, Quaternion.identity, this.cursor);
             gameObject.GetComponentInChildren<ScaleTween>().Scale(false, false, null, null);
             LeanPool.Despawn(gameObject, 3f);
-            bool flag2 = score >= 72;
+            bool flag2 = combo >= 72;
             if (flag2)
             {
                 AudioManager.Play(this.missSfx, 1f, 1.25f);
@@ -494,7 +494,7 @@ public class NoteClicker : MonoBehaviour
             .Play(this.statusText.LeanColor(Color.clear, this.statusTextDisappearTween.time))
             .setDelay(this.statusTextDisappearDelay);
         Note note = this.DequeueNoteB();
-        int score = ScoreManager.combo;
+        int combo = ScoreManager.combo;
         bool flag = isMiss;
         if (flag)
         {
@@ -505,7 +505,7 @@ public class NoteClicker : MonoBehaviour
             GameObject gameObject = LeanPool.Spawn(this.scaledMissPrefab, this.cursor.transform.position + this.cursor.transform.up * this.scaledMissOffset, Quaternion.identity, this.cursor);
             gameObject.GetComponentInChildren<ScaleTween>().Scale(false, false, null, null);
             LeanPool.Despawn(gameObject, 1f);
-            bool flag2 = score >= -98;
+            bool flag2 = combo >= -98;
             if (flag2)
             {
                 AudioManager.Play(this.missSfx, 1f, 1.25f);
@@ -651,7 +651,7 @@ public class NoteClicker : MonoBehaviour
 
         Note note = this.DequeueNoteB();
 
-        int score = ScoreManager.combo;
+        int combo = ScoreManager.combo;
 
         bool flag = isMiss;
         if (flag)
@@ -663,7 +663,7 @@ public class NoteClicker : MonoBehaviour
             GameObject gameObject = LeanPool.Spawn(this.scaledMissPrefab, this.cursor.transform.position + this.cursor.transform.up * this.scaledMissOffset, Quaternion.identity, this.cursor);
             gameObject.GetComponentInChildren<ScaleTween>().Scale(false, false, null, null);
             LeanPool.Despawn(gameObject, 3f);
-            bool flag2 = score >= -98;
+            bool flag2 = combo >= -98;
             if (flag2)
             {
                 AudioManager.Play(this.missSfx, 1f, 1.25f);
