@@ -40,17 +40,17 @@ public static class GameModifiers
 
 	public static string AutoDescription => "<b>Auto</b>\nWatch an automatic playthrough of the map. \n \n Scores won't submit.";
 
-	public static string NoFailDescription => $"<b>No-Fail</b>\nDropping below 0 health doesn't fail the map. \n \n Score Multiplier : {0.65f}x";
+	public static string NoFailDescription => $"<b>No-Fail</b>\nDropping below 0 health doesn't fail the map. \n \n Score Multiplier : {NoFailMultiplier}x";
 
-	public static string DrowsyDescription => $"<b>Drowsy</b>\nGame speed = 0.75x. \n \n Score Multiplier : {0.85f}x";
+	public static string DrowsyDescription => $"<b>Drowsy</b>\nGame speed = 0.75x. \n \n Score Multiplier : {DrowsyMultiplier}x";
 
-	public static string RapidDescription => $"<b>Rapid</b>\nGame speed = 1.25x. \n \n Score Multiplier : {1.1f}x";
+	public static string RapidDescription => $"<b>Rapid</b>\nGame speed = 1.25x. \n \n Score Multiplier : {RapidMultiplier}x";
 
-	public static string NoHoldDescription => $"<b>No-Hold</b>\nReplaces hold starts to normal notes. Replaces hold ends to nothing. \n \n Score Multiplier : {1f}x, but no hold ends = less total points";
+	public static string NoHoldDescription => $"<b>No-Hold</b>\nReplaces hold starts to normal notes. Replaces hold ends to nothing. \n \n Score Multiplier : {NoHoldMultiplier}x, but no hold ends = less total points";
 
-	public static string EasyDescription => $"<b>Easy</b>\nMore lenient timing windows and higher note appear time. \n \n Score Multiplier : {0.8f}x";
+	public static string EasyDescription => $"<b>Easy</b>\nMore lenient timing windows and higher note appear time. \n \n Score Multiplier : {EasyMultiplier}x";
 
-	public static string RoughDescription => $"<b>Rough</b>\nMore strict timing windows and lower note appear time. \n \n Score Multiplier : {1.1f}x";
+	public static string RoughDescription => $"<b>Rough</b>\nMore strict timing windows and lower note appear time. \n \n Score Multiplier : {RoughMultiplier}x";
 
 	public static string ReflectionDescription => "<b>Reflection</b>\nRight notes appear on the left and vice versa. \n \n Doesn't change score";
 

@@ -224,19 +224,19 @@ namespace UnityTemplateProjects
         {
             float multiplier = 1f;
             if (GameModifiers.Auto)
-                multiplier *= 1f;
+                multiplier *= GameModifiers.AutoMultiplier;
             if (GameModifiers.NoFail)
-                multiplier *= 0.65f;
+                multiplier *= GameModifiers.NoFailMultiplier;
             if (GameModifiers.Drowsy)
-                multiplier *= 0.85f;
+                multiplier *= GameModifiers.DrowsyMultiplier;
             if (GameModifiers.Rapid)
-                multiplier *= 1.1f;
+                multiplier *= GameModifiers.RapidMultiplier;
             if (GameModifiers.NoHold)
-                multiplier *= 1f;
+                multiplier *= GameModifiers.NoHoldMultiplier;
             if (GameModifiers.Easy)
-                multiplier *= 0.8f;
+                multiplier *= GameModifiers.EasyMultiplier;
             if (GameModifiers.Rough)
-                multiplier *= 1.1f;
+                multiplier *= GameModifiers.RoughMultiplier;
             return multiplier;
         }
 
