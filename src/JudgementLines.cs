@@ -18,8 +18,8 @@ public class JudgementLines : MonoBehaviour
     private float TimingMultiplier()
     {
         float timingMultiplier = 1f;
-        if (GameModifiers.Drowsy) timingMultiplier = 0.75f;
-        else if (GameModifiers.Rapid) timingMultiplier = 1.25f;
+        if (GameModifiers.Drowsy) timingMultiplier = GameModifiers.DrowsySpeed;
+        else if (GameModifiers.Rapid) timingMultiplier = GameModifiers.RapidSpeed;
         return timingMultiplier;
     }
 

@@ -17,15 +17,15 @@ public class SpeedMods : MonoBehaviour
         normalSnapshot.TransitionTo(0f);
         if (GameModifiers.Drowsy)
         {
-            source.pitch = 0.75f;
-            Time.timeScale = 0.75f;
+            source.pitch = GameModifiers.DrowsySpeed;
+            Time.timeScale = GameModifiers.DrowsySpeed;
         }
         else if (GameModifiers.Rapid)
         {
             wetSnapshot.TransitionTo(0f);
             musicMixer.SetFloat(pitchStr, 0.8f);
-            source.pitch = 1.25f;
-            Time.timeScale = 1.25f;
+            source.pitch = GameModifiers.RapidSpeed;
+            Time.timeScale = GameModifiers.RapidSpeed;
         }
     }
     

@@ -1268,14 +1268,14 @@ public class NoteClicker : MonoBehaviour
         bool slowMode = GameModifiers.Drowsy;
         if (slowMode)
         {
-            num = 0.75f;
+            num = GameModifiers.DrowsySpeed;
         }
         else
         {
             bool fastMode = GameModifiers.Rapid;
             if (fastMode)
             {
-                num = 1.25f;
+                num = GameModifiers.RapidSpeed;
             }
         }
         return num;
@@ -1287,14 +1287,14 @@ public class NoteClicker : MonoBehaviour
         bool slowMode = GameModifiers.Drowsy;
         if (slowMode)
         {
-            num = 0.75f;
+            num = GameModifiers.DrowsySpeed;
         }
         else
         {
             bool fastMode = GameModifiers.Rapid;
             if (fastMode)
             {
-                num = 1.25f;
+                num = GameModifiers.RapidSpeed;
             }
         }
         return num;
@@ -1306,14 +1306,14 @@ public class NoteClicker : MonoBehaviour
         bool slowMode = GameModifiers.Drowsy;
         if (slowMode)
         {
-            num = 0.75f;
+            num = GameModifiers.DrowsySpeed;
         }
         else
         {
             bool fastMode = GameModifiers.Rapid;
             if (fastMode)
             {
-                num = 1.25f;
+                num = GameModifiers.RapidSpeed;
             }
         }
         return num;
@@ -1325,14 +1325,14 @@ public class NoteClicker : MonoBehaviour
         bool slowMode = GameModifiers.Drowsy;
         if (slowMode)
         {
-            num = 0.75f;
+            num = GameModifiers.DrowsySpeed;
         }
         else
         {
             bool fastMode = GameModifiers.Rapid;
             if (fastMode)
             {
-                num = 1.25f;
+                num = GameModifiers.RapidSpeed;
             }
         }
         return num;
@@ -1344,14 +1344,14 @@ public class NoteClicker : MonoBehaviour
         bool slowMode = GameModifiers.Drowsy;
         if (slowMode)
         {
-            num = 0.75f;
+            num = GameModifiers.DrowsySpeed;
         }
         else
         {
             bool fastMode = GameModifiers.Rapid;
             if (fastMode)
             {
-                num = 1.25f;
+                num = GameModifiers.RapidSpeed;
             }
         }
         return num;
@@ -1363,14 +1363,14 @@ public class NoteClicker : MonoBehaviour
         bool slowMode = GameModifiers.Drowsy;
         if (slowMode)
         {
-            num = 0.75f;
+            num = GameModifiers.DrowsySpeed;
         }
         else
         {
             bool fastMode = GameModifiers.Rapid;
             if (fastMode)
             {
-                num = 1.25f;
+                num = GameModifiers.RapidSpeed;
             }
         }
         return num;
