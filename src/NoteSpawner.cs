@@ -50,8 +50,8 @@ public class NoteSpawner : MonoBehaviour
     /// and Rough gives 1.5; Easy wins if both are active.
     /// </summary>
     private float noteAppearTime =>
-        GameModifiers.Easy ? difficultySettings.noteAppearTime * 1.5f :
-        GameModifiers.Rough ? difficultySettings.noteAppearTime * 0.75f : difficultySettings.noteAppearTime;
+        GameModifiers.Easy ? difficultySettings.noteAppearTime * GameModifiers.EasyTimingScale :
+        GameModifiers.Rough ? difficultySettings.noteAppearTime * GameModifiers.RoughTimingScale : difficultySettings.noteAppearTime;
 
     //The starting angle of the first note
     private float startingAngle;
