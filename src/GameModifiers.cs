@@ -68,39 +68,39 @@ public static class GameModifiers
 
 	public static int CountActive()
 	{
-		int num = 0;
+		int count = 0;
 		if (Auto)
 		{
-			num++;
+			count++;
 		}
 		if (NoFail)
 		{
-			num++;
+			count++;
 		}
 		if (Drowsy)
 		{
-			num++;
+			count++;
 		}
 		if (Rapid)
 		{
-			num++;
+			count++;
 		}
 		if (NoHold)
 		{
-			num++;
+			count++;
 		}
 		if (Easy)
 		{
-			num++;
+			count++;
 		}
 		if (Rough)
 		{
-			num++;
+			count++;
 		}
 		if (Reflection)
 		{
-			num++;
+			count++;
 		}
-		return num;
+		return count;
 	}
 }

@@ -318,14 +318,14 @@ public class NoteSpawner : MonoBehaviour
         // With nothing spawned, the pending discard count is kept until a note appears.
         if (spawnedNoteGameobjects.Count <= 0) return;
 
-        GameObject obj = spawnedNoteGameobjects.Dequeue();
+        GameObject noteObject = spawnedNoteGameobjects.Dequeue();
         var note = spawnedNotes.Dequeue();
 
         TryDespawnChordNoteIndicator(note);
 
         if (note.type != NoteType.HoldEnd && PlayerPreferences.NoteParticles)
         {
-            var particleTransform = obj.transform.GetChild(0);
+            var particleTransform = noteObject.transform.GetChild(0);
             var particles = LeanPool.Spawn(noteClickParticles, particleTransform.position, particleTransform.rotation,
                                            particleTransform);
             OnClickParticlesSpawn?.Invoke(particleTransform);
@@ -335,7 +335,7 @@ public class NoteSpawner : MonoBehaviour
             LeanPool.Despawn(particles.gameObject, 3);
         }
 
-        LeanPool.Despawn(obj);
+        LeanPool.Despawn(noteObject);
 
         notesToDiscard--;
     }
