@@ -866,18 +866,18 @@ public class NoteClicker : MonoBehaviour
         if (this.notesToClick.Count > 0)
         {
             Note note = this.notesToClick.Peek();
-            double num = this.songTimeManager.GetCurrentAudioTime() - note.timeInSec;
+            double offset = this.songTimeManager.GetCurrentAudioTime() - note.timeInSec;
             bool flag = started;
             if (flag)
             {
-                this.JudgeClick(num);
+                this.JudgeClick(offset);
             }
             else
             {
                 bool flag2 = note.type == NoteType.HoldEnd && canceled;
                 if (flag2)
                 {
-                    this.JudgeRelease(num);
+                    this.JudgeRelease(offset);
                 }
             }
         }
@@ -889,18 +889,18 @@ public class NoteClicker : MonoBehaviour
         if (this.notesToClick.Count > 0)
         {
             Note note = this.notesToClick.Peek();
-            double num = this.songTimeManager.GetCurrentAudioTime() - note.timeInSec;
+            double offset = this.songTimeManager.GetCurrentAudioTime() - note.timeInSec;
             bool flag = started;
             if (flag)
             {
-                this.JudgeClick(num);
+                this.JudgeClick(offset);
             }
             else
             {
                 bool flag2 = note.type == NoteType.HoldEnd && canceled;
                 if (flag2)
                 {
-                    this.JudgeRelease(num);
+                    this.JudgeRelease(offset);
                 }
             }
         }
@@ -912,18 +912,18 @@ public class NoteClicker : MonoBehaviour
         if (this.notesToClick.Count > 0)
         {
             Note note = this.notesToClick.Peek();
-            double num = this.songTimeManager.GetCurrentAudioTime() - note.timeInSec;
+            double offset = this.songTimeManager.GetCurrentAudioTime() - note.timeInSec;
             bool flag = started;
             if (flag)
             {
-                this.JudgeClick(num);
+                this.JudgeClick(offset);
             }
             else
             {
                 bool flag2 = note.type == NoteType.HoldEnd && canceled;
                 if (flag2)
                 {
-                    this.JudgeReleaseB(num);
+                    this.JudgeReleaseB(offset);
                 }
             }
         }
@@ -935,18 +935,18 @@ public class NoteClicker : MonoBehaviour
         if (this.notesToClick.Count > 0)
         {
             Note note = this.notesToClick.Peek();
-            double num = this.songTimeManager.GetCurrentAudioTime() - note.timeInSec;
+            double offset = this.songTimeManager.GetCurrentAudioTime() - note.timeInSec;
             bool flag = started;
             if (flag)
             {
-                this.JudgeClickC(num);
+                this.JudgeClickC(offset);
             }
             else
             {
                 bool flag2 = note.type == NoteType.HoldEnd && canceled;
                 if (flag2)
                 {
-                    this.JudgeRelease(num);
+                    this.JudgeRelease(offset);
                 }
             }
         }
@@ -958,18 +958,18 @@ public class NoteClicker : MonoBehaviour
         if (this.notesToClick.Count > 0)
         {
             Note note = this.notesToClick.Peek();
-            double num = this.songTimeManager.GetCurrentAudioTime() - note.timeInSec;
+            double offset = this.songTimeManager.GetCurrentAudioTime() - note.timeInSec;
             bool flag = started;
             if (flag)
             {
-                this.JudgeClickE(num);
+                this.JudgeClickE(offset);
             }
             else
             {
                 bool flag2 = note.type == NoteType.HoldEnd && canceled;
                 if (flag2)
                 {
-                    this.JudgeReleaseC(num);
+                    this.JudgeReleaseC(offset);
                 }
             }
         }
@@ -981,18 +981,18 @@ public class NoteClicker : MonoBehaviour
         if (this.notesToClick.Count > 0)
         {
             Note note = this.notesToClick.Peek();
-            double num = this.songTimeManager.GetCurrentAudioTime() - note.timeInSec;
+            double offset = this.songTimeManager.GetCurrentAudioTime() - note.timeInSec;
             bool flag = started;
             if (flag)
             {
-                this.JudgeClickC(num);
+                this.JudgeClickC(offset);
             }
             else
             {
                 bool flag2 = note.type == NoteType.Reverse && canceled;
                 if (flag2)
                 {
-                    this.JudgeRelease(num);
+                    this.JudgeRelease(offset);
                 }
             }
         }
@@ -1004,18 +1004,18 @@ public class NoteClicker : MonoBehaviour
         if (this.notesToClick.Count > 1)
         {
             Note note = this.notesToClick.Peek();
-            double num = this.songTimeManager.GetCurrentAudioTime() - note.timeInSec;
+            double offset = this.songTimeManager.GetCurrentAudioTime() - note.timeInSec;
             bool flag = started;
             if (flag)
             {
-                this.JudgeClickD(num);
+                this.JudgeClickD(offset);
             }
             else
             {
                 bool flag2 = note.type == NoteType.HoldStart && canceled;
                 if (flag2)
                 {
-                    this.JudgeReleaseD(num);
+                    this.JudgeReleaseD(offset);
                 }
             }
         }
@@ -1027,18 +1027,18 @@ public class NoteClicker : MonoBehaviour
         if (this.notesToClick.Count > 0)
         {
             Note note = this.notesToClick.Peek();
-            double num = this.songTimeManager.GetCurrentAudioTime() - note.timeInSec;
+            double offset = this.songTimeManager.GetCurrentAudioTime() - note.timeInSec;
             bool flag = started;
             if (flag)
             {
-                this.JudgeClickD(num);
+                this.JudgeClickD(offset);
             }
             else
             {
                 bool flag2 = note.type == NoteType.Normal && canceled;
                 if (flag2)
                 {
-                    this.JudgeReleaseB(num);
+                    this.JudgeReleaseB(offset);
                 }
             }
         }
@@ -1050,18 +1050,18 @@ public class NoteClicker : MonoBehaviour
         if (this.notesToClick.Count > 1)
         {
             Note note = this.notesToClick.Peek();
-            double num = this.songTimeManager.GetCurrentAudioTime() - note.timeInSec;
+            double offset = this.songTimeManager.GetCurrentAudioTime() - note.timeInSec;
             bool flag = started;
             if (flag)
             {
-                this.JudgeClickB(num);
+                this.JudgeClickB(offset);
             }
             else
             {
                 bool flag2 = note.type == NoteType.HoldStart && canceled;
                 if (flag2)
                 {
-                    this.JudgeReleaseC(num);
+                    this.JudgeReleaseC(offset);
                 }
             }
         }
@@ -1622,18 +1622,18 @@ public class NoteClicker : MonoBehaviour
         if (this.notesToClick.Count > 0)
         {
             Note note = this.notesToClick.Peek();
-            double num = this.songTimeManager.GetCurrentAudioTime() - note.timeInSec;
+            double offset = this.songTimeManager.GetCurrentAudioTime() - note.timeInSec;
             bool flag = started;
             if (flag)
             {
-                this.JudgeClickD(num);
+                this.JudgeClickD(offset);
             }
             else
             {
                 bool flag2 = note.type == NoteType.HoldEnd && canceled;
                 if (flag2)
                 {
-                    this.JudgeRelease(num);
+                    this.JudgeRelease(offset);
                 }
             }
         }
@@ -1645,18 +1645,18 @@ public class NoteClicker : MonoBehaviour
         if (this.notesToClick.Count > 0)
         {
             Note note = this.notesToClick.Peek();
-            double num = this.songTimeManager.GetCurrentAudioTime() - note.timeInSec;
+            double offset = this.songTimeManager.GetCurrentAudioTime() - note.timeInSec;
             bool flag = started;
             if (flag)
             {
-                this.JudgeClick(num);
+                this.JudgeClick(offset);
             }
             else
             {
                 bool flag2 = note.type == NoteType.HoldEnd && canceled;
                 if (flag2)
                 {
-                    this.JudgeReleaseD(num);
+                    this.JudgeReleaseD(offset);
                 }
             }
         }
@@ -1668,18 +1668,18 @@ public class NoteClicker : MonoBehaviour
         if (this.notesToClick.Count > 0)
         {
             Note note = this.notesToClick.Peek();
-            double num = this.songTimeManager.GetCurrentAudioTime() - note.timeInSec;
+            double offset = this.songTimeManager.GetCurrentAudioTime() - note.timeInSec;
             bool flag = started;
             if (flag)
             {
-                this.JudgeClickE(num);
+                this.JudgeClickE(offset);
             }
             else
             {
                 bool flag2 = note.type == NoteType.HoldStart && canceled;
                 if (flag2)
                 {
-                    this.JudgeReleaseB(num);
+                    this.JudgeReleaseB(offset);
                 }
             }
         }
