@@ -1264,116 +1264,116 @@ public class NoteClicker : MonoBehaviour
 
     private float GetTimingScaleC()
     {
-        float num = 1f;
+        float scale = 1f;
         bool slowMode = GameModifiers.Drowsy;
         if (slowMode)
         {
-            num = GameModifiers.DrowsySpeed;
+            scale = GameModifiers.DrowsySpeed;
         }
         else
         {
             bool fastMode = GameModifiers.Rapid;
             if (fastMode)
             {
-                num = GameModifiers.RapidSpeed;
+                scale = GameModifiers.RapidSpeed;
             }
         }
-        return num;
+        return scale;
     }
 
     private float GetTimingScaleD()
     {
-        float num = 1f;
+        float scale = 1f;
         bool slowMode = GameModifiers.Drowsy;
         if (slowMode)
         {
-            num = GameModifiers.DrowsySpeed;
+            scale = GameModifiers.DrowsySpeed;
         }
         else
         {
             bool fastMode = GameModifiers.Rapid;
             if (fastMode)
             {
-                num = GameModifiers.RapidSpeed;
+                scale = GameModifiers.RapidSpeed;
             }
         }
-        return num;
+        return scale;
     }
 
     private float GetTimingScaleE()
     {
-        float num = 1f;
+        float scale = 1f;
         bool slowMode = GameModifiers.Drowsy;
         if (slowMode)
         {
-            num = GameModifiers.DrowsySpeed;
+            scale = GameModifiers.DrowsySpeed;
         }
         else
         {
             bool fastMode = GameModifiers.Rapid;
             if (fastMode)
             {
-                num = GameModifiers.RapidSpeed;
+                scale = GameModifiers.RapidSpeed;
             }
         }
-        return num;
+        return scale;
     }
 
     private float GetTimingScaleB()
     {
-        float num = 1f;
+        float scale = 1f;
         bool slowMode = GameModifiers.Drowsy;
         if (slowMode)
         {
-            num = GameModifiers.DrowsySpeed;
+            scale = GameModifiers.DrowsySpeed;
         }
         else
         {
             bool fastMode = GameModifiers.Rapid;
             if (fastMode)
             {
-                num = GameModifiers.RapidSpeed;
+                scale = GameModifiers.RapidSpeed;
             }
         }
-        return num;
+        return scale;
     }
 
     private float GetTimingScaleF()
     {
-        float num = 1f;
+        float scale = 1f;
         bool slowMode = GameModifiers.Drowsy;
         if (slowMode)
         {
-            num = GameModifiers.DrowsySpeed;
+            scale = GameModifiers.DrowsySpeed;
         }
         else
         {
             bool fastMode = GameModifiers.Rapid;
             if (fastMode)
             {
-                num = GameModifiers.RapidSpeed;
+                scale = GameModifiers.RapidSpeed;
             }
         }
-        return num;
+        return scale;
     }
 
     private float GetTimingScale()
     {
-        float num = 1f;
+        float scale = 1f;
         bool slowMode = GameModifiers.Drowsy;
         if (slowMode)
         {
-            num = GameModifiers.DrowsySpeed;
+            scale = GameModifiers.DrowsySpeed;
         }
         else
         {
             bool fastMode = GameModifiers.Rapid;
             if (fastMode)
             {
-                num = GameModifiers.RapidSpeed;
+                scale = GameModifiers.RapidSpeed;
             }
         }
-        return num;
+        return scale;
     }
 
     private float GetNoteAngleH(Note note)
