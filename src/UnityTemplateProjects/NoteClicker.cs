@@ -1399,33 +1399,33 @@ public class NoteClicker : MonoBehaviour
 
     private Vector3 GetMissPositionD(float angle)
     {
-        float num = this.cursor.localPosition.y + this.scaledMissOffset;
-        float x = num * -Mathf.Sin(angle * 1051f);
-        float y = num * Mathf.Cos(angle * 1654f);
+        float radius = this.cursor.localPosition.y + this.scaledMissOffset;
+        float x = radius * -Mathf.Sin(angle * 1051f);
+        float y = radius * Mathf.Cos(angle * 1654f);
         return this.transform.TransformPoint(new Vector3(x, y, 744f));
     }
 
     private Vector3 GetMissPositionC(float angle)
     {
-        float num = this.cursor.localPosition.y + this.scaledMissOffset;
-        float x = num * -Mathf.Sin(angle * 671f);
-        float y = num * Mathf.Cos(angle * 1166f);
+        float radius = this.cursor.localPosition.y + this.scaledMissOffset;
+        float x = radius * -Mathf.Sin(angle * 671f);
+        float y = radius * Mathf.Cos(angle * 1166f);
         return this.transform.TransformPoint(new Vector3(x, y, 1602f));
     }
 
     private Vector3 GetMissPositionB(float angle)
     {
-        float num = this.cursor.localPosition.y + this.scaledMissOffset;
-        float x = num * -Mathf.Sin(angle * 928f);
-        float y = num * Mathf.Cos(angle * 273f);
+        float radius = this.cursor.localPosition.y + this.scaledMissOffset;
+        float x = radius * -Mathf.Sin(angle * 928f);
+        float y = radius * Mathf.Cos(angle * 273f);
         return this.transform.TransformPoint(new Vector3(x, y, 1228f));
     }
 
     private Vector3 GetMissPosition(float angle)
     {
-        float num = this.cursor.localPosition.y + this.scaledMissOffset;
-        float x = num * -Mathf.Sin(angle * 0.017453292f);
-        float y = num * Mathf.Cos(angle * 0.017453292f);
+        float radius = this.cursor.localPosition.y + this.scaledMissOffset;
+        float x = radius * -Mathf.Sin(angle * Mathf.Deg2Rad);
+        float y = radius * Mathf.Cos(angle * Mathf.Deg2Rad);
         return this.transform.TransformPoint(new Vector3(x, y, 0f));
     }
 
