@@ -67,7 +67,7 @@ namespace UnityTemplateProjects
             comboScoreMax = maxScore * comboScoreContribution;
             rawHitScore = hitScoreMax / totalNotes;
 
-            PlayerPreferences.OnSwapAccuracyComboChanged += LocalStrings_OnSwapAccuracyComboChanged;
+            PlayerPreferences.OnSwapAccuracyComboChanged += UpdateOnSwap;
         }
 
         private float GetJudgementScoreMultiplier(Judgement judgement)
@@ -144,7 +144,7 @@ namespace UnityTemplateProjects
 
         public bool IsFC()
         {
-            return (float)maxCombo / (float)MaxCombo > 0.999f;
+            return (float)maxCombo / MaxCombo > 0.999f;
         }
 
         public double GetAverageOffset()
@@ -159,10 +159,10 @@ namespace UnityTemplateProjects
 
         private void OnDestroy()
         {
-            PlayerPreferences.OnSwapAccuracyComboChanged -= LocalStrings_OnSwapAccuracyComboChanged;
+            PlayerPreferences.OnSwapAccuracyComboChanged -= UpdateOnSwap;
         }
 
-        private void LocalStrings_OnSwapAccuracyComboChanged(bool _)
+        private void UpdateOnSwap(bool _)
         {
             ShowNewAccuracyCombo();
         }
@@ -308,11 +308,11 @@ namespace UnityTemplateProjects
                 LocalLeaderboard.AddScore(CurrentSong, localScore);
                 if (!isCustomSong)
                 {
-                    StarSystem.SubmitScore(CurrentSong, accuracyPercent * 0.01f, (float)maxCombo / (float)MaxCombo, score / maxScore, CurrentSong.starMultiplier);
+                    StarSystem.SubmitScore(CurrentSong, accuracyPercent * 0.01f, (float)maxCombo / MaxCombo, score / maxScore, CurrentSong.starMultiplier);
                 }
             }
             ScoreUpdate?.Invoke(score.Ceil());
-            OnSubmitScore?.Invoke(CurrentSong, accuracy, (float)maxCombo / (float)MaxCombo, score / maxScore);
+            OnSubmitScore?.Invoke(CurrentSong, accuracy, (float)maxCombo / MaxCombo, score / maxScore);
             endPanel.Init(timeManager, this, isPersonalBest, GetAverageOffset());
         }
     }
