@@ -1,8 +1,6 @@
 using System;
 using UnityEngine;
 
-using DentedPixel;
-
 #nullable disable
 namespace DentedPixel
 {
