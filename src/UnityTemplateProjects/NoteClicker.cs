@@ -852,9 +852,9 @@ public class NoteClicker : MonoBehaviour
         bool flag2 = clickOffsetMs > -TimingsE().ok * GetTimingScaleC() && clickOffsetMs <= TimingsE().ok * this.GetTimingScale();
         if (flag2)
         {
-            var func1 = this.judgementWindows.First(x => x.Item1 >= Math.Abs(clickOffsetMs));
-            func1.Item2();
-            NoteClicker.OnNoteClick?.Invoke(this, func1.Item3, clickOffsetMs);
+            var window = this.judgementWindows.First(x => x.Item1 >= Math.Abs(clickOffsetMs));
+            window.Item2();
+            NoteClicker.OnNoteClick?.Invoke(this, window.Item3, clickOffsetMs);
             return true;
         }
         return false;
@@ -1449,9 +1449,9 @@ public class NoteClicker : MonoBehaviour
             if (isHolding && note.type == NoteType.Reverse)
             {
                 isHolding = true;
-                var func = judgementWindows.Last();
-                func.Item2();
-                OnNoteClick?.Invoke(this, func.Item3, clickOffsetMs);
+                var window = judgementWindows.Last();
+                window.Item2();
+                OnNoteClick?.Invoke(this, window.Item3, clickOffsetMs);
                 return;
             }
 
@@ -1480,9 +1480,9 @@ public class NoteClicker : MonoBehaviour
             if (isHolding && note.type == NoteType.HoldEnd)
             {
                 isHolding = false;
-                var func = judgementWindows.Last();
-                func.Item2();
-                OnNoteClick?.Invoke(this, func.Item3, clickOffsetMs);
+                var window = judgementWindows.Last();
+                window.Item2();
+                OnNoteClick?.Invoke(this, window.Item3, clickOffsetMs);
                 return;
             }
 
@@ -1511,9 +1511,9 @@ public class NoteClicker : MonoBehaviour
             if (isHolding && note.type == NoteType.HoldStart)
             {
                 isHolding = true;
-                var func = judgementWindows.Last();
-                func.Item2();
-                OnNoteClick?.Invoke(this, func.Item3, clickOffsetMs);
+                var window = judgementWindows.Last();
+                window.Item2();
+                OnNoteClick?.Invoke(this, window.Item3, clickOffsetMs);
                 return;
             }
 
@@ -1542,9 +1542,9 @@ public class NoteClicker : MonoBehaviour
             if (isHolding && note.type == NoteType.Normal)
             {
                 isHolding = false;
-                var func = judgementWindows.Last();
-                func.Item2();
-                OnNoteClick?.Invoke(this, func.Item3, clickOffsetMs);
+                var window = judgementWindows.Last();
+                window.Item2();
+                OnNoteClick?.Invoke(this, window.Item3, clickOffsetMs);
                 return;
             }
 
@@ -1573,9 +1573,9 @@ public class NoteClicker : MonoBehaviour
             if (isHolding && note.type == NoteType.HoldEnd)
             {
                 isHolding = false;
-                var func = judgementWindows.Last();
-                func.Item2();
-                OnNoteClick?.Invoke(this, func.Item3, clickOffsetMs);
+                var window = judgementWindows.Last();
+                window.Item2();
+                OnNoteClick?.Invoke(this, window.Item3, clickOffsetMs);
                 return;
             }
 
@@ -1604,9 +1604,9 @@ public class NoteClicker : MonoBehaviour
             if (isHolding && note.type == NoteType.Reverse)
             {
                 isHolding = true;
-                var func = judgementWindows.Last();
-                func.Item2();
-                OnNoteClick?.Invoke(this, func.Item3, clickOffsetMs);
+                var window = judgementWindows.Last();
+                window.Item2();
+                OnNoteClick?.Invoke(this, window.Item3, clickOffsetMs);
                 return;
             }
 
