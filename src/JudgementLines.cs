@@ -49,9 +49,9 @@ public class JudgementLines : MonoBehaviour
 
     private void OnEnable()
     {
-        foreach(var go in spawnedJudgementLines)
+        foreach(var line in spawnedJudgementLines)
         {
-            Destroy(go.gameObject);
+            Destroy(line.gameObject);
         }
         spawnedJudgementLines.Clear();
 
