@@ -64,7 +64,7 @@ public class BackgroundColorSineWaveEvent : CustomSongEvent
     protected override JsonSerializerSettings SerializerSettings()
     {
         var settings = base.SerializerSettings();
-        settings.Converters.Add(new FlashConverter());
+        settings.Converters.Add(new ActivationConverter());
         return settings;
     }
 
@@ -76,7 +76,7 @@ public class BackgroundColorSineWaveEvent : CustomSongEvent
         }
     }
 
-    private class FlashConverter : JsonConverter<Activation>
+    private class ActivationConverter : JsonConverter<Activation>
     {
         public override void WriteJson(JsonWriter writer, Activation value, JsonSerializer serializer)
         {

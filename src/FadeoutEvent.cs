@@ -98,10 +98,10 @@ public class FadeoutEvent : CustomSongEvent
 
     protected override JsonSerializerSettings SerializerSettings()
     {
-        var barSerializerSettings = base.SerializerSettings();
-        barSerializerSettings.Converters.Add(new FadeoutConverter());
+        var settings = base.SerializerSettings();
+        settings.Converters.Add(new FadeoutConverter());
 
-        return barSerializerSettings;
+        return settings;
     }
 
     class FadeoutConverter : JsonConverter<Fadeout>

@@ -65,12 +65,12 @@ public class HiddenNotesEvent : CustomSongEvent
     
     protected override JsonSerializerSettings SerializerSettings()
     {
-        var flashSettings = base.SerializerSettings();
-        flashSettings.Converters.Add(new FlashConverter());
-        return flashSettings;
+        var settings = base.SerializerSettings();
+        settings.Converters.Add(new HiddenSectionConverter());
+        return settings;
     }
     
-    private class FlashConverter : JsonConverter<HiddenSection>
+    private class HiddenSectionConverter : JsonConverter<HiddenSection>
     {
         public override void WriteJson(JsonWriter writer, HiddenSection value, JsonSerializer serializer)
         {

@@ -108,9 +108,9 @@ public class ScaleCirclesEvent : CustomSongEvent
 
     protected override JsonSerializerSettings SerializerSettings()
     {
-        var scaleEvent = base.SerializerSettings();
-        scaleEvent.Converters.Add(new ScaleEventConverter());
-        return scaleEvent;
+        var settings = base.SerializerSettings();
+        settings.Converters.Add(new ScaleEventConverter());
+        return settings;
     }
     
     public enum Side
