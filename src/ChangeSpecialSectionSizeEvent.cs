@@ -15,7 +15,7 @@ public class ChangeSpecialSectionSizeEvent : CustomSongEvent
 
     public override void Start()
     {
-        changeQueue = changes.OrderBy(activation => activation.startTime).ToQueue();
+        changeQueue = changes.OrderBy(change => change.startTime).ToQueue();
         specialSectionManager = FindObjectOfType<SpecialSectionManager>();
     }
 

@@ -41,7 +41,7 @@ public class FlashEvent : CustomSongEvent
 
     public override void Start()
     {
-        flashQueue = flashes.OrderBy(fadeout => fadeout.time).ToQueue();
+        flashQueue = flashes.OrderBy(flash => flash.time).ToQueue();
     }
     
     public override void SpawnPrefabs(CustomEventHandler eventHandler)
@@ -75,8 +75,8 @@ public class FlashEvent : CustomSongEvent
 
         while (totalTime < flash.flashDuration)
         {
-            var time = (float) timeManager.timestampDelta;
-            totalTime += time;
+            var deltaTime = (float) timeManager.timestampDelta;
+            totalTime += deltaTime;
 
             var x = totalTime / flash.flashDuration;
             spawnedCanvasGroup.alpha = Mathf.Lerp(flashOpacity, 0, EaseInQuad(x));

@@ -50,7 +50,7 @@ public class StarsBackgroundEvent : CustomSongEvent
     
     public override void Start()
     {
-        sectionQueue = sections.OrderBy(activation => activation.startTime).ToQueue();
+        sectionQueue = sections.OrderBy(section => section.startTime).ToQueue();
         activated = false;
     }
 

@@ -26,7 +26,7 @@ public class ZoomOutCirclesEvent : CustomSongEvent
 
 	public override void Start()
 	{
-		sectionQueue = zoomSections.OrderBy(activation => activation.startTime).ToQueue();
+		sectionQueue = zoomSections.OrderBy(section => section.startTime).ToQueue();
 
 		zoomOutTween.autoSetTime = false;
 	}
