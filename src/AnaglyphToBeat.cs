@@ -29,7 +29,7 @@ public class AnaglyphToBeat : CustomEventBehaviour
 		public void CurrentTime()
 		{
 			SongEditor songEditor = UnityEngine.Object.FindObjectOfType<SongEditor>();
-			if ((UnityEngine.Object)songEditor != (UnityEngine.Object)null)
+			if (songEditor != null)
 			{
 				startTime = songEditor.TimelineTime;
 			}
@@ -38,7 +38,7 @@ public class AnaglyphToBeat : CustomEventBehaviour
 		public void CurrentTime2()
 		{
 			SongEditor songEditor = UnityEngine.Object.FindObjectOfType<SongEditor>();
-			if ((UnityEngine.Object)songEditor != (UnityEngine.Object)null)
+			if (songEditor != null)
 			{
 				endTime = songEditor.TimelineTime;
 			}
@@ -78,10 +78,10 @@ public class AnaglyphToBeat : CustomEventBehaviour
 		{
 			return;
 		}
-		float num = (IsEnabled(currentAudioTime) ? GetStrength() : 0f);
+		float targetStrength = (IsEnabled(currentAudioTime) ? GetStrength() : 0f);
 		// Frame-rate scaled easing: at lerpSpeed 10 and 60 fps, each frame closes about 17% of the
 		// remaining gap.
-		currentStrength = Mathf.Lerp(currentStrength, num, lerpSpeed * Time.deltaTime);
+		currentStrength = Mathf.Lerp(currentStrength, targetStrength, lerpSpeed * Time.deltaTime);
 		mat.SetFloat(Strength, currentStrength);
 	}
 
@@ -98,7 +98,7 @@ public class AnaglyphToBeat : CustomEventBehaviour
 		{
 			return false;
 		}
-		return enabledTimes.Any((EnabledTime enabledTime) => time >= (double)enabledTime.startTime && time < (double)enabledTime.endTime);
+		return enabledTimes.Any((EnabledTime enabledTime) => time >= enabledTime.startTime && time < enabledTime.endTime);
 	}
 
 	private float GetStrength()

@@ -64,19 +64,19 @@ public abstract class CustomSongEvent : ScriptableObject
 
     public static CustomSongEvent FromJson(string json)
     {
-        JObject obj = JObject.Parse(json);
-        string typeName = obj["$type"]?.ToString();
+        JObject jsonObject = JObject.Parse(json);
+        string typeName = jsonObject["$type"]?.ToString();
 
         if (typeName == null)
             return null;
         Type eventType = Type.GetType(typeName);
         if (eventType == null || eventType.IsAbstract || !typeof(CustomSongEvent).IsAssignableFrom(eventType))
             return null;
-        CustomSongEvent so = (CustomSongEvent)ScriptableObject.CreateInstance(eventType);
-        JsonSerializerSettings serializerSettings = so.SerializerSettings();
-        JsonConvert.PopulateObject(json, so, serializerSettings);//Deserialize json and populate sample object
+        CustomSongEvent customEvent = (CustomSongEvent)ScriptableObject.CreateInstance(eventType);
+        JsonSerializerSettings serializerSettings = customEvent.SerializerSettings();
+        JsonConvert.PopulateObject(json, customEvent, serializerSettings);//Deserialize json and populate sample object
 
-        return so as CustomSongEvent;
+        return customEvent;
     }
 
     public void Init()
