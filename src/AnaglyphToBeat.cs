@@ -23,10 +23,10 @@ public class AnaglyphToBeat : CustomEventBehaviour
 		}
 
 		/// <summary>
-		/// Editor helpers: this one sets the window start, and CurrentTime2 sets the end, to the
+		/// Editor helpers: this one sets the window start, and EndCurrent sets the end, to the
 		/// song editor's current timeline time when a SongEditor exists.
 		/// </summary>
-		public void CurrentTime()
+		public void StartCurrent()
 		{
 			SongEditor songEditor = UnityEngine.Object.FindObjectOfType<SongEditor>();
 			if (songEditor != null)
@@ -35,7 +35,7 @@ public class AnaglyphToBeat : CustomEventBehaviour
 			}
 		}
 
-		public void CurrentTime2()
+		public void EndCurrent()
 		{
 			SongEditor songEditor = UnityEngine.Object.FindObjectOfType<SongEditor>();
 			if (songEditor != null)

@@ -21,7 +21,7 @@ public class MergeCirclesEvent : CustomSongEvent
     [System.NonSerialized]
     private bool startedMerge = false;
 
-    public void CurrentTime()
+    public void StartCurrent()
     {
         var editor = FindObjectOfType<SongEditor>();
         if(editor == null)
@@ -30,7 +30,7 @@ public class MergeCirclesEvent : CustomSongEvent
         startTime = editor.TimelineTime;
     }
     
-    public void CurrentTime2()
+    public void EndCurrent()
     {
         var editor = FindObjectOfType<SongEditor>();
         if(editor == null)
