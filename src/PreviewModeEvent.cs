@@ -44,9 +44,7 @@ public class PreviewModeEvent : CustomSongEvent
 
             preStartOffset = timeManager.preStartTime * rotationsPerSecond * startDir;
             
-            var calculatedAngle = TimeToAngle(startTime, reverseNotes, dirs);
-
-            return calculatedAngle;
+            return TimeToAngle(startTime, reverseNotes, dirs);
         }
 
         void SetRotator(CursorRotator rotator, float angle)
@@ -55,11 +53,11 @@ public class PreviewModeEvent : CustomSongEvent
             rotator.currentAngle = angle;
         }
         
-        var d = CalculateAngle(refSong.rightDiscNotes, rightDisc.GetComponent<RotationManager>());
-        var c = CalculateAngle(refSong.leftDiscNotes, leftClicker.GetComponent<RotationManager>());
+        var rightAngle = CalculateAngle(refSong.rightDiscNotes, rightDisc.GetComponent<RotationManager>());
+        var leftAngle = CalculateAngle(refSong.leftDiscNotes, leftClicker.GetComponent<RotationManager>());
         
-        SetRotator(rightDisc.GetComponentInChildren<CursorRotator>(), d);
-        SetRotator(leftDisc.GetComponentInChildren<CursorRotator>(), c);
+        SetRotator(rightDisc.GetComponentInChildren<CursorRotator>(), rightAngle);
+        SetRotator(leftDisc.GetComponentInChildren<CursorRotator>(), leftAngle);
     }
     
     float TimeToAngle(float time, System.Collections.Generic.IList<Note> reverseNotes, System.Collections.Generic.IReadOnlyList<int> dirs)
@@ -85,22 +83,22 @@ public class PreviewModeEvent : CustomSongEvent
     
     private static Note GetLastPassedNote(float currentTime, System.Collections.Generic.IEnumerable<Note> reverseNotes)
     {
-        Note? firstNote = null;
+        Note? lastPassedNote = null;
         
         foreach (var note in reverseNotes)
         {
             if (currentTime >= note.timeInSec)
             {
-                firstNote = note;
+                lastPassedNote = note;
             }
-            else if (firstNote.HasValue)
+            else if (lastPassedNote.HasValue)
             {
-                return firstNote.Value;
+                return lastPassedNote.Value;
             }
         }
 
-        if (firstNote.HasValue)
-            return firstNote.Value;
+        if (lastPassedNote.HasValue)
+            return lastPassedNote.Value;
 
         Debug.LogError("Couldn't find a passed note, this shouldn't happen!");
         return new Note();
