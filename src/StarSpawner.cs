@@ -94,12 +94,11 @@ public class StarSpawner : MonoBehaviour
 
         yield return new WaitForSeconds(moveDelay);
 
-        var a = startPos;
-        var b = WorldEndPos;
-        var t = (b - a).normalized;
-        var perp = (Quaternion.AngleAxis(-90, Vector3.forward) * t);
+        var endPos = WorldEndPos;
+        var direction = (endPos - startPos).normalized;
+        var perp = (Quaternion.AngleAxis(-90, Vector3.forward) * direction);
 
-        var middle = new Vector3((a.x + b.x) / 2, (a.y + b.y) / 2);
+        var middle = new Vector3((startPos.x + endPos.x) / 2, (startPos.y + endPos.y) / 2);
 
         var rand = new Squirrel3(0);
         var coeff = rand.Bool() ? 1 : -1;
@@ -107,7 +106,7 @@ public class StarSpawner : MonoBehaviour
         middle += perp * middlePointOffsetDistance * coeff;
         middle = middle.WithZ(0);
 
-        Vector3[] path = { a, a, middle, b, b };
+        Vector3[] path = { startPos, startPos, middle, endPos, endPos };
 
         moveTween.Play(star.LeanMoveSpline(path, moveTween.time)).setOnComplete(() =>
         {
