@@ -107,11 +107,11 @@ public class LineVisualizer : ImmediateModeShapeDrawer
 
                 var pos = new Vector2(ScreenPosX(rect, t), 0);
                 var height = maxHeight * Mathf.Max(audioPeer.AudioBand64Frequency(i), .1f);
-                var pos1 = pos - Vector2.up * height;
-                var pos2 = pos + Vector2.up * height;
+                var bottom = pos - Vector2.up * height;
+                var top = pos + Vector2.up * height;
 
                 Draw.Thickness = thickness;
-                Draw.Line(pos1, pos2, color);
+                Draw.Line(bottom, top, color);
             }
         }
     }

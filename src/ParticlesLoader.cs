@@ -11,19 +11,19 @@ public static class ParticlesLoader
     {
         particleSystems = new Dictionary<string, ParticleSystem>();    
         
-        AsyncOperationHandle<GameObject> async;
+        AsyncOperationHandle<GameObject> loadHandle;
         foreach (string particleName in particleNames)
         {
-            async = Addressables.LoadAssetAsync<GameObject>(particleName);
+            loadHandle = Addressables.LoadAssetAsync<GameObject>(particleName);
             
-            if (async.IsDone)
+            if (loadHandle.IsDone)
             {
-                particleSystems.Add(particleName, async.Result.GetComponent<ParticleSystem>());
+                particleSystems.Add(particleName, loadHandle.Result.GetComponent<ParticleSystem>());
 
             }
             else
             {
-                async.Completed += (handle) =>
+                loadHandle.Completed += (handle) =>
                 {
                     particleSystems.Add(particleName, handle.Result.GetComponent<ParticleSystem>());
                 };

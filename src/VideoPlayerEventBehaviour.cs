@@ -15,7 +15,7 @@ public class VideoPlayerEventBehaviour : CustomEventBehaviour
 	[Space]
 	private VideoClip clip;
 
-	private RenderTexture rt;
+	private RenderTexture renderTexture;
 
 	public override void Init(TimeManager _timeManager, AudioPeer _audioPeer, DiscController _leftDisc, DiscController _rightDisc, Canvas _mainCanvas)
 	{
@@ -26,10 +26,10 @@ public class VideoPlayerEventBehaviour : CustomEventBehaviour
 
 	private void Prepare()
 	{
-		rt = new RenderTexture(Screen.width, Screen.height, 24, RenderTextureFormat.ARGB32);
-		image.texture = rt;
+		renderTexture = new RenderTexture(Screen.width, Screen.height, 24, RenderTextureFormat.ARGB32);
+		image.texture = renderTexture;
 		
-		videoPlayer.targetTexture = rt;
+		videoPlayer.targetTexture = renderTexture;
 
 		videoPlayer.clip = clip;
 		videoPlayer.Prepare();
@@ -53,7 +53,7 @@ public class VideoPlayerEventBehaviour : CustomEventBehaviour
 
 	private void OnDestroy()
 	{
-		Destroy(rt);
+		Destroy(renderTexture);
 	}
 
 	private void LateUpdate()
