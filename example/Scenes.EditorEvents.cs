@@ -133,7 +133,7 @@ namespace Example
                         }
                     return gradient;
                 case ChangeSpecialSectionSizeEvent _:
-                    return go.AddComponent<ChageSizeEventEditor>().Set("songEditor", s.editor).Set("timesList", Triggers(s, t, trigger => SettingSlider(trigger, "Size", "Size", 0.2f, 2, false, null)));
+                    return go.AddComponent<ChangeSizeEventEditor>().Set("songEditor", s.editor).Set("timesList", Triggers(s, t, trigger => SettingSlider(trigger, "Size", "Size", 0.2f, 2, false, null)));
                 case FadeoutEvent _:
                     return Sections(go.AddComponent<FadeoutEventEditor>(), s, t, true)
                         .Set("fadeOpacitySlider", SettingSlider(t, "FadeOpacity", "FadeOpacity", 0, 1, false, null)).Set("flashOpacitySlider", SettingSlider(t, "FlashOpacity", "FlashOpacity", 0, 1, false, null));

@@ -3,7 +3,7 @@ using System.Linq;
 using UnityEngine;
 using UnityEngine.UI;
 
-public class ChageSizeEventEditor : CustomEventEditor<ChangeSpecialSectionSizeEvent>
+public class ChangeSizeEventEditor : CustomEventEditor<ChangeSpecialSectionSizeEvent>
 {
     [SerializeField]
     private SongEditor songEditor;
