@@ -255,7 +255,7 @@ namespace Example
             AddButton(settings.transform, "ChangeSide", "Change side", ui.ChangeNoteSide);
 
             GameObject multiple = AddRect(main, "MultipleNoteSettings").gameObject;
-            AddButton(multiple.transform, "ChangeSides", "Change sides", ui.ChangeMultipleNodesSides);
+            AddButton(multiple.transform, "ChangeSides", "Change sides", ui.ChangeMultipleNotesSides);
 
             Transform buttons = AddRect(main, "NoteButtons");
             Button remove = AddButton(buttons, "Remove", "Delete", timeline.ContextAwareRemove);

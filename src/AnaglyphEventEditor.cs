@@ -31,16 +31,16 @@ public class AnaglyphEventEditor : CustomEventSectionEditor<AnaglyphSpawnerEvent
         base.OnEnable();
         maxStrengthSlider.maxValue = 1;
         maxStrengthSlider.value = target.maxStrength;
-        maxStrengthSlider.onValueChanged.AddListener(ChangeAppearTime);
+        maxStrengthSlider.onValueChanged.AddListener(ChangeMaxStrength);
     }
 
     protected override void OnDisable()
     {
         base.OnDisable();
-        maxStrengthSlider.onValueChanged.RemoveListener(ChangeAppearTime);
+        maxStrengthSlider.onValueChanged.RemoveListener(ChangeMaxStrength);
     }
 
-    private void ChangeAppearTime(float value)
+    private void ChangeMaxStrength(float value)
     {
         target.maxStrength = Mathf.Round(value * 100f) / 100f;
     }

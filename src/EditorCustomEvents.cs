@@ -69,18 +69,18 @@ public class EditorCustomEvents : MonoBehaviour
 
         if (customEventType != null)
         {
-            bool editorNull = selectedEvent.customEvent == null;
+            bool noEvent = selectedEvent.customEvent == null;
 
-            if (editorNull || selectedEvent.customEvent.GetType() != customEventType.eventTemplate.GetType())
+            if (noEvent || selectedEvent.customEvent.GetType() != customEventType.eventTemplate.GetType())
             {
-                if (!editorNull)
+                if (!noEvent)
                 {
                     Destroy(selectedEvent.customEvent);
                 }
 
-                CustomSongEvent editor = eventTypeIndex != 0 ? Instantiate(customEventType.eventTemplate) : null;
+                CustomSongEvent newEvent = eventTypeIndex != 0 ? Instantiate(customEventType.eventTemplate) : null;
 
-                selectedEvent.customEvent = editor;
+                selectedEvent.customEvent = newEvent;
 
                 selectedEvent.eventName.text = customEventType.displayName;
             }

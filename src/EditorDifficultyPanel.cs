@@ -110,8 +110,8 @@ public class EditorDifficultyPanel : MonoBehaviour
         for (int i = -1; i < song.additionalDifficulties.Count; i++)
         {
             DifficultyData diff = song.GetDifficulty(i);
-            EditorDifficultyButton temp = Instantiate(difficultyButtonTemplate, difficultyButtonTemplate.transform.parent);
-            temp.UpdateUI(this, diff.DifficultyName, i, diff.NoteCount(), diff.NoteDensity(), song.currentDifficultyIndex == i);
+            EditorDifficultyButton button = Instantiate(difficultyButtonTemplate, difficultyButtonTemplate.transform.parent);
+            button.UpdateUI(this, diff.DifficultyName, i, diff.NoteCount(), diff.NoteDensity(), song.currentDifficultyIndex == i);
         }
         
         difficultyButtonTemplate.gameObject.SetActive(false);

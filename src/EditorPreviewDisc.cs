@@ -176,8 +176,8 @@ public class EditorPreviewDisc : ImmediateModeShapeDrawer
 
     float GetNoteAngle(TimelineNote firstNote, TimelineNote note)
     {
-        float f = firstNote.timeInSec * rotationsPerSecond * startDir;
-        return anglesFromFirst[note] + f;
+        float firstNoteAngle = firstNote.timeInSec * rotationsPerSecond * startDir;
+        return anglesFromFirst[note] + firstNoteAngle;
     }
 
     private static TimelineNote GetLastPassedNote(float currentTime, IList<TimelineNote> reverseNotes)
@@ -248,12 +248,12 @@ public class EditorPreviewDisc : ImmediateModeShapeDrawer
                 Draw.Color = noteColor;
                 
                 
-                Vector3 vector2 = new Vector3(x, y);
+                Vector3 notePosition = new Vector3(x, y);
 
                 switch (note.type)
                 {
                     case NoteType.Reverse:
-                        Draw.Ring(vector2);
+                        Draw.Ring(notePosition);
                         break;
                     case NoteType.HoldStart or NoteType.HoldEnd:
                     {
@@ -269,18 +269,18 @@ public class EditorPreviewDisc : ImmediateModeShapeDrawer
 
                         if (note.type == NoteType.HoldStart)
                         {
-                            Draw.Arc(vector2, Quaternion.AngleAxis(noteAngle + 90f * currentDir, Vector3.forward),
+                            Draw.Arc(notePosition, Quaternion.AngleAxis(noteAngle + 90f * currentDir, Vector3.forward),
                                 holdAngleStartLeft * Mathf.Deg2Rad, holdAngleEndLeft * Mathf.Deg2Rad);
                         }
                         else
                         {
-                            Draw.Arc(vector2, Quaternion.AngleAxis(noteAngle + 90f * currentDir, Vector3.forward),
+                            Draw.Arc(notePosition, Quaternion.AngleAxis(noteAngle + 90f * currentDir, Vector3.forward),
                                 holdAngleStartRight * Mathf.Deg2Rad, holdAngleEndRight * Mathf.Deg2Rad);
                         }
                         break;
                     }
                     default:
-                        Draw.Disc(vector2);
+                        Draw.Disc(notePosition);
                         break;
                 }
             }

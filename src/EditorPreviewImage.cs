@@ -104,8 +104,7 @@ public class EditorPreviewImage : MonoBehaviour
 
             editor.currentMetaData.Thumbnail = Sprite.Create(newText, rect, pivot);
 
-            string fileExtension = "thumb.png";
-            cs.thumbnailFileName = fileExtension;
+            cs.thumbnailFileName = "thumb.png";
             byte[] bytes = newText.EncodeToPNG();
             File.WriteAllBytes(Path.Combine(cs.folderPath, cs.thumbnailFileName), bytes);
         }

@@ -31,18 +31,18 @@ public class Metronome : MonoBehaviour
         if (metronomeEnabled)
         {
             float tTime = timingPointManager.TimingPointTime;
-            float bpm   = 60f / timingPointManager.CurrentBpm;
+            float secondsPerBeat = 60f / timingPointManager.CurrentBpm;
             
             // Time buffer to prevent duplicate metronome ticks
-            if (timeSinceLastBeat > bpm * 0.9f)
+            if (timeSinceLastBeat > secondsPerBeat * 0.9f)
             {
-                float snappedTime = SnapValue(tTime, bpm);
+                float snappedTime = SnapValue(tTime, secondsPerBeat);
                 // The current time is supposed to be after a beat
-                if (tTime >= snappedTime && Mathf.Abs(tTime - snappedTime) / timeManager.SongPitch < maxNormalisedTimeAfterBeat * bpm)
+                if (tTime >= snappedTime && Mathf.Abs(tTime - snappedTime) / timeManager.SongPitch < maxNormalisedTimeAfterBeat * secondsPerBeat)
                 {
                     // It's always a 1/4 snap, therefore to figure out if the beat is a major one (all notes are on the beat)
                     // we check if the time is equal to the beats snapped to 1/1 (levels)
-                    float snappedTimeToMeasure      = SnapValue(tTime, bpm * 4);
+                    float snappedTimeToMeasure      = SnapValue(tTime, secondsPerBeat * 4);
                     bool  snappedTimeIsEqual = Math.Abs(snappedTime - snappedTimeToMeasure) < 0.1f;
                     TickMetronome(snappedTimeIsEqual);
                 }

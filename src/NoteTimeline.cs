@@ -625,10 +625,10 @@ public class NoteTimeline : ImmediateModeShapeDrawer
             boxSelectedNotes.Clear();
         foreach (var note in inTimeBounds)
         {
-            var Pos = note.GetPosition(Vector3.right * totalWidth, songLength, songOffset);
+            var pos = note.GetPosition(Vector3.right * totalWidth, songLength, songOffset);
             var height = note.side == NoteSide.Right ? rightNoteHeight : leftNoteHeight;
-            Pos += Vector3.up * height;
-            var worldPos = transform.TransformPoint(Pos);
+            pos += Vector3.up * height;
+            var worldPos = transform.TransformPoint(pos);
             if(!selectRect.Contains(worldPos)) continue;
             if(boxSelectedNotes.Contains(note)) continue;
             boxSelectedNotes.Add(note);
@@ -887,8 +887,8 @@ public class NoteTimeline : ImmediateModeShapeDrawer
 
     public float TimeLengthToWidth(float len)
     {
-        var difference = totalWidth / songLength;
-        return difference * len;
+        var widthPerSecond = totalWidth / songLength;
+        return widthPerSecond * len;
     }
 
     public void ChangeToHoldNote(TimelineNote changedNote)
@@ -961,7 +961,7 @@ public class NoteTimeline : ImmediateModeShapeDrawer
 
     }
 
-    public void ChangeMultipleNodesSides()
+    public void ChangeMultipleNotesSides()
     {
         CreateUndoState();
         var stackedNotes = new List<TimelineNote>(boxSelectedNotes);

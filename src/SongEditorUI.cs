@@ -325,9 +325,9 @@ public class SongEditorUI : MonoBehaviour
         }
     }
 
-    public void ChangeMultipleNodesSides()
+    public void ChangeMultipleNotesSides()
     {
-        timeline.ChangeMultipleNodesSides();
+        timeline.ChangeMultipleNotesSides();
     }
 
     public void SetBeatDivisor(float newDivisor)
