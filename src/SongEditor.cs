@@ -225,7 +225,7 @@ public class SongEditor : MonoBehaviour
 
         for (int x = 0; x < samples.Length; x++)
         {
-            for (int y = 0; y <= samples[x] * ((float)height * 0.75f); y++)
+            for (int y = 0; y <= samples[x] * (height * 0.75f); y++)
             {
                 tex.SetPixel(x, (height / 2) + y, col.Evaluate(samples[x]));
                 tex.SetPixel(x, (height / 2) - y, col.Evaluate(samples[x]));

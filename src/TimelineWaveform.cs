@@ -153,14 +153,14 @@ public class TimelineWaveform : MonoBehaviour
     {
         const int maxTextWidth = 16384;
 
-        int numTextures = Mathf.CeilToInt((float)width / (float)maxTextWidth);
+        int numTextures = Mathf.CeilToInt((float)width / maxTextWidth);
         int halfheight = height / 2;
-        float heightscale = (float)height * 0.75f;
+        float heightscale = height * 0.75f;
 
         Texture2D[] textures = new Texture2D[numTextures];
 
         int totalSampleLength = waveSamples.Length;
-        int sampleLengthPerTexture = ((float)totalSampleLength / (float)(numTextures)).Floor();
+        int sampleLengthPerTexture = ((float)totalSampleLength / numTextures).Floor();
 
         for (int t = 0; t < numTextures; t++)
         {
@@ -178,7 +178,7 @@ public class TimelineWaveform : MonoBehaviour
 
             for (int i = 0; i < maxTextWidth; i++)
             {
-                int lerpedSampleIndex = ((float)Mathf.Lerp(startingSample, endingSample, ((float)i / maxTextWidth))).Floor();
+                int lerpedSampleIndex = Mathf.Lerp(startingSample, endingSample, ((float)i / maxTextWidth)).Floor();
 
                 if (lerpedSampleIndex >= totalSampleLength)
                 {
@@ -225,7 +225,7 @@ public class TimelineWaveform : MonoBehaviour
 
         WaveChannel32 audioChannel = new WaveChannel32(pcm);
 
-        List<float> sampleAverages = new List<float>((int)((float)audioChannel.Length / 16384f).Floor());
+        List<float> sampleAverages = new List<float>((audioChannel.Length / 16384f).Floor());
 
         byte[] copyBuffer = new byte[16384];
         while (audioChannel.Position < audioChannel.Length)

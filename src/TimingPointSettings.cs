@@ -149,7 +149,7 @@ public class TimingPointSettings : MonoBehaviour
         if (!float.TryParse(input, NumberStyles.Float, CultureInfo.CurrentCulture, out var time)) return;
         // Time has a floor of the offset plus 500 ms. With offsetInMs 100, an input of 300 becomes
         // 600.
-        time = Mathf.Max(time, (float)(timeManager.offsetInMs + 500));
+        time = Mathf.Max(time, timeManager.offsetInMs + 500);
         timeField.text = time.ToString(CultureInfo.CurrentCulture);
         timingPointManager.ChangeTime(time);
     }
