@@ -28,24 +28,24 @@ public class EditorBackgroundColor : MonoBehaviour
     {
         float time = songEditor.ManagerTime + songEditor.songOffsetMs * 0.001f + 0.01f;
 
-        SongEvent song = GetCurrentSongEvent(time, out List<SongEvent> songColorEvents);
-        if (song != null)
+        SongEvent currentEvent = GetCurrentSongEvent(time, out List<SongEvent> songColorEvents);
+        if (currentEvent != null)
         {
-            if (song.colorChangeEvent.oneShot)
+            if (currentEvent.colorChangeEvent.oneShot)
             {
-                if (Mathf.Abs(song.timeInSec - time) < song.colorChangeEvent.holdDuration) // Is in one shot event
+                if (Mathf.Abs(currentEvent.timeInSec - time) < currentEvent.colorChangeEvent.holdDuration) // Is in one shot event
                 {
-                    currentColor = song.colorChangeEvent.color;
+                    currentColor = currentEvent.colorChangeEvent.color;
                 }
                 else
                 {
-                    int currentIndex = songColorEvents.IndexOf(song);
+                    int currentIndex = songColorEvents.IndexOf(currentEvent);
                     currentColor = GetPreviousColor(currentIndex, songColorEvents);
                 }
             }
             else
             {
-                currentColor = song.colorChangeEvent.color;
+                currentColor = currentEvent.colorChangeEvent.color;
             }
         }
         else

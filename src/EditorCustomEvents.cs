@@ -223,14 +223,14 @@ public class EditorCustomEvents : MonoBehaviour
 
         if (editorIndex != 0)
         {
-            var typeClass = customEventTypes[editorIndex - 1];
+            var eventType = customEventTypes[editorIndex - 1];
 
-            var editor = typeClass.editor;
+            var editor = eventType.editor;
 
             editor.Init(songEvent);
             editor.Toggle(true);
 
-            infoText.text = typeClass.description;
+            infoText.text = eventType.description;
         }
 
         helpButton.SetActive(editorIndex != 0);

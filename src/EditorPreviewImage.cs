@@ -42,15 +42,15 @@ public class EditorPreviewImage : MonoBehaviour
     {
         if (Math.Abs(sprite.rect.width - sprite.texture.width) > 1)
         {
-            Texture2D newText = new Texture2D((int)sprite.rect.width, (int)sprite.rect.height);
+            Texture2D newTexture = new Texture2D((int)sprite.rect.width, (int)sprite.rect.height);
             Color[] newColors = sprite.texture.GetPixels((int)sprite.textureRect.x, 
                 (int)sprite.textureRect.y, 
                 (int)sprite.textureRect.width, 
                 (int)sprite.textureRect.height);
             
-            newText.SetPixels(newColors);
-            newText.Apply();
-            return newText;
+            newTexture.SetPixels(newColors);
+            newTexture.Apply();
+            return newTexture;
         }
         
         return sprite.texture;
@@ -89,8 +89,8 @@ public class EditorPreviewImage : MonoBehaviour
         if (loader.result != UnityWebRequest.Result.Success)
             yield break;
         
-        Texture2D newText = DownloadHandlerTexture.GetContent(loader);
-        image.texture = newText;
+        Texture2D newTexture = DownloadHandlerTexture.GetContent(loader);
+        image.texture = newTexture;
 
         if (!isMainPreviewImage)
             yield break;
@@ -99,13 +99,13 @@ public class EditorPreviewImage : MonoBehaviour
         {
             CustomSong cs = (CustomSong)editor.song;
             
-            Rect rect = new(0, 0, newText.width, newText.height);
+            Rect rect = new(0, 0, newTexture.width, newTexture.height);
             Vector2 pivot = new(0.5f, 0.5f);
 
-            editor.currentMetaData.Thumbnail = Sprite.Create(newText, rect, pivot);
+            editor.currentMetaData.Thumbnail = Sprite.Create(newTexture, rect, pivot);
 
             cs.thumbnailFileName = "thumb.png";
-            byte[] bytes = newText.EncodeToPNG();
+            byte[] bytes = newTexture.EncodeToPNG();
             File.WriteAllBytes(Path.Combine(cs.folderPath, cs.thumbnailFileName), bytes);
         }
     }

@@ -7,7 +7,7 @@ public class EditorTimeScaleUI : MonoBehaviour
     [SerializeField]
     private AudioSource musicSource;
 
-    public void UpdateSpeed(int i)
+    public void UpdateSpeed(int speedIndex)
     {
         bool wasPaused = editor.IsPaused;
         if (!wasPaused)
@@ -17,13 +17,13 @@ public class EditorTimeScaleUI : MonoBehaviour
         }
 
         float pitch;
-        switch (i)
+        switch (speedIndex)
         {
             case 0:
                 pitch = 0.125f;
                 break;
             default:
-                pitch = 0.25f * i;
+                pitch = 0.25f * speedIndex;
                 break;
         }
 

@@ -90,10 +90,10 @@ public class EditorTimelineSections : ImmediateModeShapeDrawer
             var start = e.Item1;
             var end = e.Item2;
 
-            var s = (start - timeline.songOffset) / timeline.songLength;
-            var ed = (end - timeline.songOffset) / timeline.songLength;
+            var startFraction = (start - timeline.songOffset) / timeline.songLength;
+            var endFraction = (end - timeline.songOffset) / timeline.songLength;
             Draw.Color = color;
-            Draw.Rectangle(Vector3.zero, TimelineRectSlice(timelineRect, s, ed), rectangleCornerRadius);
+            Draw.Rectangle(Vector3.zero, TimelineRectSlice(timelineRect, startFraction, endFraction), rectangleCornerRadius);
         }
     }
 

@@ -151,9 +151,9 @@ public class TimelineWaveform : MonoBehaviour
 
     private IEnumerator GenerateTextureCoroutine(float saturation, int width, int height, Color col, float[] waveSamples, Action<Texture2D[]> finishCallback)
     {
-        const int maxTextWidth = 16384;
+        const int maxTextureWidth = 16384;
 
-        int numTextures = Mathf.CeilToInt((float)width / maxTextWidth);
+        int numTextures = Mathf.CeilToInt((float)width / maxTextureWidth);
         int halfheight = height / 2;
         float heightscale = height * 0.75f;
 
@@ -164,21 +164,21 @@ public class TimelineWaveform : MonoBehaviour
 
         for (int t = 0; t < numTextures; t++)
         {
-            Texture2D tex = new Texture2D(maxTextWidth, height, TextureFormat.RGBA32, false);
+            Texture2D tex = new Texture2D(maxTextureWidth, height, TextureFormat.RGBA32, false);
             tex.filterMode = FilterMode.Point;
 
-            float[] samples = new float[maxTextWidth];
+            float[] samples = new float[maxTextureWidth];
 
-            int startingSample = (t * sampleLengthPerTexture) + t * maxTextWidth;
-            int endingSample = (startingSample + sampleLengthPerTexture) - 1 - t * maxTextWidth;
+            int startingSample = (t * sampleLengthPerTexture) + t * maxTextureWidth;
+            int endingSample = (startingSample + sampleLengthPerTexture) - 1 - t * maxTextureWidth;
             if (t == numTextures - 1)
             {
                 endingSample = totalSampleLength - 1;
             }
 
-            for (int i = 0; i < maxTextWidth; i++)
+            for (int i = 0; i < maxTextureWidth; i++)
             {
-                int lerpedSampleIndex = Mathf.Lerp(startingSample, endingSample, ((float)i / maxTextWidth)).Floor();
+                int lerpedSampleIndex = Mathf.Lerp(startingSample, endingSample, ((float)i / maxTextureWidth)).Floor();
 
                 if (lerpedSampleIndex >= totalSampleLength)
                 {
@@ -198,7 +198,7 @@ public class TimelineWaveform : MonoBehaviour
 
             tex.SetPixels32(resetColorArray);
 
-            for (int px = 0; px < maxTextWidth; px++)
+            for (int px = 0; px < maxTextureWidth; px++)
             {
                 for (int py = 0; py < samples[px] * heightscale; py++)
                 {
