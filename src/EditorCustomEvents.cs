@@ -164,12 +164,12 @@ public class EditorCustomEvents : MonoBehaviour
 
             // Save the index in a local variable
             // The lambda when passed as a listener does not see that variable directly, the value changes as soon as a new lambda is created
-            var newI = i;
+            var index = i;
 
             customEvent.editButton.onClick.RemoveAllListeners();
             customEvent.editButton.onClick.AddListener(() =>
             {
-                SelectEvent(newI);
+                SelectEvent(index);
             });
 
             customEvent.removeButton.onClick.RemoveAllListeners();
@@ -177,7 +177,7 @@ public class EditorCustomEvents : MonoBehaviour
             {
                 popup.Popup(() =>
                 {
-                    DeleteEvent(newI);
+                    DeleteEvent(index);
                 });
             });
         }

@@ -208,11 +208,11 @@ public class SongEditor : MonoBehaviour
         float[] samples = new float[width];
         audio.GetData(waveform, 0);
         int packSize = (waveform.Length / width) + 1;
-        int s = 0;
+        int sampleIndex = 0;
         for (int i = 0; i < waveform.Length; i += packSize)
         {
-            samples[s] = Mathf.Abs(waveform[i]) * saturation;
-            s++;
+            samples[sampleIndex] = Mathf.Abs(waveform[i]) * saturation;
+            sampleIndex++;
         }
 
         for (int x = 0; x < width; x++)
