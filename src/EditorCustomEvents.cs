@@ -69,18 +69,18 @@ public class EditorCustomEvents : MonoBehaviour
 
         if (customEventType != null)
         {
-            bool editorNull = selectedEvent.customEvent == null;
+            bool noEvent = selectedEvent.customEvent == null;
 
-            if (editorNull || selectedEvent.customEvent.GetType() != customEventType.eventTemplate.GetType())
+            if (noEvent || selectedEvent.customEvent.GetType() != customEventType.eventTemplate.GetType())
             {
-                if (!editorNull)
+                if (!noEvent)
                 {
                     Destroy(selectedEvent.customEvent);
                 }
 
-                CustomSongEvent editor = eventTypeIndex != 0 ? Instantiate(customEventType.eventTemplate) : null;
+                CustomSongEvent newEvent = eventTypeIndex != 0 ? Instantiate(customEventType.eventTemplate) : null;
 
-                selectedEvent.customEvent = editor;
+                selectedEvent.customEvent = newEvent;
 
                 selectedEvent.eventName.text = customEventType.displayName;
             }
@@ -164,12 +164,12 @@ public class EditorCustomEvents : MonoBehaviour
 
             // Save the index in a local variable
             // The lambda when passed as a listener does not see that variable directly, the value changes as soon as a new lambda is created
-            var newI = i;
+            var index = i;
 
             customEvent.editButton.onClick.RemoveAllListeners();
             customEvent.editButton.onClick.AddListener(() =>
             {
-                SelectEvent(newI);
+                SelectEvent(index);
             });
 
             customEvent.removeButton.onClick.RemoveAllListeners();
@@ -177,7 +177,7 @@ public class EditorCustomEvents : MonoBehaviour
             {
                 popup.Popup(() =>
                 {
-                    DeleteEvent(newI);
+                    DeleteEvent(index);
                 });
             });
         }
@@ -223,14 +223,14 @@ public class EditorCustomEvents : MonoBehaviour
 
         if (editorIndex != 0)
         {
-            var typeClass = customEventTypes[editorIndex - 1];
+            var eventType = customEventTypes[editorIndex - 1];
 
-            var editor = typeClass.editor;
+            var editor = eventType.editor;
 
             editor.Init(songEvent);
             editor.Toggle(true);
 
-            infoText.text = typeClass.description;
+            infoText.text = eventType.description;
         }
 
         helpButton.SetActive(editorIndex != 0);
