@@ -148,18 +148,18 @@ public class CustomSong : Song
     /// </summary>
     public IEnumerator CreateThumbnail(Action callback = null)
     {
-        var thumbailPath = Path.Combine(folderPath, thumbnailFileName);
+        var thumbnailPath = Path.Combine(folderPath, thumbnailFileName);
 
-        if (ThumbnailCache.ContainsKey(thumbailPath))
+        if (ThumbnailCache.ContainsKey(thumbnailPath))
         {
-            Thumbnail = ThumbnailCache[thumbailPath];
+            Thumbnail = ThumbnailCache[thumbnailPath];
             callback?.Invoke();
         }
         else
         {
-            if (File.Exists(thumbailPath))
+            if (File.Exists(thumbnailPath))
             {
-                var url = thumbailPath;
+                var url = thumbnailPath;
                 using (var www = UnityWebRequestTexture.GetTexture(url))
                 {
                     yield return www.SendWebRequest();
@@ -177,13 +177,13 @@ public class CustomSong : Song
                         // Checked again because another coroutine for the same path may have
                         // filled the entry during the request, and Add would throw on a duplicate
                         // key.
-                        if (ThumbnailCache.ContainsKey(thumbailPath))
+                        if (ThumbnailCache.ContainsKey(thumbnailPath))
                         {
-                            ThumbnailCache[thumbailPath] = Thumbnail;
+                            ThumbnailCache[thumbnailPath] = Thumbnail;
                         }
                         else
                         {
-                            ThumbnailCache.Add(thumbailPath, Thumbnail);
+                            ThumbnailCache.Add(thumbnailPath, Thumbnail);
                         }
                     }
                 }

@@ -75,7 +75,7 @@ public class CustomSongsLeaderboardsPanel : MonoBehaviour
     {
         var song = customSongsPanel.selectedSong;
 
-        var diff = customSongsPanel.CurrentDiffiuclty;
+        var diff = customSongsPanel.CurrentDifficulty;
 
         string diffName = diff.HasValue? diff.Value.DifficultyName : customSongsPanel.selectedSong.DifficultyName;
         difficultyNameText.text = "Difficulty: " + diffName;

@@ -28,7 +28,7 @@ public class MenuCustomSongsPanel : MonoBehaviour
     private bool hasLoadedSongs = false;
     public CustomSong[] loadedSongs;
     public CustomSong selectedSong;
-    public CustomSong.DifficultyData? CurrentDiffiuclty =>
+    public CustomSong.DifficultyData? CurrentDifficulty =>
         songPanel.currentDifficulty == -1
             ? (CustomSong.DifficultyData?)null
             : selectedSong.GetDifficulty(songPanel.currentDifficulty);
@@ -175,7 +175,7 @@ public class MenuCustomSongsPanel : MonoBehaviour
     {
         if (selectedSong == null) return;
         if (songPanel.currentDifficulty != -1)
-            CurrentDiffiuclty?.LoadToSong(selectedSong);
+            CurrentDifficulty?.LoadToSong(selectedSong);
 
         MainMenu.playedState = MainMenu.PlayState.PlayedCustomMap;
         SongLoader.songToLoad = selectedSong;
