@@ -69,19 +69,19 @@ public class CustomSongsViewPanel : MonoBehaviour
                     continue;
                 }
 
-                int initIndex = -1;
+                int buttonDifficultyIndex = -1;
                 if (song.additionalDifficulties.Contains(difficulties[i]))
                 {
-                    initIndex = song.additionalDifficulties.IndexOf(difficulties[i]);
+                    buttonDifficultyIndex = song.additionalDifficulties.IndexOf(difficulties[i]);
                 }
 
                 difficultyButtons[i].onClick.RemoveAllListeners();
                 difficultyButtons[i].onClick.AddListener(() =>
                 {
-                    SelectDifficulty(initIndex, song);
+                    SelectDifficulty(buttonDifficultyIndex, song);
                 });
 
-                difficultyButtons[i].GetComponentInChildren<TextMeshProUGUI>(true).text = song.GetDifficulty(initIndex).DifficultyName;
+                difficultyButtons[i].GetComponentInChildren<TextMeshProUGUI>(true).text = song.GetDifficulty(buttonDifficultyIndex).DifficultyName;
                 difficultyButtons[i].gameObject.SetActive(true);
             }
 
@@ -129,13 +129,13 @@ public class CustomSongsViewPanel : MonoBehaviour
                 continue;
             }
 
-            int initIndex = -1;
+            int buttonDifficultyIndex = -1;
             if (song.additionalDifficulties.Contains(difficulties[i]))
             {
-                initIndex = song.additionalDifficulties.IndexOf(difficulties[i]);
+                buttonDifficultyIndex = song.additionalDifficulties.IndexOf(difficulties[i]);
             }
 
-            bool isSelected = initIndex == difficultyIndex;
+            bool isSelected = buttonDifficultyIndex == difficultyIndex;
 
             difficultyButtons[i].image.overrideSprite = isSelected ? selectedSprite : null;
             difficultyButtons[i].GetComponentInChildren<TextMeshProUGUI>().color = isSelected ? selectedColor : normalColor;
@@ -146,8 +146,8 @@ public class CustomSongsViewPanel : MonoBehaviour
             difficultyButtons[i].colors = colors;
 
             // For some reason this needs one frame awaited otherwise the disabled color will never be applied
-            int sI = i;
-            WaitUtils.Wait(Time.deltaTime, false, () => difficultyButtons[sI].interactable = !isSelected);
+            int buttonIndex = i;
+            WaitUtils.Wait(Time.deltaTime, false, () => difficultyButtons[buttonIndex].interactable = !isSelected);
             difficultyButtons[i].transform.localScale = isSelected ? Vector3.one * 1.1f : Vector3.one;
         }
     }
