@@ -68,11 +68,11 @@ public class Song : ScriptableObject
     public float BarToTime(int bar)
     {
         // bars per second, with four beats per bar
-        float barInterval = (bpm * (1 / 4f)) / 60;
+        float barsPerSecond = (bpm * (1 / 4f)) / 60;
 
         // bar-1 = number of bars elapsed since start,
         // dividing by bars per second gives the time in seconds
-        return (bar - 1) / barInterval;
+        return (bar - 1) / barsPerSecond;
     }
 
     public float BpmOnTime(float time)
@@ -150,12 +150,12 @@ public class Song : ScriptableObject
     {
         float minTime = float.PositiveInfinity;
 
-        List<Note> discNotes = leftDiscNotes.OrderBy(n => n.time).ToList();
-        for (int i = 1; i < discNotes.Count; i++)
+        List<Note> notesLeft = leftDiscNotes.OrderBy(n => n.time).ToList();
+        for (int i = 1; i < notesLeft.Count; i++)
         {
-            if (discNotes[i].time - discNotes[i - 1].time < minTime)
+            if (notesLeft[i].time - notesLeft[i - 1].time < minTime)
             {
-                minTime = discNotes[i].time - discNotes[i - 1].time;
+                minTime = notesLeft[i].time - notesLeft[i - 1].time;
             }
         }
         Debug.Log($"Left min: {minTime}");
@@ -277,13 +277,13 @@ public class Song : ScriptableObject
             int multiplier = prevData.reversed ? prevData.multiplier * -1 : prevData.multiplier;
 
             // Calculate the angle between the current note and the first note
-            float timeSinceLastNote = side[i].timeInSec;
+            float noteTime = side[i].timeInSec;
             float angle = 0;
             float lastNoteAngle;
             
             float lastRotationTime = prevData.spawnTime + noteAppearTime;
             
-            while (rotationChanges.Count > 0 && timeSinceLastNote >= rotationChanges.Peek().timeInSec)
+            while (rotationChanges.Count > 0 && noteTime >= rotationChanges.Peek().timeInSec)
             {
                 var rotationSpeedChange = rotationChanges.Dequeue();
                 angle += currentRotationSpeed * (rotationSpeedChange.timeInSec - lastRotationTime);
@@ -291,7 +291,7 @@ public class Song : ScriptableObject
                 currentRotationSpeed = rotationSpeedChange.rotationSpeed;
             }
             
-            angle += currentRotationSpeed * (timeSinceLastNote - lastRotationTime);
+            angle += currentRotationSpeed * (noteTime - lastRotationTime);
             lastNoteAngle = prevData.angle + angle * multiplier;
             
             sideNoteInfo[i].multiplier = multiplier;
@@ -300,7 +300,7 @@ public class Song : ScriptableObject
             ref var newData = ref sideNoteInfo[i];
             newData.angle = side[i].OverrideAngle ? side[i].NewAngle : lastNoteAngle;
             // compute spawn time of the current note
-            newData.spawnTime = timeSinceLastNote - noteAppearTime;
+            newData.spawnTime = noteTime - noteAppearTime;
 
             // Set angle from first note
             side[i].angleFromFirst = sideNoteInfo[i].angle;
