@@ -89,12 +89,12 @@ public class CustomSongsLoader : MonoBehaviour
         foreach (var workshopLevelID in subscribedItems)
         {
             UGCQueryHandle_t getWorkshopQuery = SteamUGC.CreateQueryUGCDetailsRequest(new PublishedFileId_t[] { workshopLevelID }, 1);
-            SteamAPICall_t h = SteamUGC.SendQueryUGCRequest(getWorkshopQuery);
-            CallResult<SteamUGCQueryCompleted_t> m_SteamUGCQueryCompleted = CallResult<SteamUGCQueryCompleted_t>.Create(null);
+            SteamAPICall_t queryCall = SteamUGC.SendQueryUGCRequest(getWorkshopQuery);
+            CallResult<SteamUGCQueryCompleted_t> queryCallResult = CallResult<SteamUGCQueryCompleted_t>.Create(null);
             
             previousQueryCompleted = false;
 
-            m_SteamUGCQueryCompleted.Set(h, (param, bIOFailure) =>
+            queryCallResult.Set(queryCall, (param, bIOFailure) =>
             {
                 try
                 {
