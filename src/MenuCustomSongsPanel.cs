@@ -229,8 +229,8 @@ public class MenuCustomSongsPanel : MonoBehaviour
         {
             new ExtensionFilter("Audio files (.wav, .mp3)", "wav", "mp3"),
         };
-        string mapsFolderPath = Environment.GetFolderPath(Environment.SpecialFolder.UserProfile);
-        StandaloneFileBrowser.OpenFilePanelAsync("Choose song audio", mapsFolderPath, filter, false, CreateMapCallback);
+        string userFolderPath = Environment.GetFolderPath(Environment.SpecialFolder.UserProfile);
+        StandaloneFileBrowser.OpenFilePanelAsync("Choose song audio", userFolderPath, filter, false, CreateMapCallback);
     }
 
 
