@@ -16,7 +16,7 @@ using UnityEngine;
 
 public class CustomSongsLoader : MonoBehaviour
 {
-    public static string mainFolderPath => Path.Combine(Application.persistentDataPath, "CustomSongs");
+    public static string mainFolderPath => Path.Combine(Application.persistentDataPath, CustomSong.customSongsFolderName);
     
     /// <summary>
     /// Set by GetNewWorkshopContent whenever it deletes or copies a folder; reset at the start of

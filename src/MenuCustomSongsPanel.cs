@@ -240,7 +240,7 @@ public class MenuCustomSongsPanel : MonoBehaviour
         Cursor.visible = false;
         if (fileStrings.Length == 0) return;
 
-        string path = System.IO.Path.Combine(Application.persistentDataPath, "CustomSongs", "temp");
+        string path = System.IO.Path.Combine(Application.persistentDataPath, CustomSong.customSongsFolderName, "temp");
         if (System.IO.Directory.Exists(path))
         {
             if (System.IO.Directory.Exists(path + "_backup"))
