@@ -34,12 +34,11 @@ public static class OsuConverter
                 time = hitObject.StartTime,
                 type = NoteType.Normal
             };
-            var hitObjectList =  currentHitObjectList ;
 
             if(hitObject is OsuParsers.Beatmaps.Objects.Slider slider)
             {
                 note.type = NoteType.HoldStart;
-                hitObjectList.Add(new Note()
+                currentHitObjectList.Add(new Note()
                 {
                     time = slider.EndTime,
                     type = NoteType.HoldEnd
@@ -54,7 +53,7 @@ public static class OsuConverter
                 continue;
             }
 
-            hitObjectList.Add(note);
+            currentHitObjectList.Add(note);
 
             if (hitObject.IsNewCombo)
             {
@@ -63,8 +62,8 @@ public static class OsuConverter
         }
         
 
-        song.leftDiscNotes = leftNotes.OrderBy(note => note.time).ToArray();;
-        song.rightDiscNotes = rightNotes.OrderBy(note => note.time).ToArray();;
+        song.leftDiscNotes = leftNotes.OrderBy(note => note.time).ToArray();
+        song.rightDiscNotes = rightNotes.OrderBy(note => note.time).ToArray();
         
         Debug.Log($"Found {leftNotes.Count + rightNotes.Count} hitObjects");
 
