@@ -26,15 +26,13 @@ public class ColorJsonConverter : JsonConverter<Color>
 
         string[] split = str.Split(':');
 
-        Color color = new()
+        return new Color()
         {
             r = split[0].ParseAsFloat(),
             g = split[1].ParseAsFloat(),
             b = split[2].ParseAsFloat(),
             a = split[3].ParseAsFloat()
         };
-        return color;
-
     }
 
     public override bool CanRead { get { return true; } }

@@ -22,13 +22,11 @@ public class Vector2JsonConverter : JsonConverter<Vector2>
 
         string[] split = str.Split(':');
         
-        Vector2 vector2 = new Vector2()
+        return new Vector2()
         {
             x = split[0].ParseAsFloat(),
             y = split[1].ParseAsFloat(),
         };
-
-        return vector2;
     }
     public override bool CanRead { get { return true; } }
     public override bool CanWrite { get { return true; } }

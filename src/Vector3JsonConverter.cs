@@ -24,15 +24,13 @@ public class Vector3JsonConverter : JsonConverter<Vector3>
 
         string[] split = str.Split(':');
         
-        Vector3 vector3 = new Vector3()
+        return new Vector3()
         {
             x = split[0].ParseAsFloat(),
             y = split[1].ParseAsFloat(),
             z = split[2].ParseAsFloat()
             
         };
-
-        return vector3;
     }
     public override bool CanRead { get { return true; } }
     public override bool CanWrite { get { return true; } }
