@@ -122,8 +122,7 @@ public class CustomSong : Song
             _ => AudioType.UNKNOWN
         };
         
-        var url = audioPath;
-        using (var www = UnityWebRequestMultimedia.GetAudioClip(url, audioType))
+        using (var www = UnityWebRequestMultimedia.GetAudioClip(audioPath, audioType))
         {
             ((DownloadHandlerAudioClip)www.downloadHandler).streamAudio = stream;
             yield return www.SendWebRequest();
@@ -133,8 +132,7 @@ public class CustomSong : Song
             }
             else
             {
-                var clip = DownloadHandlerAudioClip.GetContent(www);
-                this.clip = clip;
+                clip = DownloadHandlerAudioClip.GetContent(www);
             }
         }
 
@@ -159,8 +157,7 @@ public class CustomSong : Song
         {
             if (File.Exists(thumbnailPath))
             {
-                var url = thumbnailPath;
-                using (var www = UnityWebRequestTexture.GetTexture(url))
+                using (var www = UnityWebRequestTexture.GetTexture(thumbnailPath))
                 {
                     yield return www.SendWebRequest();
                     if (www.result != UnityWebRequest.Result.Success)
