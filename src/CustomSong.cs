@@ -122,8 +122,7 @@ public class CustomSong : Song
             _ => AudioType.UNKNOWN
         };
         
-        var url = audioPath;
-        using (var www = UnityWebRequestMultimedia.GetAudioClip(url, audioType))
+        using (var www = UnityWebRequestMultimedia.GetAudioClip(audioPath, audioType))
         {
             ((DownloadHandlerAudioClip)www.downloadHandler).streamAudio = stream;
             yield return www.SendWebRequest();
@@ -133,8 +132,7 @@ public class CustomSong : Song
             }
             else
             {
-                var clip = DownloadHandlerAudioClip.GetContent(www);
-                this.clip = clip;
+                clip = DownloadHandlerAudioClip.GetContent(www);
             }
         }
 
@@ -148,19 +146,18 @@ public class CustomSong : Song
     /// </summary>
     public IEnumerator CreateThumbnail(Action callback = null)
     {
-        var thumbailPath = Path.Combine(folderPath, thumbnailFileName);
+        var thumbnailPath = Path.Combine(folderPath, thumbnailFileName);
 
-        if (ThumbnailCache.ContainsKey(thumbailPath))
+        if (ThumbnailCache.ContainsKey(thumbnailPath))
         {
-            Thumbnail = ThumbnailCache[thumbailPath];
+            Thumbnail = ThumbnailCache[thumbnailPath];
             callback?.Invoke();
         }
         else
         {
-            if (File.Exists(thumbailPath))
+            if (File.Exists(thumbnailPath))
             {
-                var url = thumbailPath;
-                using (var www = UnityWebRequestTexture.GetTexture(url))
+                using (var www = UnityWebRequestTexture.GetTexture(thumbnailPath))
                 {
                     yield return www.SendWebRequest();
                     if (www.result != UnityWebRequest.Result.Success)
@@ -177,13 +174,13 @@ public class CustomSong : Song
                         // Checked again because another coroutine for the same path may have
                         // filled the entry during the request, and Add would throw on a duplicate
                         // key.
-                        if (ThumbnailCache.ContainsKey(thumbailPath))
+                        if (ThumbnailCache.ContainsKey(thumbnailPath))
                         {
-                            ThumbnailCache[thumbailPath] = Thumbnail;
+                            ThumbnailCache[thumbnailPath] = Thumbnail;
                         }
                         else
                         {
-                            ThumbnailCache.Add(thumbailPath, Thumbnail);
+                            ThumbnailCache.Add(thumbnailPath, Thumbnail);
                         }
                     }
                 }

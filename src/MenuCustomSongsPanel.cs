@@ -28,7 +28,7 @@ public class MenuCustomSongsPanel : MonoBehaviour
     private bool hasLoadedSongs = false;
     public CustomSong[] loadedSongs;
     public CustomSong selectedSong;
-    public CustomSong.DifficultyData? CurrentDiffiuclty =>
+    public CustomSong.DifficultyData? CurrentDifficulty =>
         songPanel.currentDifficulty == -1
             ? (CustomSong.DifficultyData?)null
             : selectedSong.GetDifficulty(songPanel.currentDifficulty);
@@ -175,7 +175,7 @@ public class MenuCustomSongsPanel : MonoBehaviour
     {
         if (selectedSong == null) return;
         if (songPanel.currentDifficulty != -1)
-            CurrentDiffiuclty?.LoadToSong(selectedSong);
+            CurrentDifficulty?.LoadToSong(selectedSong);
 
         MainMenu.playedState = MainMenu.PlayState.PlayedCustomMap;
         SongLoader.songToLoad = selectedSong;
@@ -229,8 +229,8 @@ public class MenuCustomSongsPanel : MonoBehaviour
         {
             new ExtensionFilter("Audio files (.wav, .mp3)", "wav", "mp3"),
         };
-        string mapsFolderPath = Environment.GetFolderPath(Environment.SpecialFolder.UserProfile);
-        StandaloneFileBrowser.OpenFilePanelAsync("Choose song audio", mapsFolderPath, filter, false, CreateMapCallback);
+        string userFolderPath = Environment.GetFolderPath(Environment.SpecialFolder.UserProfile);
+        StandaloneFileBrowser.OpenFilePanelAsync("Choose song audio", userFolderPath, filter, false, CreateMapCallback);
     }
 
 
@@ -240,7 +240,7 @@ public class MenuCustomSongsPanel : MonoBehaviour
         Cursor.visible = false;
         if (fileStrings.Length == 0) return;
 
-        string path = System.IO.Path.Combine(Application.persistentDataPath, "CustomSongs", "temp");
+        string path = System.IO.Path.Combine(Application.persistentDataPath, CustomSong.customSongsFolderName, "temp");
         if (System.IO.Directory.Exists(path))
         {
             if (System.IO.Directory.Exists(path + "_backup"))
