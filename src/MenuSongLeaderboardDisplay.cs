@@ -57,7 +57,7 @@ public class MenuSongLeaderboardDisplay : MonoBehaviour
         PlayerPreferences.OnFriendOnlyLeaderboardsChanged -= TryFetch;
     }
 
-    private void TryFetch(bool a)
+    private void TryFetch(bool friendsOnly)
     {
         if (gameObject.activeSelf)
         {
@@ -155,9 +155,9 @@ public class MenuSongLeaderboardDisplay : MonoBehaviour
         {
             for (var i = globalScoreDisplays.Count; i < count; i++)
             {
-                var sd = Instantiate(globalScoreTemplate, globalScoresParent);
-                sd.name = $"GlobalScore{i + 1}";
-                globalScoreDisplays.Add(sd);
+                var scoreDisplay = Instantiate(globalScoreTemplate, globalScoresParent);
+                scoreDisplay.name = $"GlobalScore{i + 1}";
+                globalScoreDisplays.Add(scoreDisplay);
             }
         }
     }
@@ -207,21 +207,21 @@ public class MenuSongLeaderboardDisplay : MonoBehaviour
     private static (string combo, string acc, string grade) ParseExtraData(string data, out MenuScoreDisplay.ScoreMetadata menuScoreMetadata)
     {
         var split = data.Split('|');
-        var combo = split[0];
+        var grade = split[0];
         var acc = split[1];
-        var grade = split[2];
+        var combo = split[2];
         
         if (split.Length > 3)
         {
-            var pp = split[3];
+            var date = split[3];
             var mods = split[4];
 
-            menuScoreMetadata = new MenuScoreDisplay.ScoreMetadata(pp, mods);
+            menuScoreMetadata = new MenuScoreDisplay.ScoreMetadata(date, mods);
         }
         else
             menuScoreMetadata = null;
         
-        return (grade, acc, combo);
+        return (combo, acc, grade);
     }
 
     public void ShowScores(bool global = true)
