@@ -37,18 +37,18 @@ public class PackSelectionModeSwitcher : MonoBehaviour
 
     private void UpdateUI()
     {
-        var b = currentMode == SelectionMode.PackSelect;
+        var packSelected = currentMode == SelectionMode.PackSelect;
         
-        var packScale = b ? selectedScale : unselectedScale;
+        var packScale = packSelected ? selectedScale : unselectedScale;
         scaleTween.Play(packSelectButton.transform.LeanScale(packScale, scaleTween.time));
-        packSelectButton.interactable = !b;
+        packSelectButton.interactable = !packSelected;
         
-        var customSongsScale = !b ? selectedScale : unselectedScale;
+        var customSongsScale = !packSelected ? selectedScale : unselectedScale;
         secondScaleTween.Play(customSongsButton.transform.LeanScale(customSongsScale, scaleTween.time));
-        customSongsButton.interactable = b;
+        customSongsButton.interactable = packSelected;
         
-        packScale = b ? Vector3.one : new Vector3(0, 1, 1);
-        customSongsScale = !b ? Vector3.one : new Vector3(0, 1, 1);
+        packScale = packSelected ? Vector3.one : new Vector3(0, 1, 1);
+        customSongsScale = !packSelected ? Vector3.one : new Vector3(0, 1, 1);
         
         panelScaleTween.Play(packSelectionPanel.LeanScale(packScale, panelScaleTween.time))
             .setOnStart(() =>
