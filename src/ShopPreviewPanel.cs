@@ -208,9 +208,9 @@ public class ShopPreviewPanel : MonoBehaviour
 
     internal static GameObject SpawnPrefabAt(GameObject prefab, GameObject defaultSkin, Transform parentOverride = null)
     {
-        GameObject holdStartObj = Instantiate(prefab, defaultSkin.transform.position, defaultSkin.transform.rotation, parentOverride == null ? defaultSkin.transform : parentOverride);
-        holdStartObj.transform.localPosition = Vector3.zero;
-        holdStartObj.SetLayerIncludingChildren(defaultSkin.gameObject.layer);
-        return holdStartObj;
+        GameObject spawnedObject = Instantiate(prefab, defaultSkin.transform.position, defaultSkin.transform.rotation, parentOverride == null ? defaultSkin.transform : parentOverride);
+        spawnedObject.transform.localPosition = Vector3.zero;
+        spawnedObject.SetLayerIncludingChildren(defaultSkin.gameObject.layer);
+        return spawnedObject;
     }
 }
