@@ -92,9 +92,9 @@ public static class LocalLeaderboard
             return true; 
         }
 
-        var tophScore = ScoresDict[key][0];
+        var topScore = ScoresDict[key][0];
 
-        return scoreValue > tophScore.scoreValue;
+        return scoreValue > topScore.scoreValue;
     }
 
     /// <summary>
