@@ -72,8 +72,8 @@ public class SkinLoader : MonoBehaviour
         return loadedSkins.All(skin => skin.Value.IsDone);
     }
 
-    public static AsyncOperationHandle<Object> GetSkin(string addresableAssetString)
+    public static AsyncOperationHandle<Object> GetSkin(string assetAddress)
     {
-        return loadedSkins[addresableAssetString];
+        return loadedSkins[assetAddress];
     }
 }
