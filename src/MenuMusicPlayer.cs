@@ -74,7 +74,7 @@ public class MenuMusicPlayer : MonoBehaviour
     }
 
 
-    private new bool paused = false;
+    private bool paused = false;
 
     public void Pause()
     {
