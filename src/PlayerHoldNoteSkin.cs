@@ -54,12 +54,12 @@ public class PlayerHoldNoteSkin : PlayerSkin
         spawnedSkin.transform.localScale = Vector3.one; // Fix an Editor issue in which the skin's size is different from the HNP
 
         // Set the body of the note
-        if (spawnedSkin.TryGetComponent(out HoldBody NewHoldBody))
+        if (spawnedSkin.TryGetComponent(out HoldBody newHoldBody))
         {
             HoldBody currentHoldBody = GetComponent<HoldBody>();
 
             currentHoldBody.DisableAllRenderers();
-            NewHoldBody.Init(currentHoldBody);
+            newHoldBody.Init(currentHoldBody);
         }
         else
         {
@@ -67,11 +67,11 @@ public class PlayerHoldNoteSkin : PlayerSkin
         }
 
         // Set the cutoff
-        HiddenNoteBehaviour HNB = GetComponentInParent<HiddenNoteBehaviour>();
+        HiddenNoteBehaviour hiddenNote = GetComponentInParent<HiddenNoteBehaviour>();
 
-        if (HNB != null)
+        if (hiddenNote != null)
         {
-            HNB.InitShapes();
+            hiddenNote.InitShapes();
         }
     }
 }

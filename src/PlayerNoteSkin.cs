@@ -14,11 +14,11 @@ public class PlayerNoteSkin : PlayerSkin
 
         GetComponent<Shapes.ShapeRenderer>().enabled = false;
 
-        HiddenNoteBehaviour HNB = GetComponentInParent<HiddenNoteBehaviour>();
+        HiddenNoteBehaviour hiddenNote = GetComponentInParent<HiddenNoteBehaviour>();
 
-        if (HNB != null)
+        if (hiddenNote != null)
         {
-            HNB.InitShapes();
+            hiddenNote.InitShapes();
         }
     }
 }
