@@ -28,14 +28,14 @@ public static class LocalLeaderboard
 
     private static string SongKey(Song song)
     {
-        string s = song;
+        string key = song;
 
         if (song is CustomSong cs)
         {
-            s = cs;
+            key = cs;
         }
 
-        return s;
+        return key;
     }
 
     public static void AddScore(Song song, LocalScore score)
