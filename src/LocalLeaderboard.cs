@@ -28,14 +28,14 @@ public static class LocalLeaderboard
 
     private static string SongKey(Song song)
     {
-        string s = song;
+        string key = song;
 
         if (song is CustomSong cs)
         {
-            s = cs;
+            key = cs;
         }
 
-        return s;
+        return key;
     }
 
     public static void AddScore(Song song, LocalScore score)
@@ -92,9 +92,9 @@ public static class LocalLeaderboard
             return true; 
         }
 
-        var tophScore = ScoresDict[key][0];
+        var topScore = ScoresDict[key][0];
 
-        return scoreValue > tophScore.scoreValue;
+        return scoreValue > topScore.scoreValue;
     }
 
     /// <summary>
