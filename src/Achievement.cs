@@ -36,9 +36,9 @@ public abstract class Achievement : ScriptableObject
 	public virtual void LoadProgress()
 	{
 		// The stored progress number is discarded, and SaveProgress always writes 0 for it.
-		var (obj, flag, _) = AchievementSaveSystem.GetAchievementProgress(displayName);
-		achieved = obj;
-		claimed = flag;
+		var (savedAchieved, savedClaimed, _) = AchievementSaveSystem.GetAchievementProgress(displayName);
+		achieved = savedAchieved;
+		claimed = savedClaimed;
 	}
 
 	protected virtual void CompleteAchievement()
