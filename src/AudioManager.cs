@@ -64,13 +64,13 @@ public static class AudioManager
 
 	private static void CreateNewSource()
 	{
-		GameObject obj = new GameObject("AudioManagerSource");
-		AudioSource component = obj.AddComponent<AudioSource>();
-		component.playOnAwake = false;
-		component.loop = false;
-		component.outputAudioMixerGroup = DefaultSfxGroup;
-		obj.transform.SetParent(AudioSourceContainer.transform);
-		freeAudioSources.Enqueue(component);
+		GameObject sourceObject = new GameObject("AudioManagerSource");
+		AudioSource source = sourceObject.AddComponent<AudioSource>();
+		source.playOnAwake = false;
+		source.loop = false;
+		source.outputAudioMixerGroup = DefaultSfxGroup;
+		sourceObject.transform.SetParent(AudioSourceContainer.transform);
+		freeAudioSources.Enqueue(source);
 	}
 
 	public static void Play(AudioClip clip)

@@ -24,36 +24,36 @@ public class ModCountAchievement : Achievement, IMapEndAchievement
 	/// </summary>
 	private static int CountMods()
 	{
-		int num = 0;
+		int count = 0;
 		if (GameModifiers.NoFail)
 		{
-			num++;
+			count++;
 		}
 		if (GameModifiers.Drowsy)
 		{
-			num++;
+			count++;
 		}
 		if (GameModifiers.Rapid)
 		{
-			num++;
+			count++;
 		}
 		if (GameModifiers.NoHold)
 		{
-			num++;
+			count++;
 		}
 		if (GameModifiers.Easy)
 		{
-			num++;
+			count++;
 		}
 		if (GameModifiers.Rough)
 		{
-			num++;
+			count++;
 		}
 		if (GameModifiers.Reflection)
 		{
-			num++;
+			count++;
 		}
-		return num;
+		return count;
 	}
 
 	public override bool CompletionCondition()
