@@ -76,9 +76,9 @@ public class CalibrationScreen : MonoBehaviour
             return;
         }
 
-        var touchInput = finger.screenPosition;
+        var touchPosition = finger.screenPosition;
 
-        if (GetImageBounds(tapImage, tapImagePadding).Contains(touchInput))
+        if (GetImageBounds(tapImage, tapImagePadding).Contains(touchPosition))
         {
             RegisterInput();
         }
@@ -109,12 +109,12 @@ public class CalibrationScreen : MonoBehaviour
 
     private void Update()
     {
-        float currentBeat = (float)timeManager.GetCurrentAudioTime();
+        float currentTime = (float)timeManager.GetCurrentAudioTime();
 
-        float previousBeat = SnapDown(currentBeat, timePerBeat);
-        float nextBeat = SnapUp(currentBeat, timePerBeat);
+        float previousBeat = SnapDown(currentTime, timePerBeat);
+        float nextBeat = SnapUp(currentTime, timePerBeat);
 
-        float lerpTime = Mathf.InverseLerp(previousBeat, nextBeat, currentBeat);
+        float lerpTime = Mathf.InverseLerp(previousBeat, nextBeat, currentTime);
 
         // Animates the approach circle growing and shrinking
         approachCircle.transform.localScale = Mathf.Lerp(approachCircleMinMaxScale.y, approachCircleMinMaxScale.x, lerpTime).ToVector3().WithZ(1);
@@ -145,10 +145,10 @@ public class CalibrationScreen : MonoBehaviour
 
     private void RegisterInput()
     {
-        float currentBeat = (float)timeManager.GetCurrentAudioTime();
+        float currentTime = (float)timeManager.GetCurrentAudioTime();
 
-        float nearestBeat = SnapClosest(currentBeat, timePerBeat);
-        float offset = (nearestBeat - currentBeat) * 1000;
+        float nearestBeat = SnapClosest(currentTime, timePerBeat);
+        float offset = (nearestBeat - currentTime) * 1000;
 
         if (Mathf.Abs(offset) > 100)
         {
