@@ -66,7 +66,7 @@ public class AchievementManager : MonoBehaviour
 	/// </summary>
 	private bool CanBeAchieved(Achievement achievement, Song currentSong)
 	{
-		if ((!achievement.canBeAchievedInTutorial || !((UnityEngine.Object)currentSong == (UnityEngine.Object)tutorial)) && (achievement.canBeAchievedInTutorial || !((UnityEngine.Object)currentSong != (UnityEngine.Object)tutorial)))
+		if ((!achievement.canBeAchievedInTutorial || !(currentSong == tutorial)) && (achievement.canBeAchievedInTutorial || !(currentSong != tutorial)))
 		{
 			return false;
 		}
@@ -93,7 +93,7 @@ public class AchievementManager : MonoBehaviour
 	private void Awake()
 	{
 		currentAchievementIndex = 0;
-		((Component)achievementPanel).gameObject.SetActive(false);
+		achievementPanel.gameObject.SetActive(false);
 		currentScene = SceneManager.GetActiveScene().buildIndex;
 		// When achievements are disabled in scene 2 or 4, nothing is loaded or hooked. OnDestroy
 		// repeats this same test to skip its unhooking.
@@ -224,14 +224,14 @@ public class AchievementManager : MonoBehaviour
 		// Delayed popups are staggered by the fade time. With a 1.75 s delay and a 0.5 s fade, the
 		// popup at index 2 appears after 1.75 + 2 × 0.5 = 2.75 s. The wait follows the time scale,
 		// but the fade tween ignores it.
-		WaitUtils.Wait(useDelay ? (achievementAppearDelay + (float)currentAchievementIndex * alphaFadeoutTween.time) : 0f, scaled: true, delegate
+		WaitUtils.Wait(useDelay ? (achievementAppearDelay + currentAchievementIndex * alphaFadeoutTween.time) : 0f, scaled: true, delegate
 		{
-			((Component)achievementPanel).gameObject.SetActive(true);
-			((TMP_Text)achievementText).text = achievement.displayName;
+			achievementPanel.gameObject.SetActive(true);
+			achievementText.text = achievement.displayName;
 			achievementIcon.overrideSprite = achievement.achievedIcon;
 			achievementPanel.alpha = 1f;
-			alphaFadeoutTween.Play(LeanTweenExt.LeanAlpha(achievementPanel, 0f, alphaFadeoutTween.time)).setIgnoreTimeScale(useTimeScale: true);
-			((Component)achievementParticles).transform.position = ((Component)achievementPanel).transform.position.OverlayCanvasPosToWorldPos(Camera.main).WithZ(0f);
+			alphaFadeoutTween.Play(achievementPanel.LeanAlpha(0f, alphaFadeoutTween.time)).setIgnoreTimeScale(useTimeScale: true);
+			achievementParticles.transform.position = achievementPanel.transform.position.OverlayCanvasPosToWorldPos(Camera.main).WithZ(0f);
 			achievementParticles.Play();
 			achievementPopupSfx.Play();
 		});

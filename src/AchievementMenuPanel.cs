@@ -59,19 +59,19 @@ public class AchievementMenuPanel : MonoBehaviour
 	public void UpdateUI()
 	{
 		icon.overrideSprite = (achievement.achieved ? achievement.achievedIcon : achievement.unachievedIcon);
-		((TMP_Text)displayName).text = achievement.displayName;
-		((TMP_Text)description).text = achievement.description;
+		displayName.text = achievement.displayName;
+		description.text = achievement.description;
 		// Text colour is only ever changed to grey here and never set back.
 		if (achievement.achieved)
 		{
-			((Graphic)description).color = grey;
+			description.color = grey;
 		}
-		((Selectable)claimButton).interactable = achievement.achieved && !achievement.claimed;
-		TextMeshProUGUI componentInChildren = ((Component)claimButton).GetComponentInChildren<TextMeshProUGUI>();
-		((TMP_Text)componentInChildren).text = ((!achievement.achieved) ? incompleteText : ((!achievement.claimed) ? ClaimString : completeText));
+		claimButton.interactable = achievement.achieved && !achievement.claimed;
+		TextMeshProUGUI buttonText = claimButton.GetComponentInChildren<TextMeshProUGUI>();
+		buttonText.text = ((!achievement.achieved) ? incompleteText : ((!achievement.claimed) ? ClaimString : completeText));
 		if (!achievement.achieved || achievement.claimed)
 		{
-			((Graphic)componentInChildren).color = grey;
+			buttonText.color = grey;
 		}
 		checkmark.SetActive(achievement.achieved);
 	}
@@ -83,7 +83,7 @@ public class AchievementMenuPanel : MonoBehaviour
 		{
 			return;
 		}
-		starSpawner.SpawnStarOverlayCanvas(((Component)claimButton).transform.position, 0f, achievement.starReward);
+		starSpawner.SpawnStarOverlayCanvas(claimButton.transform.position, 0f, achievement.starReward);
 		// The claimed flag is saved before the stars are added and the row is redrawn.
 		achievement.claimed = true;
 		achievement.SaveProgress();

@@ -17,10 +17,10 @@ public class AchievementMenuPanelSpawner : MonoBehaviour
 		Achievement[] allAchievements = achievementManager.allAchievements;
 		for (int i = 0; i < allAchievements.Length; i++)
 		{
-			AchievementMenuPanel achievementMenuPanel = Object.Instantiate(panelTemplate, ((Component)panelTemplate).transform.parent);
+			AchievementMenuPanel achievementMenuPanel = Object.Instantiate(panelTemplate, panelTemplate.transform.parent);
 			achievementMenuPanel.achievement = allAchievements[i];
 			achievementMenuPanel.Init();
 		}
-		((Component)panelTemplate).gameObject.SetActive(false);
+		panelTemplate.gameObject.SetActive(false);
 	}
 }

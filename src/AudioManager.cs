@@ -29,7 +29,7 @@ public static class AudioManager
 			// First access creates the container, keeps it across loads and pre-fills five
 			// sources. CreateNewSource reads this property as well, but the field is already set
 			// by then, so the call does not recurse.
-			if ((Object)audioSourceContainer != (Object)null)
+			if (audioSourceContainer != null)
 			{
 				return audioSourceContainer;
 			}
@@ -47,7 +47,7 @@ public static class AudioManager
 	{
 		get
 		{
-			if ((Object)defaultGroup != (Object)null)
+			if (defaultGroup != null)
 			{
 				return defaultGroup;
 			}
@@ -103,7 +103,7 @@ public static class AudioManager
 		src.clip = clip;
 		src.volume = volume;
 		src.pitch = pitch;
-		if ((Object)audioMixerGroup == (Object)null)
+		if (audioMixerGroup == null)
 		{
 			audioMixerGroup = DefaultSfxGroup;
 		}

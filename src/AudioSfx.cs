@@ -56,7 +56,7 @@ public class AudioSfx
 
 	public void Play()
 	{
-		if (!((UnityEngine.Object)clip == (UnityEngine.Object)null))
+		if (!(clip == null))
 		{
 			AudioManager.Play(clip, Volume, Pitch);
 		}

@@ -19,7 +19,7 @@ public class CustomCursor : Shapes.ImmediateModeShapeDrawer
 
     private void LateUpdate()
     {
-        transform.position = (Vector3)Mouse.current.position.ReadValue();
+        transform.position = Mouse.current.position.ReadValue();
 
         if (Mouse.current.leftButton.isPressed)
         {

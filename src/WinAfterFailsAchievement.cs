@@ -21,7 +21,7 @@ public class WinAfterFailsAchievement : Achievement, IMapStartAchievement, IFail
 
 	public void OnMapStart(Song song)
 	{
-		if ((Object)song != (Object)lastPlayedSong)
+		if (song != lastPlayedSong)
 		{
 			failCount = 0;
 		}
