@@ -111,8 +111,7 @@ public class AchievementManager : MonoBehaviour
 				return;
 			}
 		}
-		Achievement[] array = allAchievements;
-		foreach (Achievement achievement in array)
+		foreach (Achievement achievement in allAchievements)
 		{
 			achievement.LoadProgress();
 			SteamAchievementsManager.ValidateSteamAchievement(achievement);
@@ -154,8 +153,7 @@ public class AchievementManager : MonoBehaviour
 
 	private void MapEndAchievements(Song song, float accPercent, float comboPercent, float scorePercent)
 	{
-		Achievement[] array = allAchievements;
-		foreach (Achievement achievement in array)
+		foreach (Achievement achievement in allAchievements)
 		{
 			if (!Achieved(achievement) && CanBeAchieved(achievement, song))
 			{
@@ -176,8 +174,7 @@ public class AchievementManager : MonoBehaviour
 		// The completion percentage at the moment of failure is read from the first
 		// PauseAndRestart found.
 		double percentage = UnityEngine.Object.FindObjectOfType<PauseAndRestart>().Percentage;
-		Achievement[] array = allAchievements;
-		foreach (Achievement achievement in array)
+		foreach (Achievement achievement in allAchievements)
 		{
 			if (!Achieved(achievement) && CanBeAchieved(achievement, scoreManager.CurrentSong))
 			{
@@ -193,8 +190,7 @@ public class AchievementManager : MonoBehaviour
 
 	private void MapStartAchievements()
 	{
-		Achievement[] array = allAchievements;
-		foreach (Achievement achievement in array)
+		foreach (Achievement achievement in allAchievements)
 		{
 			if (!Achieved(achievement) && CanBeAchieved(achievement, scoreManager.CurrentSong))
 			{

@@ -60,7 +60,7 @@ public class GameplaySettings : MonoBehaviour
             return 0;
         }
 
-        var value = fpsLimit switch
+        return fpsLimit switch
         {
             30 => 1,
             60 => 2,
@@ -70,8 +70,6 @@ public class GameplaySettings : MonoBehaviour
             0 => 6,
             _ => 6,
         };
-
-        return value;
     }
 
     public void Offset(int value)
