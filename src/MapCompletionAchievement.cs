@@ -1,7 +1,7 @@
 /*
  * Tracks completion for each entry in a configured list of maps and grants the achievement when
  * all or any entries are done. Each finished map updates at most one entry, which is checked
- * against score thresholds and against modifier rules read from ModifierSystem. Completion flags
+ * against score thresholds and against modifier rules read from GameModifiers. Completion flags
  * live only in memory. SaveProgress packs them into an int bitmask and LoadProgress unpacks it, so
  * the order of entries in the list defines the bit positions.
  */

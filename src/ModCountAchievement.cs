@@ -1,5 +1,5 @@
 /*
- * Completes once at least minCount of the seven GameSettings modifiers are on when a map finishes.
+ * Completes once at least minCount of the seven GameModifiers flags are on when a map finishes.
  * The count is taken only at finish. Once the achievement is set, later finishes skip the recount,
  * so it stays achieved.
  */
