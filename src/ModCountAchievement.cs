@@ -1,5 +1,5 @@
 /*
- * Completes once at least minCount of the seven GameSettings modifiers are on when a map finishes.
+ * Completes once at least minCount of the seven GameModifiers flags are on when a map finishes.
  * The count is taken only at finish. Once the achievement is set, later finishes skip the recount,
  * so it stays achieved.
  */
@@ -24,36 +24,36 @@ public class ModCountAchievement : Achievement, IMapEndAchievement
 	/// </summary>
 	private static int CountMods()
 	{
-		int num = 0;
+		int count = 0;
 		if (GameModifiers.NoFail)
 		{
-			num++;
+			count++;
 		}
 		if (GameModifiers.Drowsy)
 		{
-			num++;
+			count++;
 		}
 		if (GameModifiers.Rapid)
 		{
-			num++;
+			count++;
 		}
 		if (GameModifiers.NoHold)
 		{
-			num++;
+			count++;
 		}
 		if (GameModifiers.Easy)
 		{
-			num++;
+			count++;
 		}
 		if (GameModifiers.Rough)
 		{
-			num++;
+			count++;
 		}
 		if (GameModifiers.Reflection)
 		{
-			num++;
+			count++;
 		}
-		return num;
+		return count;
 	}
 
 	public override bool CompletionCondition()
