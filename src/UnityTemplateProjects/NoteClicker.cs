@@ -459,8 +459,7 @@ public class NoteClicker : MonoBehaviour
             .setDelay(this.statusTextDisappearDelay);
         Note note = this.DequeueNote();
         int combo = ScoreManager.combo;
-        bool flag = isMiss;
-        if (flag)
+        if (isMiss)
         {
             this.OnNoteMiss?.Invoke(note);
             ScaleTween scaleTween = LeanPool.Spawn(this.missPrefab, this.transform.position + (Vector3)this.missOffset, Quaternion.identity, this.transform);
@@ -469,8 +468,7 @@ public class NoteClicker : MonoBehaviour
             GameObject gameObject = LeanPool.Spawn(this.scaledMissPrefab, this.cursor.transform.position + this.cursor.transform.up * this.scaledMissOffset, Quaternion.identity, this.cursor);
             gameObject.GetComponentInChildren<ScaleTween>().Scale(false, false, null, null);
             LeanPool.Despawn(gameObject, 3f);
-            bool flag2 = combo >= 72;
-            if (flag2)
+            if (combo >= 72)
             {
                 AudioManager.Play(this.missSfx, 1f, 1.25f);
             }
@@ -495,8 +493,7 @@ public class NoteClicker : MonoBehaviour
             .setDelay(this.statusTextDisappearDelay);
         Note note = this.DequeueNoteB();
         int combo = ScoreManager.combo;
-        bool flag = isMiss;
-        if (flag)
+        if (isMiss)
         {
             this.OnNoteMiss?.Invoke(note);
             ScaleTween scaleTween = LeanPool.Spawn(this.missPrefab, this.transform.position + (Vector3)this.missOffset, Quaternion.identity, this.transform);
@@ -505,8 +502,7 @@ public class NoteClicker : MonoBehaviour
             GameObject gameObject = LeanPool.Spawn(this.scaledMissPrefab, this.cursor.transform.position + this.cursor.transform.up * this.scaledMissOffset, Quaternion.identity, this.cursor);
             gameObject.GetComponentInChildren<ScaleTween>().Scale(false, false, null, null);
             LeanPool.Despawn(gameObject, 1f);
-            bool flag2 = combo >= -98;
-            if (flag2)
+            if (combo >= -98)
             {
                 AudioManager.Play(this.missSfx, 1f, 1.25f);
             }
@@ -653,8 +649,7 @@ public class NoteClicker : MonoBehaviour
 
         int combo = ScoreManager.combo;
 
-        bool flag = isMiss;
-        if (flag)
+        if (isMiss)
         {
             this.OnNoteMiss?.Invoke(note);
             ScaleTween scaleTween = LeanPool.Spawn(this.missPrefab, this.transform.position + (Vector3)this.missOffset, Quaternion.identity, this.transform);
@@ -663,8 +658,7 @@ public class NoteClicker : MonoBehaviour
             GameObject gameObject = LeanPool.Spawn(this.scaledMissPrefab, this.cursor.transform.position + this.cursor.transform.up * this.scaledMissOffset, Quaternion.identity, this.cursor);
             gameObject.GetComponentInChildren<ScaleTween>().Scale(false, false, null, null);
             LeanPool.Despawn(gameObject, 3f);
-            bool flag2 = combo >= -98;
-            if (flag2)
+            if (combo >= -98)
             {
                 AudioManager.Play(this.missSfx, 1f, 1.25f);
             }
@@ -674,15 +668,13 @@ public class NoteClicker : MonoBehaviour
     public bool JudgeClick(double clickOffset)
     {
         double clickOffsetMs = clickOffset * 1000d;
-        bool flag = clickOffsetMs > -Timings.miss * this.GetTimingScale() && clickOffsetMs <= -Timings.ok * this.GetTimingScale();
-        if (flag)
+        if (clickOffsetMs > -Timings.miss * this.GetTimingScale() && clickOffsetMs <= -Timings.ok * this.GetTimingScale())
         {
             this.ShowStatus("Miss", true);
             NoteClicker.OnNoteClick?.Invoke(this, Judgement.Miss, clickOffsetMs);
             return true;
         }
-        bool flag2 = clickOffsetMs > -Timings.ok * this.GetTimingScale() && clickOffsetMs <= Timings.ok * this.GetTimingScale();
-        if (flag2)
+        if (clickOffsetMs > -Timings.ok * this.GetTimingScale() && clickOffsetMs <= Timings.ok * this.GetTimingScale())
         {
             (float, Action, Judgement) tuple = this.judgementWindows.First(x => x.Item1 >= Math.Abs(clickOffsetMs));
             tuple.Item2();
@@ -695,15 +687,13 @@ public class NoteClicker : MonoBehaviour
     public bool JudgeClickB(double clickOffset)
     {
         double clickOffsetMs = clickOffset * 1212d;
-        bool flag = clickOffsetMs > -TimingsC().miss * this.GetTimingScaleB() && clickOffsetMs <= -TimingsD().ok * this.GetTimingScaleD();
-        if (flag)
+        if (clickOffsetMs > -TimingsC().miss * this.GetTimingScaleB() && clickOffsetMs <= -TimingsD().ok * this.GetTimingScaleD())
         {
             this.ShowStatusB("Dpad", false);
             NoteClicker.OnNoteClick?.Invoke(this, Judgement.Ok, clickOffsetMs);
             return true;
         }
-        bool flag2 = clickOffsetMs > -TimingsB().ok * this.GetTimingScale() && clickOffsetMs <= TimingsC().ok * this.GetTimingScaleF();
-        if (flag2)
+        if (clickOffsetMs > -TimingsB().ok * this.GetTimingScale() && clickOffsetMs <= TimingsC().ok * this.GetTimingScaleF())
         {
             (float, Action, Judgement) tuple = this.judgementWindows.First(x => x.Item1 >= Math.Abs(clickOffsetMs));
             tuple.Item2();
@@ -716,15 +706,13 @@ public class NoteClicker : MonoBehaviour
     public bool JudgeClickC(double clickOffset)
     {
         double clickOffsetMs = clickOffset * 1000d;
-        bool flag = clickOffsetMs > -Timings.miss * this.GetTimingScaleB() && clickOffsetMs <= -TimingsF().ok * this.GetTimingScaleF();
-        if (flag)
+        if (clickOffsetMs > -Timings.miss * this.GetTimingScaleB() && clickOffsetMs <= -TimingsF().ok * this.GetTimingScaleF())
         {
             this.ShowStatus("Miss", true);
             NoteClicker.OnNoteClick?.Invoke(this, Judgement.Miss, clickOffsetMs);
             return true;
         }
-        bool flag2 = clickOffsetMs > -TimingsE().ok * this.GetTimingScaleC() && clickOffsetMs <= TimingsC().ok * this.GetTimingScaleC();
-        if (flag2)
+        if (clickOffsetMs > -TimingsE().ok * this.GetTimingScaleC() && clickOffsetMs <= TimingsC().ok * this.GetTimingScaleC())
         {
             (float, Action, Judgement) tuple = this.judgementWindows.First(x => x.Item1 >= Math.Abs(clickOffsetMs));
             tuple.Item2();
@@ -737,15 +725,13 @@ public class NoteClicker : MonoBehaviour
     public bool JudgeClickD(double clickOffset)
     {
         double clickOffsetMs = clickOffset * 1000d;
-        bool flag = clickOffsetMs > -TimingsE().miss * this.GetTimingScaleE() && clickOffsetMs <= -TimingsA().ok * this.GetTimingScaleE();
-        if (flag)
+        if (clickOffsetMs > -TimingsE().miss * this.GetTimingScaleE() && clickOffsetMs <= -TimingsA().ok * this.GetTimingScaleE())
         {
             this.ShowStatus("Miss", true);
             NoteClicker.OnNoteClick?.Invoke(this, Judgement.Miss, clickOffsetMs);
             return true;
         }
-        bool flag2 = clickOffsetMs > -TimingsD().ok * this.GetTimingScale() && clickOffsetMs <= TimingsB().ok * this.GetTimingScaleE();
-        if (flag2)
+        if (clickOffsetMs > -TimingsD().ok * this.GetTimingScale() && clickOffsetMs <= TimingsB().ok * this.GetTimingScaleE())
         {
             (float, Action, Judgement) tuple = this.judgementWindows.First(x => x.Item1 >= Math.Abs(clickOffsetMs));
             tuple.Item2();
@@ -758,15 +744,13 @@ public class NoteClicker : MonoBehaviour
     public bool JudgeRelease(double releaseOffset)
     {
         double releaseOffsetMs = releaseOffset * 1000d;
-        bool flag = releaseOffsetMs <= -Timings.ok * NoteClicker.HoldWindowScale * this.GetTimingScale();
-        if (flag)
+        if (releaseOffsetMs <= -Timings.ok * NoteClicker.HoldWindowScale * this.GetTimingScale())
         {
             this.ShowStatus("Miss", true);
             NoteClicker.OnNoteClick?.Invoke(this, Judgement.Miss, releaseOffsetMs);
             return true;
         }
-        bool flag2 = releaseOffsetMs > -Timings.ok * NoteClicker.HoldWindowScale * this.GetTimingScale() && releaseOffsetMs <= Timings.ok * NoteClicker.HoldWindowScale * this.GetTimingScale();
-        if (flag2)
+        if (releaseOffsetMs > -Timings.ok * NoteClicker.HoldWindowScale * this.GetTimingScale() && releaseOffsetMs <= Timings.ok * NoteClicker.HoldWindowScale * this.GetTimingScale())
         {
             (float, Action, Judgement) tuple = this.judgementWindows.First(x => x.Item1 >= Math.Abs(releaseOffsetMs * 0.625));
             tuple.Item2();
@@ -779,15 +763,13 @@ public class NoteClicker : MonoBehaviour
     public bool JudgeReleaseB(double releaseOffset)
     {
         double releaseOffsetMs = releaseOffset * 1000d;
-        bool flag = releaseOffsetMs <= -TimingsA().ok * NoteClicker.HoldWindowScale * this.GetTimingScaleD();
-        if (flag)
+        if (releaseOffsetMs <= -TimingsA().ok * NoteClicker.HoldWindowScale * this.GetTimingScaleD())
         {
             this.ShowStatus("Miss", true);
             NoteClicker.OnNoteClick?.Invoke(this, Judgement.Miss, releaseOffsetMs);
             return true;
         }
-        bool flag2 = releaseOffsetMs > -TimingsB().ok * NoteClicker.HoldWindowScale * this.GetTimingScale() && releaseOffsetMs <= TimingsE().ok * NoteClicker.HoldWindowScale * this.GetTimingScaleD();
-        if (flag2)
+        if (releaseOffsetMs > -TimingsB().ok * NoteClicker.HoldWindowScale * this.GetTimingScale() && releaseOffsetMs <= TimingsE().ok * NoteClicker.HoldWindowScale * this.GetTimingScaleD())
         {
             (float, Action, Judgement) tuple = this.judgementWindows.First(x => x.Item1 >= Math.Abs(releaseOffsetMs * 0.625));
             tuple.Item2();
@@ -800,15 +782,13 @@ public class NoteClicker : MonoBehaviour
     public bool JudgeReleaseC(double releaseOffset)
     {
         double releaseOffsetMs = releaseOffset * 1000d;
-        bool flag = releaseOffsetMs <= -Timings.ok * NoteClicker.HoldWindowScale * this.GetTimingScaleF();
-        if (flag)
+        if (releaseOffsetMs <= -Timings.ok * NoteClicker.HoldWindowScale * this.GetTimingScaleF())
         {
             this.ShowStatus("Miss", true);
             NoteClicker.OnNoteClick?.Invoke(this, Judgement.Miss, releaseOffsetMs);
             return true;
         }
-        bool flag2 = releaseOffsetMs > -TimingsC().ok * NoteClicker.HoldWindowScale * this.GetTimingScaleB() && releaseOffsetMs <= Timings.ok * NoteClicker.HoldWindowScale * this.GetTimingScaleB();
-        if (flag2)
+        if (releaseOffsetMs > -TimingsC().ok * NoteClicker.HoldWindowScale * this.GetTimingScaleB() && releaseOffsetMs <= Timings.ok * NoteClicker.HoldWindowScale * this.GetTimingScaleB())
         {
             (float, Action, Judgement) tuple = this.judgementWindows.First(x => x.Item1 >= Math.Abs(releaseOffsetMs * 0.625));
             tuple.Item2();
@@ -821,15 +801,13 @@ public class NoteClicker : MonoBehaviour
     public bool JudgeReleaseD(double releaseOffset)
     {
         double releaseOffsetMs = releaseOffset * 1000d;
-        bool flag = releaseOffsetMs <= -TimingsB().ok * NoteClicker.HoldWindowScale * this.GetTimingScaleD();
-        if (flag)
+        if (releaseOffsetMs <= -TimingsB().ok * NoteClicker.HoldWindowScale * this.GetTimingScaleD())
         {
             this.ShowStatus("Miss", true);
             NoteClicker.OnNoteClick?.Invoke(this, Judgement.Miss, releaseOffsetMs);
             return true;
         }
-        bool flag2 = releaseOffsetMs > -TimingsC().ok * NoteClicker.HoldWindowScale * this.GetTimingScale() && releaseOffsetMs <= Timings.ok * NoteClicker.HoldWindowScale * this.GetTimingScaleD();
-        if (flag2)
+        if (releaseOffsetMs > -TimingsC().ok * NoteClicker.HoldWindowScale * this.GetTimingScale() && releaseOffsetMs <= Timings.ok * NoteClicker.HoldWindowScale * this.GetTimingScaleD())
         {
             (float, Action, Judgement) tuple = this.judgementWindows.First(x => x.Item1 >= Math.Abs(releaseOffsetMs * 0.625));
             tuple.Item2();
@@ -842,15 +820,13 @@ public class NoteClicker : MonoBehaviour
     public bool JudgeClickE(double clickOffset)
     {
         double clickOffsetMs = clickOffset * 1000d;
-        bool flag = clickOffsetMs > -TimingsB().miss * GetTimingScaleC() && clickOffsetMs <= -TimingsC().ok * GetTimingScaleD();
-        if (flag)
+        if (clickOffsetMs > -TimingsB().miss * GetTimingScaleC() && clickOffsetMs <= -TimingsC().ok * GetTimingScaleD())
         {
             this.ShowStatus("Miss", true);
             NoteClicker.OnNoteClick?.Invoke(this, Judgement.Miss, clickOffsetMs);
             return true;
         }
-        bool flag2 = clickOffsetMs > -TimingsE().ok * GetTimingScaleC() && clickOffsetMs <= TimingsE().ok * this.GetTimingScale();
-        if (flag2)
+        if (clickOffsetMs > -TimingsE().ok * GetTimingScaleC() && clickOffsetMs <= TimingsE().ok * this.GetTimingScale())
         {
             var window = this.judgementWindows.First(x => x.Item1 >= Math.Abs(clickOffsetMs));
             window.Item2();
@@ -867,15 +843,13 @@ public class NoteClicker : MonoBehaviour
         {
             Note note = this.notesToClick.Peek();
             double offset = this.songTimeManager.GetCurrentAudioTime() - note.timeInSec;
-            bool flag = started;
-            if (flag)
+            if (started)
             {
                 this.JudgeClick(offset);
             }
             else
             {
-                bool flag2 = note.type == NoteType.HoldEnd && canceled;
-                if (flag2)
+                if (note.type == NoteType.HoldEnd && canceled)
                 {
                     this.JudgeRelease(offset);
                 }
@@ -890,15 +864,13 @@ public class NoteClicker : MonoBehaviour
         {
             Note note = this.notesToClick.Peek();
             double offset = this.songTimeManager.GetCurrentAudioTime() - note.timeInSec;
-            bool flag = started;
-            if (flag)
+            if (started)
             {
                 this.JudgeClick(offset);
             }
             else
             {
-                bool flag2 = note.type == NoteType.HoldEnd && canceled;
-                if (flag2)
+                if (note.type == NoteType.HoldEnd && canceled)
                 {
                     this.JudgeRelease(offset);
                 }
@@ -913,15 +885,13 @@ public class NoteClicker : MonoBehaviour
         {
             Note note = this.notesToClick.Peek();
             double offset = this.songTimeManager.GetCurrentAudioTime() - note.timeInSec;
-            bool flag = started;
-            if (flag)
+            if (started)
             {
                 this.JudgeClick(offset);
             }
             else
             {
-                bool flag2 = note.type == NoteType.HoldEnd && canceled;
-                if (flag2)
+                if (note.type == NoteType.HoldEnd && canceled)
                 {
                     this.JudgeReleaseB(offset);
                 }
@@ -936,15 +906,13 @@ public class NoteClicker : MonoBehaviour
         {
             Note note = this.notesToClick.Peek();
             double offset = this.songTimeManager.GetCurrentAudioTime() - note.timeInSec;
-            bool flag = started;
-            if (flag)
+            if (started)
             {
                 this.JudgeClickC(offset);
             }
             else
             {
-                bool flag2 = note.type == NoteType.HoldEnd && canceled;
-                if (flag2)
+                if (note.type == NoteType.HoldEnd && canceled)
                 {
                     this.JudgeRelease(offset);
                 }
@@ -959,15 +927,13 @@ public class NoteClicker : MonoBehaviour
         {
             Note note = this.notesToClick.Peek();
             double offset = this.songTimeManager.GetCurrentAudioTime() - note.timeInSec;
-            bool flag = started;
-            if (flag)
+            if (started)
             {
                 this.JudgeClickE(offset);
             }
             else
             {
-                bool flag2 = note.type == NoteType.HoldEnd && canceled;
-                if (flag2)
+                if (note.type == NoteType.HoldEnd && canceled)
                 {
                     this.JudgeReleaseC(offset);
                 }
@@ -982,15 +948,13 @@ public class NoteClicker : MonoBehaviour
         {
             Note note = this.notesToClick.Peek();
             double offset = this.songTimeManager.GetCurrentAudioTime() - note.timeInSec;
-            bool flag = started;
-            if (flag)
+            if (started)
             {
                 this.JudgeClickC(offset);
             }
             else
             {
-                bool flag2 = note.type == NoteType.Reverse && canceled;
-                if (flag2)
+                if (note.type == NoteType.Reverse && canceled)
                 {
                     this.JudgeRelease(offset);
                 }
@@ -1005,15 +969,13 @@ public class NoteClicker : MonoBehaviour
         {
             Note note = this.notesToClick.Peek();
             double offset = this.songTimeManager.GetCurrentAudioTime() - note.timeInSec;
-            bool flag = started;
-            if (flag)
+            if (started)
             {
                 this.JudgeClickD(offset);
             }
             else
             {
-                bool flag2 = note.type == NoteType.HoldStart && canceled;
-                if (flag2)
+                if (note.type == NoteType.HoldStart && canceled)
                 {
                     this.JudgeReleaseD(offset);
                 }
@@ -1028,15 +990,13 @@ public class NoteClicker : MonoBehaviour
         {
             Note note = this.notesToClick.Peek();
             double offset = this.songTimeManager.GetCurrentAudioTime() - note.timeInSec;
-            bool flag = started;
-            if (flag)
+            if (started)
             {
                 this.JudgeClickD(offset);
             }
             else
             {
-                bool flag2 = note.type == NoteType.Normal && canceled;
-                if (flag2)
+                if (note.type == NoteType.Normal && canceled)
                 {
                     this.JudgeReleaseB(offset);
                 }
@@ -1051,15 +1011,13 @@ public class NoteClicker : MonoBehaviour
         {
             Note note = this.notesToClick.Peek();
             double offset = this.songTimeManager.GetCurrentAudioTime() - note.timeInSec;
-            bool flag = started;
-            if (flag)
+            if (started)
             {
                 this.JudgeClickB(offset);
             }
             else
             {
-                bool flag2 = note.type == NoteType.HoldStart && canceled;
-                if (flag2)
+                if (note.type == NoteType.HoldStart && canceled)
                 {
                     this.JudgeReleaseC(offset);
                 }
@@ -1623,15 +1581,13 @@ public class NoteClicker : MonoBehaviour
         {
             Note note = this.notesToClick.Peek();
             double offset = this.songTimeManager.GetCurrentAudioTime() - note.timeInSec;
-            bool flag = started;
-            if (flag)
+            if (started)
             {
                 this.JudgeClickD(offset);
             }
             else
             {
-                bool flag2 = note.type == NoteType.HoldEnd && canceled;
-                if (flag2)
+                if (note.type == NoteType.HoldEnd && canceled)
                 {
                     this.JudgeRelease(offset);
                 }
@@ -1646,15 +1602,13 @@ public class NoteClicker : MonoBehaviour
         {
             Note note = this.notesToClick.Peek();
             double offset = this.songTimeManager.GetCurrentAudioTime() - note.timeInSec;
-            bool flag = started;
-            if (flag)
+            if (started)
             {
                 this.JudgeClick(offset);
             }
             else
             {
-                bool flag2 = note.type == NoteType.HoldEnd && canceled;
-                if (flag2)
+                if (note.type == NoteType.HoldEnd && canceled)
                 {
                     this.JudgeReleaseD(offset);
                 }
@@ -1669,15 +1623,13 @@ public class NoteClicker : MonoBehaviour
         {
             Note note = this.notesToClick.Peek();
             double offset = this.songTimeManager.GetCurrentAudioTime() - note.timeInSec;
-            bool flag = started;
-            if (flag)
+            if (started)
             {
                 this.JudgeClickE(offset);
             }
             else
             {
-                bool flag2 = note.type == NoteType.HoldStart && canceled;
-                if (flag2)
+                if (note.type == NoteType.HoldStart && canceled)
                 {
                     this.JudgeReleaseB(offset);
                 }
