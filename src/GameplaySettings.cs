@@ -80,14 +80,14 @@ public class GameplaySettings : MonoBehaviour
 
     public void Offset(string value)
     {
-        if (!int.TryParse(value, out int num))
+        if (!int.TryParse(value, out int offsetMs))
         {
             return;
         }
 
-        num = Mathf.Clamp(num, -offsetMax, offsetMax);
-        GlobalOffset.OffsetMs = num;
-        offsetInputField.text = num.ToString();
+        offsetMs = Mathf.Clamp(offsetMs, -offsetMax, offsetMax);
+        GlobalOffset.OffsetMs = offsetMs;
+        offsetInputField.text = offsetMs.ToString();
     }
 
     public void SpecialSectionEffects(bool state)
